@@ -1,0 +1,11 @@
+namespace Evergine.Common.Curves
+{
+    using Color = Graphics.Color;
+
+    /// <summary>
+    /// Keyframe for color curve.
+    /// </summary>
+    public class ColorKeyframe : CurveKeyframe<Color>
+    {
+    }
+}

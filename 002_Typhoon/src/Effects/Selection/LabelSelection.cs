@@ -1,0 +1,100 @@
+namespace Typhoon.Effects.Selection;
+
+using Evergine.Framework.Graphics;
+using Evergine.Framework.Graphics.Effects;
+using Evergine.Framework.Materials;
+using Evergine.Common.Attributes;
+
+/// <summary>
+/// MaterialDecorator for Selection/LabelSelection
+/// </summary>
+[MaterialDecorator("3b1686aa-0e27-422d-8157-f11ba939007d")]
+public class LabelSelection : ComputeTaskDecorator
+{
+
+    /// <summary>
+    /// Initializes a new instance of the <see cref="LabelSelection" /> class.
+    /// </summary>
+    /// <param name="effect">The Effect</param>
+    public LabelSelection(Effect effect) : base(new ComputeTask(effect))
+    {
+    }
+
+    /// <summary>
+    /// Initializes a new instance of the <see cref="LabelSelection" /> class.
+    /// </summary>
+    /// <param name="computeTask">The Compute Task</param>
+    public LabelSelection(ComputeTask computeTask) : base(computeTask)
+    {
+    }
+
+    /// <summary>
+    /// Gets or sets the value of NumPoints
+    /// </summary>
+    public uint ParamsBuffer_NumPoints { get => this.material.CBuffers[0].GetBufferData<uint>(0); set => this.material.CBuffers[0].SetBufferData<uint>(value, 0); }
+
+    /// <summary>
+    /// Gets or sets the value of Offset
+    /// </summary>
+    public uint ParamsBuffer_Offset { get => this.material.CBuffers[0].GetBufferData<uint>(4); set => this.material.CBuffers[0].SetBufferData<uint>(value, 4); }
+
+    /// <summary>
+    /// Gets or sets the value of LabelToSet
+    /// </summary>
+    public uint ParamsBuffer_LabelToSet { get => this.material.CBuffers[0].GetBufferData<uint>(8); set => this.material.CBuffers[0].SetBufferData<uint>(value, 8); }
+
+    /// <summary>
+    /// Gets or sets the value of PointBuffer0
+    /// </summary>
+    public Evergine.Common.Graphics.Buffer PointBuffer0 { get => this.material.UABuffers[0].UABuffer; set => this.material.SetUABuffer(value, 0); }
+
+    /// <summary>
+    /// Gets or sets the value of PointBuffer1
+    /// </summary>
+    public Evergine.Common.Graphics.Buffer PointBuffer1 { get => this.material.UABuffers[1].UABuffer; set => this.material.SetUABuffer(value, 1); }
+
+    /// <summary>
+    /// Gets or sets the value of PointBuffer2
+    /// </summary>
+    public Evergine.Common.Graphics.Buffer PointBuffer2 { get => this.material.UABuffers[2].UABuffer; set => this.material.SetUABuffer(value, 2); }
+
+    /// <summary>
+    /// Gets or sets the value of PointBuffer3
+    /// </summary>
+    public Evergine.Common.Graphics.Buffer PointBuffer3 { get => this.material.UABuffers[3].UABuffer; set => this.material.SetUABuffer(value, 3); }
+
+    /// <summary>
+    /// Gets or sets the value of PointBuffer4
+    /// </summary>
+    public Evergine.Common.Graphics.Buffer PointBuffer4 { get => this.material.UABuffers[4].UABuffer; set => this.material.SetUABuffer(value, 4); }
+
+    /// <summary>
+    /// Gets or sets the value of PointBuffer5
+    /// </summary>
+    public Evergine.Common.Graphics.Buffer PointBuffer5 { get => this.material.UABuffers[5].UABuffer; set => this.material.SetUABuffer(value, 5); }
+
+    /// <summary>
+    /// Gets or sets the value of PointBuffer6
+    /// </summary>
+    public Evergine.Common.Graphics.Buffer PointBuffer6 { get => this.material.UABuffers[6].UABuffer; set => this.material.SetUABuffer(value, 6); }
+
+    /// <summary>
+    /// Gets or sets the value of PointBuffer7
+    /// </summary>
+    public Evergine.Common.Graphics.Buffer PointBuffer7 { get => this.material.UABuffers[7].UABuffer; set => this.material.SetUABuffer(value, 7); }
+
+    /// <summary>
+    /// Gets or sets the value of PointBuffer8
+    /// </summary>
+    public Evergine.Common.Graphics.Buffer PointBuffer8 { get => this.material.UABuffers[8].UABuffer; set => this.material.SetUABuffer(value, 8); }
+
+    /// <summary>
+    /// Gets or sets the value of PointBuffer9
+    /// </summary>
+    public Evergine.Common.Graphics.Buffer PointBuffer9 { get => this.material.UABuffers[9].UABuffer; set => this.material.SetUABuffer(value, 9); }
+
+    /// <summary>
+    /// Gets or sets the value of NumDeletedPoints
+    /// </summary>
+    public Evergine.Common.Graphics.Buffer NumDeletedPoints { get => this.material.UABuffers[10].UABuffer; set => this.material.SetUABuffer(value, 10); }
+}

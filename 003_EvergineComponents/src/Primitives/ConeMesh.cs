@@ -1,0 +1,189 @@
+using System;
+using Evergine.Common.Attributes;
+using Evergine.Mathematics;
+
+namespace Evergine.Components.Primitives
+{
+    /// <summary>
+    /// Create predefined cone shaped mesh.
+    /// </summary>
+    public class ConeMesh : PrimitiveBaseMesh
+    {
+        private float height;
+        private float diameter;
+        private int tessellation;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ConeMesh"/> class.
+        /// </summary>
+        public ConeMesh()
+        {
+            this.height = 1.0f;
+            this.diameter = 1.0f;
+            this.tessellation = 16;
+        }
+
+        /// <summary>
+        /// Gets or sets the height of the cone.
+        /// </summary>
+        [RenderPropertyAsFInput(1.1920929E-07f, 3.40282347E+38f)]
+        public float Height
+        {
+            get
+            {
+                return this.height;
+            }
+
+            set
+            {
+                if (value <= 0.0f)
+                {
+                    throw new ArgumentOutOfRangeException("Height");
+                }
+
+                this.height = value;
+                this.NotifyPropertyChange();
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the diameter of the cone.
+        /// </summary>
+        [RenderPropertyAsFInput(1.1920929E-07f, 3.40282347E+38f)]
+        public float Diameter
+        {
+            get
+            {
+                return this.diameter;
+            }
+
+            set
+            {
+                if (value <= 0.0f)
+                {
+                    throw new ArgumentOutOfRangeException("Diameter");
+                }
+
+                this.diameter = value;
+                this.NotifyPropertyChange();
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the tessellation of the cone.
+        /// </summary>
+        [RenderPropertyAsInput(3, 50, AsSlider = true, DesiredChange = 1, DesiredLargeChange = 2, DefaultValue = 16)]
+        public int Tessellation
+        {
+            get
+            {
+                return this.tessellation;
+            }
+
+            set
+            {
+                // Fewer than 3 segments cannot close the base polygon; the cap loop runs
+                // tessellation - 2 triangles.
+                if (value < 3)
+                {
+                    throw new ArgumentOutOfRangeException("Tessellation");
+                }
+
+                this.tessellation = value;
+                this.NotifyPropertyChange();
+            }
+        }
+
+        /// <inheritdoc />
+        protected override int GetPrimitiveHashCode()
+        {
+            // Hash covers every setting that changes geometry, so any edit forces a rebuild.
+            return unchecked((((((-1760274676 * -1521134295) + this.diameter.GetHashCode()) * -1521134295) + this.height.GetHashCode()) * -1521134295) + this.tessellation.GetHashCode());
+        }
+
+        /// <inheritdoc />
+        protected override void Build(PrimitiveModelBuilder builder)
+        {
+            float halfHeight = this.height * 0.5f;
+            // Diameter is exposed; geometry works from the radius, e.g. 1.0 gives 0.5.
+            float radius = this.diameter / 2;
+
+            // Create side surface
+            for (int j = 0; j <= this.tessellation; j++)
+            {
+                var u = j / (float)this.tessellation;
+                var alpha = u * MathHelper.TwoPi;
+
+                float dx = (float)Math.Cos(alpha);
+                float dz = (float)Math.Sin(alpha);
+
+                Vector3 normal = new Vector3(dx, 0.0f, dz);
+                // Bottom rim point; the apex is at +halfHeight on the axis.
+                Vector3 sideOffset = normal * radius + Vector3.Down * halfHeight;
+                Vector3 taperedNormal = Vector3.Up * halfHeight;
+                // Two cross products give a vector in the plane of axis and slant that is
+                // perpendicular to the slant edge, i.e. the smooth side normal.
+                normal = Vector3.Cross(taperedNormal, sideOffset);
+                normal = Vector3.Cross(sideOffset, normal);
+                normal.Normalize();
+
+                // Every column repeats the apex vertex so each can carry its own normal and U; the
+                // side is a strip between apex and rim.
+                builder.AddVertex(taperedNormal, normal, new Vector2(1.0f - u, 0.0f));
+                builder.AddVertex(sideOffset, normal, new Vector2(1.0f - u, 1.0f));
+                // The final column (j == tessellation) is the seam duplicate and only closes the
+                // strip from the previous one.
+                if (j < this.tessellation)
+                {
+                    builder.AddIndex(j * 2);
+                    builder.AddIndex((j * 2) + 1);
+                    builder.AddIndex(((j * 2) + 2) % ((this.tessellation + 1) * 2));
+                    builder.AddIndex((j * 2) + 1);
+                    builder.AddIndex(((j * 2) + 3) % ((this.tessellation + 1) * 2));
+                    builder.AddIndex(((j * 2) + 2) % ((this.tessellation + 1) * 2));
+                }
+            }
+
+            // Only a bottom cap; the apex closes the top.
+            this.CreateCap(this.tessellation, halfHeight, radius, Vector3.Down, builder);
+        }
+
+        /// <summary>
+        /// Indices are emitted before the ring vertices, using the current vertex count as the base
+        /// of the ring about to be added.
+        /// </summary>
+        private void CreateCap(int tessellation, float height, float radius, Vector3 normal, PrimitiveModelBuilder builder)
+        {
+            // A triangle fan over an n-gon needs n - 2 triangles, e.g. 16 segments give 14.
+            for (int i = 0; i < (tessellation - 2); ++i)
+            {
+                // Winding flips with the cap direction so both caps face outward.
+                if (normal.Y > 0)
+                {
+                    builder.AddIndex(builder.VerticesCount);
+                    builder.AddIndex(builder.VerticesCount + ((i + 1) % tessellation));
+                    builder.AddIndex(builder.VerticesCount + ((i + 2) % tessellation));
+                }
+                else
+                {
+                    builder.AddIndex(builder.VerticesCount);
+                    builder.AddIndex(builder.VerticesCount + ((i + 2) % tessellation));
+                    builder.AddIndex(builder.VerticesCount + ((i + 1) % tessellation));
+                }
+            }
+
+            for (int i = 0; i < tessellation; ++i)
+            {
+                var t = ((float)i * MathHelper.TwoPi) / tessellation;
+
+                var dx = (float)Math.Cos(t);
+                var dz = (float)Math.Sin(t);
+
+                // Ring lies in the XZ plane, shifted by height along the cap normal.
+                Vector3 position = (new Vector3(dx, 0, dz) * radius) + (normal * height);
+
+                builder.AddVertex(position, normal, new Vector2(1 - ((dx * 0.5f) + 0.5f), (dz * 0.5f) + 0.5f));
+            }
+        }
+    }
+}

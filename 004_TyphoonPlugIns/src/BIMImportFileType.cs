@@ -1,0 +1,10 @@
+namespace Typhoon.PlugIns
+{
+    /// <summary>
+    /// Building-model formats accepted for import; only IFC is listed.
+    /// </summary>
+    public enum BIMImportFileType
+    {
+        Ifc,
+    }
+}

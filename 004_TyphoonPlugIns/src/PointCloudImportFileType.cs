@@ -1,0 +1,13 @@
+namespace Typhoon.PlugIns
+{
+    /// <summary>
+    /// Point cloud formats accepted for import.
+    /// </summary>
+    public enum PointCloudImportFileType
+    {
+        E57,
+        Las,
+        Laz,
+        Pcd,
+    }
+}

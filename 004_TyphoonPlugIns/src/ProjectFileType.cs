@@ -1,0 +1,10 @@
+namespace Typhoon.PlugIns
+{
+    /// <summary>
+    /// Native project file format.
+    /// </summary>
+    public enum ProjectFileType
+    {
+        Typh,
+    }
+}

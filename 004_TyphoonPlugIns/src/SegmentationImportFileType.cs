@@ -1,0 +1,10 @@
+namespace Typhoon.PlugIns
+{
+    /// <summary>
+    /// Segmentation formats accepted for import; only JSON is listed.
+    /// </summary>
+    public enum SegmentationImportFileType
+    {
+        Json,
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.Linq;
+
+namespace Evergine.Framework.Animation
+{
+    public class BackEase : EasingFunctionBase
+    {
+        public double Amplitude = 1.0f;
+
+        protected override double EaseInCore(double normalizedTime)
+        {
+            // A negative amplitude is treated as zero, leaving a pure cubic curve.
+            double num = Math.Max(0d, Amplitude);
+            return Math.Pow(normalizedTime, 3d) - normalizedTime * num * Math.Sin((float)Math.PI * normalizedTime);
+        }
+    }
+}

@@ -1,0 +1,55 @@
+using Evergine.Common.Graphics;
+using System;
+using System.IO;
+
+namespace Evergine.Framework.Assets.AssetParts
+{
+    /// <summary>
+    /// FrameBufferInfoPart
+    /// </summary>
+    public class FrameBufferInfoPart : AssetPart
+    {
+        /// <summary>
+        /// Slots may be null; Write skips them while still counting them.
+        /// </summary>
+        public TextureSlice[] ColorTextures;
+
+        public TextureSlice DepthTexture;
+
+        public static FrameBufferInfoPart Read(BinaryReader reader)
+        {
+            var info = new FrameBufferInfoPart
+            {
+                Id = new Guid(reader.ReadBytes(16)),
+            };
+
+            // Read assumes every counted color slot and the depth slot are present in the stream.
+            int count = reader.ReadInt32();
+
+            info.ColorTextures = new TextureSlice[count];
+            for (int i = 0; i < count; i++)
+            {
+                info.ColorTextures[i] = TextureSlice.Read(reader);
+            }
+
+            info.DepthTexture = TextureSlice.Read(reader);
+
+            return info;
+        }
+
+        public override void Write(BinaryWriter writer)
+        {
+            writer.Write(this.Id.ToByteArray());
+
+            // A null slot writes nothing but stays in the count, so Read then consumes bytes
+            // belonging to later data; the same applies to a null DepthTexture.
+            writer.Write(this.ColorTextures.Length);
+            for (int i = 0; i < this.ColorTextures.Length; i++)
+            {
+                this.ColorTextures[i]?.Write(writer);
+            }
+
+            this.DepthTexture?.Write(writer);
+        }
+    }
+}

@@ -1,0 +1,139 @@
+using Evergine.Common.Graphics;
+using Evergine.Mathematics;
+using System;
+
+namespace Evergine.Framework.Graphics
+{
+    /// <summary>
+    /// LightDrawContext class.
+    /// </summary>
+    public class LightDrawContext : DrawContext
+    {
+        public readonly Light Light;
+
+        public override BoundingFrustum BoundingFrustum => Light.BoundingFrustum;
+
+        /// <summary>
+        /// Shadow rendering only needs depth, so colour is never cleared.
+        /// </summary>
+        public override ClearFlags ClearFlags => ClearFlags.Depth | ClearFlags.Stencil;
+
+        public override ClearValue ClearValue => ClearValue.Default;
+
+        public int CurrentCascadeIndex { get; set; }
+
+        /// <summary>
+        /// Each cascade is one view, so per-view data is indexed by the cascade being rendered.
+        /// </summary>
+        public override int ViewIndex => CurrentCascadeIndex;
+
+        public override int ViewCount => Light.CascadeCount;
+
+        public int ShadowMapIndex { get; set; }
+
+        public int ShadowProjectionIndex { get; set; }
+
+        public override Matrix4x4 View => Light.View;
+
+        public override Matrix4x4 Projection => Light.Projection;
+
+        public override Matrix4x4 ViewProjection => Light.ViewProjection;
+
+        public override Vector3 Position => Light.Transform.Position;
+
+        /// <summary>
+        /// Shadow maps use no multiview: one eye and one instance.
+        /// </summary>
+        public override int MultiviewEyeCount => 1;
+
+        public override int MultiviewInstancingCount => 1;
+
+        public override Matrix4x4 RenderProjection => this.Light.RenderProjection;
+
+        public override Matrix4x4 RenderProjectionInverse => this.Light.RenderProjectionInverse;
+
+        public override Matrix4x4 RenderViewProjectionInverse => this.Light.RenderViewProjectionInverse;
+
+        public override Matrix4x4 RenderViewProjection => this.Light.RenderViewProjection;
+
+        public override Matrix4x4 ViewProjectionInverse => Light.ViewProjectionInverse;
+
+        public override Transform3D Transform => this.Light.Transform;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="LightDrawContext"/> class.
+        /// </summary>
+        /// <param name="renderPipeline">The render pipeline.</param>
+        /// <param name="renderPath">The render path.</param>
+        /// <param name="light">The light.</param>
+        public LightDrawContext(RenderPipeline renderPipeline, LightRenderPath renderPath, Light light)
+            : base(renderPipeline, renderPath)
+        {
+            this.Light = light;
+            // Light is assigned first because DrawContextResources reads ViewCount, which comes
+            // from Light.CascadeCount.
+            this.DrawContextResources = new DrawContextResources(this);
+
+            this.RefreshAdditionalDirectives();
+        }
+
+        public override bool BeforeRender()
+        {
+            // Without a frame buffer the context is skipped and BeforeCollect never runs.
+            if (this.FrameBuffer == null)
+            {
+                return false;
+            }
+
+            // The projection flip follows what the current frame buffer requires.
+            this.EffectAutoParamSource.FlipYProjection = this.FrameBuffer.RequireFlipProjection;
+
+            this.BeforeCollect();
+
+            return true;
+        }
+
+        public override void Render(CommandBuffer commandBuffer)
+        {
+            // Order matters: collect, then prepare batches, then let the render path draw.
+            this.Collect();
+
+            this.PrepareBatches(commandBuffer);
+
+            this.RenderPath.Render(this, commandBuffer);
+        }
+
+        /// <summary>
+        /// Intentionally empty: this context sets no per-view engine parameters here.
+        /// </summary>
+        protected override void SetPerViewEngineParameters()
+        {
+        }
+
+        /// <summary>
+        /// Returning true leaves the object out. Objects that cast no shadow are dropped before the
+        /// material checks, so only shadow casters need a material and a layer.
+        /// </summary>
+        public override bool FilterObjects(RenderObjectInfo renderObjectInfo)
+        {
+            if ((renderObjectInfo.RenderFlags & RenderFlags.CastShadows) == 0)
+            {
+                return true;
+            }
+
+            if (renderObjectInfo.Material == null)
+            {
+                throw new Exception("RenderObject needs an assigned material");
+            }
+
+            if (renderObjectInfo.Material.LayerDescription == null)
+            {
+                throw new Exception($"RenderObject with material {renderObjectInfo.MaterialID} needs an assigned renderLayer");
+            }
+
+            var depthState = renderObjectInfo.Material.LayerDescription.RenderState.DepthStencilState;
+            // Objects without a depth test or without depth writes are also left out.
+            return !depthState.DepthEnable || !depthState.DepthWriteMask;
+        }
+    }
+}

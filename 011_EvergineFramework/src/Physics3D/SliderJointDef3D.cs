@@ -1,0 +1,12 @@
+using Evergine.Mathematics;
+
+namespace Evergine.Framework.Physics3D;
+
+/// <summary>
+/// Creation data for a slider joint, holding the frames of both bodies.
+/// </summary>
+public class SliderJointDef3D : JointDef3D<ISliderJoint3D>
+{
+    public Matrix4x4 AFrame = Matrix4x4.Identity;
+    public Matrix4x4 BFrame = Matrix4x4.Identity;
+}

@@ -1,0 +1,11 @@
+namespace Evergine.Assets.Exporters
+{
+    using Evergine.Framework.Assets;
+
+    /// <summary>
+    /// Frame buffer profile.
+    /// </summary>
+    public class FrameBufferProfile : AssetProfile
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Evergine.Editor.Launcher.Models
+{
+    public class Learning : LauncherResource
+    {
+    }
+}
