@@ -39,5 +39,6 @@ namespace Evergine.Common
         /// Web platform.
         /// </summary>
         Web = 6,
+        UWP = 7,
     }
 }

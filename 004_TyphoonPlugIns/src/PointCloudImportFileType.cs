@@ -6,8 +6,9 @@ namespace Typhoon.PlugIns
     public enum PointCloudImportFileType
     {
         E57,
-        Las,
-        Laz,
-        Pcd,
+        EPC,
+        LAS,
+        LAZ,
+        PCD,
     }
 }

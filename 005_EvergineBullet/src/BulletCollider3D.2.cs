@@ -45,6 +45,11 @@ namespace Evergine.Bullet
             }
         }
 
+        internal override bool PointTest(ref Vector3 point)
+        {
+            return this.TestPointByInsideMethod(ref point, 0);
+        }
+
         /// <summary>
         /// Returns false when there is no body or the shape is not polyhedral, so the test defaults
         /// to outside.

@@ -79,6 +79,14 @@ namespace Evergine.Bullet
         }
 
         /// <summary>
+        /// Tells whether a world point lies inside the shape; shapes without an inside test say no.
+        /// </summary>
+        internal virtual bool PointTest(ref Vector3 point)
+        {
+            return false;
+        }
+
+        /// <summary>
         /// Returns the shape usable as a convex collider, or null when there is none.
         /// </summary>
         internal virtual BulletCollider3D GetConvexShape()

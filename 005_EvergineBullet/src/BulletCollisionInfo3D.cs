@@ -61,6 +61,28 @@ namespace Evergine.Bullet
             return true;
         }
 
+        public override void GetContacts(ICollection<ContactPoint3D> contacts)
+        {
+            for (int i = 0; i < this.numContacts; i++)
+            {
+                if (this.GetContact(i, out var contact))
+                {
+                    contacts.Add(contact);
+                }
+            }
+        }
+
+        public override int GetContacts(ContactPoint3D[] contacts)
+        {
+            int count = Math.Min(this.numContacts, contacts.Length);
+            for (int i = 0; i < count; i++)
+            {
+                this.GetContact(i, out contacts[i]);
+            }
+
+            return count;
+        }
+
         private void ConvertPoint(ref BulletContactPoint3D bulletContact, out ContactPoint3D contact)
         {
             // Maps the contact's part or index to a child collider, so compound contacts report

@@ -65,7 +65,9 @@ namespace Evergine.Bullet
 
         private void CreateShape()
         {
-            if (this.mesh.InputLayouts.FindLayoutElementByUsage(Evergine.Common.Graphics.ElementSemanticType.Position, 0, out Evergine.Common.Graphics.ElementDescription elementDescription, out int index))
+            Evergine.Common.Graphics.ElementDescription elementDescription = default;
+            int index = 0;
+            if (this.mesh.InputLayouts.FindLayoutElementByUsage(Evergine.Common.Graphics.ElementSemanticType.Position, 0, ref elementDescription, ref index))
             {
                 var vertexBuffer = this.mesh.VertexBuffers[index];
                 // Points at the position element inside each vertex, stepping by the full vertex

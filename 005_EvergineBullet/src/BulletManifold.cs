@@ -47,12 +47,12 @@ namespace Evergine.Bullet
             {
                 if (this.NumContacts > 0)
                 {
-                    state = CollisionInfo3DState.End; // collision ended
+                    state = CollisionInfo3DState.Deleted; // collision ended
                 }
             }
             else
             {
-                state = this.NumContacts > 0 ? CollisionInfo3DState.Persisting : CollisionInfo3DState.Start;
+                state = this.NumContacts > 0 ? CollisionInfo3DState.Updated : CollisionInfo3DState.New;
             }
             this.ProcessCollisionInfo(manifoldInternal.NumContacts, contactManager, state);
         }
@@ -100,7 +100,7 @@ namespace Evergine.Bullet
             // Finishes de collision
             if (this.NumContacts > 0)
             {
-                this.ProcessCollisionInfo(0, contactManager, CollisionInfo3DState.End);
+                this.ProcessCollisionInfo(0, contactManager, CollisionInfo3DState.Deleted);
             }
 
             this.Id = -1;
@@ -129,13 +129,13 @@ namespace Evergine.Bullet
             var thisBody = collisionInfo.ThisBody;
             switch (state)
             {
-                case CollisionInfo3DState.Start:
+                case CollisionInfo3DState.New:
                     thisBody.FireBeginCollision(collisionInfo);
                     break;
-                case CollisionInfo3DState.Persisting:
+                case CollisionInfo3DState.Updated:
                     thisBody.FireUpdateCollision(collisionInfo);
                     break;
-                case CollisionInfo3DState.End:
+                case CollisionInfo3DState.Deleted:
                     thisBody.FireEndCollision(collisionInfo);
                     break;
             }

@@ -93,13 +93,15 @@ namespace Evergine.Bullet
                 return;
             }
 
-            if (this.mesh.InputLayouts.FindLayoutElementByUsage(Evergine.Common.Graphics.ElementSemanticType.Position, 0, out Evergine.Common.Graphics.ElementDescription elementDescription, out int index))
+            Evergine.Common.Graphics.ElementDescription elementDescription = default;
+            int index = 0;
+            if (this.mesh.InputLayouts.FindLayoutElementByUsage(Evergine.Common.Graphics.ElementSemanticType.Position, 0, ref elementDescription, ref index))
             {
                 // Only three-component 32-bit or 16-bit float positions are accepted; other
                 // formats build no shape.
-                if (elementDescription.Format == ElementFormat.Float32x3 || elementDescription.Format == ElementFormat.Float16x3)
+                if (elementDescription.Format == ElementFormat.Float3 || elementDescription.Format == ElementFormat.Float16x3)
                 {
-                    bool is32Index = this.mesh.IndexBuffer.IndexFormat == IndexFormat.Index32;
+                    bool is32Index = this.mesh.IndexBuffer.IndexFormat == IndexFormat.UInt32;
                     this.triangleMesh = new TriangleMesh(is32Index, elementDescription.Format == ElementFormat.Float16x3);
                     var vertexBuffer = this.mesh.VertexBuffers[index];
 

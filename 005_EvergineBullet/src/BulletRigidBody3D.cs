@@ -6,7 +6,7 @@ using Evergine.Framework.Managers;
 using Evergine.Framework.Physics3D;
 using Evergine.Mathematics;
 using ActivationState = Evergine.Framework.Physics3D.ActivationState;
-using Color = Evergine.Mathematics.Color;
+using Color = Evergine.Common.Graphics.Color;
 using Matrix4x4 = Evergine.Mathematics.Matrix4x4;
 using Vector3 = Evergine.Mathematics.Vector3;
 
@@ -46,7 +46,7 @@ namespace Evergine.Bullet
             {
                 if (this.Body != null)
                 {
-                    return this.Body.ActivationState;
+                    return (ActivationState)this.Body.ActivationState;
                 }
 
                 // Before the body exists it reports active, so callers do not treat an uncreated
@@ -58,7 +58,7 @@ namespace Evergine.Bullet
             {
                 if (this.Body != null)
                 {
-                    this.Body.ActivationState = value;
+                    this.Body.ActivationState = (BulletSharp.ActivationState)value;
                 }
             }
         }
@@ -131,14 +131,14 @@ namespace Evergine.Bullet
                     return RigidBody3DFlags.EnableGyroscopicForce;
                 }
 
-                return this.Body.Flags;
+                return (RigidBody3DFlags)this.Body.Flags;
             }
 
             set
             {
                 if (this.Body != null)
                 {
-                    this.Body.Flags = value;
+                    this.Body.Flags = (RigidBodyFlags)value;
                 }
             }
         }

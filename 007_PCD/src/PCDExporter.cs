@@ -139,4 +139,26 @@ public partial class PCDExporter : IPCDExporter
 
     this.streamWriter!.Write(headerBuilder.ToString());
   }
+
+  /// <summary>
+  /// Writes the binary body of a chunk: per point the fields the header names, x y z rgb
+  /// (4 bytes each) and a 2-byte label, taken as they lie at the start of <see cref="CloudPoint"/>.
+  /// </summary>
+  private unsafe void WriteChunk(CloudPoint* points, long count)
+  {
+    int pointSize = this.hasLabels ? 18 : 16;
+    int byteCount = checked((int)(count * pointSize));
+    byte[] buffer = ArrayPool<byte>.Shared.Rent(byteCount);
+
+    fixed (byte* pRaw = buffer)
+    {
+      for (long i = 0; i < count; ++i)
+      {
+        Buffer.MemoryCopy(points + i, pRaw + i * pointSize, pointSize, pointSize);
+      }
+    }
+
+    this.streamWriter!.BaseStream.Write(buffer, 0, byteCount);
+    ArrayPool<byte>.Shared.Return(buffer);
+  }
 }

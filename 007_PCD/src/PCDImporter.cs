@@ -52,12 +52,12 @@ public class PCDImporter : IPCDImporter
     while (!this.pcdReader.IsFileFullyRead)
     {
       var buffer = this.arena.Rent(config.MaxChunkPointCount);
-      this.pcdReader.ReadDataChunk(buffer.AsSpan(0, config.MaxChunkPointCount));
+      int count = this.pcdReader.ReadDataChunk(buffer.AsSpan(0, config.MaxChunkPointCount));
 
-      Chunk currentChunk = new(new PCDPoints(ref buffer));
+      Chunk currentChunk = new(new PCDPoints(ref buffer, count));
 
-      this.arena.Return(buffer);
       yield return await Task.FromResult(currentChunk);
+      this.arena.Return(buffer);
     }
 
     this.pcdReader = null;

@@ -8,13 +8,13 @@ namespace PCD;
 /// <summary>
 /// Represents a set of points from a PCD format.
 /// </summary>
-internal class PCDPoints(ref CloudPoint[] points) : IValueBufferSet
+internal class PCDPoints(ref CloudPoint[] points, int count) : IValueBufferSet
 {
   private readonly CloudPoint[] points = points;
 
 
   /// <inheritdoc />
-  public int CountMin => this.points.Length;
+  public int CountMin => count;
 
   /// <inheritdoc />
   public CloudPoint[] Consume(int n)

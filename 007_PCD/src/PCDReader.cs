@@ -59,7 +59,7 @@ internal class PCDReader
       throw new InvalidOperationException("Stream is not initialized.");
     }
 
-    using (StreamReader sr = new(stream, leaveOpen: true))
+    using (StreamReader sr = new(stream, System.Text.Encoding.UTF8, true, 1024, leaveOpen: true))
     {
       string? line;
       do
@@ -132,8 +132,9 @@ internal class PCDReader
     this.ioRingBuffer = System.Buffers.ArrayPool<byte>.Shared.Rent(checked(pointsPerChunk * this.pointByteSize));
   }
 
-  public void ReadDataChunk(Span<CloudPoint> bufferToWrite)
+  public int ReadDataChunk(Span<CloudPoint> bufferToWrite)
   {
+    ulong pointsBefore = this.processedPoints;
     if (this.canUseFastPath == true)
     {
       ReadDataChunkFast(ref bufferToWrite);
@@ -150,6 +151,8 @@ internal class PCDReader
 
       this.stream!.Close();
     }
+
+    return (int)(this.processedPoints - pointsBefore);
   }
 
   private unsafe void ReadDataChunkFast(ref Span<CloudPoint> bufferToWrite)

@@ -63,7 +63,7 @@ namespace Evergine.DirectX11
 
                 switch (layout.Type)
                 {
-                    case ResourceType.ConstantsBuffer:
+                    case ResourceType.ConstantBuffer:
                         var cBuffer = res as DX11Buffer;
                         // Each constant buffer that allows a dynamic offset takes the next index
                         // in declaration order, and the others get uint.MaxValue to mean none. For

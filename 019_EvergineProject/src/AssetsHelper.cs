@@ -1,4 +1,6 @@
+#if EVERGINE_ASSETS
 using Evergine.Assets.Exporters;
+#endif
 
 using Evergine.Project.Models;
 
@@ -19,6 +21,7 @@ namespace Evergine.Project
     /// </summary>
     public static class AssetsHelper
     {
+#if EVERGINE_ASSETS
         // Super hacked version to find any asset in Content folder and register it
         public static Dictionary<Guid, AssetItem> GetAssets(params string[] contentDirectories)
         {
@@ -39,6 +42,7 @@ namespace Evergine.Project
 
             return result;
         }
+#endif
 
         public static Common.ProjectProfile GetProfile(string weproj, string profileName)
         {

@@ -72,14 +72,14 @@ namespace Evergine.Project
             var g = await Task.WhenAll((await this.sourcesService.GetSourcesAsync())
                 .Select(async source =>
                     (await source.GetAvailableAddOnsAsync().ConfigureAwait(false))
-                    .Select(data => new EvergineAddOn(data.Id, source, data.Value, this)))).ConfigureAwait(false);
+                    .Select(data => new EvergineAddOn(data.Name, source, data.Metadata, this)))).ConfigureAwait(false);
 
             // Materialised because the local filter below scans this list once per local entry. A
             // feed entry wins over a local copy with the same Id.
             var availableEvergineAddOns = g.SelectMany(x => x).ToList();
 
             // Local instalations
-            var p = (await this.localInstallationsSource.GetAvailableAddOnsAsync()).Where(x => availableEvergineAddOns.All(y => y.Id != x.Id)).Select(x => new EvergineAddOn(x.Id, null, x.Value, this));
+            var p = (await this.localInstallationsSource.GetAvailableAddOnsAsync()).Where(x => availableEvergineAddOns.All(y => y.Id != x.Name)).Select(x => new EvergineAddOn(x.Name, null, x.Metadata, this));
 
             // The result is a deferred query, so versions are parsed, and NuGetVersion.Parse
             // throws on a bad one, only when the caller enumerates it, and again on each
@@ -137,7 +137,7 @@ namespace Evergine.Project
         {
             var resultTasks = (await this.sourcesService.GetSourcesAsync()).
                 Select(async source => (await source.GetAvailableAddOnsAsync().ConfigureAwait(false))
-                    .Any(x => x.Id == addOn.Id) ? source : null).ToList(); // with the search in source.GetAvailableAddOnsAsync we find which source contains the addOn
+                    .Any(x => x.Name == addOn.Id) ? source : null).ToList(); // with the search in source.GetAvailableAddOnsAsync we find which source contains the addOn
 
             while (resultTasks.Count > 0)
             {

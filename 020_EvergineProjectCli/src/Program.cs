@@ -58,16 +58,16 @@ namespace Evergine.Project.Cli
             command.AddCommand(serviceProvider.GetService<VersionsCommand>());
 
             var exceptionHandler = serviceProvider.GetService<CustomExceptionHandler>();
+            // The project file is set on the sources service before any handler runs, inside the
+            // exception handler so a bad project path gets its message. The sources service is a
+            // singleton, so handlers such as "sources list" see the project file set here.
             var builder = new CommandLineBuilder(command)
                 .UseDefaults()
                 .UseExceptionHandler(exceptionHandler.Handle)
+                .AddMiddleware(context => UpdateProjectConfigurationLookupService(context.Parser, args, serviceProvider))
                 .Build();
 
-            // This must happen before Invoke. The sources service is a singleton, so handlers such
-            // as "sources list" see the project file set here.
-            UpdateProjectConfigurationLookupService(builder, args, serviceProvider);
-
-            return command.Invoke(args);
+            return builder.Invoke(args);
         }
 
         /// <summary>

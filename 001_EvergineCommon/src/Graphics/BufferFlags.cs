@@ -53,11 +53,16 @@ namespace Evergine.Common.Graphics
         /// <summary>
         /// Indicates the buffer is going to be defined as a structure.
         /// </summary>
-        BufferStructured = 1 << 7,
+        Structured = 1 << 7,
 
         /// <summary>
         ///  Indicates the buffer is going to be define as a indirect buffer.
         /// </summary>
         IndirectBuffer = 1 << 8,
+
+        /// <summary>
+        /// Indicates the buffer is read and written as raw bytes (byte address buffer).
+        /// </summary>
+        RawBuffer = 1 << 9,
     }
 }

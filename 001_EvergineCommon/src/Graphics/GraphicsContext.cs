@@ -21,6 +21,8 @@ namespace Evergine.Common.Graphics
         WebGL1,
         WebGL2,
         WebGPU,
+        // Appended last so the members above keep their values.
+        DirectX9,
     }
 
     /// <summary>

@@ -22,8 +22,8 @@ namespace Evergine.Common.Graphics
         ConstantBuffer,
         StructuredBuffer,
         StructuredBufferReadWrite,
-        TextureView,
-        TextureViewReadWrite,
+        Texture,
+        TextureReadWrite,
         Sampler,
         AccelerationStructure,
     }

@@ -88,7 +88,7 @@ namespace Evergine.Components.Primitives
         /// This only builds the item for the editor's Add operation. It does not put the item into
         /// the list.
         /// </summary>
-        [CollectionChangeCallback(PropertyName = "LinePoints", Type = CollectionChangeCallback.OperationType.Add)]
+        [CollectionChangeCallback(PropertyName = "LinePoints", Type = CollectionChangeCallback.OperationType.NewItemInstance)]
         internal LinePointInfo CreateNewItemInstance()
         {
             // These defaults apply only when the list is empty, and they match the white 0.1-thick
@@ -116,16 +116,16 @@ namespace Evergine.Components.Primitives
         /// <summary>
         /// Adding, updating, deleting and reordering points all trigger the same full refresh.
         /// </summary>
-        [CollectionChangeCallback(PropertyName = "LinePoints", Type = CollectionChangeCallback.OperationType.Added)]
+        [CollectionChangeCallback(PropertyName = "LinePoints", Type = CollectionChangeCallback.OperationType.Addition)]
         internal void AddedItems(IEnumerable<CollectionChangeCallback.CollectionItem> items) => this.Refresh();
 
-        [CollectionChangeCallback(PropertyName = "LinePoints", Type = CollectionChangeCallback.OperationType.Updated)]
+        [CollectionChangeCallback(PropertyName = "LinePoints", Type = CollectionChangeCallback.OperationType.Update)]
         internal void UpdatedItem(CollectionChangeCallback.CollectionItem item) => this.Refresh();
 
-        [CollectionChangeCallback(PropertyName = "LinePoints", Type = CollectionChangeCallback.OperationType.Deleted)]
+        [CollectionChangeCallback(PropertyName = "LinePoints", Type = CollectionChangeCallback.OperationType.Deletion)]
         internal void DeletedItems(IEnumerable<CollectionChangeCallback.CollectionItem> items) => this.Refresh();
 
-        [CollectionChangeCallback(PropertyName = "LinePoints", Type = CollectionChangeCallback.OperationType.Reordered)]
+        [CollectionChangeCallback(PropertyName = "LinePoints", Type = CollectionChangeCallback.OperationType.Reordering)]
         internal void ReorderedItems(CollectionChangeCallback.CollectionItem item, int fromIndex) => this.Refresh();
         #endregion
     }

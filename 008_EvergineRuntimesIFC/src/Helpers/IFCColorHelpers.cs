@@ -135,7 +135,7 @@ public class IFCColorHelpers
                     byte bb = (byte)(b * 255);
 
                     // Alpha opaco
-                    faceColours.Add(new Color(rb, gb, bb, 255));
+                    faceColours.Add(new Color(rb, gb, bb, (byte)255));
                 }
 
                 // With a colour map, the list has one entry per ColourIndex item, and count is not
@@ -233,7 +233,7 @@ public class IFCColorHelpers
         byte r = (byte)(rgb.Red * 255);
         byte g = (byte)(rgb.Green * 255);
         byte b = (byte)(rgb.Blue * 255);
-        return new Color(r, g, b, 255);
+        return new Color(r, g, b, (byte)255);
     }
 
     /// <summary>
@@ -312,7 +312,7 @@ public class IFCColorHelpers
 
                 // The float-to-byte cast truncates, so averaging red 255 and 0 gives 127.5, which
                 // becomes 127.
-                color = new Color((byte)r, (byte)g, (byte)b, 255);
+                color = new Color((byte)r, (byte)g, (byte)b, (byte)255);
             }
 
             vertexData[i] = new VertexPositionNormalColor(position, normal, color);

@@ -570,59 +570,59 @@ namespace Evergine.Framework.Assets
         {
             switch (format)
             {
-                    case AccessorFormat.Byte: return ElementFormat.Byte1;
+                    case AccessorFormat.Byte: return ElementFormat.Byte;
                     case AccessorFormat.Byte2: return ElementFormat.Byte2;
                     case AccessorFormat.Byte3: return ElementFormat.Byte3;
                     case AccessorFormat.Byte4: return ElementFormat.Byte4;
 
-                    case AccessorFormat.ByteNormalized: return ElementFormat.NormByte1;
-                    case AccessorFormat.ByteNormalized2: return ElementFormat.NormByte2;
-                    case AccessorFormat.ByteNormalized3: return ElementFormat.NormByte3;
-                    case AccessorFormat.ByteNormalized4: return ElementFormat.NormByte4;
+                    case AccessorFormat.ByteNormalized: return ElementFormat.ByteNormalized;
+                    case AccessorFormat.ByteNormalized2: return ElementFormat.Byte2Normalized;
+                    case AccessorFormat.ByteNormalized3: return ElementFormat.Byte3Normalized;
+                    case AccessorFormat.ByteNormalized4: return ElementFormat.Byte4Normalized;
 
-                    case AccessorFormat.UnsignedByteNormalized: return ElementFormat.NormUByte1;
-                    case AccessorFormat.UnsignedByteNormalized2: return ElementFormat.NormUByte2;
-                    case AccessorFormat.UnsignedByteNormalized3: return ElementFormat.NormUByte3;
-                    case AccessorFormat.UnsignedByteNormalized4: return ElementFormat.NormUByte4;
+                    case AccessorFormat.UnsignedByteNormalized: return ElementFormat.UByteNormalized;
+                    case AccessorFormat.UnsignedByteNormalized2: return ElementFormat.UByte2Normalized;
+                    case AccessorFormat.UnsignedByteNormalized3: return ElementFormat.UByte3Normalized;
+                    case AccessorFormat.UnsignedByteNormalized4: return ElementFormat.UByte4Normalized;
 
-                    case AccessorFormat.UnsignedByte: return ElementFormat.UByte1;
+                    case AccessorFormat.UnsignedByte: return ElementFormat.UByte;
                     case AccessorFormat.UnsignedByte2: return ElementFormat.UByte2;
                     case AccessorFormat.UnsignedByte3: return ElementFormat.UByte3;
                     case AccessorFormat.UnsignedByte4: return ElementFormat.UByte4;
 
-                    case AccessorFormat.Short: return ElementFormat.Short1;
+                    case AccessorFormat.Short: return ElementFormat.Short;
                     case AccessorFormat.Short2: return ElementFormat.Short2;
                     case AccessorFormat.Short3: return ElementFormat.Short3;
                     case AccessorFormat.Short4: return ElementFormat.Short4;
 
-                    case AccessorFormat.ShortNormalized: return ElementFormat.NormShort1;
-                    case AccessorFormat.ShortNormalized2: return ElementFormat.NormShort2;
-                    case AccessorFormat.ShortNormalized3: return ElementFormat.NormShort3;
-                    case AccessorFormat.ShortNormalized4: return ElementFormat.NormShort4;
+                    case AccessorFormat.ShortNormalized: return ElementFormat.ShortNormalized;
+                    case AccessorFormat.ShortNormalized2: return ElementFormat.Short2Normalized;
+                    case AccessorFormat.ShortNormalized3: return ElementFormat.Short3Normalized;
+                    case AccessorFormat.ShortNormalized4: return ElementFormat.Short4Normalized;
 
-                    case AccessorFormat.UnsignedShort: return ElementFormat.UShort1;
+                    case AccessorFormat.UnsignedShort: return ElementFormat.UShort;
                     case AccessorFormat.UnsignedShort2: return ElementFormat.UShort2;
                     case AccessorFormat.UnsignedShort3: return ElementFormat.UShort3;
                     case AccessorFormat.UnsignedShort4: return ElementFormat.UShort4;
 
-                    case AccessorFormat.UnsignedShortNormalized: return ElementFormat.NormUShort1;
-                    case AccessorFormat.UnsignedShortNormalized2: return ElementFormat.NormUShort2;
-                    case AccessorFormat.UnsignedShortNormalized3: return ElementFormat.NormUShort3;
-                    case AccessorFormat.UnsignedShortNormalized4: return ElementFormat.NormUShort4;
+                    case AccessorFormat.UnsignedShortNormalized: return ElementFormat.UShortNormalized;
+                    case AccessorFormat.UnsignedShortNormalized2: return ElementFormat.UShort2Normalized;
+                    case AccessorFormat.UnsignedShortNormalized3: return ElementFormat.UShort3Normalized;
+                    case AccessorFormat.UnsignedShortNormalized4: return ElementFormat.UShort4Normalized;
 
-                    case AccessorFormat.UnsignedInt: return ElementFormat.UInt1;
+                    case AccessorFormat.UnsignedInt: return ElementFormat.UInt;
                     case AccessorFormat.UnsignedInt2: return ElementFormat.UInt2;
                     case AccessorFormat.UnsignedInt3: return ElementFormat.UInt3;
                     case AccessorFormat.UnsignedInt4: return ElementFormat.UInt4;
 
-                    case AccessorFormat.Float: return ElementFormat.Float1;
+                    case AccessorFormat.Float: return ElementFormat.Float;
                     case AccessorFormat.Float2: return ElementFormat.Float2;
                     case AccessorFormat.Float3: return ElementFormat.Float3;
                     case AccessorFormat.Float4: return ElementFormat.Float4;
 
                     // Any format without a case falls back to Float1, which may not match the byte
                     // size used for the buffer.
-                    default: return ElementFormat.Float1;
+                    default: return ElementFormat.Float;
                 }
         }
     }

@@ -29,7 +29,7 @@ namespace Evergine.Framework.Dependencies
         /// <value>
         /// The type.
         /// </value>
-        public DependencyLinkTypes Type => DependencyLinkTypes.Value;
+        public DependencyLinkTypes Type => DependencyLinkTypes.AttachableObject;
 
         /// <summary>
         /// Gets the name of the member.

@@ -517,7 +517,7 @@ namespace Evergine.Framework.Graphics
 
             // The buffer must have been created with the StructuredBuffer flag, or the call is
             // logged and ignored.
-            if ((sbuffer.Description.Flags & Common.Graphics.BufferFlags.StructuredBuffer) != Common.Graphics.BufferFlags.StructuredBuffer)
+            if ((sbuffer.Description.Flags & Common.Graphics.BufferFlags.Structured) != Common.Graphics.BufferFlags.Structured)
             {
                 System.Diagnostics.Trace.TraceError("Buffer arguments is not a Structured Buffer");
                 return;

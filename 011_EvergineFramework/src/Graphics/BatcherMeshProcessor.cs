@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Evergine.Common.Graphics;
-using Evergine.Common.Graphics.VertexTypes;
+using Evergine.Common.Graphics.VertexFormats;
 using Enumeration = Evergine.Common.Attributes.Enumeration;
 using Evergine.Framework.Graphics.Batchers;
 using System.Runtime.CompilerServices;

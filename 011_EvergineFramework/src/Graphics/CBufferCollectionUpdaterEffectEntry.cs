@@ -146,7 +146,7 @@ namespace Evergine.Framework.Graphics
                 if (cbufferInfo.UpdatePolicy == this.updatePolicy)
                 {
                     GraphicsResourceUsage cbufferUsage = materialPassResources.FindResourceUsage(cbufferInfo);
-                    if (cbufferUsage.Stages != ShaderStages.None)
+                    if (cbufferUsage.Stages != ShaderStages.Undefined)
                     {
                         for (int paramInx = 0; paramInx < cbufferInfo.Parameters.Length; paramInx++)
                         {

@@ -35,7 +35,7 @@ namespace Evergine.Framework.Graphics
             var depthBoundsEffect = assetService.Load<Effect>(DefaultResourcesIDs.DepthBoundsID);
             this.AutoDepthBounds = new AutoDepthBounds(depthBoundsEffect);
 
-            var description = new BufferDescription((uint)Unsafe.SizeOf<Camera.DepthBounds>(), BufferFlags.StructuredBuffer | BufferFlags.ShaderResource | BufferFlags.UnorderedAccess, ResourceUsage.Default, ResourceCpuAccess.Read, Unsafe.SizeOf<Camera.DepthBounds>());
+            var description = new BufferDescription((uint)Unsafe.SizeOf<Camera.DepthBounds>(), BufferFlags.Structured | BufferFlags.ShaderResource | BufferFlags.UnorderedAccess, ResourceUsage.Default, ResourceCpuAccess.Read, Unsafe.SizeOf<Camera.DepthBounds>());
             // Min starts at float.MaxValue and Max at 0 so that any sampled depth lowers the
             // minimum and raises the maximum.
             this.initvalues = new Camera.DepthBounds() { Min = float.MaxValue, Max = 0 };

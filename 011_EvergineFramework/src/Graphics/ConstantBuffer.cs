@@ -350,7 +350,7 @@ namespace Evergine.Framework.Graphics
             {
                 var bufferDescription = new BufferDescription(
                     this.Capacity,
-                    BufferFlags.Constant,
+                    BufferFlags.ConstantBuffer,
                     ResourceUsage.Dynamic,
                     ResourceCpuAccess.Write,
                     0);

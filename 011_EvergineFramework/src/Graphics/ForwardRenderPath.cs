@@ -30,7 +30,7 @@ namespace Evergine.Framework.Graphics
         {
             // The depth pre-pass is disabled by default on Direct3D11 and Metal.
             this.ZPrePassIsEnabled =
-                renderManager.GraphicsContext.BackendType != GraphicsBackend.Direct3D11 &&
+                renderManager.GraphicsContext.BackendType != GraphicsBackend.DirectX11 &&
                 renderManager.GraphicsContext.BackendType != GraphicsBackend.Metal;
 
             // The geometry buffer pass is enabled by default only on Windows.

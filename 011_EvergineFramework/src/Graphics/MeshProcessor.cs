@@ -1,6 +1,6 @@
 using System;
 using Evergine.Common.Graphics;
-using Evergine.Common.Graphics.VertexTypes;
+using Evergine.Common.Graphics.VertexFormats;
 using Evergine.Framework.Managers;
 using Enumeration = Evergine.Common.Attributes.Enumeration;
 

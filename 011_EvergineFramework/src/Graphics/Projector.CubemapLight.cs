@@ -65,7 +65,7 @@ namespace Evergine.Framework.Graphics
             var graphicsContext = Application.Current.Container.Resolve<GraphicsContext>();
             bool reverseZ = graphicsContext.ReverseZBuffer;
             bool requireFlip = this.graphicsContextCapabilities.FlipProjectionRequired;
-            bool requireClipZ = this.graphicsContextCapabilities.ClipDepth == ClipDepth.MinusOneOne;
+            bool requireClipZ = this.graphicsContextCapabilities.ClipDepth == ClipDepth.NegativeOneToOne;
 
             // A 90° field of view with aspect 1 makes the six faces meet exactly. This projection
             // is used for culling, while the render projection follows the device's clip depth and

@@ -420,7 +420,7 @@ namespace Evergine.Assets.Exporters
 
                             materialDirectives.CopyTo(newDirective, 0);
                             projectProfileCombinations[i].CopyTo(newDirective, materialDirectives.Length);
-                            int directivesHashCode = EffectHelper.GetDirectivesHasCode(newDirective);
+                            int directivesHashCode = EffectHelper.GetDirectivesHashCode(newDirective);
 
                             if (!result.ContainsKey(directivesHashCode))
                             {

@@ -12,7 +12,7 @@ namespace Evergine.Editor.WPF.Toolkit.Behaviors
     public class SelectAllWhenFocusedBehavior : Behavior<ExtendedTextBox>
     {
         public static readonly DependencyProperty FirstTimeOnlyProperty =
-            DependencyProperty.Register("FirstTimeOnly", typeof(bool), typeof(SelectAllWhenFocusedBehavior), new UIPropertyMetadata(null));
+            DependencyProperty.Register("FirstTimeOnly", typeof(bool), typeof(SelectAllWhenFocusedBehavior), new UIPropertyMetadata(false));
 
         public bool FirstTimeOnly
         {

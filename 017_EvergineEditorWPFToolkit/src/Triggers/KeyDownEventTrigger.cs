@@ -43,7 +43,7 @@ namespace Evergine.Editor.WPF.Toolkit.Triggers
 
         public static readonly DependencyProperty VisibleElementProperty = DependencyProperty.Register("VisibleElement", typeof(UIElement), typeof(KeyDownEventTrigger), new PropertyMetadata(null));
 
-        public static readonly DependencyProperty IsDisabledProperty = DependencyProperty.Register("IsDisabled", typeof(bool), typeof(KeyDownEventTrigger), new PropertyMetadata(null));
+        public static readonly DependencyProperty IsDisabledProperty = DependencyProperty.Register("IsDisabled", typeof(bool), typeof(KeyDownEventTrigger), new PropertyMetadata(false));
 
         protected override void OnEvent(EventArgs eventArgs)
         {

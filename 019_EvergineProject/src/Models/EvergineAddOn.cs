@@ -1,4 +1,6 @@
+#if EVERGINE_ASSETS
 using Evergine.Assets;
+#endif
 using SharpYaml.Serialization;
 using System;
 using System.IO;

@@ -1,4 +1,3 @@
-using Evergine.Project.Services.Remote;
 using NuGet.Versioning;
 using System;
 using System.IO;

@@ -113,7 +113,7 @@ namespace Evergine.Project.Models
                 .AsEnumerable());
         }
 
-        public override Task<IEnumerable<(string AddOnName, EvergineAddOnMetadata AddOnMetadata)>> GetAvailableAddOnsAsync()
+        public override Task<IEnumerable<(string Name, EvergineAddOnMetadata Metadata)>> GetAvailableAddOnsAsync()
         {
             // Built into a new dictionary and swapped in at the end, so a failed listing leaves
             // the previous cache in place.

@@ -48,7 +48,7 @@ namespace Evergine.Project.Models
             throw new NotSupportedException();
         }
 
-        public override Task<IEnumerable<(string AddOnName, EvergineAddOnMetadata AddOnMetadata)>> GetAvailableAddOnsAsync()
+        public override Task<IEnumerable<(string Name, EvergineAddOnMetadata Metadata)>> GetAvailableAddOnsAsync()
         {
             // Expected layout is packages/<add-on>/<version>/. The sequence is lazy, so folders
             // and specs are read when the caller enumerates it.

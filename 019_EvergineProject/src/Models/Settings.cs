@@ -5,7 +5,9 @@ namespace Evergine.Project.Models
     /// </summary>
     internal class Settings
     {
-        public string[] DefaultSources { get; set; }
+        // The configuration binder reads an empty JSON array as absent, so no defaults is an
+        // empty array rather than null.
+        public string[] DefaultSources { get; set; } = new string[0];
 
         public string SourcesFileName { get; set; }
     }

@@ -36,7 +36,7 @@ namespace Evergine.Project.Cli.AddOns
 
         private void AddOptions()
         {
-            var addOnArgument = new Argument("add-on")
+            var addOnArgument = new Argument<string>("add-on")
             {
                 Description = "add-on to be added",
             };
@@ -54,19 +54,19 @@ namespace Evergine.Project.Cli.AddOns
         /// The add-ons update command also calls this, so adding and changing a version follow the
         /// same path.
         /// </summary>
-        internal async Task HandleAsync(string project, string addOn, string version)
+        internal async Task HandleAsync(string project, string addOn, string nugetVersion)
         {
             // Loads the project into the analyzer before the add-on lookup and analysis below.
             await this.analyzer.LoadProjectAsync(project);
             var addOnsListed = await this.searchCommand.InternalHandleAsync();
             // Name and version must both match exactly as strings, so "1.0" and "1.0.0" count as
             // different versions.
-            var addon = addOnsListed.FirstOrDefault(p => p.Name == addOn && p.Version == version);
+            var addon = addOnsListed.FirstOrDefault(p => p.Name == addOn && p.Version == nugetVersion);
 
             if (addon is null)
             {
                 // An unknown name or version stops here, before any analysis or resolution runs.
-                throw new InvalidOperationException($"Add-on {addOn} with version {version} not found");
+                throw new InvalidOperationException($"Add-on {addOn} with version {nugetVersion} not found");
             }
 
             UpdateIntent updateIntent = new AddOrUpdateEvergineAddOnIntent(addon);

@@ -18,7 +18,7 @@ namespace Evergine.Project.Cli.AddOns
 
         private void AddOptions()
         {
-            var addOnArgument = new Argument("add-on")
+            var addOnArgument = new Argument<string>("add-on")
             {
                 Description = "add-on to be removed",
             };

@@ -18,7 +18,7 @@ namespace Evergine.Project.Cli.AddOns
 
         private void AddOptions()
         {
-            var addOnArgument = new Argument("add-on")
+            var addOnArgument = new Argument<string>("add-on")
             {
                 Description = "add-on to be updated",
             };
@@ -36,9 +36,9 @@ namespace Evergine.Project.Cli.AddOns
         /// Delegates unchanged to AddCommand, so an update is an add of the requested version. That
         /// exact version must be in the available list, or it throws.
         /// </summary>
-        private Task HandleAsync(string project, string addOn, string version)
+        private Task HandleAsync(string project, string addOn, string nugetVersion)
         {
-            return this.addCommand.HandleAsync(project, addOn, version);
+            return this.addCommand.HandleAsync(project, addOn, nugetVersion);
         }
     }
 }

@@ -34,7 +34,7 @@ namespace Evergine.Project.Cli.Profiles
 
         private void AddOptions()
         {
-            this.AddArgument(new Argument("template")
+            this.AddArgument(new Argument<string>("template")
             {
                 Description = "template to be added",
             });

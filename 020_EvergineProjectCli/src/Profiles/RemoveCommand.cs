@@ -21,7 +21,7 @@ namespace Evergine.Project.Cli.Profiles
 
         private void AddOptions()
         {
-            this.AddArgument(new Argument("profile")
+            this.AddArgument(new Argument<string>("profile")
             {
                 Description = "profile to be removed"
             });

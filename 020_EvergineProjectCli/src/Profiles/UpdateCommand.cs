@@ -18,7 +18,7 @@ internal class UpdateCommand : Command
 
     private void AddOptions()
     {
-        var profileArgument = new Argument("profileName")
+        var profileArgument = new Argument<string>("profileName")
         {
             Description = "profile to be updated",
         };

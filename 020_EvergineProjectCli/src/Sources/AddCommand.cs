@@ -19,12 +19,12 @@ namespace Evergine.Project.Cli.Sources
 
         private void AddOptions()
         {
-            this.AddArgument(new Argument("name")
+            this.AddArgument(new Argument<string>("name")
             {
                 Description = "source name (unique)",
             });
 
-            this.AddArgument(new Argument("uri")
+            this.AddArgument(new Argument<string>("uri")
             {
                 Description = "source URI",
             });

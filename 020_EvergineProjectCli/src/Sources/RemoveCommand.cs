@@ -18,7 +18,7 @@ namespace Evergine.Project.Cli.Sources
 
         private void AddOptions()
         {
-            this.AddArgument(new Argument("name")
+            this.AddArgument(new Argument<string>("name")
             {
                 Description = "source name (unique)",
             });

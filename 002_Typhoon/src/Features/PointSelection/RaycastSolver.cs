@@ -295,7 +295,7 @@ internal class RaycastSolver : Drawable3D
             SizeInBytes = bufferSize,
             StructureByteStride = 0,
             Flags = BufferFlags.None,
-            Usage = ResourceUsage.StagingReadback,
+            Usage = ResourceUsage.Staging,
             CpuAccess = ResourceCpuAccess.Read
         };
         this.mouse3DStaggingBuffer = this.graphicsContext.Factory.CreateBuffer(ref buffDesc, "Mouse3DPosStaggingBuffer"!);

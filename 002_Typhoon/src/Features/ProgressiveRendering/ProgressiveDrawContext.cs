@@ -440,7 +440,7 @@ namespace Typhoon.Features.ProgressiveRendering
                 SizeInBytes = this.MaxLabelsNumber * sizeof(UInt32),
                 StructureByteStride = sizeof(UInt32),
                 Usage = ResourceUsage.Dynamic,
-                Flags = BufferFlags.ShaderResource | BufferFlags.StructuredBuffer,
+                Flags = BufferFlags.ShaderResource | BufferFlags.Structured,
                 CpuAccess = ResourceCpuAccess.Write
             };
 

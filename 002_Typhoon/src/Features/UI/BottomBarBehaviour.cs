@@ -743,7 +743,7 @@ namespace Typhoon.Features.UI
 
             // Once the button is up, the start corner collapses onto the current corner. No
             // rectangle remains visible between drags.
-            if (leftButtonState == ButtonState.Release)
+            if (leftButtonState == ButtonState.Released)
             {
                 this.selectionSystem.InitialCursorPixel = this.selectionSystem.CurrentCursorPixel;
             }

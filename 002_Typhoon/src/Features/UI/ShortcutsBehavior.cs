@@ -45,13 +45,13 @@ namespace Typhoon.Features.UI
         /// </summary>
         protected override void Update(TimeSpan gameTime)
         {
-            if (this.keyboardDispatcher.ReadKeyState(Keys.LeftCtrl) == ButtonState.Pressed &&
+            if (this.keyboardDispatcher.ReadKeyState(Keys.LeftControl) == ButtonState.Pressed &&
                 this.keyboardDispatcher.ReadKeyState(Keys.Z) == ButtonState.Pressing)
             {
                 this.undoService.Undo();
             }
 
-            if (keyboardDispatcher.ReadKeyState(Keys.LeftCtrl) == ButtonState.Pressed &&
+            if (keyboardDispatcher.ReadKeyState(Keys.LeftControl) == ButtonState.Pressed &&
                 keyboardDispatcher.ReadKeyState(Keys.Y) == ButtonState.Pressing)
             {
                 this.undoService.Redo();
@@ -60,7 +60,7 @@ namespace Typhoon.Features.UI
             // Selection shortcuts need at least one point cloud or Gaussian splat in the scene.
             var hasAnyValidPointCloud = this.sceneEntitiesManager.PointCloudCount > 0 || this.sceneEntitiesManager.GaussianSplatCount != 0;
 
-            if (keyboardDispatcher.ReadKeyState(Keys.LeftCtrl) == ButtonState.Pressed &&
+            if (keyboardDispatcher.ReadKeyState(Keys.LeftControl) == ButtonState.Pressed &&
                 keyboardDispatcher.ReadKeyState(Keys.A) == ButtonState.Pressing && hasAnyValidPointCloud)
             {
                 this.uiLogicUnit.PerformSelection(Mode.Select);
@@ -72,7 +72,7 @@ namespace Typhoon.Features.UI
                 this.uiLogicUnit.PerformSelection(Mode.Unselect);
             }
 
-            if (keyboardDispatcher.ReadKeyState(Keys.LeftCtrl) == ButtonState.Pressed &&
+            if (keyboardDispatcher.ReadKeyState(Keys.LeftControl) == ButtonState.Pressed &&
                 keyboardDispatcher.ReadKeyState(Keys.I) == ButtonState.Pressing && hasAnyValidPointCloud)
             {
                 this.uiLogicUnit.PerformSelection(Mode.Invert);

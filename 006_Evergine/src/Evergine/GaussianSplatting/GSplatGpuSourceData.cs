@@ -180,8 +180,8 @@ namespace Evergine.GaussianSplatting
         {
             BufferDescription description = new BufferDescription(
                 (uint)(elementCount * stride),
-                BufferFlags.ShaderResource | BufferFlags.BufferStructured,
-                stride: stride);
+                BufferFlags.ShaderResource | BufferFlags.Structured,
+                structureByteStride: stride);
 
             return this.graphicsContext.Factory.CreateBuffer(ref description, debugName);
         }

@@ -972,7 +972,7 @@ namespace Evergine.GaussianSplatting
                         SampleCount = TextureSampleCount.None,
                         Type = TextureType.Texture2D,
                         Usage = ResourceUsage.Default,
-                        Flags = TextureFlags.ShaderResource | TextureFlags.ShaderWrite,
+                        Flags = TextureFlags.ShaderResource | TextureFlags.UnorderedAccess,
                     };
 
                     // Create without the write enable flag
@@ -1010,7 +1010,7 @@ namespace Evergine.GaussianSplatting
                     SampleCount = TextureSampleCount.None,
                     Type = TextureType.Texture2D,
                     Usage = ResourceUsage.Default,
-                    Flags = TextureFlags.ShaderResource | TextureFlags.ShaderWrite,
+                    Flags = TextureFlags.ShaderResource | TextureFlags.UnorderedAccess,
                 };
 
                 // Create without the write enable flag

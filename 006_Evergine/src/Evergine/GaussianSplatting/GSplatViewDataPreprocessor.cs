@@ -126,7 +126,7 @@ namespace Evergine.GaussianSplatting
             var viewDataStride = Unsafe.SizeOf<SplatViewData>();
             var viewDataDescription = new BufferDescription(
                 this.splatCount * (uint)viewDataStride,
-                BufferFlags.ShaderResource | BufferFlags.UnorderedAccess | BufferFlags.BufferStructured,
+                BufferFlags.ShaderResource | BufferFlags.UnorderedAccess | BufferFlags.Structured,
                 ResourceUsage.Default,
                 ResourceCpuAccess.None,
                 viewDataStride);
@@ -213,7 +213,7 @@ namespace Evergine.GaussianSplatting
         {
             var bufferDescription = new BufferDescription(
                 (uint)(values.Length * stride),
-                BufferFlags.ShaderResource | BufferFlags.BufferStructured,
+                BufferFlags.ShaderResource | BufferFlags.Structured,
                 ResourceUsage.Default,
                 ResourceCpuAccess.None,
                 stride);

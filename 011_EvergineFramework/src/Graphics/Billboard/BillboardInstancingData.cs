@@ -9,14 +9,14 @@ namespace Evergine.Framework.Graphics.Billboard
         /// Each billboard instance gets one entry. Element order and formats must match the fields
         /// below, which lie in declaration order because structs default to sequential layout.
         /// </summary>
-        public static readonly LayoutDescription VertexFormat = new LayoutDescription(VertexStepFunction.PerInstance)
-            .Add(new ElementDescription(ElementFormat.Color, ElementSemanticType.Color))
-            .Add(new ElementDescription(ElementFormat.Vector2, ElementSemanticType.TextureCoordinate, 0))
-            .Add(new ElementDescription(ElementFormat.Vector2, ElementSemanticType.TextureCoordinate, 1))
-            .Add(new ElementDescription(ElementFormat.Vector3, ElementSemanticType.TextureCoordinate, 2))
-            .Add(new ElementDescription(ElementFormat.Vector2, ElementSemanticType.TextureCoordinate, 3))
-            .Add(new ElementDescription(ElementFormat.Vector3, ElementSemanticType.TextureCoordinate, 4))
-            .Add(new ElementDescription(ElementFormat.Vector3, ElementSemanticType.TextureCoordinate, 5));
+        public static readonly LayoutDescription VertexFormat = new LayoutDescription(VertexStepFunction.PerInstanceData)
+            .Add(new ElementDescription(ElementFormat.UByte4Normalized, ElementSemanticType.Color))
+            .Add(new ElementDescription(ElementFormat.Float2, ElementSemanticType.TexCoord, 0))
+            .Add(new ElementDescription(ElementFormat.Float2, ElementSemanticType.TexCoord, 1))
+            .Add(new ElementDescription(ElementFormat.Float3, ElementSemanticType.TexCoord, 2))
+            .Add(new ElementDescription(ElementFormat.Float2, ElementSemanticType.TexCoord, 3))
+            .Add(new ElementDescription(ElementFormat.Float3, ElementSemanticType.TexCoord, 4))
+            .Add(new ElementDescription(ElementFormat.Float3, ElementSemanticType.TexCoord, 5));
 
         public Color Color;
 

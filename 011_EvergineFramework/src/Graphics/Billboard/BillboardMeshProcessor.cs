@@ -246,10 +246,10 @@ namespace Evergine.Framework.Graphics.Billboard
 
                 Vector3 upVector;
                 Vector3 rightVector;
-                // ViewDirection uses the camera axes unchanged. Any other type keeps the sprite's
+                // PointOrientation uses the camera axes unchanged. Any other type keeps the sprite's
                 // own Up, and its right axis is taken perpendicular to both the view ray and that
                 // Up.
-                if (currentBillboardInfo.BillboardType == BillboardType.ViewDirection)
+                if (currentBillboardInfo.BillboardType == BillboardType.PointOrientation)
                 {
                     upVector = direction;
                     rightVector = cameraRightVector;

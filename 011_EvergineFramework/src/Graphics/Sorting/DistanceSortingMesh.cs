@@ -124,7 +124,7 @@ namespace Evergine.Framework.Graphics.Sorting
                                       ((materialKeyId & MaterialHashMask) << AlphaMaterialHashShift) |
                                       (layoutKeyId & InputLayoutHashMask);
                             break;
-                        case SortMode.NoSort:
+                        case SortMode.None:
                         default:
                             sortKey = ((ulong)renderStateOrderId << RenderStateOrderShift) |
                                       ((renderStateBias & OrderBiasMask) << OrderBiasShift) |
@@ -142,7 +142,7 @@ namespace Evergine.Framework.Graphics.Sorting
                     sortKey = renderMesh.SortKey;
                 }
 
-                if (bias != SortMode.NoSort)
+                if (bias != SortMode.None)
                 {
                     // Distance
                     position = renderMesh.Transform.Translation;

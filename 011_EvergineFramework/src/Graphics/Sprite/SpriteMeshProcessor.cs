@@ -110,7 +110,7 @@ namespace Evergine.Framework.Graphics.Sprite
             // Slot indices are taken from the default pass layout, so copied resource sets swap
             // only the texture and sampler.
             this.textureSlotIdx = Array.FindIndex(layout.Description.Elements, e => e.Type == ResourceType.Texture);
-            this.samplerSlotIdx = Array.FindIndex(layout.Description.Elements, e => e.Type == ResourceType.SamplerState);
+            this.samplerSlotIdx = Array.FindIndex(layout.Description.Elements, e => e.Type == ResourceType.Sampler);
 
             this.SpriteMaterial.Material.MaterialStateChanged += this.SpriteMaterialStateChanged;
 

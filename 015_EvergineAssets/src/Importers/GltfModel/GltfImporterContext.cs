@@ -964,7 +964,7 @@ namespace Evergine.Assets.Importers.GltfModel
                         EffectID = DefaultResourcesIDs.StandardEffectID,
                     };
 
-                    if (material.AlphaMode == AlphaMode.BLEND)
+                    if (material.AlphaMode == AlphaMode.Alpha)
                     {
                         materialInfo.Layer = DefaultResourcesIDs.AlphaRenderLayerID;
                     }
@@ -1135,15 +1135,15 @@ namespace Evergine.Assets.Importers.GltfModel
             switch (gltfMaterial.AlphaMode)
             {
                 case Material.AlphaModeEnum.BLEND:
-                    alphaMode = AlphaMode.BLEND;
+                    alphaMode = AlphaMode.Alpha;
                     break;
                 case Material.AlphaModeEnum.MASK:
-                    alphaMode = AlphaMode.MASK;
+                    alphaMode = AlphaMode.AlphaCutout;
                     alphaCutout = gltfMaterial.AlphaCutoff;
                     break;
                 case Material.AlphaModeEnum.OPAQUE:
                 default:
-                    alphaMode = AlphaMode.OPAQUE;
+                    alphaMode = AlphaMode.Opaque;
                     break;
             }
 
@@ -1859,7 +1859,7 @@ namespace Evergine.Assets.Importers.GltfModel
 
             AnimationSamplerModel sampler = new AnimationSamplerModel
             {
-                Interpolation = gltfAnimationSampler.Interpolation,
+                Interpolation = (AnimationSamplerModel.InterpolationTypes)gltfAnimationSampler.Interpolation,
                 Count = accessorInput.Count,
                 Input = accessorInput,
                 Output = accessorOutput,
@@ -1873,7 +1873,7 @@ namespace Evergine.Assets.Importers.GltfModel
             return new AnimationChannelModel()
             {
                 NodeIndex = gltfAnimationChannel.Target.Node.Value,
-                Target = gltfAnimationChannel.Target.Path,
+                Target = (AnimationChannelModel.AnimationChannelTargets)gltfAnimationChannel.Target.Path,
                 Sampler = gltfAnimationChannel.Sampler,
             };
         }

@@ -76,7 +76,7 @@ namespace Evergine.Editor.Launcher.Controls
 
         private void VersionList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (sender is Evergine.Editor.WPF.Toolkit.Controls.MultiSelectListBox multi)
+            if (sender is Evergine.Editor.WPF.Toolkit.Controls.MultiSelectListView multi)
             {
                 var selectedItems = multi.SelectedItems.Cast<VersionViewModel>().ToList();
                 // Installed versions are dropped from the selection, so only versions to install

@@ -74,7 +74,7 @@ namespace Evergine.Editor.Launcher.Services
                     {
                         // ContentLength may be null when the server sends no length header; the
                         // progress report receives it as given.
-                        await contentStream.StreamToStreamAsync(fs, response.Content.Headers.ContentLength, downloadProgress, cancellationToken);
+                        await DownloadProgressHelper.StreamToStreamAsync(contentStream, fs, response.Content.Headers.ContentLength, downloadProgress, cancellationToken);
                     }
                 }
             }

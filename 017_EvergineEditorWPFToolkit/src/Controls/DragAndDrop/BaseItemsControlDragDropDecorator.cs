@@ -113,6 +113,37 @@ namespace Evergine.Editor.WPF.Toolkit.Controls.DragAndDrop
         }
 
         /// <summary>
+        /// Moves the drag and drop handlers from the previous decorated control to the new one.
+        /// </summary>
+        protected override void OnDecoratedUIElementChanged(T oldElement, T newElement)
+        {
+            if (oldElement != null)
+            {
+                oldElement.PreviewMouseLeftButtonDown -= this.OnPreviewMouseLeftButtonDown;
+                oldElement.PreviewMouseMove -= this.OnPreviewMouseMove;
+                oldElement.PreviewMouseLeftButtonUp -= this.OnPreviewMouseLeftButtonUp;
+                oldElement.PreviewDrop -= this.OnPreviewDrop;
+                oldElement.PreviewQueryContinueDrag -= this.OnPreviewQueryContinueDrag;
+                oldElement.PreviewDragEnter -= this.OnPreviewDragEnter;
+                oldElement.PreviewDragOver -= this.OnPreviewDragOver;
+                oldElement.DragLeave -= this.OnDragLeave;
+            }
+
+            if (newElement != null)
+            {
+                newElement.AllowDrop = this.AllowDrop;
+                newElement.PreviewMouseLeftButtonDown += this.OnPreviewMouseLeftButtonDown;
+                newElement.PreviewMouseMove += this.OnPreviewMouseMove;
+                newElement.PreviewMouseLeftButtonUp += this.OnPreviewMouseLeftButtonUp;
+                newElement.PreviewDrop += this.OnPreviewDrop;
+                newElement.PreviewQueryContinueDrag += this.OnPreviewQueryContinueDrag;
+                newElement.PreviewDragEnter += this.OnPreviewDragEnter;
+                newElement.PreviewDragOver += this.OnPreviewDragOver;
+                newElement.DragLeave += this.OnDragLeave;
+            }
+        }
+
+        /// <summary>
         /// Dispose of any resources associated with the adorners.
         /// </summary>
         protected virtual void OnAdornersDetached()

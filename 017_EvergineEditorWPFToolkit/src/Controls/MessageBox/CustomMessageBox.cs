@@ -56,7 +56,7 @@ namespace Evergine.Editor.WPF.Toolkit.Controls.MessageBox
             return messageBox.Result;
         }
 
-        public static MessageBoxResult Show(Window owner, string messageBoxText, string caption, MessageBoxButton button, Action<FrameworkElement> createdAction)
+        public static MessageBoxResult Show(Window owner, string messageBoxText, string caption, MessageBoxButton button, Action<FrameworkElement> applyTheme)
         {
             var messageBox = new CustomMessageBoxWindow(messageBoxText, caption, button);
             if (owner != null)
@@ -65,14 +65,14 @@ namespace Evergine.Editor.WPF.Toolkit.Controls.MessageBox
             }
 
             // This runs before ShowDialog so the caller can restyle or inspect the window before
-            // it appears. createdAction must not be null.
-            createdAction(messageBox);
+            // it appears. applyTheme must not be null.
+            applyTheme(messageBox);
             messageBox.ShowDialog();
 
             return messageBox.Result;
         }
 
-        public static MessageBoxResult Show(Window owner, string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon, Action<FrameworkElement> createdAction)
+        public static MessageBoxResult Show(Window owner, string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon, Action<FrameworkElement> applyTheme)
         {
             var messageBox = new CustomMessageBoxWindow(messageBoxText, caption, button, icon);
             if (owner != null)
@@ -80,7 +80,7 @@ namespace Evergine.Editor.WPF.Toolkit.Controls.MessageBox
                 messageBox.Owner = owner;
             }
 
-            createdAction(messageBox);
+            applyTheme(messageBox);
             messageBox.ShowDialog();
 
             return messageBox.Result;

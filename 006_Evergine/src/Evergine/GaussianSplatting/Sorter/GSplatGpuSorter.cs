@@ -410,14 +410,14 @@ void CS(uint3 globalId : SV_DispatchThreadID)
     {
         var centersDescription = new BufferDescription(
             (uint)(Unsafe.SizeOf<Vector4>() * centers.Length),
-            BufferFlags.ShaderResource | BufferFlags.BufferStructured,
+            BufferFlags.ShaderResource | BufferFlags.Structured,
             ResourceUsage.Default,
             ResourceCpuAccess.None,
             Unsafe.SizeOf<Vector4>());
 
         this.centersBuffer = this.graphicsContext.Factory.CreateBuffer<Vector4>(centers, ref centersDescription, "GSplatCenters");
 
-        var intermediateFlags = BufferFlags.UnorderedAccess | BufferFlags.ShaderResource | BufferFlags.BufferStructured;
+        var intermediateFlags = BufferFlags.UnorderedAccess | BufferFlags.ShaderResource | BufferFlags.Structured;
 
         this.keysBuffer = this.CreateUIntBuffer(this.splatCount, intermediateFlags, "GSplatDepthKeys");
         this.countsBuffer = this.CreateUIntBuffer(BucketCount, intermediateFlags, "GSplatBucketCounts");

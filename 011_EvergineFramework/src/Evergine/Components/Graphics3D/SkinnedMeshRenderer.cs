@@ -2323,7 +2323,7 @@ namespace Evergine.Components.Graphics3D
             }
 
             var useComputeShaderMethod = this.UseComputeSkinning && this.skinningManager.IsComputeEnabled;
-            var toTranspose = this.graphicsContext.Capabilities.MatrixMajorness == MatrixMajorness.ColumMajor && useComputeShaderMethod;
+            var toTranspose = this.graphicsContext.Capabilities.MatrixMajorness == MatrixMajorness.ColumnMajor && useComputeShaderMethod;
 
             for (int i = 0; i < length; i++)
             {

@@ -31,7 +31,7 @@ namespace Evergine.Framework.Graphics.Effects.Analyzer
         {
             this.Slot = resource.Slot;
             this.Type = resource.Type;
-            this.Stages = ShaderStages.None;
+            this.Stages = ShaderStages.Undefined;
         }
 
         /// <summary>
@@ -39,7 +39,7 @@ namespace Evergine.Framework.Graphics.Effects.Analyzer
         /// </summary>
         public virtual void ClearStages()
         {
-            this.Stages = ShaderStages.None;
+            this.Stages = ShaderStages.Undefined;
         }
 
         /// <summary>

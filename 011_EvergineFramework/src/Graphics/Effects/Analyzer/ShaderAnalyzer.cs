@@ -903,7 +903,7 @@ namespace Evergine.Framework.Graphics.Effects.Analyzer
             // the existing set.
             if ((resource.Stages & stage) != stage)
             {
-                if (resource.Stages == Evergine.Common.Graphics.ShaderStages.None)
+                if (resource.Stages == Evergine.Common.Graphics.ShaderStages.Undefined)
                 {
                     resource.Stages = stage;
                 }

@@ -104,7 +104,7 @@ namespace Evergine.Framework.Graphics.Effects.Compiler
 
             string shaderCode = cleanedSource.ShaderCode;
 
-            if (graphicsBackend == GraphicsBackend.VULKAN)
+            if (graphicsBackend == GraphicsBackend.Vulkan)
             {
                 // Vulkan skips the context compiler, and the HLSL is turned straight into SPIR-V
                 // binary.
@@ -114,7 +114,7 @@ namespace Evergine.Framework.Graphics.Effects.Compiler
             {
                 // Direct3D backends compile the HLSL as it is, while all other backends translate
                 // it first.
-                if (graphicsBackend != GraphicsBackend.DIRECT3D11 && graphicsBackend != GraphicsBackend.DIRECT3D12)
+                if (graphicsBackend != GraphicsBackend.DirectX11 && graphicsBackend != GraphicsBackend.DirectX12)
                 {
                     shaderCode = TranslateToNonHLSL(graphicsBackend, stage, entryPoint, parameters, shaderCode);
                 }
@@ -138,17 +138,17 @@ namespace Evergine.Framework.Graphics.Effects.Compiler
 
             switch (graphicsBackend)
             {
-                case GraphicsBackend.OPENGL:
+                case GraphicsBackend.OpenGL:
                     shadingLanguage = ShadingLanguage.GLSL;
                     break;
-                case GraphicsBackend.OPENGLES:
+                case GraphicsBackend.OpenGLES:
                     shadingLanguage = ShadingLanguage.GLSLES;
                     version = 310;
                     break;
-                case GraphicsBackend.METAL:
+                case GraphicsBackend.Metal:
                     shadingLanguage = ShadingLanguage.MSL_MAC;
                     break;
-                case GraphicsBackend.DIRECT3D9:
+                case GraphicsBackend.DirectX9:
                     shadingLanguage = ShadingLanguage.HLSL3;
                     break;
                 default:

@@ -34,8 +34,8 @@ namespace Evergine.GaussianSplatting.GSplat.Formats.Lcc
         /// </summary>
         private const int BrowserSplatBudget = 1_500_000;
 
-        private static readonly LayoutDescription CentersLayout = new LayoutDescription(VertexStepFunction.PerVertex, 0)
-            .Add(new ElementDescription(ElementFormat.R32G32B32_Float, ElementSemanticType.Position, 0));
+        private static readonly LayoutDescription CentersLayout = new LayoutDescription(VertexStepFunction.PerVertexData, 0)
+            .Add(new ElementDescription(ElementFormat.Float3, ElementSemanticType.Position, 0));
 
         private Vector3[] centers;
         private Quaternion[] rotations;

@@ -695,8 +695,8 @@ public class Lcc2Scene : GSplatScene
     }
     #endregion
     #region Helpers classes
-    static readonly LayoutDescription CentersLayout = new LayoutDescription(VertexStepFunction.PerVertex, 0)
-        .Add(new ElementDescription(ElementFormat.Vector3, ElementSemanticType.Position));
+    static readonly LayoutDescription CentersLayout = new LayoutDescription(VertexStepFunction.PerVertexData, 0)
+        .Add(new ElementDescription(ElementFormat.Float3, ElementSemanticType.Position));
 
     /// <summary>
     /// Values parsed from meta.lcc2; Tree keeps a JsonElement tied to the parsed document.

@@ -19,15 +19,15 @@ using Splat = Evergine.GaussianSplatting.GSplat.Formats.Splat.Splat;
 public class PLYScene : GSplatScene
 {
     private static readonly LayoutDescription CentersLayout =
-        new LayoutDescription(VertexStepFunction.PerVertex)
+        new LayoutDescription(VertexStepFunction.PerVertexData)
             .Add(new ElementDescription(ElementFormat.Float3, ElementSemanticType.Position));
 
     private static readonly LayoutDescription SplatLayout =
-        new LayoutDescription(VertexStepFunction.PerVertex)
+        new LayoutDescription(VertexStepFunction.PerVertexData)
             .Add(new ElementDescription(ElementFormat.Float3, ElementSemanticType.Position))
             .Add(new ElementDescription(ElementFormat.Float3, ElementSemanticType.TexCoord))
-            .Add(new ElementDescription(ElementFormat.Integer4, ElementSemanticType.Color))
-            .Add(new ElementDescription(ElementFormat.Integer4, ElementSemanticType.TexCoord));
+            .Add(new ElementDescription(ElementFormat.UInt, ElementSemanticType.Color))
+            .Add(new ElementDescription(ElementFormat.UInt, ElementSemanticType.TexCoord));
 
     private const float SH_C0 = 0.2820948f;
 

@@ -67,7 +67,7 @@ public class SogScene() : GSplatScene
 {
     public override uint SceneSHBands => (uint)(this.meta?.ShN?.Bands ?? 0);
 
-    private static readonly LayoutDescription CentersLayout = new LayoutDescription(VertexStepFunction.PerVertex)
+    private static readonly LayoutDescription CentersLayout = new LayoutDescription(VertexStepFunction.PerVertexData)
         .Add(new ElementDescription(ElementFormat.Float3, ElementSemanticType.Position));
 
     private SogMeta? meta;

@@ -1,0 +1,9 @@
+namespace Evergine.Assets.Exporters
+{
+    /// <summary>
+    /// Sampler profile.
+    /// </summary>
+    public class SamplerProfile : AssetProfile
+    {
+    }
+}
