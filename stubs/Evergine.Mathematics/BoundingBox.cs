@@ -69,6 +69,10 @@ namespace Evergine.Mathematics
             result = Vector3.DistanceSquared(sphere.Center, clamped) <= sphere.Radius * sphere.Radius;
         }
 
+        public static bool operator ==(BoundingBox a, BoundingBox b) => a.Equals(b);
+
+        public static bool operator !=(BoundingBox a, BoundingBox b) => !a.Equals(b);
+
         public bool Equals(BoundingBox other) => this.Min == other.Min && this.Max == other.Max;
 
         public override bool Equals(object obj) => obj is BoundingBox b && this.Equals(b);

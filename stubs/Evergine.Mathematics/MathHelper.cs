@@ -6,9 +6,14 @@ namespace Evergine.Mathematics
         public const float Pi = (float)Math.PI;
         public const float PiOver2 = (float)(Math.PI / 2.0);
         public const float TwoPi = (float)(Math.PI * 2.0);
+
         public static float ToRadians(float degrees) => degrees * (Pi / 180f);
 
         public static float ToDegrees(float radians) => radians * (180f / Pi);
+
+        public static double ToRadians(double degrees) => degrees * (Math.PI / 180.0);
+
+        public static double ToDegrees(double radians) => radians * (180.0 / Math.PI);
 
         public static float Clamp(float value, float min, float max) => value < min ? min : (value > max ? max : value);
 

@@ -25,41 +25,17 @@ namespace Evergine.Mathematics
             this.M41 = m41; this.M42 = m42; this.M43 = m43; this.M44 = m44;
         }
 
-        public Vector3 Right
-        {
-            get => new Vector3(this.M11, this.M12, this.M13);
-            set { this.M11 = value.X; this.M12 = value.Y; this.M13 = value.Z; }
-        }
+        public Vector3 Right => new Vector3(this.M11, this.M12, this.M13);
 
-        public Vector3 Left
-        {
-            get => new Vector3(-this.M11, -this.M12, -this.M13);
-            set { this.M11 = -value.X; this.M12 = -value.Y; this.M13 = -value.Z; }
-        }
+        public Vector3 Left => new Vector3(-this.M11, -this.M12, -this.M13);
 
-        public Vector3 Up
-        {
-            get => new Vector3(this.M21, this.M22, this.M23);
-            set { this.M21 = value.X; this.M22 = value.Y; this.M23 = value.Z; }
-        }
+        public Vector3 Up => new Vector3(this.M21, this.M22, this.M23);
 
-        public Vector3 Down
-        {
-            get => new Vector3(-this.M21, -this.M22, -this.M23);
-            set { this.M21 = -value.X; this.M22 = -value.Y; this.M23 = -value.Z; }
-        }
+        public Vector3 Down => new Vector3(-this.M21, -this.M22, -this.M23);
 
-        public Vector3 Backward
-        {
-            get => new Vector3(this.M31, this.M32, this.M33);
-            set { this.M31 = value.X; this.M32 = value.Y; this.M33 = value.Z; }
-        }
+        public Vector3 Backward => new Vector3(this.M31, this.M32, this.M33);
 
-        public Vector3 Forward
-        {
-            get => new Vector3(-this.M31, -this.M32, -this.M33);
-            set { this.M31 = -value.X; this.M32 = -value.Y; this.M33 = -value.Z; }
-        }
+        public Vector3 Forward => new Vector3(-this.M31, -this.M32, -this.M33);
 
         public Vector3 Translation
         {
@@ -237,9 +213,6 @@ namespace Evergine.Mathematics
             return r;
         }
 
-        public static void CreateFromTRS(ref Vector3 translation, ref Quaternion rotation, ref Vector3 scale, out Matrix4x4 result)
-            => result = CreateFromTRS(translation, rotation, scale);
-
         public static Matrix4x4 CreateFromTR(Vector3 translation, Quaternion rotation) => CreateFromTRS(translation, rotation, Vector3.One);
 
         public static void CreateFromTR(ref Vector3 translation, ref Quaternion rotation, out Matrix4x4 result)
@@ -313,7 +286,7 @@ namespace Evergine.Mathematics
         public static void CreateOrthographic(float width, float height, float zNearPlane, float zFarPlane, bool homogeneousDepthProjection, out Matrix4x4 result)
             => result = CreateOrthographic(width, height, zNearPlane, zFarPlane, homogeneousDepthProjection);
 
-        public static Matrix4x4 CreateOrthographicOffCenter(float left, float right, float bottom, float top, float zNearPlane, float zFarPlane, bool homogeneousDepthProjection = true, bool reverseZ = false)
+        private static Matrix4x4 CreateOrthographicOffCenter(float left, float right, float bottom, float top, float zNearPlane, float zFarPlane, bool homogeneousDepthProjection = true, bool reverseZ = false)
         {
             Matrix4x4 r = Identity;
             r.M11 = 2f / (right - left);

@@ -9,13 +9,7 @@ namespace Evergine.Mathematics
         public Vector3 Normal;
         public float D;
 
-        public Plane(Vector3 normal, float d)
-        {
-            this.Normal = normal;
-            this.D = d;
-        }
-
-        public Plane(float a, float b, float c, float d)
+        internal Plane(float a, float b, float c, float d)
         {
             this.Normal = new Vector3(a, b, c);
             this.D = d;

@@ -155,7 +155,7 @@ namespace Evergine.Mathematics
         }
 
         // Rotation whose Forward (-Z) looks along forward with the given up.
-        private static Quaternion CreateFromLookAt(Vector3 forward, Vector3 up)
+        public static Quaternion CreateFromLookAt(Vector3 forward, Vector3 up)
         {
             Vector3 back = Vector3.Normalize(-forward);
             Vector3 right = Vector3.Normalize(Vector3.Cross(up, back));
@@ -192,6 +192,34 @@ namespace Evergine.Mathematics
 
         // Rotation taking UnitZ (the normal of the XY plane) onto the given vector.
         public static void CreateFromTwoVectors(ref Vector3 to, out Quaternion result) => result = CreateFromTwoVectors(Vector3.UnitZ, to);
+
+        // Spherical interpolation along the shorter arc.
+        public static Quaternion Slerp(Quaternion a, Quaternion b, float amount)
+        {
+            float cos = Dot(a, b);
+            float sign = 1f;
+            if (cos < 0f)
+            {
+                cos = -cos;
+                sign = -1f;
+            }
+
+            float s1, s2;
+            if (cos > 0.999999f)
+            {
+                s1 = 1f - amount;
+                s2 = sign * amount;
+            }
+            else
+            {
+                float omega = MathF.Acos(cos);
+                float invSin = 1f / MathF.Sin(omega);
+                s1 = MathF.Sin((1f - amount) * omega) * invSin;
+                s2 = sign * MathF.Sin(amount * omega) * invSin;
+            }
+
+            return new Quaternion((s1 * a.X) + (s2 * b.X), (s1 * a.Y) + (s2 * b.Y), (s1 * a.Z) + (s2 * b.Z), (s1 * a.W) + (s2 * b.W));
+        }
 
         public static Quaternion operator *(Quaternion a, Quaternion b)
             => new Quaternion(

@@ -32,9 +32,13 @@ namespace Evergine.Mathematics
 
         public Vector3 ToVector3(float z) => new Vector3(this.X, this.Y, z);
 
+        public static Vector2 Lerp(Vector2 a, Vector2 b, float amount) => a + ((b - a) * amount);
+
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.X + b.X, a.Y + b.Y);
 
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.X - b.X, a.Y - b.Y);
+
+        public static Vector2 operator -(Vector2 a) => new Vector2(-a.X, -a.Y);
 
         public static Vector2 operator *(Vector2 a, Vector2 b) => new Vector2(a.X * b.X, a.Y * b.Y);
 

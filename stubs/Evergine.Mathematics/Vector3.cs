@@ -18,6 +18,8 @@ namespace Evergine.Mathematics
         public static readonly Vector3 Up = new Vector3(0f, 1f, 0f);
         public static readonly Vector3 Down = new Vector3(0f, -1f, 0f);
         public static readonly Vector3 Right = new Vector3(1f, 0f, 0f);
+        public static readonly Vector3 Left = new Vector3(-1f, 0f, 0f);
+        public static readonly Vector3 Forward = new Vector3(0f, 0f, -1f);
         public static readonly Vector3 Backward = new Vector3(0f, 0f, 1f);
 
         public Vector3(float value)
@@ -61,12 +63,6 @@ namespace Evergine.Mathematics
         {
             v.Normalize();
             return v;
-        }
-
-        public static void Normalize(ref Vector3 v, out Vector3 result)
-        {
-            result = v;
-            result.Normalize();
         }
 
         public static float Dot(Vector3 a, Vector3 b) => (a.X * b.X) + (a.Y * b.Y) + (a.Z * b.Z);
@@ -185,6 +181,8 @@ namespace Evergine.Mathematics
         public static Vector3 operator *(Vector3 a, float s) => new Vector3(a.X * s, a.Y * s, a.Z * s);
 
         public static Vector3 operator *(float s, Vector3 a) => new Vector3(a.X * s, a.Y * s, a.Z * s);
+
+        public static Vector3 operator /(Vector3 a, Vector3 b) => new Vector3(a.X / b.X, a.Y / b.Y, a.Z / b.Z);
 
         public static Vector3 operator /(Vector3 a, float s) => new Vector3(a.X / s, a.Y / s, a.Z / s);
 

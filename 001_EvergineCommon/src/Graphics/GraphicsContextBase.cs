@@ -138,9 +138,9 @@ namespace Evergine.Common.Graphics
     }
 
     /// <summary>
-    /// Collects diagnostics from the backend and from engine checks.
+    /// Collects diagnostics from the backend and from engine checks; they go to the trace output.
     /// </summary>
-    public abstract class ValidationLayer
+    public class ValidationLayer
     {
         public enum Severity
         {
@@ -149,48 +149,21 @@ namespace Evergine.Common.Graphics
             Error,
         }
 
-        public enum NotifyMethod
+        public virtual void Notify(string owner, string message, Severity severity = Severity.Error)
         {
-            Trace,
-            Exceptions,
-            Events,
-        }
-
-        public readonly NotifyMethod Method;
-
-        public event EventHandler<string> Error;
-
-        protected ValidationLayer(NotifyMethod method = NotifyMethod.Trace)
-        {
-            this.Method = method;
-        }
-
-        /// <summary>
-        /// Reports a message: written to the trace, thrown as an exception for errors, or raised as
-        /// an event, as the layer was created.
-        /// </summary>
-        public void Notify(string owner, string message, Severity severity = Severity.Error)
-        {
-            var text = $"[{owner}] {severity}: {message}";
-            switch (this.Method)
+            var text = $"[{owner}] {message}";
+            switch (severity)
             {
-                case NotifyMethod.Exceptions when severity == Severity.Error:
-                    throw new GraphicsException(text);
-                case NotifyMethod.Events:
-                    this.Error?.Invoke(this, text);
+                case Severity.Error:
+                    Trace.TraceError(text);
+                    break;
+                case Severity.Warning:
+                    Trace.TraceWarning(text);
                     break;
                 default:
-                    Trace.WriteLine(text);
+                    Trace.TraceInformation(text);
                     break;
             }
-        }
-    }
-
-    public class GraphicsException : Exception
-    {
-        public GraphicsException(string message)
-            : base(message)
-        {
         }
     }
 }

@@ -45,9 +45,6 @@ namespace Evergine.Common.Graphics
     /// </summary>
     public abstract class Window : Surface
     {
-        public abstract string Title { get; set; }
-
-        public abstract bool Visible { get; set; }
     }
 
     /// <summary>

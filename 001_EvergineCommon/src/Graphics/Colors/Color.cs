@@ -17,7 +17,6 @@ namespace Evergine.Common.Graphics
         public byte B;
         public byte A;
 
-        public static readonly Color Transparent = new Color(0, 0, 0, 0);
         public static readonly Color Black = new Color(0, 0, 0, 255);
         public static readonly Color White = new Color(255, 255, 255, 255);
         public static readonly Color Red = new Color(255, 0, 0, 255);
@@ -130,11 +129,6 @@ namespace Evergine.Common.Graphics
             return new Color(vector.X, vector.Y, vector.Z, 1f);
         }
 
-        public static Color FromVector4(Vector4 vector)
-        {
-            return new Color(vector.X, vector.Y, vector.Z, vector.W);
-        }
-
         public Vector3 ToVector3()
         {
             return new Vector3(this.R / 255f, this.G / 255f, this.B / 255f);
@@ -167,11 +161,6 @@ namespace Evergine.Common.Graphics
         public static bool operator ==(Color a, Color b) => a.PackedValue == b.PackedValue;
 
         public static bool operator !=(Color a, Color b) => a.PackedValue != b.PackedValue;
-
-        public static Color operator *(Color value, float scale)
-        {
-            return new Color(value.R * scale / 255f, value.G * scale / 255f, value.B * scale / 255f, value.A * scale / 255f);
-        }
 
         public bool Equals(Color other) => this.PackedValue == other.PackedValue;
 

@@ -83,27 +83,6 @@ namespace Evergine.Common.Graphics
             };
         }
 
-        /// <summary>
-        /// Describes a 2D texture sampled by shaders.
-        /// </summary>
-        public static TextureDescription CreateTexture2DDescription(uint width, uint height, PixelFormat format, uint mipLevels = 1, uint arraySize = 1, TextureFlags flags = TextureFlags.ShaderResource, ResourceUsage usage = ResourceUsage.Default, ResourceCpuAccess cpuAccess = ResourceCpuAccess.None, TextureSampleCount sampleCount = TextureSampleCount.None)
-        {
-            return new TextureDescription
-            {
-                Type = arraySize > 1 ? TextureType.Texture2DArray : TextureType.Texture2D,
-                Format = format,
-                Width = width,
-                Height = height,
-                Depth = 1,
-                ArraySize = arraySize,
-                MipLevels = mipLevels,
-                Flags = flags,
-                Usage = usage,
-                CpuAccess = cpuAccess,
-                SampleCount = sampleCount,
-            };
-        }
-
         public bool Equals(TextureDescription other)
         {
             return this.Type == other.Type && this.Format == other.Format && this.Width == other.Width && this.Height == other.Height

@@ -11,18 +11,6 @@ namespace Evergine.Common.Graphics
     /// </summary>
     public abstract class CommandBuffer : IDisposable
     {
-        public enum CommandBufferState
-        {
-            Initial,
-            Recording,
-            Executable,
-            Committed,
-        }
-
-        public CommandBufferState State { get; protected set; }
-
-        public abstract string Name { get; set; }
-
         public abstract void Begin();
 
         public abstract void End();
@@ -32,13 +20,9 @@ namespace Evergine.Common.Graphics
         /// </summary>
         public abstract void Commit();
 
-        public abstract void Reset();
-
         public abstract void BeginDebugMarker(string label);
 
         public abstract void EndDebugMarker();
-
-        public abstract void InsertDebugMarker(string label);
 
         public abstract void BeginRenderPass(ref RenderPassDescription description);
 

@@ -14,8 +14,6 @@ namespace Evergine.Common.Graphics
             this.Description = description;
         }
 
-        public abstract string Name { get; set; }
-
         public abstract void Dispose();
     }
 
@@ -64,8 +62,6 @@ namespace Evergine.Common.Graphics
         {
             this.Description = description;
         }
-
-        public abstract string Name { get; set; }
 
         /// <summary>
         /// Reads <paramref name="count"/> results from <paramref name="startIndex"/> into the array;
