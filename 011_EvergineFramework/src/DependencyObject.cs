@@ -11,7 +11,7 @@ namespace Evergine.Framework
     /// An object whose members marked with a bind attribute are resolved and linked to their
     /// targets.
     /// </summary>
-    public abstract class DependencyObject : IDependencyObject
+    public abstract class DependencyObject : IdentifiableObject, IDependencyObject
     {
         private readonly Lazy<List<IDependencyLink>> dependencies = new Lazy<List<IDependencyLink>>();
 

@@ -494,6 +494,16 @@ namespace Evergine.Framework
         }
 
         /// <summary>
+        /// Finds an entity of the scene by its path.
+        /// </summary>
+        /// <param name="entityPath">The entity path.</param>
+        /// <returns>The entity, or null when not found or when this entity is in no scene.</returns>
+        public Entity Find(string entityPath)
+        {
+            return this.entityManager?.IsAttached == true ? this.entityManager.Find(entityPath) : null;
+        }
+
+        /// <summary>
         /// Gets a direct child by id.
         /// </summary>
         /// <param name="id">The id.</param>

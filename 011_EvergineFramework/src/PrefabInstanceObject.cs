@@ -10,11 +10,6 @@ namespace Evergine.Framework
     public abstract class PrefabInstanceObject : AttachableObject
     {
         /// <summary>
-        /// Gets or sets the identifier.
-        /// </summary>
-        public Guid Id { get; set; } = Guid.NewGuid();
-
-        /// <summary>
         /// Gets or sets the prefab this object was instantiated from.
         /// </summary>
         [IgnoreEvergine]
@@ -25,5 +20,11 @@ namespace Evergine.Framework
         /// </summary>
         [IgnoreEvergine]
         public Guid PrefabElementId { get; set; }
+
+        /// <summary>
+        /// Gets a value indicating whether this object was instantiated from a prefab.
+        /// </summary>
+        [IgnoreEvergine]
+        public bool IsPrefabInstance => this.PrefabSource != null;
     }
 }

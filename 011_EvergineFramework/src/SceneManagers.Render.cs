@@ -14,6 +14,11 @@ namespace Evergine.Framework
         public RenderManager RenderManager => this.FindManager<RenderManager>(false);
 
         /// <summary>
+        /// Gets the environment manager.
+        /// </summary>
+        public EnvironmentManager EnvironmentManager => this.FindManager<EnvironmentManager>(false);
+
+        /// <summary>
         /// Gets the physics manager.
         /// </summary>
         public PhysicManager3D PhysicManager3D => this.FindManager<PhysicManager3D>(false);

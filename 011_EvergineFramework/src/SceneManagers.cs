@@ -38,11 +38,6 @@ namespace Evergine.Framework
         public AssetSceneManager AssetSceneManager => this.FindManager<AssetSceneManager>(false);
 
         /// <summary>
-        /// Gets the environment manager.
-        /// </summary>
-        public EnvironmentManager EnvironmentManager => this.FindManager<EnvironmentManager>(false);
-
-        /// <summary>
         /// Gets the behavior manager.
         /// </summary>
         internal BehaviorManager BehaviorManager => this.FindManager<BehaviorManager>(false);

@@ -1,4 +1,4 @@
-using Evergine.Common.Animation;
+using Evergine.Common;
 using Evergine.Mathematics;
 using System;
 using System.Collections.Generic;

@@ -40,7 +40,7 @@ namespace Evergine.Framework.Assets
 
             // In the editor, code compilation is always used, even for effects stored as
             // precompiled.
-            if (effectInfo.EffectType == EffectType.FromCode || Application.Current.IsEditor)
+            if (effectInfo.EffectType == EffectInfoPart.EffectExportTypes.Source || Application.Current.IsEditor)
             {
                 // Only the first file is from code
                 var codeFile = source.FindAssetPart<FileInfoPart>(0);

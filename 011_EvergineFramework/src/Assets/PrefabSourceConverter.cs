@@ -6,11 +6,8 @@ using Evergine.Framework.Assets.AssetParts;
 using Evergine.Framework.Assets.AssetSources;
 using Evergine.Framework.Assets.AssetSources.Entities;
 using Evergine.Framework.Assets.Importers;
-using Evergine.Framework.Graphics.Materials;
-using Evergine.Framework.Graphics.Effects;
 using Evergine.Framework.Prefabs;
 using Evergine.Framework.Services;
-using Evergine.Framework.Graphics.SkyProcessors;
 using System.Collections.Generic;
 
 namespace Evergine.Framework.Assets

@@ -3,6 +3,7 @@ using Evergine.Common.Graphics;
 using Evergine.Framework.Graphics;
 using Evergine.Framework.Graphics.Effects;
 using Evergine.Mathematics;
+using Buffer = Evergine.Common.Graphics.Buffer;
 
 namespace Evergine.Framework.Effects;
 

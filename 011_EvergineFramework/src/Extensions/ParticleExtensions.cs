@@ -33,11 +33,11 @@ public static class ParticleExtensions
     /// <returns> The local simulation space directive parameter.</returns>
     public static string ToDirective(this SimulationSpaceMode simulationSpace)
     {
-        // Only Global turns local simulation off; all other values, including unknown ones, map to
+        // Only World turns local simulation off; all other values, including unknown ones, map to
         // LOCAL.
         return simulationSpace switch
         {
-            SimulationSpaceMode.Global => "LOCAL_OFF",
+            SimulationSpaceMode.World => "LOCAL_OFF",
             _ => "LOCAL",
         };
     }

@@ -1,4 +1,5 @@
 using Evergine.Common.Attributes;
+using Evergine.Common;
 using Evergine.Common.Graphics;
 using Evergine.Common.Helpers;
 using Evergine.Framework.Graphics.Effects.Analyzer;

@@ -454,7 +454,7 @@ namespace Evergine.Framework.Graphics
         /// </summary>
         /// <param name="texture">The texture.</param>
         /// <param name="slot">The slot.</param>
-        public virtual void SetTexture(Texture texture, int slot)
+        public virtual void SetTexture(Texture texture, int slot = 0)
         {
             this.SetTextureView(texture?.DefaultView, slot);
         }
@@ -491,7 +491,7 @@ namespace Evergine.Framework.Graphics
         /// </summary>
         /// <param name="sampler">The sampler.</param>
         /// <param name="slot">The slot.</param>
-        public virtual void SetSampler(SamplerState sampler, int slot)
+        public virtual void SetSampler(SamplerState sampler, int slot = 0)
         {
             // Out-of-range slots are ignored instead of throwing, and setting the same sampler
             // again does nothing.

@@ -8,7 +8,6 @@ using Evergine.Framework.Graphics.Batchers;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Evergine.Mathematics;
-using Evergine.Framework.Diagnostics;
 using Evergine.Common;
 
 namespace Evergine.Framework.Graphics
@@ -39,19 +38,19 @@ namespace Evergine.Framework.Graphics
         /// CPU staging copy of the whole GPU buffer. Batches are built here in parallel, then
         /// copied to the GPU in one block.
         /// </summary>
-        private nint bufferData;
+        private IntPtr bufferData;
         internal Evergine.Common.Graphics.Buffer Buffer;
         internal Evergine.Common.Graphics.Buffer[] Buffers;
         private struct BufferInfo
         {
             public Evergine.Common.Graphics.Buffer Buffer;
-            public nint BufferData;
+            public IntPtr BufferData;
 
             public void Delete()
             {
                 this.Buffer?.Dispose();
 
-                if (this.BufferData != nint.Zero)
+                if (this.BufferData != IntPtr.Zero)
                 {
                     Marshal.FreeHGlobal(this.BufferData);
                 }
@@ -211,7 +210,7 @@ namespace Evergine.Framework.Graphics
                 var indexBuffer = meshInfoElement.Mesh.IndexBuffer;
                 if (indexBuffer != null)
                 {
-                    if (indexBuffer.Data == nint.Zero)
+                    if (indexBuffer.Data == IntPtr.Zero)
                     {
                         throw new InvalidOperationException("IndexBuffer.Data == IntPtr.Zero");
                     }
@@ -227,7 +226,7 @@ namespace Evergine.Framework.Graphics
                 {
                     VertexBuffer vertexBuffer = meshInfoElement.Mesh.VertexBuffers[j];
 
-                    if (vertexBuffer.Data == nint.Zero)
+                    if (vertexBuffer.Data == IntPtr.Zero)
                     {
                         throw new InvalidOperationException("VertexBuffer.Data == IntPtr.Zero");
                     }
@@ -294,7 +293,7 @@ namespace Evergine.Framework.Graphics
             uint bufferAlignment = 4;
 
             // Align BatcherBuffer
-            this.BufferSize = Helpers.AlignUp(this.BufferSize, bufferAlignment);
+            this.BufferSize = Common.Graphics.Helpers.AlignUp(this.BufferSize, bufferAlignment);
 
             // Calculate Index Buffer offset
             for (int i = 0; i < batchElementCount; i++)
@@ -314,7 +313,7 @@ namespace Evergine.Framework.Graphics
             }
 
             // Align BatcherBuffer
-            this.BufferSize = Helpers.AlignUp(this.BufferSize, bufferAlignment);
+            this.BufferSize = Common.Graphics.Helpers.AlignUp(this.BufferSize, bufferAlignment);
 
             // Calculate Vertex offset
             batchSetting.VertexBufferOffsetIndex = this.BufferOffsetCount;
@@ -341,7 +340,7 @@ namespace Evergine.Framework.Graphics
                 }
 
                 // Align BatcherBuffer
-                this.BufferSize = Helpers.AlignUp(this.BufferSize, bufferAlignment);
+                this.BufferSize = Common.Graphics.Helpers.AlignUp(this.BufferSize, bufferAlignment);
             }
 
             // The same unit object is returned for this slot every frame.

@@ -62,7 +62,7 @@ namespace Evergine.Framework.Graphics
                     // With a multiplier above one the buffer holds several aligned blocks of this
                     // layout, so each block starts on an aligned boundary; a multiplier of 3 makes
                     // room for three blocks.
-                    uint newSize = Helpers.AlignUp(cbufferInfo.Size) * (uint)this.sizeBlockMultiplier;
+                    uint newSize = Common.Graphics.Helpers.AlignUp(cbufferInfo.Size) * (uint)this.sizeBlockMultiplier;
                     cb.EnsureBufferCapacity(newSize);
                 }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Evergine.Common.Graphics;
 using Evergine.Framework.Graphics.Effects;
 using Evergine.Framework.Graphics.Effects.Analyzer;
-using Evergine.Framework.Graphics.Passes;
 using Evergine.Framework.Managers;
 using Evergine.Framework.Services;
 using Evergine.Mathematics;

@@ -70,7 +70,7 @@ namespace Evergine.Framework.Graphics
             this.currentMaterialPassResources.ResourceSet.CollectBarriers(this.bufferBarriers, this.textureBarriers);
 
             // Apply barriers
-            computeCommandBuffer.Barrier(CollectionsMarshal.AsSpan(this.bufferBarriers), CollectionsMarshal.AsSpan(this.textureBarriers));
+            computeCommandBuffer.Barrier(this.bufferBarriers.ToArray(), this.textureBarriers.ToArray());
 
             var technique = this.currentMaterialPassResources.EffectTechnique;
             var computeDescription = technique.ShaderStateDescription as ComputeShaderStateDescription;

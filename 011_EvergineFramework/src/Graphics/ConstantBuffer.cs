@@ -30,7 +30,7 @@ namespace Evergine.Framework.Graphics
         private Buffer buffer;
         private ConstantBuffer proxyCBuffer;
 
-        public nint Data;
+        public IntPtr Data;
 
         internal long PtrData;
 
@@ -444,7 +444,7 @@ namespace Evergine.Framework.Graphics
         private struct BufferInfo
         {
             public Buffer Buffer;
-            public nint BufferData;
+            public IntPtr BufferData;
 
             public void Delete()
             {

@@ -39,7 +39,7 @@ namespace Evergine.Framework.Graphics
         private readonly string[] FaceNames = new string[] { "Face0", "Face1", "Face2", "Face3", "Face4", "Face5" };
 
         /// <summary>
-        /// Four cascade names; RenderSingleCamera indexes them up to NumMaxCascades, so that count
+        /// Four cascade names; RenderSingleCamera indexes them up to NumCascades, so that count
         /// must not exceed four.
         /// </summary>
         private string[] CascadeNames;
@@ -355,8 +355,8 @@ namespace Evergine.Framework.Graphics
                                     this.shadowMapProvider.ResetDirectionalCurrentSlice();
                                 }
 
-                                this.shadowMapProvider.ReserveShadowMapSlots(light, ShadowMapProvider.NumMaxCascades);
-                                for (int k = 0; k < ShadowMapProvider.NumMaxCascades; k++)
+                                this.shadowMapProvider.ReserveShadowMapSlots(light, ShadowMapProvider.NumCascades);
+                                for (int k = 0; k < ShadowMapProvider.NumCascades; k++)
                                 {
                                     cmd.BeginDebugMarker(this.CascadeNames[k]);
                                     this.shadowMapProvider.NextDirectionalShadowMapFramebuffer(light.LightDrawContext, k);

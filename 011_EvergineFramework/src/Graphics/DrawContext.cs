@@ -546,9 +546,8 @@ namespace Evergine.Framework.Graphics
                 }
             }
 
-            // Spans over the list storage avoid copying; the lists must not change size until
-            // Barrier returns.
-            commandBuffer.Barrier(CollectionsMarshal.AsSpan(this.bufferBarriers), CollectionsMarshal.AsSpan(this.textureBarriers));
+            // The barriers are handed on as copies of the lists.
+            commandBuffer.Barrier(this.bufferBarriers.ToArray(), this.textureBarriers.ToArray());
         }
 
         /// <summary>

@@ -1,7 +1,7 @@
 using Evergine.Common.Graphics;
 using Evergine.Framework.Graphics.Effects;
 using System.Collections.Generic;
-using static Evergine.Framework.Graphics.Effects.Analyzer;
+using Evergine.Framework.Graphics.Effects.Analyzer;
 
 namespace Evergine.Framework.Graphics
 {

@@ -12,7 +12,7 @@ namespace Evergine.Framework.Graphics
     /// Font asset: the MSDF atlas layout plus its texture. Destroy removes it from the loadable
     /// dependency registry.
     /// </summary>
-    public class Font : DisposableObject, ILoadable
+    public class Font : DisposableObject, ILoadable, IDependencyObject
     {
         public Guid Id { get; set; }
 

@@ -15,6 +15,9 @@ namespace Evergine.Framework.Graphics
         /// </summary>
         internal bool ZPrePassIsAvailable => this.ZPrePassFrameBuffer != null && this.forwardRenderPath.ZPrePassIsEnabled && this.ZPrePassIsEnabled;
         internal bool GBufferPassIsAvailable => this.GBufferPassFrameBuffer != null && this.forwardRenderPath.GBufferPassIsEnabled && this.GBufferPassIsEnabled;
+
+        // The distortion result is read from the geometry buffer, so it needs that pass.
+        internal bool DistortionPassIsAvailable => this.GBufferPassIsAvailable;
         
         public FrameBuffer ZPrePassFrameBuffer { get; protected set; }
         public FrameBuffer GBufferPassFrameBuffer { get; protected set; }

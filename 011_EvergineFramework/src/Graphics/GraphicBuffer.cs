@@ -18,7 +18,7 @@ namespace Evergine.Framework.Graphics
         public readonly int Offset;
         public readonly int Size;
 
-        public nint Data
+        public IntPtr Data
         {
             get
             {
@@ -33,7 +33,7 @@ namespace Evergine.Framework.Graphics
             }
         }
 
-        private nint data = System.IntPtr.Zero;
+        private IntPtr data = System.IntPtr.Zero;
         private bool ownData;
 
         private long dataCounter;
@@ -42,7 +42,7 @@ namespace Evergine.Framework.Graphics
         /// A size of zero or less takes the whole buffer. A data pointer passed in here is not
         /// owned and never freed by this class.
         /// </summary>
-        public GraphicBuffer(Buffer buffer, int offset = 0, int size = 0, nint data = new nint())
+        public GraphicBuffer(Buffer buffer, int offset = 0, int size = 0, IntPtr data = new IntPtr())
         {
             this.Buffer = buffer ?? throw new ArgumentNullException(nameof(buffer));
             this.Offset = offset;

@@ -60,6 +60,28 @@ namespace Evergine.Framework.Graphics
 
         public override Transform3D Transform => this.Light.Transform;
 
+        public override Matrix4x4 ViewInverse => Matrix4x4.Invert(this.Light.View);
+
+        public override Matrix4x4 ProjectionInverse => Matrix4x4.Invert(this.Light.Projection);
+
+        // Near and far are read back from the light projection: the view depth of the NDC points
+        // at depth 0 and 1.
+        public override float NearPlane => System.Math.Abs(Vector3.TransformCoordinate(Vector3.Zero, this.ProjectionInverse).Z);
+
+        public override float FarPlane => System.Math.Abs(Vector3.TransformCoordinate(Vector3.UnitZ, this.ProjectionInverse).Z);
+
+        public override float FieldOfView => 2 * (float)System.Math.Atan(1 / this.Light.Projection.M22);
+
+        public override Matrix4x4[] MultiviewProjection => new[] { this.Projection };
+
+        public override Matrix4x4[] MultiviewView => new[] { this.View };
+
+        public override Matrix4x4[] MultiviewViewProjection => new[] { this.ViewProjection };
+
+        public override Matrix4x4[] MultiviewProjectionInverse => new[] { this.ProjectionInverse };
+
+        public override Vector4[] MultiviewPosition => new[] { new Vector4(this.Position.X, this.Position.Y, this.Position.Z, 1) };
+
         /// <summary>
         /// Initializes a new instance of the <see cref="LightDrawContext"/> class.
         /// </summary>

@@ -26,7 +26,7 @@ namespace Evergine.Framework.Graphics
         /// <param name="graphicsContext">Current graphics context.</param>
         /// <param name="renderLayerDescription">RenderLayer assigned for drawing.</param>
         public LineBatch2D(GraphicsContext graphicsContext, RenderLayerDescription renderLayerDescription)
-            : base(graphicsContext, renderLayerDescription, DrawableType.Drawable3D)
+            : base(graphicsContext, renderLayerDescription)
         {
         }
 

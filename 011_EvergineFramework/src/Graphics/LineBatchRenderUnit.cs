@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Evergine.Common.Graphics;
-using Evergine.Common.Graphics.Effects;
+using Evergine.Common.Graphics;
 using Evergine.Framework.Graphics;
 using Evergine.Mathematics;
 

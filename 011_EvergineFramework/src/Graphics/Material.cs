@@ -3,10 +3,9 @@ using Evergine.Common.Attributes;
 using Evergine.Common.Dependencies;
 using Evergine.Common.Graphics;
 using Evergine.Common.Graphics.VertexFormats;
-using Evergine.Common.Utilities;
+using Evergine.Common.Helpers;
 using Evergine.Framework.Graphics.Effects;
 using Evergine.Framework.Managers;
-using Evergine.Framework.Settings;
 using Evergine.Mathematics;
 using System;
 using System.Collections.Generic;
@@ -20,7 +19,7 @@ namespace Evergine.Framework.Graphics
     /// Effect-based material that registers its layer, effect, textures and samplers as reloadable
     /// asset dependencies.
     /// </summary>
-    public class Material : BaseMaterial, ILoadable
+    public class Material : BaseMaterial, ILoadable, IDependencyObject
     {
         public event EventHandler<ILoadable> Invalidated;
 
@@ -125,7 +124,7 @@ namespace Evergine.Framework.Graphics
             }
         }
 
-        public override void SetTexture(Texture texture, int slot)
+        public override void SetTexture(Texture texture, int slot = 0)
         {
             // Links only on a real change. The base call still runs even when the texture is the
             // same.
@@ -140,7 +139,7 @@ namespace Evergine.Framework.Graphics
             base.SetTexture(texture, slot);
         }
 
-        public override void SetSampler(SamplerState sampler, int slot)
+        public override void SetSampler(SamplerState sampler, int slot = 0)
         {
             // Unlike SetTexture, an out-of-range slot or an unchanged sampler skips the base call
             // completely.

@@ -91,7 +91,8 @@ namespace Evergine.Framework.Graphics
             PrimitiveTopology primitiveTopology,
             int primitiveCount,
             int vertexOffset = 0,
-            int indexOffset = 0)
+            int indexOffset = 0,
+            int materialIndex = 0)
             : this(
                   vertexBuffers ?? throw new ArgumentNullException("vertexBuffers"),
                   indexBuffer ?? throw new ArgumentNullException("indexBuffer"),
@@ -101,6 +102,7 @@ namespace Evergine.Framework.Graphics
                   indexOffset,
                   false)
         {
+            this.MaterialIndex = materialIndex;
         }
 
         private Mesh(

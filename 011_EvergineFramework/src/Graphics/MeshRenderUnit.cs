@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Convert = System.Convert;
 using Evergine.Common.Attributes;
 using Evergine.Common.Graphics;
-using Evergine.Common.Graphics.Effects;
+using Evergine.Common.Graphics;
 using Evergine.Mathematics;
 
 namespace Evergine.Framework.Graphics

@@ -1,6 +1,7 @@
 using Evergine.Common;
 using Evergine.Common.Attributes;
 using Evergine.Common.Graphics;
+using Buffer = Evergine.Common.Graphics.Buffer;
 using Evergine.Common.Helpers;
 using Evergine.Framework.Animation;
 using Evergine.Framework.Assets;
@@ -526,7 +527,7 @@ namespace Evergine.Framework.Graphics
         public void ReleaseUnusedMemory()
         {
             // CPU buffers are only freed when no caller holds a retain.
-            if (Interlocked.Read(in this.retainCounter) == 0)
+            if (Interlocked.Read(ref this.retainCounter) == 0)
             {
                 this.DisposeBufferData();
             }

@@ -13,7 +13,7 @@ namespace Evergine.Framework.Graphics
     /// Loadable asset wrapping a graph description so the dependency manager can track and
     /// invalidate it.
     /// </summary>
-    public class PostProcessingGraph : ILoadable
+    public class PostProcessingGraph : ILoadable, IDependencyObject
     {
         public readonly PostProcessingGraphDescription Description;
 

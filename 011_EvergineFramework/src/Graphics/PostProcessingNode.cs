@@ -215,7 +215,7 @@ namespace Evergine.Framework.Graphics
         /// </summary>
         public PostProcessingNodePort GetPortByID(Guid portId)
         {
-            var port = this.GetInputPortByID(portId);
+            PostProcessingNodePort port = this.GetInputPortByID(portId);
             if (port == null)
             {
                 port = this.GetOutputPortByID(portId);
@@ -236,7 +236,7 @@ namespace Evergine.Framework.Graphics
 
         public PostProcessingNodePort GetPortByName(string name)
         {
-            var port = this.GetInputPortByName(name);
+            PostProcessingNodePort port = this.GetInputPortByName(name);
             if (port == null)
             {
                 port = this.GetOutputPortByName(name);

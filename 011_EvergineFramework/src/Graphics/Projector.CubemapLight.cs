@@ -70,7 +70,7 @@ namespace Evergine.Framework.Graphics
             // A 90° field of view with aspect 1 makes the six faces meet exactly. This projection
             // is used for culling, while the render projection follows the device's clip depth and
             // is remapped to a 0..1 Z range.
-            this.projection = Matrix4x4.CreatePerspectiveFieldOfView(MathHelper.PiOver2, 1.0f, this.shadowNearPlane, this.ShadowFarPlane, isOpenGL: true, invertZ: reverseZ);
+            this.projection = Matrix4x4.CreatePerspectiveFieldOfView(MathHelper.PiOver2, 1.0f, this.shadowNearPlane, this.ShadowFarPlane, true, true, reverseZ);
             this.renderProjection = Matrix4x4.CreatePerspectiveFieldOfView(MathHelper.PiOver2, 1.0f, this.shadowNearPlane, this.ShadowFarPlane, requireClipZ, reverseZ).FlipZTo01();
             this.renderProjectionInverse = Matrix4x4.Invert(this.renderProjection);
             // The Y flip applies only to the render projection, after its first inverse has been

@@ -11,7 +11,7 @@ namespace Evergine.Framework.Graphics
     /// Image-based-lighting data: radiance and irradiance cubemaps plus irradiance spherical
     /// harmonics.
     /// </summary>
-    public class ReflectionProbe : DisposableObject, Evergine.Common.ILoadable
+    public class ReflectionProbe : DisposableObject, Evergine.Common.ILoadable, Evergine.Common.IDependencyObject
     {
         protected LoadableDependencyLink<Texture> radianceTextureLink;
         protected LoadableDependencyLink<Texture> irradianceTextureLink;

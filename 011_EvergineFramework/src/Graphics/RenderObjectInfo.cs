@@ -13,7 +13,12 @@ namespace Evergine.Framework.Graphics
         public enum CullingTypes
         {
             CameraFrustum = 0,
-            ObjectContained = 1
+            ObjectContained = 1,
+            None = 2,
+
+            // Names the callers use for the two kinds above.
+            ObjectIntersected = CameraFrustum,
+            Position = ObjectContained,
         }
 
         /// <summary>
@@ -47,6 +52,11 @@ namespace Evergine.Framework.Graphics
         public RenderFlags RenderFlags;
 
         public bool IsCullingEnabled;
+
+        /// <summary>
+        /// Gets the kind of drawable this object belongs to.
+        /// </summary>
+        public virtual DrawableType DrawableType => DrawableType.Drawable3D;
 
         /// <summary>
         /// Gets the material.

@@ -4,7 +4,7 @@ using Evergine.Framework.Managers;
 using Evergine.Framework.Services;
 using System;
 using System.Collections.Generic;
-using static Evergine.Framework.Graphics.Effects.Analyzer;
+using Evergine.Framework.Graphics.Effects.Analyzer;
 
 namespace Evergine.Framework.Graphics
 {

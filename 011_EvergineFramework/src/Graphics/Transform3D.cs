@@ -320,7 +320,7 @@ namespace Evergine.Framework.Graphics
         /// </summary>
         internal void RefreshParentTransform()
         {
-            var newParent = this.IsAttached ? this.Owner?.Parent?.FindComponent<Transform3D>(false) : null;
+            var newParent = this.Owner?.Parent?.FindComponent<Transform3D>(false);
             if (newParent == this.parentTransform)
             {
                 return;

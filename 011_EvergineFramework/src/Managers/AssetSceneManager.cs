@@ -257,7 +257,7 @@ namespace Evergine.Framework.Managers
 
             if (this.IsDestroyed)
             {
-                throw new ObjectDisposedException(nameof(AssetContainer));
+                throw new ObjectDisposedException(nameof(AssetSceneManager));
             }
 
             bool registered = this.assetService.RegisterInstance<T>(asset);

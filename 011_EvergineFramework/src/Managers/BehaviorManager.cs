@@ -11,7 +11,7 @@ namespace Evergine.Framework.Managers
     public class BehaviorManager : UpdatableSceneManager
     {
         /// <summary>
-        /// The active list, kept sorted by Order. It is only changed during Update, or directly by
+        /// The active list, kept sorted by UpdateOrder. It is only changed during Update, or directly by
         /// removal.
         /// </summary>
         private List<Behavior> behaviors;
@@ -58,11 +58,11 @@ namespace Evergine.Framework.Managers
         /// </summary>
         public void SortBehaviors()
         {
-            // List.Sort is not stable, so behaviors with equal Order may run in any relative order
+            // List.Sort is not stable, so behaviors with equal UpdateOrder may run in any relative order
             // across sorts.
             this.behaviors.Sort(delegate(Behavior b1, Behavior b2)
             {
-                return b1.Order.CompareTo(b2.Order);
+                return b1.UpdateOrder.CompareTo(b2.UpdateOrder);
             });
         }
 

@@ -358,7 +358,7 @@ namespace Evergine.Framework.Particles
             if (this.emitter.ShapeEmitter != null)
             {
                 // The shape emitter advances pB.Seed, so each particle draws its own shape sample.
-                this.emitter.ShapeEmitter.BaseEmitCPU(this, ref pB.Seed, out pA.Position, out particleLocalDir);
+                this.emitter.ShapeEmitter.BaseEmitCPU(this, ref pB.Seed, ref pA.Position, out particleLocalDir);
                 velocityOffsetDir = this.emitter.ShapeEmitter.VelocityOffset;
             }
             else
@@ -375,7 +375,7 @@ namespace Evergine.Framework.Particles
 
             // In world space, position and velocity are fixed at emission, so later emitter
             // movement does not drag live particles with it.
-            if (this.description.SimulationSpace == SimulationSpace.World)
+            if (this.description.SimulationSpace == SimulationSpaceMode.World)
             {
                 Vector3.Transform(ref pA.Position, ref worldTransform, out pA.Position);
                 Vector3.TransformNormal(ref pA.Velocity, ref worldTransform, out pA.Velocity);

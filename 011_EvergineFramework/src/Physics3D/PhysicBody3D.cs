@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Evergine.Common.Attributes;
 using Evergine.Common.Attributes.Converters;
-using Evergine.Common.Utils;
+using Evergine.Common.Helpers;
 using Evergine.Framework.Graphics;
 using Evergine.Framework.Managers;
 using Evergine.Mathematics;

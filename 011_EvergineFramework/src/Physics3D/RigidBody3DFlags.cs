@@ -12,5 +12,6 @@ namespace Evergine.Framework.Physics3D
         EnableGyroscopicForceExplicit = 2,
         EnableGyroscopicForceImplicitWorld = 4,
         EnableGyroscopicForceImplicitBody = 8,
+        EnableGyroscopicForce = EnableGyroscopicForceImplicitBody,
     }
 }

@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using Evergine.Common.Graphics;
+using AlphaMode = Evergine.Framework.Assets.GltfModel.AlphaMode;
 
 namespace Evergine.Framework.Runtimes
 {

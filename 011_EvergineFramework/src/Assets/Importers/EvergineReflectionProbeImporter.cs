@@ -43,8 +43,8 @@ namespace Evergine.Framework.Assets.Importers
         public override void ImportData(Stream stream, ReflectionProbeSource resource, bool rawAsset = false)
         {
             // A missing info part gives null, which differs from None, so its flag becomes true.
-            bool loadIrradianceTexture = resource.IrradianceTextureInfo?.DataFormat != AssetParts.TextureDataFormat.None;
-            bool loadRadianceTexture = resource.RadianceTextureInfo?.DataFormat != AssetParts.TextureDataFormat.None;
+            bool loadIrradianceTexture = resource.IrradianceTextureInfo?.DataFormat != AssetParts.TextureInfoPart.Format.none;
+            bool loadRadianceTexture = resource.RadianceTextureInfo?.DataFormat != AssetParts.TextureInfoPart.Format.none;
             if (loadIrradianceTexture || loadRadianceTexture)
             {
                 stream.Seek(this.headerPosition, SeekOrigin.Begin);

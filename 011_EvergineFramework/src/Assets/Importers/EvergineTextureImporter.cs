@@ -28,7 +28,7 @@ namespace Evergine.Framework.Assets.Importers
         public override void ImportData(Stream stream, TextureSource resource, bool rawAsset = false)
         {
             // A format of None means the file carries no texture data to read.
-            if (resource.TextureInfo.DataFormat != TextureDataFormat.None)
+            if (resource.TextureInfo.DataFormat != TextureInfoPart.Format.none)
             {
                 stream.Seek(this.headerPosition, SeekOrigin.Begin);
 

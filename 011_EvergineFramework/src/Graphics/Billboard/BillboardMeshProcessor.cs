@@ -5,7 +5,7 @@ namespace Evergine.Framework.Graphics.Billboard
     using System.Runtime.CompilerServices;
     using Evergine.Common.Collections;
     using Evergine.Common.Graphics;
-    using Evergine.Common.Services;
+    using Evergine.Common.Helpers;
     using Evergine.Framework.Graphics.Effects;
     using Evergine.Framework.Graphics.Materials;
     using Evergine.Framework.Services;

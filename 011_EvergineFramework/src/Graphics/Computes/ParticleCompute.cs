@@ -1,4 +1,5 @@
 using Evergine.Common.Graphics;
+using Buffer = Evergine.Common.Graphics.Buffer;
 using Evergine.Framework.Graphics.Effects;
 using Evergine.Mathematics;
 

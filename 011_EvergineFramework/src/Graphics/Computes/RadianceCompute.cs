@@ -11,6 +11,11 @@ namespace Evergine.Framework.Graphics.Computes
     public class RadianceCompute : ComputeTaskDecorator
     {
         /// <summary>
+        /// Number of radiance mip levels written: one per output view (OutputMip1View to OutputMip8View).
+        /// </summary>
+        public const int MipLevelsToGenerate = 8;
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="RadianceCompute"/> class.
         /// </summary>
         /// <param name="effect">The effect.</param>

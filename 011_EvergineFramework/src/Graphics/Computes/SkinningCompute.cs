@@ -1,5 +1,6 @@
 using Evergine.Common.Attributes;
 using Evergine.Common.Graphics;
+using Buffer = Evergine.Common.Graphics.Buffer;
 using Evergine.Framework.Graphics.Effects;
 using Evergine.Mathematics;
 

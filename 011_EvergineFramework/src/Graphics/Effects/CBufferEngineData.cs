@@ -102,7 +102,7 @@ namespace Evergine.Framework.Graphics.Effects
             UpdaterBySemantic[(int)EngineFieldSemantic.SunDirection] = Effects.FieldDataUpdater.SetSunDirectionField();
             UpdaterBySemantic[(int)EngineFieldSemantic.SunColor] = Effects.FieldDataUpdater.SetSunColorField();
             UpdaterBySemantic[(int)EngineFieldSemantic.SunIntensity] = Effects.FieldDataUpdater.SetSunIntensityField();
-            UpdaterBySemantic[(int)EngineFieldSemantic.SkyBoxTransform] = Effects.FieldDataUpdater.SetSkyboxTransform();
+            UpdaterBySemantic[(int)EngineFieldSemantic.SkyboxTransform] = Effects.FieldDataUpdater.SetSkyboxTransform();
             UpdaterBySemantic[(int)EngineFieldSemantic.IBLMipMapLevel] = Effects.FieldDataUpdater.SetIBLMipMapLevelField();
             UpdaterBySemantic[(int)EngineFieldSemantic.IBLLuminance] = Effects.FieldDataUpdater.SetIBLLuminanceField();
             UpdaterBySemantic[(int)EngineFieldSemantic.IrradianceSH] = Effects.FieldDataUpdater.SetIrradianceSHField();

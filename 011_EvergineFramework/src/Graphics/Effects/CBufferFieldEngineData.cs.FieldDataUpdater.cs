@@ -443,7 +443,7 @@ namespace Evergine.Framework.Graphics.Effects
                 // call instead of using ptr. This way the copy goes into the buffer's storage as
                 // it stands after any growth. The byte count is LightBufferSize exactly, so the
                 // source has to hold at least that many bytes.
-                Unsafe.CopyBlock((void*)(cB.PtrData + (long)cB.StartOffset + offset), srcPtr.ToPointer(), engineShaderParameters.LightBufferSize);
+                Unsafe.CopyBlock((void*)(cB.PtrData + (long)cB.StartOffset + offset), (void*)srcPtr, engineShaderParameters.LightBufferSize);
             }
         };
 
@@ -461,7 +461,7 @@ namespace Evergine.Framework.Graphics.Effects
                 cB.EnsureBufferCapacity((uint)offset + engineShaderParameters.ShadowViewProjectionBufferSize);
                 // As with the light buffer, the destination comes from cB after growing, not from
                 // the ptr argument, and exactly ShadowViewProjectionBufferSize bytes are copied.
-                Unsafe.CopyBlock((void*)(cB.PtrData + (long)cB.StartOffset + offset), srcPtr.ToPointer(), engineShaderParameters.ShadowViewProjectionBufferSize);
+                Unsafe.CopyBlock((void*)(cB.PtrData + (long)cB.StartOffset + offset), (void*)srcPtr, engineShaderParameters.ShadowViewProjectionBufferSize);
             }
         };
 
@@ -502,7 +502,7 @@ namespace Evergine.Framework.Graphics.Effects
                 cB.EnsureBufferCapacity((uint)offset + engineShaderParameters.IrradianceSHBufferSize);
                 // The address is taken again from cB after the capacity check, and
                 // IrradianceSHBufferSize bytes are copied from the source.
-                Unsafe.CopyBlock((void*)(cB.PtrData + (long)cB.StartOffset + offset), srcPtr.ToPointer(), engineShaderParameters.IrradianceSHBufferSize);
+                Unsafe.CopyBlock((void*)(cB.PtrData + (long)cB.StartOffset + offset), (void*)srcPtr, engineShaderParameters.IrradianceSHBufferSize);
             }
         };
 

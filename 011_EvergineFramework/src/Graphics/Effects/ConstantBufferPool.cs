@@ -30,7 +30,7 @@ namespace Evergine.Framework.Graphics.Effects
             for (int i = 0; i < effect.GraphicsResourcesInfo.Length; i++)
             {
                 GraphicsResourceInfo info = effect.GraphicsResourcesInfo[i];
-                if (info.Type == GraphicsResourceType.CBuffer)
+                if (info.Type == GraphicsResourceInfo.ResourceTypes.ConstantBuffer)
                 {
                     // The cast relies on every CBuffer resource being described by a
                     // ConstantBufferInfo.

@@ -11,7 +11,7 @@ namespace Evergine.Framework.Graphics.Effects
     /// <summary>
     /// Base class of the different types of shaders which have multiple techniques with multiple passes.
     /// </summary>
-    public abstract class Effect : DisposableObject, ILoadable
+    public abstract class Effect : DisposableObject, ILoadable, IDependencyObject
     {
         /// <summary>
         /// Directives array.

@@ -1,6 +1,10 @@
 global using Evergine.Framework.Graphics.Effects.Analyzer;
 global using System;
 global using System.Collections.Generic;
+global using BufferUpdatePolicy = Evergine.Framework.Graphics.Effects.Analyzer.UpdatePolicy;
+global using EngineFieldSemantic = Evergine.Framework.Graphics.Effects.Analyzer.ParameterInfo.ParameterSemantic;
+global using ParameterSemantic = Evergine.Framework.Graphics.Effects.Analyzer.ParameterInfo.ParameterSemantic;
+global using TextureSemantic = Evergine.Framework.Graphics.Effects.Analyzer.TextureInfo.TextureSemantic;
 using Evergine.Common.Graphics;
 using Evergine.Framework.Managers;
 using Evergine.Mathematics;

@@ -117,7 +117,7 @@ namespace Evergine.Framework.Graphics.Sprite
             this.materialResourceSetters = new MaterialResourceSetters();
             // Context and global setters are required because the sprite material reads
             // per-draw-context values.
-            this.passResources.UpdateMaterialSetters(this.materialResourceSetters, isContextRequired: true, globalSettersRequired: true);
+            this.passResources.UpdateMaterialSetters(this.materialResourceSetters, true, true);
 
             this.CreateSpriteBuffers();
 

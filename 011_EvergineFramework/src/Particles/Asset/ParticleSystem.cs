@@ -3,7 +3,6 @@ using Evergine.Common.Attributes;
 using Evergine.Common.Dependencies;
 using Evergine.Common.Graphics;
 using Evergine.Common.IO;
-using Evergine.Framework.Drawing;
 using Evergine.Framework.Graphics;
 using Evergine.Framework.Particles.Components;
 using Evergine.Framework.Physics3D;
@@ -14,7 +13,7 @@ using System.Reflection;
 
 namespace Evergine.Framework.Particles.Asset
 {
-    public class ParticleSystem : DisposableObject, ILoadable
+    public class ParticleSystem : DisposableObject, ILoadable, IDependencyObject
     {
         public Guid Id { get; set; }
 

@@ -6,14 +6,13 @@ using Evergine.Framework.Graphics;
 using Evergine.Framework.Managers;
 using Evergine.Framework.Particles.Asset;
 using Evergine.Framework.Particles.Helpers;
-using Evergine.Framework.Particles.ShapeEmitter;
+using Evergine.Framework.Particles.Shape;
 using Evergine.Mathematics;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Evergine.Common.Dependencies;
-using Evergine.Framework.Particles.Graphics;
-using Evergine.Common.Utils;
+using Evergine.Common.Helpers;
 
 namespace Evergine.Framework.Particles.Components
 {

@@ -2,7 +2,6 @@ using Evergine.Common.Attributes;
 using Evergine.Framework.Graphics;
 using Evergine.Framework.Managers;
 using Evergine.Framework.Particles.Asset;
-using Evergine.Framework.Particles.Graphics;
 using System.Collections.Generic;
 
 namespace Evergine.Framework.Particles.Components

@@ -440,7 +440,7 @@ namespace Evergine.Framework.Particles.Shape
     }
 
     /// <summary>
-    /// Emits from another entity's mesh data on the GPU. It has no CPU override, and reports that
+    /// Emits from another entity's mesh data, on the GPU or from CPU mesh data, and reports that
     /// it needs an entity source.
     /// </summary>
     public class EntityShapeEmitter :
@@ -515,6 +515,20 @@ namespace Evergine.Framework.Particles.Shape
                 computeEmitter.ModifyComputeDirective("EntityEmitterType", this.EmissionSource.ToDirective());
                 computeEmitter.ModifyComputeDirective("EmitMeshSK", entityMeshData.ToMeshTypeDirective());
             }
+        }
+
+        protected override void EmitParticleCPU(CPUEmitterSimulator cpuEmitter, ref uint seed, ref Vector3 position, out Vector3 initDirection)
+        {
+            // The mesh point is in world space and is taken into the emitter's local space, like
+            // the other shapes' positions.
+            if (cpuEmitter.Component.EntityMeshData is EntityMeshCPUData entityMeshData)
+            {
+                var worldPosition = position;
+                entityMeshData.GetPosition(cpuEmitter.Random, ref seed, ref worldPosition);
+                position = Vector3.Transform(worldPosition, cpuEmitter.Component.Transform.WorldInverseTransform);
+            }
+
+            initDirection = this.randomizeDirectionMode == EmitRandomized.EmitFullRandomized ? cpuEmitter.Random.OnUnitSphere() : Vector3.UnitY;
         }
     }
 

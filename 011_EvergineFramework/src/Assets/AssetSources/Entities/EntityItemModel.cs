@@ -186,7 +186,7 @@ namespace Evergine.Framework.Assets.AssetSources.Entities
             {
                 this.Children = entity.ChildEntities
                                       .Where(e => !e.Flags.HasFlag(HideFlags.DontSave))
-                                      .Select(e => new EntityItemModel(e, maintainPrefabs))
+                                      .Select(e => (SceneItemModel)new EntityItemModel(e, maintainPrefabs))
                                       .ToList();
             }
         }

@@ -10,7 +10,7 @@ namespace Evergine.Framework.Graphics.Effects.Analyzer
         /// </summary>
         public Directive[] Combination;
 
-        public DirectivesCombination(Directive[] combination)
+        public DirectivesCombination(params Directive[] combination)
         {
             this.Combination = combination;
         }

@@ -775,7 +775,7 @@ namespace Evergine.Framework.Graphics.Effects.Analyzer
                         // Constant buffers are tracked per parameter, so a buffer whose parameters
                         // are used by different stages records each parameter's usage as well as
                         // the union of stages.
-                        if (graphicsResource.Type == GraphicsResourceType.ConstantBufferView)
+                        if (graphicsResource.Type == GraphicsResourceInfo.ResourceTypes.ConstantBuffer)
                         {
                             var constantBufferInfo = graphicsResource as ConstantBufferInfo;
                             var constantBufferUsage = graphicsResourceUsage as ConstantBufferUsage;
@@ -849,7 +849,7 @@ namespace Evergine.Framework.Graphics.Effects.Analyzer
             for (int i = 0; i < usages.Length; i++)
             {
                 var resource = resources[i];
-                if (resource.Type == GraphicsResourceType.ConstantBufferView)
+                if (resource.Type == GraphicsResourceInfo.ResourceTypes.ConstantBuffer)
                 {
                     usages[i] = new ConstantBufferUsage(resource as ConstantBufferInfo);
                 }
@@ -2667,7 +2667,7 @@ namespace Evergine.Framework.Graphics.Effects.Analyzer
             if (directiveMatch.Success)
             {
                 var name = directiveMatch.Groups[2].Value;
-                var directiveArray = directiveMatch.Groups[3].Value.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                var directiveArray = directiveMatch.Groups[3].Value.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
                 if (string.IsNullOrEmpty(name))
                 {

@@ -24,5 +24,14 @@ namespace Evergine.Framework.Graphics.Effects.Analyzer
         /// Update per draw.
         /// </summary>
         PerDrawCall,
+
+        // The names some callers use for the same policies: buffers without engine semantics are
+        // owned and filled by their material (None); per-model buffers are updated per draw call.
+        PerMaterial = None,
+        Default = None,
+        Static = None,
+        Custom = None,
+        Constant = None,
+        PerModel = PerDrawCall,
     }
 }

@@ -178,10 +178,10 @@ namespace Evergine.Framework.Graphics.Effects.Models
                     case GraphicsResourceInfo.ResourceTypes.ConstantBuffer:
                         graphicsResourcesUsage[i] = ConstantBufferUsage.Read(reader);
                         break;
-                    case GraphicsResourceInfo.ResourceTypes.InputTexture:
-                    case GraphicsResourceInfo.ResourceTypes.RWBuffer:
-                    case GraphicsResourceInfo.ResourceTypes.RWResourceBindingSlot:
-                    case GraphicsResourceInfo.ResourceTypes.InputBuffer:
+                    case GraphicsResourceInfo.ResourceTypes.Texture:
+                    case GraphicsResourceInfo.ResourceTypes.Sampler:
+                    case GraphicsResourceInfo.ResourceTypes.StructuredBuffer:
+                    case GraphicsResourceInfo.ResourceTypes.UnorderedAccessBuffer:
                         graphicsResourcesUsage[i] = GraphicsResourceUsage.Read(reader, resourceType);
                         break;
                     default:

@@ -1,3 +1,4 @@
+using Evergine.Common.Graphics;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
