@@ -6,6 +6,6 @@ namespace Typhoon.PlugIns
     public enum PointCloudExportFileType
     {
         E57,
-        Pcd,
+        PCD,
     }
 }

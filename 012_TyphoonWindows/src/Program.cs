@@ -7,7 +7,6 @@ using Evergine.Framework.Services;
 using Evergine.XAudio2;
 using Microsoft.Extensions.Configuration;
 using Typhoon.Features.ClipBoard;
-using Typhoon.Features.JointDefinition;
 using Typhoon.Features.UI;
 using Typhoon.PlugIns;
 using Typhoon.Telemetry;
@@ -178,8 +177,8 @@ namespace Typhoon.Windows
 
                 (window as FormsWindow)!.NativeWindow.FormBorderStyle = System.Windows.Forms.FormBorderStyle.Sizable;
                 (window as FormsWindow)!.NativeWindow.WindowState = formState;
-                (window as FormsWindow)!.NativeWindow.Height = int.Max((int)screenHeight, 100);
-                (window as FormsWindow)!.NativeWindow.Width = int.Max((int)screenWidth, 480);
+                (window as FormsWindow)!.NativeWindow.Height = Math.Max((int)screenHeight, 100);
+                (window as FormsWindow)!.NativeWindow.Width = Math.Max((int)screenWidth, 480);
                 // The graphics context needs the window surface, so this must follow window
                 // creation and sizing.
                 ConfigureGraphicsContext(myApplication, window);

@@ -32,8 +32,8 @@ namespace Typhoon.Windows.Services
         public async Task<ApiResponse<AppValidateResponse>> ValidateMachine()
         {
             // The machine hash and app version sent here identify this installation to the server.
-            var machineHash = Typhoon.Windows.MyApplication.GetMachineHash();
-            var appVersion = typeof(Typhoon.Windows.MyApplication).Assembly.GetName().Version!.ToString();
+            var machineHash = Typhoon.MyApplication.GetMachineHash();
+            var appVersion = typeof(Typhoon.MyApplication).Assembly.GetName().Version!.ToString();
             var data = new
             {
                 MachineHash = machineHash,

@@ -95,7 +95,7 @@ namespace Typhoon.Windows.Services
                 {
                     var str = await response.Content.ReadAsStringAsync();
                     res.Success = false;
-                    if (response.StatusCode == System.Net.HttpStatusCode.UnprocessableEntity)
+                    if (response.StatusCode == (System.Net.HttpStatusCode)422)
                     {
                         // For 422, Message stays empty and the error details go to
                         // ValidationError.

@@ -274,19 +274,19 @@ namespace Typhoon.Windows.Services
 
         public async Task TrackFeatureAsync(string featureName, object? additionalData = null)
         {
-            ObjectDisposedException.ThrowIf(disposed, nameof(TelemetrySession));
+            if (disposed) throw new ObjectDisposedException(nameof(TelemetrySession));
             await telemetryAPI.TrackFeatureAsync(sessionId, featureName, additionalData);
         }
 
         public async Task TrackErrorAsync(string errorCode, string errorMessage, Exception? exception = null)
         {
-            ObjectDisposedException.ThrowIf(disposed, nameof(TelemetrySession));
+            if (disposed) throw new ObjectDisposedException(nameof(TelemetrySession));
             await telemetryAPI.TrackErrorAsync(sessionId, errorCode, errorMessage, exception);
         }
 
         public async Task TrackStopAsync()
         {
-            ObjectDisposedException.ThrowIf(disposed, nameof(TelemetrySession));
+            if (disposed) throw new ObjectDisposedException(nameof(TelemetrySession));
 
             try
             {

@@ -19,8 +19,10 @@ namespace Typhoon.Features.Updating;
 public class UpdateBehavior : Behavior
 {
     private static readonly HttpClient Client = new HttpClient();
-    private const string LatestFileUrl = "https://updates.example/installers/release/latest.txt";
-    private const string InstallerFileUrl = "https://updates.example/installers/release/Setup.Typhoon.exe";
+    // TYPHOON_UPDATES_URL points the update check at another server (e.g. the local stand-in).
+    private static readonly string UpdatesBaseUrl = Environment.GetEnvironmentVariable("TYPHOON_UPDATES_URL")?.TrimEnd('/') ?? "https://updates.example";
+    private static readonly string LatestFileUrl = UpdatesBaseUrl + "/installers/release/latest.txt";
+    private static readonly string InstallerFileUrl = UpdatesBaseUrl + "/installers/release/Setup.Typhoon.exe";
     private readonly ILogger logger;
 
     private readonly ICloseApplicationService closeApplicationService;
