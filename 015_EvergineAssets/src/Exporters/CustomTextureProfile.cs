@@ -20,12 +20,12 @@ namespace Evergine.Assets.Exporters
         /// <param name="textureDescription">The texture description.</param>
         public CustomTextureProfile(TextureDescription textureDescription)
         {
-            // HasData false means this part carries only the texture description, with no pixel
-            // data. The parameterless constructor leaves TextureInfo null.
+            // A data format of none means this part carries only the texture description, with no
+            // pixel data. The parameterless constructor leaves TextureInfo null.
             this.TextureInfo = new TextureInfoPart()
             {
                 Description = textureDescription,
-                HasData = false
+                DataFormat = TextureInfoPart.Format.none
             };
         }
 

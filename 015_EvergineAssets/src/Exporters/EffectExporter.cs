@@ -65,7 +65,7 @@ namespace Evergine.Assets.Exporters
                 infoPart = new EffectInfoPart()
                 {
                     ShaderLanguage = backend,
-                    EffectType = EffectInfoPart.EffectExportTypes.Optimized,
+                    EffectType = EffectInfoPart.EffectExportTypes.Compiled,
                     FileCount = files.Count,
                     DirectivesGroups = dirGroups,
                     PrecompiledPasses = precompiledPasses,
@@ -78,7 +78,7 @@ namespace Evergine.Assets.Exporters
                 infoPart = new EffectInfoPart()
                 {
                     ShaderLanguage = backend,
-                    EffectType = EffectInfoPart.EffectExportTypes.Raw,
+                    EffectType = EffectInfoPart.EffectExportTypes.Source,
                     FileCount = files.Count
                 };
             }
@@ -193,7 +193,7 @@ namespace Evergine.Assets.Exporters
                         EntryPoints = pass.EntryPoints,
                         RequiredWith = pass.RequiredWith,
                         UsedDirectives = pass.UsedDirectives,
-                        CompilerParameters = pass.Parameters,
+                        CompilerParameters = pass.CompilerParameters,
                         OverridedRenderLayerProperties = pass.OverridedRenderLayerProperties,
                         ThreadGroupSize = pass.ThreadGroupSize,
                         Combinations = new List<PrecompiledCombination>()
@@ -276,7 +276,7 @@ namespace Evergine.Assets.Exporters
                 if (!string.IsNullOrEmpty(entryPoint))
                 {
                     //Pick byte code from backend.
-                    var shaderBytes = GetShaderBackendByteCode(graphicsBackend, cleanedSource, stage, entryPoint, pass.Parameters);
+                    var shaderBytes = GetShaderBackendByteCode(graphicsBackend, cleanedSource, stage, entryPoint, pass.CompilerParameters);
 
                     //Save byte code on file info part
                     //filename = hashcode.stage

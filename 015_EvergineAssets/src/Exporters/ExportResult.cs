@@ -42,7 +42,7 @@ namespace Evergine.Assets.Exporters
         /// </summary>
         /// <param name="succeeded">Whether export was successful or not.</param>
         /// <param name="outputElement">The output element.</param>
-        public ExportResult(bool succeeded, ContentElement outputElement)
+        public ExportResult(bool succeeded, ContentElement outputElement = null)
             : this(succeeded, outputElement, null, DateTime.Now)
         {
         }

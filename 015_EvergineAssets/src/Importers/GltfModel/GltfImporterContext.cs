@@ -337,17 +337,17 @@ namespace Evergine.Assets.Importers.GltfModel
                             default:
                                 return AccessorFormat.ByteNormalized;
                             case Accessor.TypeEnum.VEC2:
-                                return AccessorFormat.Byte2Normalized;
+                                return AccessorFormat.ByteNormalized2;
                             case Accessor.TypeEnum.VEC3:
-                                return AccessorFormat.Byte3Normalized;
+                                return AccessorFormat.ByteNormalized3;
                             case Accessor.TypeEnum.VEC4:
-                                return AccessorFormat.Byte4Normalized;
+                                return AccessorFormat.ByteNormalized4;
                             case Accessor.TypeEnum.MAT2:
-                                return AccessorFormat.Byte2x2Normalized;
+                                return AccessorFormat.ByteNormalized2x2;
                             case Accessor.TypeEnum.MAT3:
-                                return AccessorFormat.Byte3x3Normalized;
+                                return AccessorFormat.ByteNormalized3x3;
                             case Accessor.TypeEnum.MAT4:
-                                return AccessorFormat.Byte4x4Normalized;
+                                return AccessorFormat.ByteNormalized4x4;
                         }
 
                     case Accessor.ComponentTypeEnum.UNSIGNED_BYTE:
@@ -355,19 +355,19 @@ namespace Evergine.Assets.Importers.GltfModel
                         {
                             case Accessor.TypeEnum.SCALAR:
                             default:
-                                return AccessorFormat.UByteNormalized;
+                                return AccessorFormat.UnsignedByteNormalized;
                             case Accessor.TypeEnum.VEC2:
-                                return AccessorFormat.UByte2Normalized;
+                                return AccessorFormat.UnsignedByteNormalized2;
                             case Accessor.TypeEnum.VEC3:
-                                return AccessorFormat.UByte3Normalized;
+                                return AccessorFormat.UnsignedByteNormalized3;
                             case Accessor.TypeEnum.VEC4:
-                                return AccessorFormat.UByte4Normalized;
+                                return AccessorFormat.UnsignedByteNormalized4;
                             case Accessor.TypeEnum.MAT2:
-                                return AccessorFormat.UByte2x2Normalized;
+                                return AccessorFormat.UnsignedByteNormalized2x2;
                             case Accessor.TypeEnum.MAT3:
-                                return AccessorFormat.UByte3x3Normalized;
+                                return AccessorFormat.UnsignedByteNormalized3x3;
                             case Accessor.TypeEnum.MAT4:
-                                return AccessorFormat.UByte4x4Normalized;
+                                return AccessorFormat.UnsignedByteNormalized4x4;
                         }
 
                     case Accessor.ComponentTypeEnum.SHORT:
@@ -377,17 +377,17 @@ namespace Evergine.Assets.Importers.GltfModel
                             default:
                                 return AccessorFormat.ShortNormalized;
                             case Accessor.TypeEnum.VEC2:
-                                return AccessorFormat.Short2Normalized;
+                                return AccessorFormat.ShortNormalized2;
                             case Accessor.TypeEnum.VEC3:
-                                return AccessorFormat.Short3Normalized;
+                                return AccessorFormat.ShortNormalized3;
                             case Accessor.TypeEnum.VEC4:
-                                return AccessorFormat.Short4Normalized;
+                                return AccessorFormat.ShortNormalized4;
                             case Accessor.TypeEnum.MAT2:
-                                return AccessorFormat.Short2x2Normalized;
+                                return AccessorFormat.ShortNormalized2x2;
                             case Accessor.TypeEnum.MAT3:
-                                return AccessorFormat.Short3x3Normalized;
+                                return AccessorFormat.ShortNormalized3x3;
                             case Accessor.TypeEnum.MAT4:
-                                return AccessorFormat.Short4x4Normalized;
+                                return AccessorFormat.ShortNormalized4x4;
                         }
 
                     case Accessor.ComponentTypeEnum.UNSIGNED_SHORT:
@@ -395,19 +395,19 @@ namespace Evergine.Assets.Importers.GltfModel
                         {
                             case Accessor.TypeEnum.SCALAR:
                             default:
-                                return AccessorFormat.UShortNormalized;
+                                return AccessorFormat.UnsignedShortNormalized;
                             case Accessor.TypeEnum.VEC2:
-                                return AccessorFormat.UShort2Normalized;
+                                return AccessorFormat.UnsignedShortNormalized2;
                             case Accessor.TypeEnum.VEC3:
-                                return AccessorFormat.UShort3Normalized;
+                                return AccessorFormat.UnsignedShortNormalized3;
                             case Accessor.TypeEnum.VEC4:
-                                return AccessorFormat.UShort4Normalized;
+                                return AccessorFormat.UnsignedShortNormalized4;
                             case Accessor.TypeEnum.MAT2:
-                                return AccessorFormat.UShort2x2Normalized;
+                                return AccessorFormat.UnsignedShortNormalized2x2;
                             case Accessor.TypeEnum.MAT3:
-                                return AccessorFormat.UShort3x3Normalized;
+                                return AccessorFormat.UnsignedShortNormalized3x3;
                             case Accessor.TypeEnum.MAT4:
-                                return AccessorFormat.UShort4x4Normalized;
+                                return AccessorFormat.UnsignedShortNormalized4x4;
                         }
 
                     case Accessor.ComponentTypeEnum.UNSIGNED_INT:
@@ -415,19 +415,19 @@ namespace Evergine.Assets.Importers.GltfModel
                         {
                             case Accessor.TypeEnum.SCALAR:
                             default:
-                                return AccessorFormat.UIntNormalized;
+                                return AccessorFormat.UnsignedIntNormalized;
                             case Accessor.TypeEnum.VEC2:
-                                return AccessorFormat.UInt2Normalized;
+                                return AccessorFormat.UnsignedIntNormalized2;
                             case Accessor.TypeEnum.VEC3:
-                                return AccessorFormat.UInt3Normalized;
+                                return AccessorFormat.UnsignedIntNormalized3;
                             case Accessor.TypeEnum.VEC4:
-                                return AccessorFormat.UInt4Normalized;
+                                return AccessorFormat.UnsignedIntNormalized4;
                             case Accessor.TypeEnum.MAT2:
-                                return AccessorFormat.UInt2x2Normalized;
+                                return AccessorFormat.UnsignedIntNormalized2x2;
                             case Accessor.TypeEnum.MAT3:
-                                return AccessorFormat.UInt3x3Normalized;
+                                return AccessorFormat.UnsignedIntNormalized3x3;
                             case Accessor.TypeEnum.MAT4:
-                                return AccessorFormat.UInt4x4Normalized;
+                                return AccessorFormat.UnsignedIntNormalized4x4;
                         }
 
                     case Accessor.ComponentTypeEnum.FLOAT:
@@ -438,17 +438,17 @@ namespace Evergine.Assets.Importers.GltfModel
                             default:
                                 return AccessorFormat.FloatNormalized;
                             case Accessor.TypeEnum.VEC2:
-                                return AccessorFormat.Float2Normalized;
+                                return AccessorFormat.FloatNormalized2;
                             case Accessor.TypeEnum.VEC3:
-                                return AccessorFormat.Float3Normalized;
+                                return AccessorFormat.FloatNormalized3;
                             case Accessor.TypeEnum.VEC4:
-                                return AccessorFormat.Float4Normalized;
+                                return AccessorFormat.FloatNormalized4;
                             case Accessor.TypeEnum.MAT2:
-                                return AccessorFormat.Mat2x2Normalized;
+                                return AccessorFormat.FloatNormalized2x2;
                             case Accessor.TypeEnum.MAT3:
-                                return AccessorFormat.Mat3x3Normalized;
+                                return AccessorFormat.FloatNormalized3x3;
                             case Accessor.TypeEnum.MAT4:
-                                return AccessorFormat.Mat4x4Normalized;
+                                return AccessorFormat.FloatNormalized4x4;
                         }
                 }
             }
@@ -480,19 +480,19 @@ namespace Evergine.Assets.Importers.GltfModel
                     {
                         case Accessor.TypeEnum.SCALAR:
                         default:
-                            return AccessorFormat.UByte;
+                            return AccessorFormat.UnsignedByte;
                         case Accessor.TypeEnum.VEC2:
-                            return AccessorFormat.UByte2;
+                            return AccessorFormat.UnsignedByte2;
                         case Accessor.TypeEnum.VEC3:
-                            return AccessorFormat.UByte3;
+                            return AccessorFormat.UnsignedByte3;
                         case Accessor.TypeEnum.VEC4:
-                            return AccessorFormat.UByte4;
+                            return AccessorFormat.UnsignedByte4;
                         case Accessor.TypeEnum.MAT2:
-                            return AccessorFormat.UByte2x2;
+                            return AccessorFormat.UnsignedByte2x2;
                         case Accessor.TypeEnum.MAT3:
-                            return AccessorFormat.UByte3x3;
+                            return AccessorFormat.UnsignedByte3x3;
                         case Accessor.TypeEnum.MAT4:
-                            return AccessorFormat.UByte4x4;
+                            return AccessorFormat.UnsignedByte4x4;
                     }
 
                 case Accessor.ComponentTypeEnum.SHORT:
@@ -520,19 +520,19 @@ namespace Evergine.Assets.Importers.GltfModel
                     {
                         case Accessor.TypeEnum.SCALAR:
                         default:
-                            return AccessorFormat.UShort;
+                            return AccessorFormat.UnsignedShort;
                         case Accessor.TypeEnum.VEC2:
-                            return AccessorFormat.UShort2;
+                            return AccessorFormat.UnsignedShort2;
                         case Accessor.TypeEnum.VEC3:
-                            return AccessorFormat.UShort3;
+                            return AccessorFormat.UnsignedShort3;
                         case Accessor.TypeEnum.VEC4:
-                            return AccessorFormat.UShort4;
+                            return AccessorFormat.UnsignedShort4;
                         case Accessor.TypeEnum.MAT2:
-                            return AccessorFormat.UShort2x2;
+                            return AccessorFormat.UnsignedShort2x2;
                         case Accessor.TypeEnum.MAT3:
-                            return AccessorFormat.UShort3x3;
+                            return AccessorFormat.UnsignedShort3x3;
                         case Accessor.TypeEnum.MAT4:
-                            return AccessorFormat.UShort4x4;
+                            return AccessorFormat.UnsignedShort4x4;
                     }
 
                 case Accessor.ComponentTypeEnum.UNSIGNED_INT:
@@ -540,19 +540,19 @@ namespace Evergine.Assets.Importers.GltfModel
                     {
                         case Accessor.TypeEnum.SCALAR:
                         default:
-                            return AccessorFormat.UInt;
+                            return AccessorFormat.UnsignedInt;
                         case Accessor.TypeEnum.VEC2:
-                            return AccessorFormat.UInt2;
+                            return AccessorFormat.UnsignedInt2;
                         case Accessor.TypeEnum.VEC3:
-                            return AccessorFormat.UInt3;
+                            return AccessorFormat.UnsignedInt3;
                         case Accessor.TypeEnum.VEC4:
-                            return AccessorFormat.UInt4;
+                            return AccessorFormat.UnsignedInt4;
                         case Accessor.TypeEnum.MAT2:
-                            return AccessorFormat.UInt2x2;
+                            return AccessorFormat.UnsignedInt2x2;
                         case Accessor.TypeEnum.MAT3:
-                            return AccessorFormat.UInt3x3;
+                            return AccessorFormat.UnsignedInt3x3;
                         case Accessor.TypeEnum.MAT4:
-                            return AccessorFormat.UInt4x4;
+                            return AccessorFormat.UnsignedInt4x4;
                     }
 
                 case Accessor.ComponentTypeEnum.FLOAT:
@@ -569,11 +569,11 @@ namespace Evergine.Assets.Importers.GltfModel
                         case Accessor.TypeEnum.VEC4:
                             return AccessorFormat.Float4;
                         case Accessor.TypeEnum.MAT2:
-                            return AccessorFormat.Mat2x2;
+                            return AccessorFormat.Float2x2;
                         case Accessor.TypeEnum.MAT3:
-                            return AccessorFormat.Mat3x3;
+                            return AccessorFormat.Float3x3;
                         case Accessor.TypeEnum.MAT4:
-                            return AccessorFormat.Mat4x4;
+                            return AccessorFormat.Float4x4;
                     }
             }
         }
@@ -1382,8 +1382,8 @@ namespace Evergine.Assets.Importers.GltfModel
                 var gltfBind = this.ImportAccessor(gltfSkin.InverseBindMatrices.Value);
 
                 if (gltfBind.Count != jointCount &&
-                    gltfBind.Format != AccessorFormat.Mat4x4 &&
-                    gltfBind.Format != AccessorFormat.Mat4x4Normalized)
+                    gltfBind.Format != AccessorFormat.Float4x4 &&
+                    gltfBind.Format != AccessorFormat.FloatNormalized4x4)
                 {
                     throw new InvalidDataException($"GLTF Error {this.gltfPath}: Invalid Skin #{gltfSkin.Name}: Incoherent Joint size #{jointCount} with InverseBindMatrices array size #{gltfBind.Count}");
                 }
@@ -1701,11 +1701,11 @@ namespace Evergine.Assets.Importers.GltfModel
                     return ElementFormat.Short4;
                 case AccessorFormat.ShortNormalized:
                     return ElementFormat.ShortNormalized;
-                case AccessorFormat.Short2Normalized:
+                case AccessorFormat.ShortNormalized2:
                     return ElementFormat.Short2Normalized;
-                case AccessorFormat.Short3Normalized:
+                case AccessorFormat.ShortNormalized3:
                     return ElementFormat.Short3Normalized;
-                case AccessorFormat.Short4Normalized:
+                case AccessorFormat.ShortNormalized4:
                     return ElementFormat.Short4Normalized;
                 case AccessorFormat.Byte:
                     return ElementFormat.Byte;
@@ -1717,51 +1717,51 @@ namespace Evergine.Assets.Importers.GltfModel
                     return ElementFormat.Byte4;
                 case AccessorFormat.ByteNormalized:
                     return ElementFormat.ByteNormalized;
-                case AccessorFormat.Byte2Normalized:
+                case AccessorFormat.ByteNormalized2:
                     return ElementFormat.Byte2Normalized;
-                case AccessorFormat.Byte3Normalized:
+                case AccessorFormat.ByteNormalized3:
                     return ElementFormat.Byte3Normalized;
-                case AccessorFormat.Byte4Normalized:
+                case AccessorFormat.ByteNormalized4:
                     return ElementFormat.Byte4Normalized;
-                case AccessorFormat.UShort:
+                case AccessorFormat.UnsignedShort:
                     return ElementFormat.UShort;
-                case AccessorFormat.UShort2:
+                case AccessorFormat.UnsignedShort2:
                     return ElementFormat.UShort2;
-                case AccessorFormat.UShort3:
+                case AccessorFormat.UnsignedShort3:
                     return ElementFormat.UShort3;
-                case AccessorFormat.UShort4:
+                case AccessorFormat.UnsignedShort4:
                     return ElementFormat.UShort4;
-                case AccessorFormat.UShortNormalized:
+                case AccessorFormat.UnsignedShortNormalized:
                     return ElementFormat.UShortNormalized;
-                case AccessorFormat.UShort2Normalized:
+                case AccessorFormat.UnsignedShortNormalized2:
                     return ElementFormat.UShort2Normalized;
-                case AccessorFormat.UShort3Normalized:
+                case AccessorFormat.UnsignedShortNormalized3:
                     return ElementFormat.UShort3Normalized;
-                case AccessorFormat.UShort4Normalized:
+                case AccessorFormat.UnsignedShortNormalized4:
                     return ElementFormat.UShort4Normalized;
-                case AccessorFormat.UByte:
+                case AccessorFormat.UnsignedByte:
                     return ElementFormat.UByte;
-                case AccessorFormat.UByte2:
+                case AccessorFormat.UnsignedByte2:
                     return ElementFormat.UByte2;
-                case AccessorFormat.UByte3:
+                case AccessorFormat.UnsignedByte3:
                     return ElementFormat.UByte3;
-                case AccessorFormat.UByte4:
+                case AccessorFormat.UnsignedByte4:
                     return ElementFormat.UByte4;
-                case AccessorFormat.UByteNormalized:
+                case AccessorFormat.UnsignedByteNormalized:
                     return ElementFormat.UByteNormalized;
-                case AccessorFormat.UByte2Normalized:
+                case AccessorFormat.UnsignedByteNormalized2:
                     return ElementFormat.UByte2Normalized;
-                case AccessorFormat.UByte3Normalized:
+                case AccessorFormat.UnsignedByteNormalized3:
                     return ElementFormat.UByte3Normalized;
-                case AccessorFormat.UByte4Normalized:
+                case AccessorFormat.UnsignedByteNormalized4:
                     return ElementFormat.UByte4Normalized;
-                case AccessorFormat.UInt:
+                case AccessorFormat.UnsignedInt:
                     return ElementFormat.UInt;
-                case AccessorFormat.UInt2:
+                case AccessorFormat.UnsignedInt2:
                     return ElementFormat.UInt2;
-                case AccessorFormat.UInt3:
+                case AccessorFormat.UnsignedInt3:
                     return ElementFormat.UInt3;
-                case AccessorFormat.UInt4:
+                case AccessorFormat.UnsignedInt4:
                     return ElementFormat.UInt4;
                 default:
                     return ElementFormat.Float;
