@@ -238,19 +238,19 @@ namespace Evergine.GaussianSplatting
                     if (Directory.Exists(sourcePath))
                     {
                         loadedSceneSource = true;
-                        this.gSplatScene = GSplatRuntime.ReadFromPath(sourcePath, detachFromDataSource: this.UseSelectionTexture);
+                        this.gSplatScene = GSplatRuntime.ReadFromPath(sourcePath, selectionTexture: this.UseSelectionTexture);
                     }
                     else if (File.Exists(this.SplatPath))
                     {
                         loadedSceneSource = true;
                         using var fileStream = File.OpenRead(this.SplatPath);
-                        this.gSplatScene = GSplatRuntime.Read(fileStream, detachFromDataSource: this.UseSelectionTexture);
+                        this.gSplatScene = GSplatRuntime.Read(fileStream, selectionTexture: this.UseSelectionTexture);
                     }
                     else if (!Path.IsPathRooted(this.SplatPath) && this.assetsDirectory.Exists(this.SplatPath))
                     {
                         loadedSceneSource = true;
                         using var assetStream = this.assetsDirectory.Open(this.SplatPath);
-                        this.gSplatScene = GSplatRuntime.Read(assetStream, detachFromDataSource: this.UseSelectionTexture);
+                        this.gSplatScene = GSplatRuntime.Read(assetStream, selectionTexture: this.UseSelectionTexture);
                     }
                     else
                     {

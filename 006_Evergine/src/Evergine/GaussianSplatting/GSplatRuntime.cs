@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 
-using Evergine.GaussianSplatting.GSplat.Formats.Compressed;
 using Evergine.GaussianSplatting.GSplat.Formats.CompressedPLY;
 using Evergine.GaussianSplatting.GSplat.Formats.KSplat;
 using Evergine.GaussianSplatting.GSplat.Formats.Lcc;

@@ -14,7 +14,6 @@ using Evergine.Framework.Graphics.Materials;
 using Evergine.Framework.Services;
 using Evergine.Framework.Threading;
 using Evergine.GaussianSplatting.Effects;
-using Evergine.GaussianSplatting.GSplat.Extensions;
 using Evergine.GaussianSplatting.GSplat.Formats;
 using Evergine.GaussianSplatting.GSplat.Formats.CompressedPLY;
 using Evergine.GaussianSplatting.GSplat.Formats.Splat;
@@ -550,7 +549,8 @@ namespace Evergine.GaussianSplatting
             var display = drawContext.Camera.Display;
             var screenPosition = new Vector2(display.MouseDispatcher.Position.X, display.MouseDispatcher.Position.Y);
 
-            drawContext.Camera.CalculateRay(ref screenPosition, out var ray);
+            Ray ray = default;
+            drawContext.Camera.CalculateRay(ref screenPosition, ref ray);
 
             // Transform depth from NDC into distance; the result must account for any fog applied to the Gaussian Splatting.
             var depth = this.cursorDepth / MathF.Cos(Vector3.Angle(ray.Direction, drawContext.Camera.Transform.Forward));
@@ -601,8 +601,8 @@ namespace Evergine.GaussianSplatting
             var vertexCount = this.NumSplats * 2; // To render 2.0 Splat Quad, 2x more vertices
             // The bounding box stays null until CreateSplatTextures assigns the AABB computed by
             // FillTextureData.
-            this.mesh = new Mesh(System.Array.Empty<VertexBuffer>(), PrimitiveTopology.TriangleList, vertexCount) { BoundingBox = null };
-            this.pointMesh = new Mesh(System.Array.Empty<VertexBuffer>(), PrimitiveTopology.PointList, this.NumSplats) { BoundingBox = null };
+            this.mesh = new Mesh(System.Array.Empty<VertexBuffer>(), PrimitiveTopology.TriangleList, vertexCount, 0) { BoundingBox = null };
+            this.pointMesh = new Mesh(System.Array.Empty<VertexBuffer>(), PrimitiveTopology.PointList, this.NumSplats, 0) { BoundingBox = null };
         }
 
         private unsafe void CreateSplatTextures()

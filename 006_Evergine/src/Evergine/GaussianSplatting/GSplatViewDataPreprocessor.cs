@@ -209,7 +209,7 @@ namespace Evergine.GaussianSplatting
         }
 
         private SysBuffer CreateStructuredBuffer<T>(T[] values, int stride, string debugName)
-            where T : struct
+            where T : unmanaged
         {
             var bufferDescription = new BufferDescription(
                 (uint)(values.Length * stride),

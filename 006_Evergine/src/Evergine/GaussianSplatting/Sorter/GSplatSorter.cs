@@ -70,7 +70,7 @@ public class GSplatSorter : IGSplatSorter
         {
             // Centers are copied once here; later changes at the pointer are not seen by this
             // sorter.
-            this.centers[i] = Marshal.PtrToStructure<Vector3>(centersPtr + (i * (long)stride));
+            this.centers[i] = Marshal.PtrToStructure<Vector3>((nint)(centersPtr + (i * (long)stride)));
 
             // Protection against invalid values (NaN or Inf)
             if (!float.IsFinite(this.centers[i].X) || !float.IsFinite(this.centers[i].Y) || !float.IsFinite(this.centers[i].Z))

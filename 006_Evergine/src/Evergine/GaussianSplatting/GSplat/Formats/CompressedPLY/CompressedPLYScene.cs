@@ -161,7 +161,54 @@ public class CompressedPLYScene : GSplatScene
             }
         }
 
+        this.DecompressSplats();
         return true;
+    }
+
+    /// <summary>
+    /// Unpacks every vertex into a <see cref="Splat.Splat"/> with the bounds of its chunk of 256
+    /// splats, and pins the centers for the sorter.
+    /// </summary>
+    private unsafe void DecompressSplats()
+    {
+        int chunkStride = this.PLYHeader.GetElement("chunk").Stride;
+        int vertexStride = this.PLYHeader.GetElement("vertex").Stride;
+        bool hasChunkColor = chunkStride >= Unsafe.SizeOf<PLYChunkExtended>();
+        this.decompressedSplats = new Splat.Splat[this.NumSplats];
+        this.centers = new Vector3[this.NumSplats];
+
+        for (int i = 0; i < this.NumSplats; i++)
+        {
+            ref PLYChunkExtended chunk = ref *(PLYChunkExtended*)((byte*)this.chunkDataPtr + ((i / 256) * chunkStride));
+            ref PLYPackedVertex vertex = ref *(PLYPackedVertex*)((byte*)this.vertexDataPtr + (i * vertexStride));
+            ref Splat.Splat splat = ref this.decompressedSplats[i];
+
+            Unpack111011(vertex.PackedPosition, out Vector3 position);
+            GSplatHelpers.Lerp(ref chunk.MinPosition, ref chunk.MaxPosition, ref position, out splat.Position);
+
+            UnpackRot(vertex.PackedRotation, out Quaternion rotation);
+            splat.PackRotation(ref rotation);
+
+            Unpack111011(vertex.PackedScale, out Vector3 scale);
+            GSplatHelpers.Lerp(ref chunk.MinScale, ref chunk.MaxScale, ref scale, out Vector3 logScale);
+            splat.Scale = new Vector3(MathF.Exp(logScale.X), MathF.Exp(logScale.Y), MathF.Exp(logScale.Z));
+
+            Unpack8888(vertex.PackedColor, out Vector4 color);
+            if (hasChunkColor)
+            {
+                GSplatHelpers.Lerp(ref chunk.MinColor, ref chunk.MaxColor, ref color, ref color);
+            }
+
+            splat.PackedColor = new Evergine.Common.Graphics.Color(
+                (byte)GSplatHelpers.PackUnorm(color.X, 8),
+                (byte)GSplatHelpers.PackUnorm(color.Y, 8),
+                (byte)GSplatHelpers.PackUnorm(color.Z, 8),
+                (byte)GSplatHelpers.PackUnorm(color.W, 8));
+
+            this.centers[i] = splat.Position;
+        }
+
+        this.centersGCHandle = GCHandle.Alloc(this.centers, GCHandleType.Pinned);
     }
 
     private static bool ValidateProperties(PLYHeader header, string element, List<string> expectedProperties)
@@ -242,6 +289,48 @@ public class CompressedPLYScene : GSplatScene
 
         return header;
     }
+
+    protected override void FillTextureData(GSplatHelpers.ColorHalf[] colorData, GSplatHelpers.TransformA[] transformAData, GSplatHelpers.TransformB[] transformBData, out BoundingBox aabb)
+    {
+        Vector3 min = new Vector3(float.MaxValue);
+        Vector3 max = new Vector3(float.MinValue);
+
+        for (int i = 0; i < this.NumSplats; i++)
+        {
+            ref Splat.Splat splat = ref this.decompressedSplats[i];
+            ref GSplatHelpers.ColorHalf c = ref colorData[i];
+            ref GSplatHelpers.TransformA a = ref transformAData[i];
+            ref GSplatHelpers.TransformB b = ref transformBData[i];
+
+            c.R = GSplatHelpers.FloatToHalf(splat.PackedColor.R / 255f);
+            c.G = GSplatHelpers.FloatToHalf(splat.PackedColor.G / 255f);
+            c.B = GSplatHelpers.FloatToHalf(splat.PackedColor.B / 255f);
+            c.A = GSplatHelpers.FloatToHalf(splat.PackedColor.A / 255f);
+
+            a.P = splat.Position;
+            Vector3.Min(ref min, ref a.P, out min);
+            Vector3.Max(ref max, ref a.P, out max);
+
+            splat.UnpackRotation(out Quaternion rotation);
+            rotation.Normalize();
+            if (rotation.W < 0)
+            {
+                rotation *= -1;
+            }
+
+            a.A = GSplatHelpers.FloatToHalf(rotation.X);
+            a.B = GSplatHelpers.FloatToHalf(rotation.Y);
+
+            b.X = GSplatHelpers.FloatToHalf(splat.Scale.X);
+            b.Y = GSplatHelpers.FloatToHalf(splat.Scale.Y);
+            b.Z = GSplatHelpers.FloatToHalf(splat.Scale.Z);
+            b.W = GSplatHelpers.FloatToHalf(rotation.Z);
+        }
+
+        aabb = new BoundingBox(min, max);
+    }
+
+    public override Span<Splat.Splat> GetSplats() => this.decompressedSplats;
 
     protected override void SetupSorterInternal()
     {

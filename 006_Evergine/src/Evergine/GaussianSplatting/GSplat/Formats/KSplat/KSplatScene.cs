@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Evergine.Common.Graphics;
 using Evergine.GaussianSplatting.GSplat.Formats.Splat;
-using Evergine.GSplat;
 using Evergine.Mathematics;
 
 namespace Evergine.GaussianSplatting.GSplat.Formats.KSplat

@@ -44,6 +44,24 @@ public class PLYScene : GSplatScene
     /// <inheritdoc/>
     public override uint SceneSHBands => this.sceneSHBands;
 
+    /// <summary>
+    /// Checks if a stream starts with the PLY magic line. The stream is rewound either way.
+    /// </summary>
+    /// <param name="stream">Stream to check.</param>
+    /// <returns>True if the first line is "ply".</returns>
+    public static bool IsPLYFile(Stream stream)
+    {
+        try
+        {
+            stream.Seek(0, SeekOrigin.Begin);
+            return ReadAsciiLine(stream) == "ply";
+        }
+        finally
+        {
+            stream.Seek(0, SeekOrigin.Begin);
+        }
+    }
+
     /// <inheritdoc/>
     public override bool LoadData(Stream stream)
     {

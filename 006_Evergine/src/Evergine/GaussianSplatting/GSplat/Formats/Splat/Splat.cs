@@ -1,7 +1,7 @@
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Evergine.Common.Graphics;
-using Evergine.GaussianSplatting.SplatSorter;
+using Evergine.GaussianSplatting.Sorter;
 using Evergine.Mathematics;
 
 namespace Evergine.GaussianSplatting.GSplat.Formats.Splat;
@@ -80,6 +80,16 @@ public class SplatScene : GSplatScene
         this.NumSplats = this.splats.Length;
 
         return true;
+    }
+
+    protected override void SetupSorterInternal()
+    {
+        // The splats are pinned at load and the position is the first field of each record.
+        this.splatSorter.Init(
+            this.splatsGCHandle.AddrOfPinnedObject(),
+            (uint)Unsafe.SizeOf<Splat>(),
+            (uint)this.NumSplats,
+            (uint)(this.TextureSize.Width * this.TextureSize.Height));
     }
 
     protected override void FillTextureData(GSplatHelpers.ColorHalf[] colorData, GSplatHelpers.TransformA[] transformAData, GSplatHelpers.TransformB[] transformBData, out BoundingBox aabb)

@@ -353,7 +353,7 @@ public class SpzScene : GSplatScene
         for (int i = 0; i < expectedStreams.Count; i++)
         {
             streams[i] = new byte[expectedStreams[i]];
-            Buffer.BlockCopy(inflatedData, offset, streams[i], 0, streams[i].Length);
+            System.Buffer.BlockCopy(inflatedData, offset, streams[i], 0, streams[i].Length);
             offset += streams[i].Length;
         }
 
