@@ -168,7 +168,7 @@ namespace Typhoon
 
 // The shadow manager is created disabled, and the sun light below also has shadows turned off, so
 // shadow maps start switched off even though resolutions are set.
-var sceneManager1 = new Evergine.Framework.Managers.ShadowMapManager();
+var sceneManager1 = new Evergine.Framework.Graphics.ShadowMapManager();
 			((Evergine.Common.IdentifiableObject)sceneManager1).Id = new System.Guid(new byte[] { 193, 167, 112, 70, 4, 114, 53, 74, 153, 249, 64, 127, 41, 82, 102, 165 });
 			sceneManager1.AutoDepthBounds = false;
 			// Shadow map sizes are raw ShadowMapSize values: 1024 for directional lights and 512
@@ -321,10 +321,10 @@ var ent2cmp2 = new Evergine.Components.Graphics3D.SphereMesh();
 // could drop it even though it should fill the background.
 var ent2cmp3 = new Evergine.Components.Graphics3D.MeshRenderer();
 			((Evergine.Common.IdentifiableObject)ent2cmp3).Id = new System.Guid(new byte[] { 43, 116, 101, 22, 79, 69, 218, 76, 155, 155, 223, 102, 152, 52, 46, 93 });
-			((Evergine.Framework.Drawable)ent2cmp3).DebugBoundingbox = true;
-			((Evergine.Framework.Drawable)ent2cmp3).IsCullingEnabled = false;
+			((Evergine.Framework.Graphics.Drawable)ent2cmp3).DebugBoundingbox = true;
+			((Evergine.Framework.Graphics.Drawable)ent2cmp3).IsCullingEnabled = false;
 			((Evergine.Framework.AttachableObject)ent2cmp3).IsEnabled = true;
-			((Evergine.Framework.Drawable)ent2cmp3).OrderBias = 0;
+			((Evergine.Framework.Graphics.Drawable)ent2cmp3).OrderBias = 0;
 			((Evergine.Framework.Graphics.Drawable3D)ent2cmp3).RenderFlags = (Evergine.Framework.Graphics.RenderFlags)1;
             entity.Components.Add(ent2cmp3);
 
@@ -528,10 +528,10 @@ var ent6cmp0 = new Evergine.Framework.Graphics.Transform3D();
 
 var ent6cmp1 = new Typhoon.Features.Manipulation.GenericBBoxDrawable();
 			((Evergine.Common.IdentifiableObject)ent6cmp1).Id = new System.Guid(new byte[] { 27, 127, 236, 246, 218, 185, 134, 74, 189, 115, 160, 41, 42, 199, 41, 99 });
-			((Evergine.Framework.Drawable)ent6cmp1).DebugBoundingbox = true;
-			((Evergine.Framework.Drawable)ent6cmp1).IsCullingEnabled = true;
+			((Evergine.Framework.Graphics.Drawable)ent6cmp1).DebugBoundingbox = true;
+			((Evergine.Framework.Graphics.Drawable)ent6cmp1).IsCullingEnabled = true;
 			((Evergine.Framework.AttachableObject)ent6cmp1).IsEnabled = false;
-			((Evergine.Framework.Drawable)ent6cmp1).OrderBias = 0;
+			((Evergine.Framework.Graphics.Drawable)ent6cmp1).OrderBias = 0;
 			ent6cmp1.RenderFlags = (Evergine.Framework.Graphics.RenderFlags)1;
             entity.Components.Add(ent6cmp1);
 
@@ -576,10 +576,10 @@ var ent7cmp1 = new Typhoon.Features.LimitBox.GizmoBehavior();
 
 var ent7cmp2 = new Typhoon.Features.LimitBox.LimitBoxDrawable();
 			((Evergine.Common.IdentifiableObject)ent7cmp2).Id = new System.Guid(new byte[] { 123, 8, 107, 117, 60, 160, 14, 66, 158, 142, 109, 91, 91, 133, 145, 42 });
-			((Evergine.Framework.Drawable)ent7cmp2).DebugBoundingbox = true;
-			((Evergine.Framework.Drawable)ent7cmp2).IsCullingEnabled = true;
+			((Evergine.Framework.Graphics.Drawable)ent7cmp2).DebugBoundingbox = true;
+			((Evergine.Framework.Graphics.Drawable)ent7cmp2).IsCullingEnabled = true;
 			((Evergine.Framework.AttachableObject)ent7cmp2).IsEnabled = true;
-			((Evergine.Framework.Drawable)ent7cmp2).OrderBias = 0;
+			((Evergine.Framework.Graphics.Drawable)ent7cmp2).OrderBias = 0;
 			ent7cmp2.RenderFlags = (Evergine.Framework.Graphics.RenderFlags)1;
             entity.Components.Add(ent7cmp2);
 
@@ -648,15 +648,15 @@ var ent14cmp1 = new Evergine.Components.Primitives.LineArcMesh();
 
 var ent14cmp2 = new Evergine.Components.Graphics3D.LineMeshRenderer3D();
 			((Evergine.Common.IdentifiableObject)ent14cmp2).Id = new System.Guid(new byte[] { 201, 255, 194, 118, 14, 21, 191, 79, 162, 194, 241, 241, 176, 127, 102, 188 });
-			((Evergine.Framework.Drawable)ent14cmp2).DebugBoundingbox = true;
-			((Evergine.Framework.Drawable)ent14cmp2).IsCullingEnabled = true;
+			((Evergine.Framework.Graphics.Drawable)ent14cmp2).DebugBoundingbox = true;
+			((Evergine.Framework.Graphics.Drawable)ent14cmp2).IsCullingEnabled = true;
 			((Evergine.Framework.AttachableObject)ent14cmp2).IsEnabled = true;
 			Evergine.Common.Graphics.RenderLayerDescription r2;
 			if(TryLoadAsset<Evergine.Common.Graphics.RenderLayerDescription>(ins0, new System.Guid(new byte[] { 97, 149, 181, 13, 245, 179, 79, 68, 181, 222, 230, 46, 58, 91, 66, 191 }), out r2))
 			{
 				ent14cmp2.Layer = r2;
 			}
-			((Evergine.Framework.Drawable)ent14cmp2).OrderBias = 0;
+			((Evergine.Framework.Graphics.Drawable)ent14cmp2).OrderBias = 0;
 			((Evergine.Framework.Graphics.Drawable3D)ent14cmp2).RenderFlags = (Evergine.Framework.Graphics.RenderFlags)0;
             entity.Components.Add(ent14cmp2);
 
@@ -715,15 +715,15 @@ var ent15cmp1 = new Evergine.Components.Primitives.LineArcMesh();
 
 var ent15cmp2 = new Evergine.Components.Graphics3D.LineMeshRenderer3D();
 			((Evergine.Common.IdentifiableObject)ent15cmp2).Id = new System.Guid(new byte[] { 150, 42, 147, 65, 10, 219, 158, 64, 175, 34, 219, 198, 229, 111, 98, 73 });
-			((Evergine.Framework.Drawable)ent15cmp2).DebugBoundingbox = true;
-			((Evergine.Framework.Drawable)ent15cmp2).IsCullingEnabled = true;
+			((Evergine.Framework.Graphics.Drawable)ent15cmp2).DebugBoundingbox = true;
+			((Evergine.Framework.Graphics.Drawable)ent15cmp2).IsCullingEnabled = true;
 			((Evergine.Framework.AttachableObject)ent15cmp2).IsEnabled = true;
 			Evergine.Common.Graphics.RenderLayerDescription r2;
 			if(TryLoadAsset<Evergine.Common.Graphics.RenderLayerDescription>(ins0, new System.Guid(new byte[] { 97, 149, 181, 13, 245, 179, 79, 68, 181, 222, 230, 46, 58, 91, 66, 191 }), out r2))
 			{
 				ent15cmp2.Layer = r2;
 			}
-			((Evergine.Framework.Drawable)ent15cmp2).OrderBias = 0;
+			((Evergine.Framework.Graphics.Drawable)ent15cmp2).OrderBias = 0;
 			((Evergine.Framework.Graphics.Drawable3D)ent15cmp2).RenderFlags = (Evergine.Framework.Graphics.RenderFlags)0;
             entity.Components.Add(ent15cmp2);
 
@@ -783,15 +783,15 @@ var ent16cmp1 = new Evergine.Components.Primitives.LineArcMesh();
 
 var ent16cmp2 = new Evergine.Components.Graphics3D.LineMeshRenderer3D();
 			((Evergine.Common.IdentifiableObject)ent16cmp2).Id = new System.Guid(new byte[] { 133, 32, 7, 117, 241, 28, 132, 68, 139, 209, 89, 23, 33, 23, 191, 131 });
-			((Evergine.Framework.Drawable)ent16cmp2).DebugBoundingbox = true;
-			((Evergine.Framework.Drawable)ent16cmp2).IsCullingEnabled = true;
+			((Evergine.Framework.Graphics.Drawable)ent16cmp2).DebugBoundingbox = true;
+			((Evergine.Framework.Graphics.Drawable)ent16cmp2).IsCullingEnabled = true;
 			((Evergine.Framework.AttachableObject)ent16cmp2).IsEnabled = true;
 			Evergine.Common.Graphics.RenderLayerDescription r2;
 			if(TryLoadAsset<Evergine.Common.Graphics.RenderLayerDescription>(ins0, new System.Guid(new byte[] { 97, 149, 181, 13, 245, 179, 79, 68, 181, 222, 230, 46, 58, 91, 66, 191 }), out r2))
 			{
 				ent16cmp2.Layer = r2;
 			}
-			((Evergine.Framework.Drawable)ent16cmp2).OrderBias = 0;
+			((Evergine.Framework.Graphics.Drawable)ent16cmp2).OrderBias = 0;
 			((Evergine.Framework.Graphics.Drawable3D)ent16cmp2).RenderFlags = (Evergine.Framework.Graphics.RenderFlags)0;
             entity.Components.Add(ent16cmp2);
 
@@ -890,15 +890,15 @@ var ent17cmp1 = new Evergine.Components.Primitives.LineCubeMesh();
 
 var ent17cmp2 = new Evergine.Components.Graphics3D.LineMeshRenderer3D();
 			((Evergine.Common.IdentifiableObject)ent17cmp2).Id = new System.Guid(new byte[] { 174, 66, 221, 12, 147, 183, 77, 73, 180, 137, 221, 22, 86, 225, 175, 156 });
-			((Evergine.Framework.Drawable)ent17cmp2).DebugBoundingbox = true;
-			((Evergine.Framework.Drawable)ent17cmp2).IsCullingEnabled = true;
+			((Evergine.Framework.Graphics.Drawable)ent17cmp2).DebugBoundingbox = true;
+			((Evergine.Framework.Graphics.Drawable)ent17cmp2).IsCullingEnabled = true;
 			((Evergine.Framework.AttachableObject)ent17cmp2).IsEnabled = true;
 			Evergine.Common.Graphics.RenderLayerDescription r2;
 			if(TryLoadAsset<Evergine.Common.Graphics.RenderLayerDescription>(ins0, new System.Guid(new byte[] { 97, 149, 181, 13, 245, 179, 79, 68, 181, 222, 230, 46, 58, 91, 66, 191 }), out r2))
 			{
 				ent17cmp2.Layer = r2;
 			}
-			((Evergine.Framework.Drawable)ent17cmp2).OrderBias = 0;
+			((Evergine.Framework.Graphics.Drawable)ent17cmp2).OrderBias = 0;
 			((Evergine.Framework.Graphics.Drawable3D)ent17cmp2).RenderFlags = (Evergine.Framework.Graphics.RenderFlags)1;
             entity.Components.Add(ent17cmp2);
 
@@ -938,10 +938,10 @@ var ent8cmp0 = new Evergine.Framework.Graphics.Transform3D();
 
 var ent8cmp1 = new Typhoon.Features.PointSelection.RaycastSolver();
 			((Evergine.Common.IdentifiableObject)ent8cmp1).Id = new System.Guid(new byte[] { 219, 154, 109, 35, 234, 241, 179, 72, 188, 72, 84, 20, 235, 151, 80, 72 });
-			((Evergine.Framework.Drawable)ent8cmp1).DebugBoundingbox = true;
-			((Evergine.Framework.Drawable)ent8cmp1).IsCullingEnabled = true;
+			((Evergine.Framework.Graphics.Drawable)ent8cmp1).DebugBoundingbox = true;
+			((Evergine.Framework.Graphics.Drawable)ent8cmp1).IsCullingEnabled = true;
 			((Evergine.Framework.AttachableObject)ent8cmp1).IsEnabled = false;
-			((Evergine.Framework.Drawable)ent8cmp1).OrderBias = 0;
+			((Evergine.Framework.Graphics.Drawable)ent8cmp1).OrderBias = 0;
 			ent8cmp1.RaycastOnMousePosition = true;
 			ent8cmp1.RenderFlags = (Evergine.Framework.Graphics.RenderFlags)0;
             entity.Components.Add(ent8cmp1);
@@ -949,25 +949,25 @@ var ent8cmp1 = new Typhoon.Features.PointSelection.RaycastSolver();
 var ent8cmp2 = new Typhoon.Features.PointSelection.SelectionSystem();
 			((Evergine.Common.IdentifiableObject)ent8cmp2).Id = new System.Guid(new byte[] { 232, 197, 177, 211, 70, 239, 161, 78, 142, 58, 31, 191, 245, 177, 63, 64 });
 			ent8cmp2.CurrentCursorPixel = new Evergine.Mathematics.Point(0, 0);
-			((Evergine.Framework.Drawable)ent8cmp2).DebugBoundingbox = true;
+			((Evergine.Framework.Graphics.Drawable)ent8cmp2).DebugBoundingbox = true;
 			ent8cmp2.InitialCursorPixel = new Evergine.Mathematics.Point(0, 0);
-			((Evergine.Framework.Drawable)ent8cmp2).IsCullingEnabled = true;
+			((Evergine.Framework.Graphics.Drawable)ent8cmp2).IsCullingEnabled = true;
 			((Evergine.Framework.AttachableObject)ent8cmp2).IsEnabled = true;
 			ent8cmp2.NumDeletedPoints = 0;
-			((Evergine.Framework.Drawable)ent8cmp2).OrderBias = 0;
+			((Evergine.Framework.Graphics.Drawable)ent8cmp2).OrderBias = 0;
 			ent8cmp2.Radius = 1f;
 			ent8cmp2.RenderFlags = (Evergine.Framework.Graphics.RenderFlags)0;
             entity.Components.Add(ent8cmp2);
 
 var ent8cmp3 = new Typhoon.Features.Measurement.LinearMeasureDrawable();
 			((Evergine.Common.IdentifiableObject)ent8cmp3).Id = new System.Guid(new byte[] { 148, 5, 95, 142, 194, 143, 111, 73, 161, 234, 155, 21, 62, 135, 34, 0 });
-			((Evergine.Framework.Drawable)ent8cmp3).DebugBoundingbox = true;
-			((Evergine.Framework.Drawable)ent8cmp3).IsCullingEnabled = true;
+			((Evergine.Framework.Graphics.Drawable)ent8cmp3).DebugBoundingbox = true;
+			((Evergine.Framework.Graphics.Drawable)ent8cmp3).IsCullingEnabled = true;
 			((Evergine.Framework.AttachableObject)ent8cmp3).IsEnabled = true;
 			// Each measurement drawable is enabled but starts with measuring off, so no
 			// measurement is taken until a tool turns it on.
 			ent8cmp3.IsMeasuringEnabled = false;
-			((Evergine.Framework.Drawable)ent8cmp3).OrderBias = 0;
+			((Evergine.Framework.Graphics.Drawable)ent8cmp3).OrderBias = 0;
 			ent8cmp3.RenderFlags = (Evergine.Framework.Graphics.RenderFlags)0;
             entity.Components.Add(ent8cmp3);
 
@@ -980,21 +980,21 @@ var ent8cmp4 = new Typhoon.Features.UI.BottomBarBehaviour();
 
 var ent8cmp5 = new Typhoon.Features.Measurement.AreaMeasurementDrawable();
 			((Evergine.Common.IdentifiableObject)ent8cmp5).Id = new System.Guid(new byte[] { 117, 5, 255, 147, 73, 71, 248, 74, 169, 90, 195, 138, 0, 164, 68, 81 });
-			((Evergine.Framework.Drawable)ent8cmp5).DebugBoundingbox = true;
-			((Evergine.Framework.Drawable)ent8cmp5).IsCullingEnabled = true;
+			((Evergine.Framework.Graphics.Drawable)ent8cmp5).DebugBoundingbox = true;
+			((Evergine.Framework.Graphics.Drawable)ent8cmp5).IsCullingEnabled = true;
 			((Evergine.Framework.AttachableObject)ent8cmp5).IsEnabled = true;
 			ent8cmp5.IsMeasuringEnabled = false;
-			((Evergine.Framework.Drawable)ent8cmp5).OrderBias = 0;
+			((Evergine.Framework.Graphics.Drawable)ent8cmp5).OrderBias = 0;
 			ent8cmp5.RenderFlags = (Evergine.Framework.Graphics.RenderFlags)0;
             entity.Components.Add(ent8cmp5);
 
 var ent8cmp6 = new Typhoon.Features.Measurement.VolumeMeasurementDrawable();
 			((Evergine.Common.IdentifiableObject)ent8cmp6).Id = new System.Guid(new byte[] { 36, 196, 13, 128, 180, 166, 244, 77, 128, 111, 42, 81, 232, 214, 14, 6 });
-			((Evergine.Framework.Drawable)ent8cmp6).DebugBoundingbox = true;
-			((Evergine.Framework.Drawable)ent8cmp6).IsCullingEnabled = true;
+			((Evergine.Framework.Graphics.Drawable)ent8cmp6).DebugBoundingbox = true;
+			((Evergine.Framework.Graphics.Drawable)ent8cmp6).IsCullingEnabled = true;
 			((Evergine.Framework.AttachableObject)ent8cmp6).IsEnabled = true;
 			ent8cmp6.IsMeasuringEnabled = false;
-			((Evergine.Framework.Drawable)ent8cmp6).OrderBias = 0;
+			((Evergine.Framework.Graphics.Drawable)ent8cmp6).OrderBias = 0;
 			ent8cmp6.RenderFlags = (Evergine.Framework.Graphics.RenderFlags)0;
             entity.Components.Add(ent8cmp6);
 
@@ -1066,10 +1066,10 @@ var ent10cmp2 = new Evergine.Components.Graphics3D.PlaneMesh();
 
 var ent10cmp3 = new Evergine.Components.Graphics3D.MeshRenderer();
 			((Evergine.Common.IdentifiableObject)ent10cmp3).Id = new System.Guid(new byte[] { 253, 114, 111, 123, 66, 243, 239, 76, 176, 182, 119, 36, 82, 214, 196, 248 });
-			((Evergine.Framework.Drawable)ent10cmp3).DebugBoundingbox = true;
-			((Evergine.Framework.Drawable)ent10cmp3).IsCullingEnabled = true;
+			((Evergine.Framework.Graphics.Drawable)ent10cmp3).DebugBoundingbox = true;
+			((Evergine.Framework.Graphics.Drawable)ent10cmp3).IsCullingEnabled = true;
 			((Evergine.Framework.AttachableObject)ent10cmp3).IsEnabled = true;
-			((Evergine.Framework.Drawable)ent10cmp3).OrderBias = 0;
+			((Evergine.Framework.Graphics.Drawable)ent10cmp3).OrderBias = 0;
 			((Evergine.Framework.Graphics.Drawable3D)ent10cmp3).RenderFlags = (Evergine.Framework.Graphics.RenderFlags)0;
             entity.Components.Add(ent10cmp3);
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Evergine.Common;
 using Evergine.Components.Graphics3D;
+using Evergine.Components.Primitives;
 using Evergine.Framework;
 using Evergine.Framework.Assets;
 using Evergine.Framework.Assets.AssetParts;

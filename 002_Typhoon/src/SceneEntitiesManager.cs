@@ -49,22 +49,22 @@ namespace Typhoon
         #region Public methods
         public virtual IEnumerable<Entity> GetGaussianSplatsEntities()
         {
-            return this.entityManager.FindAllByTag(FileType.GAUSSIANSPLAT.ToString());
+            return this.entityManager.FindAllByTag(FileType.GaussianSplat.ToString());
         }
 
         public virtual IEnumerable<Entity> GetPointCloudEntities()
         {
-            return this.entityManager.FindAllByTag(FileType.POINTCLOUD.ToString());
+            return this.entityManager.FindAllByTag(FileType.PointCloud.ToString());
         }
 
         public virtual IEnumerable<Entity> GetIFCModelsEntities()
         {
-            return this.entityManager.FindAllByTag(FileType.IFC.ToString());
+            return this.entityManager.FindAllByTag(FileType.IFCModel.ToString());
         }
 
         public virtual IEnumerable<Entity> GetSegmentationEntities()
         {
-            return this.entityManager.FindAllByTag(FileType.SEGMENTATION.ToString());
+            return this.entityManager.FindAllByTag(FileType.Segmentation.ToString());
         }
 
         /// <summary>
@@ -87,24 +87,24 @@ namespace Typhoon
         {
             this.SelectedEntity = null;
 
-            foreach (var entity in this.entityManager.FindAllByTag(FileType.POINTCLOUD.ToString()))
+            foreach (var entity in this.entityManager.FindAllByTag(FileType.PointCloud.ToString()))
             {
                 this.entityManager.Remove(entity);
             }
 
-            // This tag is the literal "IFCModel", not FileType.IFC.ToString() as used elsewhere,
+            // This tag is the literal "IFCModel", not FileType.IFCModel.ToString() as used elsewhere,
             // so IFC entities are removed only if the two strings are equal.
             foreach (var entity in this.entityManager.FindAllByTag("IFCModel"))
             {
                 this.entityManager.Remove(entity);
             }
 
-            foreach (var entity in this.entityManager.FindAllByTag(FileType.GAUSSIANSPLAT.ToString()))
+            foreach (var entity in this.entityManager.FindAllByTag(FileType.GaussianSplat.ToString()))
             {
                 this.entityManager.Remove(entity);
             }
 
-            foreach (var entity in this.entityManager.FindAllByTag(FileType.SEGMENTATION.ToString()))
+            foreach (var entity in this.entityManager.FindAllByTag(FileType.Segmentation.ToString()))
             {
                 this.entityManager.Remove(entity);
             }
@@ -240,25 +240,25 @@ namespace Typhoon
         protected override void OnActivated()
         {
             // Get the Entity Tag collections
-            var gaussianEntities = this.entityManager.GetEntityTagCollection(FileType.GAUSSIANSPLAT.ToString());
+            var gaussianEntities = this.entityManager.GetEntityTagCollection(FileType.GaussianSplat.ToString());
             // Subscribe to the entity collection events
             gaussianEntities.OnEntityAdded += this.OnGaussianAdded;
             gaussianEntities.OnEntityRemoved += this.OnGaussianRemoved;
 
             // Get the Entity Tag collections
-            var pclEntities = this.entityManager.GetEntityTagCollection(FileType.POINTCLOUD.ToString());
+            var pclEntities = this.entityManager.GetEntityTagCollection(FileType.PointCloud.ToString());
             // Subscribe to the entity collection events
             pclEntities.OnEntityAdded += this.OnPointCloudAdded;
             pclEntities.OnEntityRemoved += this.OnPointCloudRemoved;
 
             // Get the Entity Tag collections
-            var ifcEntities = this.entityManager.GetEntityTagCollection(FileType.IFC.ToString());
+            var ifcEntities = this.entityManager.GetEntityTagCollection(FileType.IFCModel.ToString());
             // Subscribe to the entity collection events
             ifcEntities.OnEntityAdded += this.OnIFCModelAdded;
             ifcEntities.OnEntityRemoved += this.OnIFCModelRemoved;
 
             // Get the Entity Tag collections
-            var segmentationEntities = this.entityManager.GetEntityTagCollection(FileType.SEGMENTATION.ToString());
+            var segmentationEntities = this.entityManager.GetEntityTagCollection(FileType.Segmentation.ToString());
             // Subscribe to the entity collection events
             segmentationEntities.OnEntityAdded += this.OnSegmentationAdded;
             segmentationEntities.OnEntityRemoved += this.OnSegmentationRemoved;
@@ -322,7 +322,7 @@ namespace Typhoon
         private void AddPointCloudsToScene(ref TyphoonScene scene)
         {
             // Get the pointcloud entities
-            IEnumerable<Entity> pointCloudEntities = this.entityManager.FindAllByTag(FileType.POINTCLOUD.ToString());
+            IEnumerable<Entity> pointCloudEntities = this.entityManager.FindAllByTag(FileType.PointCloud.ToString());
 
             scene.PointClouds = [];
 
@@ -355,7 +355,7 @@ namespace Typhoon
                 string path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(this.CurrentProjectPath), scene.PointClouds[scene.PointClouds.Count - 1].Path);
                 if (!System.IO.File.Exists(path) || pointCloudDrawable.ModifiedCloud)
                 {
-                    this.ioService.ExportPointCloud(pointCloudDrawable, path, PointCloudExportFileType.PCD_BINARY);
+                    this.ioService.ExportPointCloud(pointCloudDrawable, path, PointCloudExportFileType.PCD);
                 }
             }
         }
@@ -366,7 +366,7 @@ namespace Typhoon
         private void AddIFCModelsToScene(ref TyphoonScene scene)
         {
             // Get the IFCModel entities
-            IEnumerable<Entity> ifcModelsEntities = this.entityManager.FindAllByTag(FileType.IFC.ToString());
+            IEnumerable<Entity> ifcModelsEntities = this.entityManager.FindAllByTag(FileType.IFCModel.ToString());
 
             scene.IFCModels = [];
 
@@ -409,7 +409,7 @@ namespace Typhoon
         private void AddGaussianSplatsToScene(ref TyphoonScene scene)
         {
             // Get the GaussianSplat entities
-            IEnumerable<Entity> gaussianSplatEntities = this.entityManager.FindAllByTag(FileType.GAUSSIANSPLAT.ToString());
+            IEnumerable<Entity> gaussianSplatEntities = this.entityManager.FindAllByTag(FileType.GaussianSplat.ToString());
 
             scene.GaussianSplats = [];
 
@@ -447,7 +447,7 @@ namespace Typhoon
         private void AddSegmentationsToScene(ref TyphoonScene scene)
         {
             // Get the Segmentation entities
-            IEnumerable<Entity> segmentationEntities = this.entityManager.FindAllByTag(FileType.SEGMENTATION.ToString());
+            IEnumerable<Entity> segmentationEntities = this.entityManager.FindAllByTag(FileType.Segmentation.ToString());
 
             scene.SegmentationObjects = [];
 

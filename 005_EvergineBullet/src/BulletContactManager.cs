@@ -30,9 +30,9 @@ namespace Evergine.Bullet
             // With a null pointer nothing is processed, so existing slots keep their state and no
             // end events fire.
             this.physicManager.World.GetManifolds(out nint manifoldsPoint, out int numManifolds);
-            if (manifoldsPoint != nint.Zero)
+            if (manifoldsPoint != IntPtr.Zero)
             {
-                var internalManifolds = new Span<BulletManifoldInternal>(manifoldsPoint.ToPointer(), numManifolds);
+                var internalManifolds = new Span<BulletManifoldInternal>((void*)manifoldsPoint, numManifolds);
                 // Grows the slot array to a power of two that fits, keeping existing slots and
                 // their pooled infos.
                 ArrayHelpers.EnsureCapacityPo2(ref manifolds, numManifolds);

@@ -57,6 +57,7 @@ namespace Evergine.Framework
         public virtual void UpdateFrame(TimeSpan gameTime)
         {
             this.clock.Update(gameTime);
+            Threading.ForegroundTaskScheduler.Foreground.ExecuteQueuedTasks();
         }
 
         /// <summary>

@@ -43,6 +43,9 @@ namespace Evergine.Mathematics
             set { this.M41 = value.X; this.M42 = value.Y; this.M43 = value.Z; }
         }
 
+        // The matrix with its translation zeroed.
+        public Matrix4x4 Basis => new Matrix4x4(this.M11, this.M12, this.M13, this.M14, this.M21, this.M22, this.M23, this.M24, this.M31, this.M32, this.M33, this.M34, 0, 0, 0, this.M44);
+
         // Length of each basis row.
         public Vector3 Scale => new Vector3(this.Right.Length(), this.Up.Length(), this.Backward.Length());
 
@@ -384,6 +387,28 @@ namespace Evergine.Mathematics
             && this.M41 == o.M41 && this.M42 == o.M42 && this.M43 == o.M43 && this.M44 == o.M44;
 
         public override bool Equals(object obj) => obj is Matrix4x4 m && this.Equals(m);
+
+        public bool Equals(ref Matrix4x4 o) => this.Equals(o);
+
+        /// <summary>
+        /// Element-wise comparison where each pair may differ by maxRelativeError times the larger
+        /// magnitude of the two.
+        /// </summary>
+        public bool Equals(ref Matrix4x4 o, float maxRelativeError)
+        {
+            float[] a = { this.M11, this.M12, this.M13, this.M14, this.M21, this.M22, this.M23, this.M24, this.M31, this.M32, this.M33, this.M34, this.M41, this.M42, this.M43, this.M44 };
+            float[] b = { o.M11, o.M12, o.M13, o.M14, o.M21, o.M22, o.M23, o.M24, o.M31, o.M32, o.M33, o.M34, o.M41, o.M42, o.M43, o.M44 };
+            for (int i = 0; i < 16; i++)
+            {
+                float diff = System.Math.Abs(a[i] - b[i]);
+                if (diff > maxRelativeError * System.Math.Max(System.Math.Abs(a[i]), System.Math.Abs(b[i])))
+                {
+                    return false;
+                }
+            }
+
+            return true;
+        }
 
         public override int GetHashCode()
         {

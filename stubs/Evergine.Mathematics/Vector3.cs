@@ -88,6 +88,8 @@ namespace Evergine.Mathematics
 
         public static void Max(ref Vector3 a, ref Vector3 b, out Vector3 result) => result = Max(a, b);
 
+        public float Max() => MathF.Max(this.X, MathF.Max(this.Y, this.Z));
+
         public static Vector3 Lerp(Vector3 a, Vector3 b, float amount) => a + ((b - a) * amount);
 
         public static void Lerp(ref Vector3 a, ref Vector3 b, float amount, out Vector3 result) => result = a + ((b - a) * amount);
@@ -143,6 +145,10 @@ namespace Evergine.Mathematics
                 (v.X * m.M13) + (v.Y * m.M23) + (v.Z * m.M33));
 
         public static void TransformNormal(ref Vector3 v, ref Matrix4x4 m, out Vector3 result) => result = TransformNormal(v, m);
+
+        public static unsafe void Transform(Vector3* v, ref Matrix4x4 m, Vector3* result) => *result = Transform(*v, m);
+
+        public static unsafe void TransformNormal(Vector3* v, ref Matrix4x4 m, Vector3* result) => *result = TransformNormal(*v, m);
 
         // Critically damped spring towards target (velocity carried between calls).
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float deltaTime)

@@ -33,6 +33,8 @@ namespace Evergine.Mathematics
         public static Vector4 Lerp(Vector4 a, Vector4 b, float amount)
             => new Vector4(MathHelper.Lerp(a.X, b.X, amount), MathHelper.Lerp(a.Y, b.Y, amount), MathHelper.Lerp(a.Z, b.Z, amount), MathHelper.Lerp(a.W, b.W, amount));
 
+        public static void Lerp(ref Vector4 a, ref Vector4 b, float amount, out Vector4 result) => result = Lerp(a, b, amount);
+
         public Vector3 ToVector3() => new Vector3(this.X, this.Y, this.Z);
 
         public static Vector4 operator +(Vector4 a, Vector4 b) => new Vector4(a.X + b.X, a.Y + b.Y, a.Z + b.Z, a.W + b.W);

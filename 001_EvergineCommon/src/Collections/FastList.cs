@@ -8,7 +8,7 @@ namespace Evergine.Common.Collections
     /// without copies. Only the first <see cref="Count"/> items are valid.
     /// </summary>
     /// <typeparam name="T">The element type.</typeparam>
-    public class FastList<T>
+    public class FastList<T> : IEnumerable<T>
     {
         public T[] Items;
 
@@ -72,5 +72,18 @@ namespace Evergine.Common.Collections
             Array.Copy(this.Items, result, this.Count);
             return result;
         }
+
+        /// <summary>
+        /// Enumerates the first <see cref="Count"/> items.
+        /// </summary>
+        public IEnumerator<T> GetEnumerator()
+        {
+            for (int i = 0; i < this.Count; i++)
+            {
+                yield return this.Items[i];
+            }
+        }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => this.GetEnumerator();
     }
 }

@@ -29,5 +29,10 @@ namespace Evergine.Common.Helpers
         {
             return $"{type.FullName}, {type.GetTypeInfo().Assembly.GetName().Name}";
         }
+
+        /// <summary>
+        /// Gets the type name qualified by the simple assembly name (no version, culture or key).
+        /// </summary>
+        public static string GetSimpleAssemblyQualifiedName(this Type type) => GetTypeName(type);
     }
 }

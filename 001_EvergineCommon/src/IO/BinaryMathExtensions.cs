@@ -11,6 +11,8 @@ namespace Evergine.Common
 
         public static Vector4 ReadVector4(this BinaryReader reader) => new Vector4(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
 
+        public static void ReadVector4(this BinaryReader reader, ref Vector4 value) => value = reader.ReadVector4();
+
         public static Quaternion ReadQuaternion(this BinaryReader reader) => new Quaternion(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
 
         // A flag, then Min and Max when the flag is set.

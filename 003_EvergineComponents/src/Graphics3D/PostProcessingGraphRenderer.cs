@@ -3,7 +3,7 @@ using Evergine.Common.Attributes;
 using Evergine.Common.Dependencies;
 using Evergine.Common.Graphics;
 using Evergine.Common.Graphics.VertexFormats;
-using Evergine.Common.Utils;
+using Evergine.Common.Helpers;
 using Evergine.Framework;
 using Evergine.Framework.Graphics;
 using Evergine.Framework.Physics3D;

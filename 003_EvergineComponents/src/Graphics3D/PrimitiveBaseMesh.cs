@@ -68,7 +68,7 @@ namespace Evergine.Components.Graphics3D
 
             // The first primitive in the scene creates and registers the cache, and later ones
             // reuse it. Equal parameter sets therefore share one model.
-            this.primitiveModelCache = this.Managers.FindManager<PrimitiveModelCache>();
+            this.primitiveModelCache = this.Managers.FindManager<PrimitiveModelCache>(false);
             if (this.primitiveModelCache == null)
             {
                 this.primitiveModelCache = new PrimitiveModelCache();

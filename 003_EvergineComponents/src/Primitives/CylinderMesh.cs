@@ -1,5 +1,6 @@
 using System;
 using Evergine.Common.Attributes;
+using Evergine.Components.Graphics3D;
 using Evergine.Mathematics;
 
 namespace Evergine.Components.Primitives

@@ -1,4 +1,4 @@
-using Evergine.Common.IO;
+using Evergine.Common;
 using Evergine.Mathematics;
 using System.IO;
 

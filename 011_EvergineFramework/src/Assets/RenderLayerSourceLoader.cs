@@ -1,7 +1,6 @@
 using Evergine.Common.Graphics;
 using Evergine.Framework.Assets.AssetSources;
 using Evergine.Framework.Graphics;
-using Evergine.Framework.Renderers;
 using Evergine.Framework.Services;
 
 namespace Evergine.Framework.Assets

@@ -219,8 +219,10 @@ namespace Evergine.Framework.Graphics
                     // different sum means the source data was rewritten and the element must be
                     // re-baked.
                     updateCounter += indexBuffer.Buffer.UpdateCounter;
-                    batchSetting.ElementCount += meshInfoElement.Mesh.ElementCount;
                 }
+
+                // Indices when indexed, vertices otherwise: the count the batch is drawn with.
+                batchSetting.ElementCount += meshInfoElement.Mesh.ElementCount;
 
                 for (int j = 0; j < meshInfoElement.Mesh.VertexBuffers.Length; j++)
                 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Evergine.Common.Attributes;
 using Evergine.Common.Graphics;
 using Evergine.Framework.Managers;
+using Evergine.Mathematics;
 
 namespace Evergine.Framework.Graphics
 {
@@ -13,6 +14,73 @@ namespace Evergine.Framework.Graphics
     public abstract partial class Camera
     {
         private CameraRenderPath renderPath;
+
+        /// <summary>
+        /// The views rendered at once (multiview), or null for the single camera view.
+        /// </summary>
+        private ViewProperties[] stereoViews;
+
+        private enum StereoMatrix
+        {
+            View,
+            Projection,
+            ProjectionInverse,
+            ViewProjection,
+        }
+
+        /// <summary>
+        /// Gets the graphics presenter of the render manager.
+        /// </summary>
+        protected GraphicsPresenter graphicsPresenter => this.Managers?.RenderManager?.GraphicsPresenter;
+
+        /// <summary>
+        /// Renders one view per entry at once: each with its own pose and projection.
+        /// </summary>
+        /// <param name="views">The views; null goes back to the single camera view.</param>
+        public void SetStereoProperties(ViewProperties[] views)
+        {
+            this.stereoViews = views;
+            this.EyeCount = views?.Length ?? 1;
+        }
+
+        private Vector4[] GetStereoPositions()
+        {
+            var positions = new Vector4[this.stereoViews.Length];
+            for (int i = 0; i < positions.Length; i++)
+            {
+                var position = this.stereoViews[i].Pose.Position;
+                positions[i] = new Vector4(position.X, position.Y, position.Z, 1f);
+            }
+
+            return positions;
+        }
+
+        private Matrix4x4[] GetStereoMatrices(StereoMatrix kind)
+        {
+            var matrices = new Matrix4x4[this.stereoViews.Length];
+            for (int i = 0; i < matrices.Length; i++)
+            {
+                ref ViewProperties view = ref this.stereoViews[i];
+                Matrix4x4 viewMatrix = Matrix4x4.Invert(Matrix4x4.CreateFromTR(view.Pose.Position, view.Pose.Orientation));
+                switch (kind)
+                {
+                    case StereoMatrix.View:
+                        matrices[i] = viewMatrix;
+                        break;
+                    case StereoMatrix.Projection:
+                        matrices[i] = view.Projection;
+                        break;
+                    case StereoMatrix.ProjectionInverse:
+                        matrices[i] = Matrix4x4.Invert(view.Projection);
+                        break;
+                    default:
+                        matrices[i] = viewMatrix * view.Projection;
+                        break;
+                }
+            }
+
+            return matrices;
+        }
 
         /// <summary>
         /// Occurs when the render path changes.

@@ -304,31 +304,31 @@ namespace Evergine.Framework.Graphics
         /// Gets the position of each eye.
         /// </summary>
         [IgnoreEvergine]
-        public Vector4[] MultiviewPosition => new[] { new Vector4(this.Position, 1f) };
+        public Vector4[] MultiviewPosition => this.stereoViews != null ? this.GetStereoPositions() : new[] { new Vector4(this.Position, 1f) };
 
         /// <summary>
         /// Gets the projection of each eye.
         /// </summary>
         [IgnoreEvergine]
-        public Matrix4x4[] MultiviewProjection => new[] { this.RenderProjection };
+        public Matrix4x4[] MultiviewProjection => this.stereoViews != null ? this.GetStereoMatrices(StereoMatrix.Projection) : new[] { this.RenderProjection };
 
         /// <summary>
         /// Gets the inverse projection of each eye.
         /// </summary>
         [IgnoreEvergine]
-        public Matrix4x4[] MultiviewProjectionInverse => new[] { this.RenderProjectionInverse };
+        public Matrix4x4[] MultiviewProjectionInverse => this.stereoViews != null ? this.GetStereoMatrices(StereoMatrix.ProjectionInverse) : new[] { this.RenderProjectionInverse };
 
         /// <summary>
         /// Gets the view of each eye.
         /// </summary>
         [IgnoreEvergine]
-        public Matrix4x4[] MultiviewView => new[] { this.View };
+        public Matrix4x4[] MultiviewView => this.stereoViews != null ? this.GetStereoMatrices(StereoMatrix.View) : new[] { this.View };
 
         /// <summary>
         /// Gets the view projection of each eye.
         /// </summary>
         [IgnoreEvergine]
-        public Matrix4x4[] MultiviewViewProjection => new[] { this.RenderViewProjection };
+        public Matrix4x4[] MultiviewViewProjection => this.stereoViews != null ? this.GetStereoMatrices(StereoMatrix.ViewProjection) : new[] { this.RenderViewProjection };
 
         /// <summary>
         /// Gets the unjittered view projection of the previous frame.
@@ -397,7 +397,7 @@ namespace Evergine.Framework.Graphics
         /// Gets a counter that grows each time the frame buffer changes.
         /// </summary>
         [IgnoreEvergine]
-        public int FrameBufferUpdateCounter { get; protected set; }
+        public int FrameBufferUpdateCounter { get; protected internal set; }
 
         /// <summary>
         /// Gets or sets the field of view (radians).

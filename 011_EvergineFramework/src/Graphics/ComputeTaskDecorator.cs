@@ -54,10 +54,21 @@ namespace Evergine.Framework.Graphics
         /// <param name="groupCountY">Number of groups Y to dispatch.</param>
         /// <param name="groupCountZ">Number of groups Z to dispatch.</param>
         /// <param name="pass">The pass name to use. Default value is Default.</param>
-        public void Run(CommandBuffer computeCommandBuffer, uint groupCountX, uint groupCountY, uint groupCountZ, string pass = "Default")
+        /// <param name="profileMarker">Optional debug marker recorded around the dispatch.</param>
+        public void Run(CommandBuffer computeCommandBuffer, uint groupCountX, uint groupCountY, uint groupCountZ, string pass = "Default", string profileMarker = null)
         {
+            if (profileMarker != null)
+            {
+                computeCommandBuffer.BeginDebugMarker(profileMarker);
+            }
+
             // Records into the given command buffer; the caller submits it.
             this.ComputeTask.Run(computeCommandBuffer, groupCountX, groupCountY, groupCountZ, pass);
+
+            if (profileMarker != null)
+            {
+                computeCommandBuffer.EndDebugMarker();
+            }
         }
 
         /// <summary>

@@ -4,7 +4,7 @@ namespace Evergine.Framework
 {
     /// <summary>
     /// Identifiers of the default resources the engine loads through the assets service. The effect
-    /// ids match the ids their material decorators are registered with.
+    /// ids match the ids their material and compute decorators are registered with.
     /// </summary>
     public static class DefaultResourcesIDs
     {
@@ -16,11 +16,11 @@ namespace Evergine.Framework
 
         public static readonly Guid BillboardEffectID = new Guid("dbb1f60a-82ad-40fc-8fbb-7b85caa6de0a");
 
-        public static readonly Guid ComputeAtmosphereID = new Guid("a5532cbf-34b6-5f65-8497-1d3c3146da2b");
+        public static readonly Guid ComputeAtmosphereID = new Guid("df2ab68e-2005-4a33-af58-1f9bcf68fe27");
 
-        public static readonly Guid ComputeIBLIrradianceID = new Guid("320b7bf5-4996-5014-854f-4af8c437e4b6");
+        public static readonly Guid ComputeIBLIrradianceID = new Guid("0a86c4bc-1891-4776-8971-04f894169bc1");
 
-        public static readonly Guid ComputeIBLRadianceID = new Guid("2f1b037b-39b3-53eb-bdb3-d1c928b89139");
+        public static readonly Guid ComputeIBLRadianceID = new Guid("d0cd29fb-701e-4e2e-b6af-d9d138675e06");
 
         public static readonly Guid DefaultFontID = new Guid("543f1eb9-f03e-5e4d-8680-539330de0232");
 
@@ -28,11 +28,11 @@ namespace Evergine.Framework
 
         public static readonly Guid DefaultPostProcessingGraphID = new Guid("90ab2d57-3937-5d32-86ec-499ac1e56954");
 
-        public static readonly Guid DepthBoundsID = new Guid("1f7b4779-1b25-5776-a678-8b19d7ce9248");
+        public static readonly Guid DepthBoundsID = new Guid("d9736e8c-45e9-4cb4-97ab-a671b03b59b1");
 
         public static readonly Guid DragComputeEffectID = new Guid("287c070e-868c-5af0-8493-0fed53317a58");
 
-        public static readonly Guid HistogramID = new Guid("7ce28f9a-7268-50bd-a63e-94237fa32b9c");
+        public static readonly Guid HistogramID = new Guid("d743adde-eb54-4f0b-8bc3-e431a34f762d");
 
         public static readonly Guid LUTID = new Guid("2a0ae4bf-57e2-5ef4-bce2-24eeec099f54");
 
@@ -42,17 +42,17 @@ namespace Evergine.Framework
 
         public static readonly Guid LinearWrapSamplerID = new Guid("056f46f7-309b-5420-8992-c8eddee1ae62");
 
-        public static readonly Guid LuminanceAvgID = new Guid("bbd8b403-4e9f-5f4a-b7c2-b6567c60e3e7");
+        public static readonly Guid LuminanceAvgID = new Guid("d7cba48c-3058-4386-9a0a-27bf8925bfaf");
 
         public static readonly Guid MSDFTextEffectID = new Guid("e6f51776-1e8e-449d-8fc4-c0a3a4e4de5c");
 
         public static readonly Guid OpaqueRenderLayerID = new Guid("b6d14ea4-0861-50b7-8ecc-c4430a1937ef");
 
-        public static readonly Guid ParticleComputeEffectID = new Guid("68e83bdc-7062-5ac0-8f7a-9ee8ecb73b91");
+        public static readonly Guid ParticleComputeEffectID = new Guid("eaab0be8-80fc-47c8-8fc1-06bf5920ac7a");
 
-        public static readonly Guid ParticleEffectID = new Guid("a6385969-2aad-5a6b-8c7f-1439c8bf7b22");
+        public static readonly Guid ParticleEffectID = new Guid("5d0ed39b-6526-4c39-8de0-d00d78ba5de0");
 
-        public static readonly Guid PointAttractorComputeEffectID = new Guid("f3a0184b-eef5-57e7-9712-1476f6f8e0ba");
+        public static readonly Guid PointAttractorComputeEffectID = new Guid("f79873b0-80c4-49ef-b7ae-2044b59c5324");
 
         public static readonly Guid SkyboxRenderLayerID = new Guid("25969f3f-bb7d-5ba0-92a9-19501d5cab7f");
 

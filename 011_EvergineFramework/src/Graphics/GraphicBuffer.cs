@@ -42,7 +42,7 @@ namespace Evergine.Framework.Graphics
         /// A size of zero or less takes the whole buffer. A data pointer passed in here is not
         /// owned and never freed by this class.
         /// </summary>
-        public GraphicBuffer(Buffer buffer, int offset = 0, int size = 0, IntPtr data = new IntPtr())
+        public GraphicBuffer(Buffer buffer, int offset = 0, int size = 0, nint data = 0)
         {
             this.Buffer = buffer ?? throw new ArgumentNullException(nameof(buffer));
             this.Offset = offset;

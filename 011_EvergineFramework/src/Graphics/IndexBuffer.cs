@@ -19,7 +19,7 @@ namespace Evergine.Framework.Graphics
         /// <summary>
         /// A non-positive size means the whole buffer in the base constructor.
         /// </summary>
-        public IndexBuffer(Buffer buffer, IndexFormat indexFormat = IndexFormat.UInt16, int offset = 0, int size = -1, bool flipWinding = false, IntPtr data = new IntPtr())
+        public IndexBuffer(Buffer buffer, IndexFormat indexFormat = IndexFormat.UInt16, int offset = 0, int size = -1, bool flipWinding = false, nint data = 0)
             : base(buffer, offset, size, data)
         {
             if (buffer.Description.SizeInBytes < offset + size)

@@ -427,6 +427,41 @@ namespace Evergine.Framework.Graphics
             this.RefreshIrradianceResources();
         }
 
+        /// <summary>
+        /// Creates the cube reflection texture (with mips, HDR when enabled), its cube depth texture
+        /// and the frame buffer with the six faces as slices that the camera renders into.
+        /// </summary>
+        private void RefreshFramebuffer()
+        {
+            uint size = (uint)this.probeSize;
+            uint mipLevels = (uint)Math.Log((double)size, 2) + 1;
+
+            var colorDescription = new TextureDescription()
+            {
+                Type = TextureType.TextureCube,
+                Format = this.HDREnabled ? PixelFormat.R16G16B16A16_Float : PixelFormat.R8G8B8A8_UNorm,
+                Width = size,
+                Height = size,
+                Depth = 1,
+                ArraySize = 1,
+                MipLevels = mipLevels,
+                Flags = TextureFlags.ShaderResource | TextureFlags.RenderTarget | TextureFlags.GenerateMipmaps,
+                Usage = ResourceUsage.Default,
+                SampleCount = TextureSampleCount.None,
+            };
+            this.reflectionTexture = this.graphicsContext.Factory.CreateTexture(ref colorDescription, "ReflectionProbe");
+
+            var depthDescription = colorDescription;
+            depthDescription.Format = PixelFormat.D24_UNorm_S8_UInt;
+            depthDescription.MipLevels = 1;
+            depthDescription.Flags = TextureFlags.DepthStencil;
+            this.depthTexture = this.graphicsContext.Factory.CreateTexture(ref depthDescription, "ReflectionProbeDepth");
+
+            this.FrameBuffer = this.graphicsContext.Factory.CreateFrameBuffer(
+                new FrameBufferAttachment(this.depthTexture, 0, ViewCount),
+                new[] { new FrameBufferAttachment(this.reflectionTexture, 0, ViewCount) });
+        }
+
         private void RefreshRadianceResources()
         {
             // Each mip gets its own view so the compute can write every level as an

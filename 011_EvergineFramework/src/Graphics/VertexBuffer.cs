@@ -18,7 +18,7 @@ namespace Evergine.Framework.Graphics
         /// <summary>
         /// A non-positive size means the whole buffer.
         /// </summary>
-        public VertexBuffer(Buffer buffer, LayoutDescription layoutDescription, int offset = 0, int size = -1, IntPtr data = new IntPtr())
+        public VertexBuffer(Buffer buffer, LayoutDescription layoutDescription, int offset = 0, int size = -1, nint data = 0)
             : base(buffer, offset, size, data)
         {
             this.LayoutDescription = layoutDescription;

@@ -101,6 +101,12 @@ namespace Evergine.Framework.Managers
         public virtual Camera3D ActiveCamera3D { get; set; }
 
         /// <summary>
+        /// Gets or sets the 2D active camera
+        /// </summary>
+        [IgnoreEvergine]
+        public virtual Camera2D ActiveCamera2D { get; set; }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="BaseRenderManager"/> class.
         /// </summary>
         public BaseRenderManager()
@@ -179,6 +185,10 @@ namespace Evergine.Framework.Managers
             {
                 this.ActiveCamera3D = camera3D;
             }
+            else if (camera is Camera2D camera2D && this.ActiveCamera2D == null)
+            {
+                this.ActiveCamera2D = camera2D;
+            }
 
             this.FireOnAddCamera(camera);
         }
@@ -204,6 +214,11 @@ namespace Evergine.Framework.Managers
             if (this.ActiveCamera3D == (camera as Camera3D))
             {
                 this.ActiveCamera3D = null;
+            }
+
+            if (this.ActiveCamera2D == (camera as Camera2D))
+            {
+                this.ActiveCamera2D = null;
             }
 
             this.Cameras.Remove(camera);

@@ -22,9 +22,9 @@ namespace Evergine.Framework.Physics3D
 
         /// <summary>
         /// Injected at scene level. It is used for activation and tests, while the attach paths use
-        /// Managers.PhysicManager3D.
+        /// Managers.PhysicManager3D. The manager is a backend's subclass, so derived types bind.
         /// </summary>
-        [BindSceneManager]
+        [BindSceneManager(isExactType: false)]
         protected PhysicManager3D PhysicManager3D;
 
         /// <summary>

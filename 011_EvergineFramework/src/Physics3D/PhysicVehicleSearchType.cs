@@ -5,7 +5,7 @@ namespace Evergine.Framework.Physics3D
         /// <summary>
         /// If Physic3DVehicle is not registered in the expected entity, search in the parents entities 
         /// </summary>
-        FromParents,
+        ParentsSkipOwner,
 
         /// <summary>
         /// If Physic3DVehicle component is not registered in the expected entity, it will search in the full path looking for a components

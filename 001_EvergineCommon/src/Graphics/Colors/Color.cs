@@ -78,6 +78,11 @@ namespace Evergine.Common.Graphics
         }
 
         /// <summary>
+        /// Gets the colour packed in one 32-bit value (see <see cref="PackedValue"/>).
+        /// </summary>
+        public uint ToInt() => this.PackedValue;
+
+        /// <summary>
         /// Reads "RRGGBB" or "RRGGBBAA", with or without a leading '#'. Six digits give an opaque colour.
         /// </summary>
         public static Color FromHex(string hexColor)

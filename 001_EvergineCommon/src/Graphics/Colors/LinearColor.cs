@@ -130,6 +130,11 @@ namespace Evergine.Common.Graphics
         public float B;
         public float A;
 
+        /// <summary>
+        /// Gets the RGBA channels as a vector.
+        /// </summary>
+        public Vector4 AsVector4 => new Vector4(this.R, this.G, this.B, this.A);
+
         public GammaColor(float r, float g, float b, float a)
         {
             this.R = r;

@@ -100,32 +100,23 @@ namespace Evergine.Common.Graphics
         public int ArrayCount;
 
         /// <summary>
-        /// Gets the parameter type of an HLSL type name (unknown types give Unknown).
+        /// Gets the parameter type of a parameter's .NET type (unknown types give Unknown).
         /// </summary>
-        public static BufferParameterType FromType(string hlslType)
+        public static BufferParameterType FromType(Type type)
         {
-            switch (hlslType?.Trim().ToLowerInvariant())
-            {
-                case "bool": return BufferParameterType.Bool;
-                case "int": return BufferParameterType.Int;
-                case "uint":
-                case "dword": return BufferParameterType.UInt;
-                case "float":
-                case "half": return BufferParameterType.Float;
-                case "float2": return BufferParameterType.Float2;
-                case "float3": return BufferParameterType.Float3;
-                case "float4": return BufferParameterType.Float4;
-                case "int2": return BufferParameterType.Int2;
-                case "int3": return BufferParameterType.Int3;
-                case "int4": return BufferParameterType.Int4;
-                case "uint2": return BufferParameterType.UInt2;
-                case "uint3": return BufferParameterType.UInt3;
-                case "uint4": return BufferParameterType.UInt4;
-                case "float3x3": return BufferParameterType.Float3x3;
-                case "float4x4":
-                case "matrix": return BufferParameterType.Float4x4;
-                default: return BufferParameterType.Unknown;
-            }
+            if (type == typeof(bool)) return BufferParameterType.Bool;
+            if (type == typeof(int)) return BufferParameterType.Int;
+            if (type == typeof(uint)) return BufferParameterType.UInt;
+            if (type == typeof(float)) return BufferParameterType.Float;
+            if (type == typeof(Vector2)) return BufferParameterType.Float2;
+            if (type == typeof(Vector3)) return BufferParameterType.Float3;
+            if (type == typeof(Vector4)) return BufferParameterType.Float4;
+            if (type == typeof(UInt2)) return BufferParameterType.UInt2;
+            if (type == typeof(UInt3)) return BufferParameterType.UInt3;
+            if (type == typeof(UInt4)) return BufferParameterType.UInt4;
+            if (type == typeof(Matrix3x3)) return BufferParameterType.Float3x3;
+            if (type == typeof(Matrix4x4)) return BufferParameterType.Float4x4;
+            return BufferParameterType.Unknown;
         }
     }
 
@@ -322,7 +313,7 @@ namespace Evergine.Common.Graphics
     /// <summary>
     /// Options of a shader compilation.
     /// </summary>
-    public class CompilerParameters
+    public struct CompilerParameters
     {
         public GraphicsProfile Profile;
         public CompilationMode CompilationMode;
@@ -410,7 +401,7 @@ namespace Evergine.Common.Graphics
         /// <summary>
         /// Rounds a size up to a multiple of the alignment (a power of two; 16 bytes by default).
         /// </summary>
-        public static uint AlignUp(uint size, uint alignment = 16)
+        public static uint AlignUp(this uint size, uint alignment = 16)
         {
             return (size + alignment - 1) & ~(alignment - 1);
         }

@@ -107,7 +107,7 @@ namespace Evergine.Common.Serialization
         /// <inheritdoc />
         public T DeserializeInto<T>(Stream stream, T existingObject)
         {
-            return (T)new Serializer(this.settings).Deserialize(new StreamReader(stream), typeof(T), existingObject, null);
+            return (T)new Serializer(this.settings).Deserialize(new StreamReader(stream), typeof(T), existingObject, new InitialInstanceContextSettings { InitialInstance = existingObject });
         }
 
         private static IEnumerable<Type> GetLoadableTypes(Assembly assembly)

@@ -95,7 +95,7 @@ namespace Typhoon.Features.IO
 
                         do
                         {
-                            int read = await contentStream.ReadAsync(buffer.AsMemory(), cancellationToken);
+                            int read = await contentStream.ReadAsync(buffer, 0, buffer.Length, cancellationToken);
                             if (read == 0)
                             {
                                 isMoreToRead = false;
@@ -103,7 +103,7 @@ namespace Typhoon.Features.IO
                             }
                             else
                             {
-                                await fileStream.WriteAsync(buffer.AsMemory(0, read), cancellationToken);
+                                await fileStream.WriteAsync(buffer, 0, read, cancellationToken);
                                 totalRead += read;
 
                                 if (canReportProgress)

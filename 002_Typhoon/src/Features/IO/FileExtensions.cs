@@ -95,31 +95,31 @@ namespace Typhoon.Features.IO
             return Path.GetExtension(filePath).TrimStart('.').ToLowerInvariant();
         }
 
-        public static bool IsProject(string filePath)
+        public static bool IsProject(this string filePath)
         {
             string extension = GetExtensionWithoutPeriodToLower(filePath);
             return ProjectImportExtensions.Contains(extension);
         }
 
-        public static bool IsPointCloud(string filePath)
+        public static bool IsPointCloud(this string filePath)
         {
             string extension = GetExtensionWithoutPeriodToLower(filePath);
             return PointCloudImportExtensions.Contains(extension);
         }
 
-        public static bool IsBIM(string filePath)
+        public static bool IsBIM(this string filePath)
         {
             string extension = GetExtensionWithoutPeriodToLower(filePath);
             return BIMImportExtensions.Contains(extension);
         }
 
-        public static bool IsGaussianSplatting(string filePath)
+        public static bool IsGaussianSplatting(this string filePath)
         {
             string extension = GetExtensionWithoutPeriodToLower(filePath);
             return GaussianSplatImportExtensions.Contains(extension);
         }
 
-        public static bool IsSegmentation(string filePath)
+        public static bool IsSegmentation(this string filePath)
         {
             string extension = GetExtensionWithoutPeriodToLower(filePath);
             return SegmentationImportExtensions.Contains(extension);

@@ -28,7 +28,6 @@ using PointCloud.Data;
 using PointCloud.Data.DataTypes;
 using PointCloud.Data.Formats;
 
-using Typhoon.Features.AlertService;
 using Typhoon.Features.ProgressiveRendering;
 using Typhoon.Features.Segmentation;
 using Typhoon.PlugIns;
@@ -207,9 +206,7 @@ public class IOService : Service, IIOService
                 switch (fileType)
                 {
                     case PointCloudExportFileType.E57:
-                        // The false flag is passed where the PCD path passes whether labels exist,
-                        // so E57 output carries no label data.
-                        this.e57Exporter.Initialize(filePath, cloudPoints.Length, false, header.ScanNames, header.ScanPoints);
+                        this.e57Exporter.Initialize(filePath, cloudPoints.Length, pointCloud.Labels.Length > 0, header.ScanNames, header.ScanPoints);
                         this.e57Exporter.WritePoints(pPoints, cloudPoints.Length);
                         this.e57Exporter.Close();
                         break;
@@ -323,7 +320,7 @@ public class IOService : Service, IIOService
 
             container.Tag = "IFCModel";
 
-            container.AddComponent(new SceneItemFileInfo { FilePath = filePath, FileType = FileType.BIM });
+            container.AddComponent(new SceneItemFileInfo { FilePath = filePath, FileType = FileType.IFCModel });
             container.AddChild(modelEntity);
 
             this.EntityManager.Add(container);
@@ -333,7 +330,7 @@ public class IOService : Service, IIOService
             modelEntity.Name = entityName;
             modelEntity.Tag = "IFCModel";
 
-            modelEntity.AddComponent(new SceneItemFileInfo { FilePath = filePath, FileType = FileType.BIM });
+            modelEntity.AddComponent(new SceneItemFileInfo { FilePath = filePath, FileType = FileType.IFCModel });
             this.EntityManager.Add(modelEntity);
         }
 
@@ -352,7 +349,7 @@ public class IOService : Service, IIOService
 
         await this.loadingTask!;
 
-        if (this.loadingTask!.IsCompletedSuccessfully)
+        if (this.loadingTask!.Status == TaskStatus.RanToCompletion)
         {
             this.loadTimer.Stop();
         }
@@ -368,7 +365,7 @@ public class IOService : Service, IIOService
 
         await this.loadingTask!;
 
-        if (this.loadingTask!.IsCompletedSuccessfully)
+        if (this.loadingTask!.Status == TaskStatus.RanToCompletion)
         {
             this.loadTimer.Stop();
         }
@@ -439,7 +436,7 @@ public class IOService : Service, IIOService
             this.alertService.Show("Sorry, the point cloud could not be loaded.. See the logs for more detail");
             return;
         }
-        catch (NotImplementedException ex)
+        catch (Exception ex)
         {
             this.logger.LogError(ex, $"Exception reading information through {importer.GetType()}");
             this.alertService.Show("Sorry, the point cloud could not be loaded.: " + ex.Message);
@@ -539,6 +536,7 @@ public class IOService : Service, IIOService
             PointCloudImportFileType.LAS or
             PointCloudImportFileType.LAZ => this.lasImporter,
             PointCloudImportFileType.PCD => this.pcdImporter,
+            PointCloudImportFileType.EPC => this.epcImporter,
             _ => throw new InvalidOperationException($"{importType} not supported."),
         };
 

@@ -19,7 +19,7 @@ public class MemoryUsageBehavior : Behavior
 
     public MemoryUsageBehavior(AlertService alertService, ILogger logger)
     {
-        var memoryInfo = GC.GetGCMemoryInfo();
+        var memoryInfo = GCMemory.GetGCMemoryInfo();
         var totalMemory = memoryInfo.TotalAvailableMemoryBytes;
 
         this.maxRam = totalMemory;
@@ -51,7 +51,7 @@ public class MemoryUsageBehavior : Behavior
 
     private long GetRamUsage()
     {
-        var gcMemoryInfo = GC.GetGCMemoryInfo();
+        var gcMemoryInfo = GCMemory.GetGCMemoryInfo();
         // MemoryLoadBytes is the system-wide memory load, not only this process.
         return gcMemoryInfo.MemoryLoadBytes;
     }

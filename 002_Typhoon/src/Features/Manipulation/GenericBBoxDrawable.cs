@@ -9,10 +9,10 @@ namespace Typhoon.Features.Manipulation;
 /// </summary>
 public class GenericBBoxDrawable : Drawable3D
 {
-    [BindSceneManager(optional: false)]
+    [BindSceneManager(isRequired: true)]
     private SceneEntitiesManager sceneManager = null!;
 
-    [BindSceneManager(optional: false)]
+    [BindSceneManager(isRequired: true)]
     private Evergine.Framework.Managers.RenderManager renderManager = null!;
 
     public override void Draw(DrawContext drawContext)

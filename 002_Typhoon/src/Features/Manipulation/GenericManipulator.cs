@@ -1,5 +1,6 @@
 using Evergine.Bindings.Imgui;
 using Evergine.Bindings.Imguizmo;
+using Evergine.Common.Input;
 using Evergine.Common.Input.Keyboard;
 using Evergine.Common.Input.Mouse;
 using Evergine.Framework;
@@ -24,7 +25,7 @@ public class GenericManipulator : Behavior
         this.IsEnabled = false;
     }
 
-    [BindSceneManager(optional: false)]
+    [BindSceneManager(isRequired: true)]
     private SceneEntitiesManager sceneManager = null!;
 
     [BindService]

@@ -26,7 +26,7 @@ namespace Typhoon.Features.Measurement
         [BindComponent(isRequired: true, source: BindComponentSource.Scene, tag: "MainCamera")]
         public Camera3DBehavior CameraBehavior;
 
-        [BindComponent(isRequired: true, source: BindComponentSource.Entity)]
+        [BindComponent(isRequired: true, source: BindComponentSource.Owner)]
         private RaycastSolver raycastOnCloud;
 
         [BindService] private AssetsService assetsService;

@@ -20,7 +20,7 @@ namespace Typhoon.Features.Measurement
         [BindComponent(isRequired: true, source: BindComponentSource.Scene, tag: "MainCamera")]
         public Camera3DBehavior CameraBehavior;
 
-        [BindComponent(isRequired: true, source: BindComponentSource.Entity)]
+        [BindComponent(isRequired: true, source: BindComponentSource.Owner)]
         private RaycastSolver raycastOnCloud;
 
         [BindService] private AssetsService assetsService;
@@ -33,7 +33,7 @@ namespace Typhoon.Features.Measurement
         /// A linear measure always uses exactly two points and one line between them.
         /// </summary>
         private MeasurePoint[] measurePoints = new MeasurePoint[2] { new MeasurePoint(), new MeasurePoint() };
-        private MeasureLine measureLine = new MeasureLine(isFirstLine: true);
+        private MeasureLine measureLine = new MeasureLine(hasLabel: true);
 
         private Camera camera;
         private bool isMeasuringEnabled;

@@ -2,6 +2,7 @@ using Evergine.Common.Graphics;
 using Evergine.Components.Fonts;
 using Evergine.Framework;
 using Evergine.Framework.Graphics;
+using Evergine.Framework.Prefabs;
 using Evergine.Mathematics;
 using LibTessDotNet;
 using System;
@@ -245,8 +246,8 @@ namespace Typhoon.Features.Measurement
             Entity textEntity = textPrefab.Instantiate();
 
             this.textTransform = textEntity.FindComponent<Transform3D>();
-            this.textMesh = textEntity.FindComponentInChildren<Text3DMesh>("measureTextContent");
-            this.backgroundTransform = textEntity.FindComponentInChildren<Transform3D>("measureTextBackground");
+            this.textMesh = textEntity.FindComponentInChildren<Text3DMesh>(tag: "measureTextContent");
+            this.backgroundTransform = textEntity.FindComponentInChildren<Transform3D>(tag: "measureTextBackground");
             parent.AddChild(textEntity);
         }
 

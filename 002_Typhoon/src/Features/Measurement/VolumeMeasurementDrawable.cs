@@ -42,7 +42,7 @@ public class VolumeMeasurementDrawable : Drawable3D
     private List<MeasureLine> measureLines = new List<MeasureLine>();
     private MeasureVolume measureVolume = new MeasureVolume();
 
-    [BindEntity(source: BindEntitySource.Parent, tag: "Measures")]
+    [BindEntity(source: BindEntitySource.Scene, tag: "Measures")]
     private Entity measureParentEntity = null!;
     private Camera camera = null!;
 

@@ -122,7 +122,7 @@ public class LabelsMerger
     public LabelsMerger()
     {
         AssetsService asssetsService = Application.Current.Container.Resolve<AssetsService>();
-        Effect mergeLabelsEffect = asssetsService.Load<Effect>(EvergineContent.Effects.MergeLabelsEffect, useCache: false);
+        Effect mergeLabelsEffect = asssetsService.Load<Effect>(EvergineContent.Effects.MergeLabelsEffect, createInstance: true);
         this.mergeLabelsEffect = new MergeLabelsEffect(mergeLabelsEffect);
     }
 

@@ -126,7 +126,7 @@ internal class DeletePointsCommand : IUndoCommand
 
         // operate with the point clouds
         commandBuffer.BeginDebugMarker("Deleting selected points");
-        foreach (RenderBatch cloud in currentContext.CloudRenderBatcher.PreviousBatch)
+        foreach (var cloud in currentContext.CloudRenderBatcher.PreviousBatch)
         {
             // Large clouds are split into several dispatches because one dispatch can launch at
             // most MaxNumThreadsToLaunch threads. Each pass moves the offset forward by that

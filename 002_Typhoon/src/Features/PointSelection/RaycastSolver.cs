@@ -44,10 +44,10 @@ internal class RaycastSolver : Drawable3D
 
     #region Private properties
 
-    [BindSceneManager(isExternal: false, searchInChildren: true)]
+    [BindSceneManager(isExactType: false)]
     private PointDataManager pointDataManager = null!;
 
-    [BindSceneManager(isExternal: false, searchInChildren: true)]
+    [BindSceneManager(isExactType: false)]
     private PhysicManager3D physicManager = null!;
 
     [BindService]
@@ -59,7 +59,7 @@ internal class RaycastSolver : Drawable3D
     [BindService]
     private AssetsService assetsService = null!;
 
-    [BindSceneManager(isExternal: false, searchInChildren: true)]
+    [BindSceneManager(isExactType: false)]
     private SceneEntitiesManager entityManager = null!;
 
     [BindComponent(source: BindComponentSource.Scene, tag: "MainCamera")]

@@ -40,7 +40,7 @@ public class GpuProfilerDrawable :
         {
             if (ImguiNative.igButton("Start Profiling", Vector2.Zero))
             {
-                progressiveContext.EnableGpuProfiling(enable: true);
+                progressiveContext.EnableGpuProfiling(enabled: true);
             }
 
             ImguiNative.igSeparator();
@@ -53,7 +53,7 @@ public class GpuProfilerDrawable :
         // longer matches the context.
         if (ImguiNative.igButton("Stop Profiling", Vector2.Zero))
         {
-            progressiveContext.EnableGpuProfiling(enable: false);
+            progressiveContext.EnableGpuProfiling(enabled: false);
             ImguiNative.igEnd();
             return;
         }

@@ -179,7 +179,7 @@ namespace Typhoon.Features.ProgressiveRendering
             uint[] distributeIndices;
             if (useIndexer)
             {
-                distributeIndices = Mathematics.Mathematics.CreateDistributeIndices(numPoints, pointCloud.Prime, pointCloud.LoadedPoints);
+                distributeIndices = Mathematics.CreateDistributeIndices(numPoints, pointCloud.Prime, pointCloud.LoadedPoints);
             }
             else
             {
@@ -192,7 +192,7 @@ namespace Typhoon.Features.ProgressiveRendering
             // The box is built from every element of the array, not just the numPoints that get
             // uploaded, and it is moved into the cloud's fixed coordinate system before being
             // merged.
-            var calculatedBB = Mathematics.Mathematics.CreateBoundingBoxFromPoints(cloudPoints);
+            var calculatedBB = Mathematics.CreateBoundingBoxFromPoints(cloudPoints);
             calculatedBB.Transform(pointCloud.PointCloudFileInfo.CoordinateSystemFix);
 
             // When the cloud has no box yet, the merge starts from a default BoundingBox.

@@ -5,10 +5,7 @@ using Evergine.Mathematics;
 using System;
 using System.Runtime.CompilerServices;
 using Typhoon.Features.PointSelection;
-using Typhoon.Features.Visibility;
 using Typhoon.PlugIns;
-using Typhoon.ReferenceableRegion;
-using Typhoon.Sensors;
 using Buffer = Evergine.Common.Graphics.Buffer;
 
 namespace Typhoon.Features.ProgressiveRendering

@@ -25,7 +25,7 @@ internal class ReprojectPass : RenderPass
         : base("ReprojectPass", passIndex, renderPath)
     {
         this.assetsService = Application.Current.Container.Resolve<AssetsService>();
-        Effect effect = this.assetsService.Load<Effect>(EvergineContent.Effects.Rendering.Compute.ReprojectDepth, useCache: false);
+        Effect effect = this.assetsService.Load<Effect>(EvergineContent.Effects.Rendering.Compute.ReprojectDepth, createInstance: true);
         this.reprojectDepth = new ReprojectDepth(effect);
     }
 

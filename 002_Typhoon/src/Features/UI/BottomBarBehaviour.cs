@@ -59,25 +59,25 @@ namespace Typhoon.Features.UI
         [BindSceneManager(false, true)]
         private PointDataManager pointDataManager = null;
 
-        [BindComponent(isExactType: true, source: BindComponentSource.Children, tag: "Manipulator", isOptional: true)]
+        [BindComponent(isExactType: true, source: BindComponentSource.Scene, tag: "Manipulator", isRequired: false)]
         private GenericManipulator genericManipulator = null;
 
-        [BindComponent(isOptional: true)]
+        [BindComponent(isRequired: false)]
         private SelectionSystem selectionSystem = null;
 
-        [BindComponent(isOptional: true)]
+        [BindComponent(isRequired: false)]
         private RaycastSolver raycastOnCloud = null;
 
-        [BindComponent(isOptional: true)]
+        [BindComponent(isRequired: false)]
         private LinearMeasureDrawable linearMeasureDrawable = null;
 
-        [BindComponent(isOptional: true)]
+        [BindComponent(isRequired: false)]
         private AreaMeasurementDrawable areaMeasureDrawable = null;
 
-        [BindComponent(isOptional: true)]
+        [BindComponent(isRequired: false)]
         private VolumeMeasurementDrawable volumeMeasureDrawable = null;
 
-        [BindComponent(source: BindComponentSource.Children, isOptional: true)]
+        [BindComponent(source: BindComponentSource.Scene, isRequired: false)]
         private AdaptiveFarPlane adaptiveFarPlane = null;
 
         private ImTextureRef undoTextureId;

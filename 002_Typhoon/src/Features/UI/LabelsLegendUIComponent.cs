@@ -12,7 +12,6 @@ using Evergine.Framework.Services;
 using Evergine.Mathematics;
 using Typhoon.Features.PointSelection;
 using Typhoon.Features.ProgressiveRendering;
-using Typhoon.Features.ThreeD.Serializable;
 using Typhoon.Features.UI.Commands;
 using Typhoon.Features.Undo;
 
@@ -27,7 +26,7 @@ namespace Typhoon.Features.UI
         private const int INITIALMAXLABELSTOSHOW = 100;
         private PointCloudDrawable? pointCloudDrawable;
 
-        [BindComponent(true, true, BindComponentSource.Children, "Selector", true)]
+        [BindComponent(true, true, BindComponentSource.Scene, "Selector", true)]
         private SelectionSystem selectionSystem;
 
         [BindService]
@@ -127,7 +126,7 @@ namespace Typhoon.Features.UI
                 for (int i = 0; i < 200; i++) labelAsBytes[i] = 0;
                 // Uses ASCII encoding, so non-ASCII characters become '?'. A label longer than 200
                 // bytes makes GetBytes throw.
-                Encoding.ASCII.GetBytes(pointCloudDrawable.Labels[labelIndex].AsSpan(), labelAsBytes);
+                Encoding.ASCII.GetBytes(pointCloudDrawable.Labels[labelIndex], 0, pointCloudDrawable.Labels[labelIndex].Length, labelAsBytes, 0);
 
                 fixed (byte* p_label = labelAsBytes)
                 {
@@ -203,7 +202,7 @@ namespace Typhoon.Features.UI
                             // The payload holds the source label index written by
                             // igSetDragDropPayload above.
                             var sourceIndex = *(int*)payload->Data;
-                            pointCloudDrawable.MergeLabels(sourceIndex, labelIndex, merge: true);
+                            pointCloudDrawable.MergeLabels(sourceIndex, labelIndex, generateUndoCommand: true);
                         }
                     }
                     ImguiNative.igEndDragDropTarget();
@@ -339,7 +338,7 @@ namespace Typhoon.Features.UI
                 ImGuiUtils.Checkbox("Render labels", ref renderLabels);
 
                 // Unchecking the box switches the drawable back to base colours.
-                pointCloudDrawable.CurrentColorMode = renderLabels ? ColorMode.Label : ColorMode.BaseColor;
+                pointCloudDrawable.CurrentColorMode = renderLabels ? ColorMode.Label : ColorMode.Point;
             }
 
             if (ImguiNative.igButton("Add label", new Vector2(64, 24)))
@@ -372,14 +371,14 @@ namespace Typhoon.Features.UI
                 ImguiNative.igBeginDisabled(!canFinish);
                 if (ImguiNative.igButton(currentState == LabelsUIState.Edit ? "Finish" : "Edit", new Vector2(48, 24)))
                 {
-                    currentState = currentState == LabelsUIState.Edit ? LabelsUIState.Nothing : LabelsUIState.Edit;
+                    currentState = currentState == LabelsUIState.Edit ? LabelsUIState.Show : LabelsUIState.Edit;
                 }
                 ImguiNative.igEndDisabled();
 
                 ImguiNative.igSameLine(0, -1);
                 if (ImguiNative.igButton(currentState == LabelsUIState.Merge ? "Finish" : "Merge", new Vector2(48, 24)))
                 {
-                    currentState = currentState == LabelsUIState.Merge ? LabelsUIState.Nothing : LabelsUIState.Merge;
+                    currentState = currentState == LabelsUIState.Merge ? LabelsUIState.Show : LabelsUIState.Merge;
                 }
 
                 ImguiNative.igSeparator();

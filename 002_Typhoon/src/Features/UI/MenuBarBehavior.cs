@@ -30,7 +30,7 @@ namespace Typhoon.Features.UI
         private readonly string version; // Typhoon version
         private readonly string evergineVersion; // Evergine version
 
-        [BindComponent(source: BindComponentSource.Scene, id: "LimitBox")]
+        [BindComponent(source: BindComponentSource.Scene, tag: "LimitBox")]
         private LimitBoxComponent limitBoxComponent = null!;
 
         [BindComponent(source: BindComponentSource.Owner)]
@@ -45,10 +45,10 @@ namespace Typhoon.Features.UI
         [BindService]
         private ICloseApplicationService closeApplicationService = null!;
 
-        [BindComponent(source: BindComponentSource.Scene, id: "Selector")]
+        [BindComponent(source: BindComponentSource.Scene, tag: "Selector")]
         private BottomBarBehaviour selectorBehaviour = null!;
 
-        [BindComponent(source: BindComponentSource.Scene, id: "Selector")]
+        [BindComponent(source: BindComponentSource.Scene, tag: "Selector")]
         private SelectionSystem selectionSystem = null!;
 
         [BindComponent(source: BindComponentSource.Owner)]
@@ -286,8 +286,8 @@ namespace Typhoon.Features.UI
 
                 ImguiNative.igSeparator();
 
-                var dataBasedTagSelected = this.sceneManager.SelectedEntity?.Tag == FileType.DataBased.ToString();
-                var gaussianSelected = this.sceneManager.SelectedEntity?.Tag == FileType.Gaussian.ToString();
+                var dataBasedTagSelected = this.sceneManager.SelectedEntity?.Tag == FileType.PointCloud.ToString();
+                var gaussianSelected = this.sceneManager.SelectedEntity?.Tag == FileType.GaussianSplat.ToString();
 
                 if (ImguiNative.igMenuItem_Bool("Export", null, false, dataBasedTagSelected || gaussianSelected))
                 {

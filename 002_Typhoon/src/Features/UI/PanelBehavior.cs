@@ -6,11 +6,9 @@ using Evergine.Framework.Managers;
 using Evergine.Framework.Services;
 using Evergine.GaussianSplatting;
 using Evergine.Mathematics;
-using Evergine.Serialization;
 using Evergine.UI;
 using System.Diagnostics;
 using System.Linq;
-using Typhoon.Interfaces;
 
 namespace Typhoon.Features.UI
 {
@@ -38,10 +36,10 @@ namespace Typhoon.Features.UI
         [BindComponent(true, true)]
         private UILogicUnit uiLogicUnit;
 
-        [BindComponent(true, true, BindComponentSource.ChildrenEntities, "MainCamera", true)]
+        [BindComponent(true, true, BindComponentSource.Scene, "MainCamera", true)]
         private Camera3D camera;
 
-        [BindComponent(true, true, BindComponentSource.ChildrenEntities, "MainCamera", true)]
+        [BindComponent(true, true, BindComponentSource.Scene, "MainCamera", true)]
         private Camera3d.Camera3DBehavior cameraBehavior;
 
         [BindService]

@@ -23,10 +23,10 @@ namespace Typhoon.Features.UI
         [BindSceneManager(false, true)]
         private SceneEntitiesManager sceneEntitiesManager;
 
-        [BindComponent(true, true, BindComponentSource.ChildrenEntities, "LimitBox", true)]
+        [BindComponent(true, true, BindComponentSource.Scene, "LimitBox", true)]
         private LimitBox.LimitBoxComponent limitBoxComponent;
 
-        [BindComponent(true, true, BindComponentSource.ChildrenEntities, "Manipulator", true)]
+        [BindComponent(true, true, BindComponentSource.Scene, "Manipulator", true)]
         private GenericManipulator genericManipulator;
 
         private KeyboardDispatcher keyboardDispatcher;

@@ -151,7 +151,7 @@ public class UpdateBehavior : Behavior
             this.downloadProgress = p;
         });
 
-        var resultDownload = await this.downloadService.DownloadFileAsync(InstallerFileUrl, progress, ignoreProgressBar: false, CancellationToken.None);
+        var resultDownload = await this.downloadService.DownloadFileAsync(InstallerFileUrl, progress, checkExtension: false, CancellationToken.None);
         try
         {
             if (resultDownload.IsSuccess)

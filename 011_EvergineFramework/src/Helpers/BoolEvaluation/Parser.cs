@@ -210,7 +210,7 @@ namespace Evergine.Framework.Helpers.BoolEvaluation
         private class MethodData
         {
             public MethodBase MethodBase;
-            public ParameterInfo[] Parameters;
+            public System.Reflection.ParameterInfo[] Parameters;
             public static MethodData Gen(MethodBase method)
             {
                 return new MethodData

@@ -2,7 +2,6 @@ namespace Typhoon.Effects.Selection.GaussianSplatting;
 
 using Evergine.Framework.Graphics;
 using Evergine.Framework.Graphics.Effects;
-using Evergine.Framework.Materials;
 using Evergine.Common.Attributes;
 
 /// <summary>

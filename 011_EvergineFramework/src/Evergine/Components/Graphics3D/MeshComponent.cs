@@ -13,7 +13,7 @@ namespace Evergine.Components.Graphics3D
     /// Holds the meshes of one mesh container of a model, chosen by name. Renderers on the same
     /// entity bind to it and rebuild their render objects when <see cref="ChangedMesh"/> is raised.
     /// </summary>
-    public class MeshComponent : Component
+    public class MeshComponent : BaseModel
     {
         /// <summary>
         /// The model, tracked as a loadable dependency.
@@ -73,24 +73,28 @@ namespace Evergine.Components.Graphics3D
         /// Gets the meshes of the selected container, or null.
         /// </summary>
         [DontRenderProperty]
-        public List<Mesh> Meshes => this.meshContainer?.Meshes;
+        public override List<Mesh> Meshes => this.meshContainer?.Meshes;
 
         /// <summary>
         /// Gets the number of meshes.
         /// </summary>
         [DontRenderProperty]
-        public int MeshCount => this.meshContainer?.Meshes?.Count ?? 0;
+        public override int MeshCount => this.meshContainer?.Meshes?.Count ?? 0;
 
         /// <summary>
-        /// Gets the local bounds of the selected container.
+        /// Gets the local bounds: the ones set by hand, else those of the selected container.
         /// </summary>
         [DontRenderProperty]
-        public virtual BoundingBox? BoundingBox => this.meshContainer?.BoundingBox;
+        public override BoundingBox? BoundingBox
+        {
+            get => this.customBoundingBoxSet ? base.BoundingBox : this.meshContainer?.BoundingBox;
+            set => base.BoundingBox = value;
+        }
 
         /// <summary>
         /// Selects the mesh container again and tells the listeners.
         /// </summary>
-        protected void ThrowRefreshEvent()
+        protected override void ThrowRefreshEvent()
         {
             var model = this.modelLink.Value;
             MeshContainer container = null;
@@ -100,7 +104,9 @@ namespace Evergine.Components.Graphics3D
             }
 
             this.meshContainer = container;
+            this.BoundingBoxRefreshed = true;
             this.ChangedMesh?.Invoke(this, container);
+            base.ThrowRefreshEvent();
         }
 
         /// <summary>

@@ -24,7 +24,7 @@ namespace Evergine.Components.Graphics3D
         /// <summary>
         /// The mesh component to render.
         /// </summary>
-        [BindComponent]
+        [BindComponent(isExactType: false)]
         public MeshComponent MeshComponent;
 
         /// <summary>

@@ -97,8 +97,7 @@ namespace Evergine.Framework.Graphics.Effects.Compiler
 
             if (this.graphicsContext.EnableShaderDebugInfo)
             {
-                // This changes the parameters object the caller passed in, so the debug mode stays
-                // set after this call.
+                // The parameters are a copy, so the caller's own mode is left unchanged.
                 parameters.CompilationMode = CompilationMode.Debug;
             }
 

@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Evergine.Common.Graphics;
+using Evergine.Common.Graphics.VertexFormats;
+using Evergine.Components.Graphics3D;
+using Evergine.DirectX11;
+using Evergine.Framework.Graphics;
+using Evergine.Framework.Graphics.Effects;
+using Evergine.Framework.Managers;
+using Evergine.Framework.Services;
+using Evergine.Mathematics;
+using Xunit;
+
+namespace Evergine.Framework.Tests
+{
+    /// <summary>
+    /// E2, render path: cameras, meshes and materials drawn by the forward path into command buffers.
+    /// </summary>
+    public class RenderPathTests
+    {
+        private const string ColorEffect = @"
+[Begin_ResourceLayout]
+    cbuffer PerDrawCall : register(b0)
+    {
+        float4x4 WorldViewProj : packoffset(c0); [WorldViewProjection]
+    };
+[End_ResourceLayout]
+
+[Begin_Pass:Default]
+    [Profile 10_0]
+    [Entrypoints VS=VS PS=PS]
+
+    struct VS_IN
+    {
+        float3 Position : POSITION;
+    };
+
+    struct PS_IN
+    {
+        float4 Position : SV_POSITION;
+    };
+
+    PS_IN VS(VS_IN input)
+    {
+        PS_IN output = (PS_IN)0;
+        output.Position = mul(float4(input.Position, 1), WorldViewProj);
+        return output;
+    }
+
+    float4 PS(PS_IN input) : SV_Target
+    {
+        return float4(1, 0, 0, 1);
+    }
+[End_Pass]";
+
+        private class TestApplication : Application
+        {
+        }
+
+        private static Mesh CreateTriangle(GraphicsContext graphicsContext)
+        {
+            var vertices = new[]
+            {
+                new VertexPositionColor(new Vector3(-1, -1, 0), Color.Red),
+                new VertexPositionColor(new Vector3(1, -1, 0), Color.Red),
+                new VertexPositionColor(new Vector3(0, 1, 0), Color.Red),
+            };
+            var description = new BufferDescription((uint)(vertices.Length * VertexPositionColor.VertexFormat.Stride), BufferFlags.VertexBuffer, ResourceUsage.Default);
+            var buffer = graphicsContext.Factory.CreateBuffer(vertices, ref description);
+            var vertexBuffer = new VertexBuffer(buffer, VertexPositionColor.VertexFormat);
+            return new Mesh(new[] { vertexBuffer }, PrimitiveTopology.TriangleList, 1, 0)
+            {
+                BoundingBox = new BoundingBox(new Vector3(-1, -1, 0), new Vector3(1, 1, 0)),
+            };
+        }
+
+        private static FrameBuffer CreateFrameBuffer(GraphicsContext graphicsContext)
+        {
+            var color = new TextureDescription
+            {
+                Type = TextureType.Texture2D,
+                Format = PixelFormat.R8G8B8A8_UNorm,
+                Width = 64,
+                Height = 64,
+                Depth = 1,
+                ArraySize = 1,
+                MipLevels = 1,
+                Flags = TextureFlags.RenderTarget | TextureFlags.ShaderResource,
+            };
+            var depth = color;
+            depth.Format = PixelFormat.D24_UNorm_S8_UInt;
+            depth.Flags = TextureFlags.DepthStencil;
+            return graphicsContext.Factory.CreateFrameBuffer(
+                new FrameBufferAttachment(graphicsContext.Factory.CreateTexture(ref depth)),
+                new[] { new FrameBufferAttachment(graphicsContext.Factory.CreateTexture(ref color)) });
+        }
+
+        /// <summary>
+        /// Draws one frame of a scene with a camera at z = 5 and triangles at the given positions, all
+        /// with the same material, and returns the commands committed to the graphics queue.
+        /// </summary>
+        private static List<DX11Command> DrawFrame(params Vector3[] meshPositions)
+        {
+            var application = new TestApplication();
+            var graphicsContext = new DX11GraphicsContext();
+            graphicsContext.CreateDevice();
+            application.Container.RegisterInstance<GraphicsContext>(graphicsContext);
+            var presenter = new GraphicsPresenter();
+            application.Container.RegisterInstance(presenter);
+            application.Container.RegisterInstance(new AssetsService());
+
+            var layer = new RenderLayerDescription
+            {
+                RenderState = new RenderStateDescription
+                {
+                    RasterizerState = RasterizerStates.CullBack,
+                    BlendState = BlendStates.Opaque,
+                    DepthStencilState = DepthStencilStates.ReadWrite,
+                },
+            };
+            var material = new Material(new EffectFromCode(graphicsContext, ColorEffect)) { LayerDescription = layer };
+
+            var scene = new Scene();
+            scene.Managers.AddManager(new EntityManager());
+            scene.Managers.EntityManager.Add(new Entity("camera")
+                .AddComponent(new Transform3D { LocalPosition = new Vector3(0, 0, 5) })
+                .AddComponent(new Camera3D { FrameBuffer = CreateFrameBuffer(graphicsContext) }));
+            for (int i = 0; i < meshPositions.Length; i++)
+            {
+                scene.Managers.EntityManager.Add(new Entity($"triangle{i}")
+                    .AddComponent(new Transform3D { LocalPosition = meshPositions[i] })
+                    .AddComponent(new MeshComponent { Model = new Model($"triangle{i}", CreateTriangle(graphicsContext)) })
+                    .AddComponent(new MaterialComponent { Material = material })
+                    .AddComponent(new MeshRenderer()));
+            }
+
+            scene.Initialize();
+            scene.Start();
+            scene.Update(TimeSpan.FromMilliseconds(16));
+            application.DrawFrame(TimeSpan.FromMilliseconds(16));
+            scene.Draw(TimeSpan.FromMilliseconds(16));
+
+            var queue = (DX11CommandQueue)presenter.GraphicsCommandQueue;
+            queue.Submit();
+            return queue.Submitted.SelectMany(c => c.Commands).ToList();
+        }
+
+        [Fact]
+        public void CameraAndMeshReachTheCommandBuffer()
+        {
+            var commands = DrawFrame(Vector3.Zero).Select(c => c.Name).ToList();
+
+            // The forward path opens the camera's pass, binds the mesh's pipeline and draws it.
+            Assert.Equal(
+                new[] { "BeginRenderPass", "SetGraphicsPipelineState", "SetResourceSet", "SetVertexBuffers", "Draw", "EndRenderPass" },
+                commands.SkipWhile(c => c != "BeginRenderPass").TakeWhile(c => c != "EndDebugMarker"));
+        }
+
+        [Fact]
+        public void VisibleMeshesSharingAMaterialAreBatchedAndHiddenOnesCulled()
+        {
+            // Two triangles in view, one behind the camera.
+            var draws = DrawFrame(Vector3.Zero, new Vector3(0, 0, -3), new Vector3(0, 0, 50)).Where(c => c.Name == "Draw").ToList();
+
+            var draw = Assert.Single(draws);
+            Assert.Equal(6u, draw.Arguments[0]);
+        }
+    }
+}
