@@ -1,0 +1,13 @@
+namespace Evergine.Framework.Threading
+{
+    /// <summary>
+    /// The priority a scheduled work is queued with.
+    /// </summary>
+    public enum WorkPriority
+    {
+        /// <summary>
+        /// Normal priority.
+        /// </summary>
+        Normal,
+    }
+}
