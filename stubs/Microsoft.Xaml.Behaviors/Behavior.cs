@@ -8,7 +8,7 @@ namespace Microsoft.Xaml.Behaviors
     /// <summary>
     /// Attaches to one DependencyObject through Interaction.Behaviors and gets OnAttached/OnDetaching.
     /// </summary>
-    public abstract class Behavior : Animatable
+    public abstract class Behavior : Animatable, IAttachedObject
     {
         private readonly Type associatedType;
 

@@ -43,101 +43,25 @@ namespace Microsoft.Xaml.Behaviors
         }
     }
 
-    public sealed class BehaviorCollection : FreezableCollection<Behavior>
+    /// <summary>
+    /// An item that a collection attaches to its owner element.
+    /// </summary>
+    public interface IAttachedObject
     {
-        private DependencyObject owner;
+        void Attach(DependencyObject dependencyObject);
 
-        public BehaviorCollection()
-        {
-            ((INotifyCollectionChanged)this).CollectionChanged += this.OnChanged;
-        }
-
-        internal void Attach(DependencyObject obj)
-        {
-            this.owner = obj;
-            foreach (var item in this)
-            {
-                item.Attach(obj);
-            }
-        }
-
-        private void OnChanged(object sender, NotifyCollectionChangedEventArgs e)
-        {
-            if (this.owner == null)
-            {
-                return;
-            }
-
-            if (e.OldItems != null)
-            {
-                foreach (Behavior item in e.OldItems)
-                {
-                    item.Detach();
-                }
-            }
-
-            if (e.NewItems != null)
-            {
-                foreach (Behavior item in e.NewItems)
-                {
-                    item.Attach(this.owner);
-                }
-            }
-        }
-
-        protected override Freezable CreateInstanceCore() => new BehaviorCollection();
+        void Detach();
     }
 
-    public sealed class TriggerCollection : FreezableCollection<TriggerBase>
+    /// <summary>
+    /// Collection that attaches its items to the owner element, and items added later as they come.
+    /// </summary>
+    public abstract class AttachableCollection<T> : FreezableCollection<T>
+        where T : DependencyObject, IAttachedObject
     {
         private DependencyObject owner;
 
-        public TriggerCollection()
-        {
-            ((INotifyCollectionChanged)this).CollectionChanged += this.OnChanged;
-        }
-
-        internal void Attach(DependencyObject obj)
-        {
-            this.owner = obj;
-            foreach (var item in this)
-            {
-                item.Attach(obj);
-            }
-        }
-
-        private void OnChanged(object sender, NotifyCollectionChangedEventArgs e)
-        {
-            if (this.owner == null)
-            {
-                return;
-            }
-
-            if (e.OldItems != null)
-            {
-                foreach (TriggerBase item in e.OldItems)
-                {
-                    item.Detach();
-                }
-            }
-
-            if (e.NewItems != null)
-            {
-                foreach (TriggerBase item in e.NewItems)
-                {
-                    item.Attach(this.owner);
-                }
-            }
-        }
-
-        protected override Freezable CreateInstanceCore() => new TriggerCollection();
-    }
-
-    public sealed class TriggerActionCollection : FreezableCollection<TriggerAction>
-    {
-        private DependencyObject owner;
-
-        public TriggerActionCollection()
+        protected AttachableCollection()
         {
             ((INotifyCollectionChanged)this).CollectionChanged += this.OnChanged;
         }
@@ -170,7 +94,7 @@ namespace Microsoft.Xaml.Behaviors
 
             if (e.OldItems != null)
             {
-                foreach (TriggerAction item in e.OldItems)
+                foreach (T item in e.OldItems)
                 {
                     item.Detach();
                 }
@@ -178,13 +102,26 @@ namespace Microsoft.Xaml.Behaviors
 
             if (e.NewItems != null)
             {
-                foreach (TriggerAction item in e.NewItems)
+                foreach (T item in e.NewItems)
                 {
                     item.Attach(this.owner);
                 }
             }
         }
+    }
 
+    public sealed class BehaviorCollection : AttachableCollection<Behavior>
+    {
+        protected override Freezable CreateInstanceCore() => new BehaviorCollection();
+    }
+
+    public sealed class TriggerCollection : AttachableCollection<TriggerBase>
+    {
+        protected override Freezable CreateInstanceCore() => new TriggerCollection();
+    }
+
+    public sealed class TriggerActionCollection : AttachableCollection<TriggerAction>
+    {
         protected override Freezable CreateInstanceCore() => new TriggerActionCollection();
     }
 }

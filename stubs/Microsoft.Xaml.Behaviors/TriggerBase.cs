@@ -11,7 +11,7 @@ namespace Microsoft.Xaml.Behaviors
     /// Holds actions and runs them when the trigger fires on its associated object.
     /// </summary>
     [ContentProperty("Actions")]
-    public abstract class TriggerBase : Animatable
+    public abstract class TriggerBase : Animatable, IAttachedObject
     {
         private static readonly DependencyPropertyKey ActionsPropertyKey =
             DependencyProperty.RegisterReadOnly("Actions", typeof(TriggerActionCollection), typeof(TriggerBase), new FrameworkPropertyMetadata());
@@ -136,7 +136,7 @@ namespace Microsoft.Xaml.Behaviors
     /// <summary>
     /// An action run by a trigger.
     /// </summary>
-    public abstract class TriggerAction : Animatable
+    public abstract class TriggerAction : Animatable, IAttachedObject
     {
         public static readonly DependencyProperty IsEnabledProperty =
             DependencyProperty.Register("IsEnabled", typeof(bool), typeof(TriggerAction), new FrameworkPropertyMetadata(true));
@@ -149,13 +149,13 @@ namespace Microsoft.Xaml.Behaviors
 
         protected DependencyObject AssociatedObject { get; private set; }
 
-        internal void Attach(DependencyObject dependencyObject)
+        public void Attach(DependencyObject dependencyObject)
         {
             this.AssociatedObject = dependencyObject;
             this.OnAttached();
         }
 
-        internal void Detach()
+        public void Detach()
         {
             this.OnDetaching();
             this.AssociatedObject = null;

@@ -17,5 +17,10 @@ namespace Evergine.Framework.Graphics
         /// Indicates if mesh must cast shadows.
         /// </summary>
         CastShadows = 1,
+
+        /// <summary>
+        /// Indicates if mesh can be culled.
+        /// </summary>
+        Cull = 2,
     }
 }
