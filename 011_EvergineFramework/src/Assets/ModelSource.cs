@@ -27,6 +27,7 @@ namespace Evergine.Framework.Assets
         [IgnoreEvergine]
         public NodeHierarchyPart NodeHierarchy { get; set; }
 
+        [IgnoreEvergine]
         public override List<AssetPart> AssetParts
         {
             get

@@ -26,7 +26,7 @@ namespace Evergine.Assets.Exporters
             { typeof(MaterialMetaFile), new MaterialExporter() },
             { typeof(ModelMetaFile), new ModelExporter() },
             { typeof(FontMetaFile), new FontExporter() },
-            // { typeof(ParticlesMetaFile), new ParticlesExporter() }, joins with 011's Particles (see the csproj).
+            { typeof(ParticlesMetaFile), new ParticlesExporter() },
             { typeof(FrameBufferMetaFile), new FrameBufferExporter() },
             { typeof(CustomTextureMetaFile), new CustomTextureExporter() },
             { typeof(PostProcessingGraphMetaFile), new PostProcessingGraphExporter() },
@@ -45,7 +45,7 @@ namespace Evergine.Assets.Exporters
             { MaterialMetaFile.Extension, typeof(MaterialMetaFile) },
             { ModelMetaFile.Extension, typeof(ModelMetaFile) },
             { FontMetaFile.Extension, typeof(FontMetaFile) },
-            // { ParticlesMetaFile.Extension, typeof(ParticlesMetaFile) }, joins with 011's Particles.
+            { ParticlesMetaFile.Extension, typeof(ParticlesMetaFile) },
             { FrameBufferMetaFile.Extension, typeof(FrameBufferMetaFile) },
             { CustomTextureMetaFile.Extension, typeof(CustomTextureMetaFile) },
             { PostProcessingGraphMetaFile.Extension, typeof(PostProcessingGraphMetaFile) },
