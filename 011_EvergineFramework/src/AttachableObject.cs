@@ -256,43 +256,57 @@ namespace Evergine.Framework
         /// <summary>
         /// Called when loaded.
         /// </summary>
-        protected abstract void OnLoaded();
+        protected virtual void OnLoaded()
+        {
+        }
 
         /// <summary>
         /// Called when attached.
         /// </summary>
         /// <returns>False to refuse the attach.</returns>
-        protected abstract bool OnAttached();
+        protected virtual bool OnAttached() => true;
 
         /// <summary>
         /// Called when activated.
         /// </summary>
-        protected abstract void OnActivated();
+        protected virtual void OnActivated()
+        {
+        }
 
         /// <summary>
         /// Called the first time the instance is active.
         /// </summary>
-        protected abstract void Start();
+        protected virtual void Start()
+        {
+        }
 
         /// <summary>
         /// Called when deactivated.
         /// </summary>
-        protected abstract void OnDeactivated();
+        protected virtual void OnDeactivated()
+        {
+        }
 
         /// <summary>
         /// Called when detached.
         /// </summary>
         [Obsolete("Use OnDetached() instead.")]
-        protected abstract void OnDetach();
+        protected virtual void OnDetach()
+        {
+        }
 
         /// <summary>
         /// Called when detached.
         /// </summary>
-        protected abstract void OnDetached();
+        protected virtual void OnDetached()
+        {
+        }
 
         /// <summary>
         /// Called when destroyed.
         /// </summary>
-        protected abstract void OnDestroy();
+        protected virtual void OnDestroy()
+        {
+        }
     }
 }

@@ -787,45 +787,6 @@ namespace Evergine.Framework
             }
         }
 
-        /// <inheritdoc/>
-        protected override void OnLoaded()
-        {
-        }
-
-        /// <inheritdoc/>
-        protected override bool OnAttached() => true;
-
-        /// <inheritdoc/>
-        protected override void OnActivated()
-        {
-        }
-
-        /// <inheritdoc/>
-        protected override void Start()
-        {
-        }
-
-        /// <inheritdoc/>
-        protected override void OnDeactivated()
-        {
-        }
-
-        /// <inheritdoc/>
-        [Obsolete("Use OnDetached() instead.")]
-        protected override void OnDetach()
-        {
-        }
-
-        /// <inheritdoc/>
-        protected override void OnDetached()
-        {
-        }
-
-        /// <inheritdoc/>
-        protected override void OnDestroy()
-        {
-        }
-
         #endregion
 
         /// <inheritdoc/>

@@ -1,5 +1,3 @@
-using System;
-
 namespace Evergine.Framework.Services
 {
     /// <summary>
@@ -8,45 +6,6 @@ namespace Evergine.Framework.Services
     /// </summary>
     public abstract class Service : AttachableObject
     {
-        /// <inheritdoc/>
-        protected override void OnLoaded()
-        {
-        }
-
-        /// <inheritdoc/>
-        protected override bool OnAttached() => true;
-
-        /// <inheritdoc/>
-        protected override void OnActivated()
-        {
-        }
-
-        /// <inheritdoc/>
-        protected override void Start()
-        {
-        }
-
-        /// <inheritdoc/>
-        protected override void OnDeactivated()
-        {
-        }
-
-        /// <inheritdoc/>
-        [Obsolete("Use OnDetached() instead.")]
-        protected override void OnDetach()
-        {
-        }
-
-        /// <inheritdoc/>
-        protected override void OnDetached()
-        {
-        }
-
-        /// <inheritdoc/>
-        protected override void OnDestroy()
-        {
-        }
-
         /// <summary>
         /// Runs the life cycle of a service that has just been instanced.
         /// </summary>
