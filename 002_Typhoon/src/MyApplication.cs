@@ -35,6 +35,8 @@ namespace Typhoon
             this.Container.Register<Settings>();
             this.Container.Register<GraphicsPresenter>();
             this.Container.Register<AssetsService>();
+            // Splat meshes bind this service to read relative splat paths.
+            this.Container.RegisterInstance(new Evergine.Common.IO.AssetsDirectory());
             this.Container.RegisterInstance<ILoggerFactory>(loggerFactory);
             this.Container.RegisterInstance<ILogger>(loggerFactory.CreateLogger("Typhoon"));
 
@@ -79,8 +81,8 @@ namespace Typhoon
 
             var assetsService = this.Container.Resolve<AssetsService>();
 
-            // The scene and prefabs are built in code by the Compiled* factories; the effects are
-            // placeholders embedded in this assembly.
+            // The scene and prefabs are built in code by the Compiled* factories; the effects and
+            // the engine's default resources are placeholders embedded in this assembly.
             foreach (var type in typeof(MyApplication).Assembly.GetTypes()
                 .Where(t => typeof(IAssetSourceFactory).IsAssignableFrom(t) && t.GetConstructor(new[] { typeof(AssetsService) }) != null))
             {
@@ -90,6 +92,11 @@ namespace Typhoon
             foreach (var effect in Effects.PlaceholderEffectSource.FromResources(typeof(MyApplication).Assembly))
             {
                 assetsService.RegisterAssetSourceFactory(effect);
+            }
+
+            foreach (var resource in Effects.PlaceholderDefaultSource.All())
+            {
+                assetsService.RegisterAssetSourceFactory(resource);
             }
 
             var ioService = this.Container.Resolve<IOService>();

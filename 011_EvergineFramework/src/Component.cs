@@ -30,7 +30,7 @@ namespace Evergine.Framework
 
         /// <inheritdoc/>
         protected internal override bool ShouldBeActivated =>
-            base.ShouldBeActivated && this.owner.ShouldBeActivated;
+            base.ShouldBeActivated && this.owner?.ShouldBeActivated == true;
 
         /// <inheritdoc/>
         public virtual Component Clone() => base.MemberwiseClone() as Component;

@@ -45,11 +45,11 @@ namespace Evergine.Framework
         /// <param name="instance">Singleton instance</param>
         public void RegisterInstance<TImplementation>(TImplementation instance)
         {
-            // A null instance is rejected because constructor selection treats a null resolve
-            // result as a missing dependency.
+            // A null instance registers nothing: constructor selection treats a null resolve
+            // result as a missing dependency, and Resolve gives null as for a type never registered.
             if (instance == null)
             {
-                throw new ArgumentNullException(nameof(instance));
+                return;
             }
 
             // The check uses the generic argument, not the runtime type of the instance.

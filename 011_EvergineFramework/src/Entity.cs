@@ -734,6 +734,10 @@ namespace Evergine.Framework
         /// <inheritdoc/>
         internal override void Detach()
         {
+            // The whole tree is deactivated before any part is detached, as AttachableObject.Detach
+            // does, so no active component hears from a detached one.
+            this.Deactivate();
+
             foreach (var child in this.ChildList.ToList())
             {
                 child.Detach();

@@ -151,6 +151,10 @@ namespace Evergine.Framework
             if (!this.IsDisposed)
             {
                 this.IsDisposed = true;
+
+                // Entities go first, while the render and physics managers they unregister from
+                // still exist.
+                this.Managers.EntityManager?.Destroy();
                 foreach (var manager in Enumerable.Reverse(this.Managers.ToArray()))
                 {
                     manager.Destroy();

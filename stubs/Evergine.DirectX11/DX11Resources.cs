@@ -10,10 +10,13 @@ using Buffer = Evergine.Common.Graphics.Buffer;
 namespace Evergine.DirectX11
 {
     /// <summary>
-    /// A buffer whose bytes live in unmanaged CPU memory (zeroed at creation).
+    /// A buffer whose bytes live in a pinned CPU array (zeroed at creation; the memory of a large
+    /// one is only taken as its pages are first written).
     /// </summary>
     public class DX11Buffer : Buffer
     {
+        private GCHandle handle;
+
         public readonly ID3D11Buffer NativeBuffer;
 
         public readonly ID3D11ShaderResourceView ShaderResourceView;
@@ -23,8 +26,8 @@ namespace Evergine.DirectX11
         public unsafe DX11Buffer(DX11GraphicsContext context, IntPtr data, ref BufferDescription description)
             : base(context, ref description)
         {
-            this.Data = Marshal.AllocHGlobal((int)Math.Max(1, description.SizeInBytes));
-            Unsafe.InitBlockUnaligned((void*)this.Data, 0, description.SizeInBytes);
+            this.handle = GCHandle.Alloc(new byte[Math.Max(1, description.SizeInBytes)], GCHandleType.Pinned);
+            this.Data = this.handle.AddrOfPinnedObject();
             if (data != IntPtr.Zero)
             {
                 Unsafe.CopyBlockUnaligned((void*)this.Data, (void*)data, description.SizeInBytes);
@@ -53,7 +56,7 @@ namespace Evergine.DirectX11
         {
             if (!this.Disposed)
             {
-                Marshal.FreeHGlobal(this.Data);
+                this.handle.Free();
                 this.Data = IntPtr.Zero;
                 this.Disposed = true;
             }

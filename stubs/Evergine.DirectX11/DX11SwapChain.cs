@@ -96,6 +96,9 @@ namespace Evergine.DirectX11
             this.frameBuffer = new DX11FrameBuffer(depth, new[] { new FrameBufferAttachment(color) })
             {
                 BelongsToSwapChain = true,
+
+                // The camera renders into an intermediate frame buffer that is copied here.
+                IntermediateBufferAssociated = true,
             };
         }
 

@@ -21,6 +21,15 @@ namespace Typhoon.Tests;
 /// </summary>
 internal sealed class TestHost : IDisposable
 {
+    static TestHost()
+    {
+        // Finish saves appdata.json in the user's application data folder (XDG_CONFIG_HOME on
+        // Linux, APPDATA on Windows): the tests keep theirs in a temp folder.
+        var appData = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "typhoon-tests-appdata")).FullName;
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
+        Environment.SetEnvironmentVariable("APPDATA", appData);
+    }
+
     public TestHost(params string[] args)
     {
         this.App = new MyApplication();
@@ -100,8 +109,12 @@ internal sealed class TestWindow : Window
     {
     }
 
-    private sealed class TestKeyboard : KeyboardDispatcher
+    internal sealed class TestKeyboard : KeyboardDispatcher
     {
+        public void Key(Keys key, bool down)
+        {
+            if (down) this.HandleKeyDown(key); else this.HandleKeyUp(key);
+        }
     }
 
     private sealed class TestPointer : PointerDispatcher

@@ -86,7 +86,7 @@ namespace Evergine.Framework.Graphics
         /// <summary>
         /// The sorted keys from last culling
         /// </summary>
-        internal SortKey[] sortKeys;
+        internal SortKey[] sortKeys = new SortKey[0];
 
         /// <summary>
         /// Array with the visible mesh lists.

@@ -109,12 +109,13 @@ namespace Evergine.Framework.Graphics
         public abstract PrimitiveTopology PrimitiveTopology { get; }
 
         /// <summary>
-        /// Gets if the render unit is active.
+        /// Gets if the render unit is active: enabled and ready to draw (an object that is not
+        /// ready, e.g. a mesh without material, is skipped).
         /// </summary>
         /// <value>
         /// The is active.
         /// </value>
-        public virtual bool IsActive => this.IsEnabled;
+        public virtual bool IsActive => this.IsEnabled && this.IsReady;
 
         /// <summary>
         /// Determines whether this instance is ready.

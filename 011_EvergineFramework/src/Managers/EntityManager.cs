@@ -682,6 +682,12 @@ namespace Evergine.Framework.Managers
         {
             this.AllEntitiesDictionary[addedEntity.Id] = addedEntity;
 
+            // A tagged entity joins its tag collection here, as NotifyEntityDetached takes it out.
+            if (!string.IsNullOrEmpty(addedEntity.Tag) && this.TagCollections.TryGetValue(addedEntity.Tag, out EntityTagCollection tagCollection))
+            {
+                tagCollection.AddEntity(addedEntity);
+            }
+
             // Breadth-first walk over all descendants, so children at any depth are indexed. The
             // indexer overwrites existing entries instead of throwing on duplicates.
             var queue = new Queue<Entity>();

@@ -97,8 +97,11 @@ namespace Evergine.Framework.Services
                 return loaded.Asset;
             }
 
-            var asset = this.CreateLoadable(id, this.GetAssetSource(id), type);
-            if (asset != null && !createInstance)
+            // The blank placeholder of a missing asset is not kept: its id may be asked for as
+            // another type.
+            var source = this.GetAssetSource(id);
+            var asset = this.CreateLoadable(id, source, type);
+            if (asset != null && !createInstance && source != null)
             {
                 this.loadedAssets[id] = new LoadedAsset(asset);
             }
@@ -238,8 +241,9 @@ namespace Evergine.Framework.Services
             bool blank = source == null;
             if (blank)
             {
-                // A missing asset: an empty source of the kind the requested type converts from.
-                var blankType = this.FindConverterTypes(null, type).Select(c => c.Source).FirstOrDefault(t => t.GetConstructor(Type.EmptyTypes) != null);
+                // A missing asset: an empty source of the kind the requested type converts from
+                // (with no type requested no kind can be chosen).
+                var blankType = type == null ? null : this.FindConverterTypes(null, type).Select(c => c.Source).FirstOrDefault(t => t.GetConstructor(Type.EmptyTypes) != null);
                 if (blankType == null)
                 {
                     Trace.TraceWarning($"The asset {id} was not found and no blank {type?.Name} can be made.");
@@ -248,6 +252,12 @@ namespace Evergine.Framework.Services
 
                 Trace.TraceWarning($"The asset {id} was not found: a blank {type?.Name} is used.");
                 source = (IAssetSource)Activator.CreateInstance(blankType);
+
+                // Its parts are blank too, so the converter reads default values instead of nulls.
+                foreach (var part in blankType.GetProperties().Where(p => p.CanWrite && typeof(AssetPart).IsAssignableFrom(p.PropertyType) && p.PropertyType.GetConstructor(Type.EmptyTypes) != null && p.GetValue(source) == null))
+                {
+                    part.SetValue(source, Activator.CreateInstance(part.PropertyType));
+                }
             }
 
             var converter = this.FindConverter(source.GetType(), type);
