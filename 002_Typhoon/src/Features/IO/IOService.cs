@@ -129,7 +129,7 @@ public class IOService : Service, IIOService
     public void ExportSelectedPointCloud(string filePath, PointCloudExportFileType fileType)
     {
         // Assumes an entity is selected; the drawable may be null here and ExportPointCloud checks
-        // the selection tag before using it.
+        // its owner's tag before using it.
         var pointCloud = this.SceneEntitiesManager.SelectedEntity.FindComponent<PointCloudDrawable>();
 
         this.ExportPointCloud(pointCloud!, filePath, fileType);
@@ -184,8 +184,9 @@ public class IOService : Service, IIOService
 
     public void ExportPointCloud(PointCloudDrawable pointCloud, string filePath, PointCloudExportFileType fileType)
     {
-        // Allows to export only when a cloud is selected
-        if (this.Selected is null || this.Selected.Tag != FileType.PointCloud.ToString())
+        // Allows to export only a point cloud: the one given, which is the selection for File >
+        // Export and each saved cloud for a project save
+        if (pointCloud?.Owner is null || pointCloud.Owner.Tag != FileType.PointCloud.ToString())
         {
             this.alertService.Show("Selected item is not a point cloud.");
             return;
@@ -212,13 +213,12 @@ public class IOService : Service, IIOService
                         break;
 
                     case PointCloudExportFileType.PCD:
-                        var selected = this.Selected.FindComponent<PointCloudDrawable>();
                         this.pcdExporter.Initialize(filePath, cloudPoints.Length, pointCloud.Labels.Length > 0, header.ScanNames, header.ScanPoints);
                         this.pcdExporter.WritePoints(pPoints, cloudPoints.Length);
                         this.pcdExporter.Close();
                         // Labels go in a separate metadata write after the point file is closed,
                         // keyed by the target path and the source file name.
-                        Metadata.WriteLabels(pointCloud.Labels, filePath, selected.PointCloudFileInfo.FileName);
+                        Metadata.WriteLabels(pointCloud.Labels, filePath, pointCloud.PointCloudFileInfo.FileName);
                         break;
 
                     default:

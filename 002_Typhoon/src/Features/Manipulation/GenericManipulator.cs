@@ -102,7 +102,7 @@ public class GenericManipulator : Behavior
         var mouse = camera.Display.MouseDispatcher;
         // The start state is captured when a press lands on the gizmo, so the undo step restores
         // the transform from before the drag.
-        if (mouse.ReadButtonState(MouseButtons.Left) == ButtonState.Pressed &&
+        if (mouse.ReadButtonState(MouseButtons.Left) == ButtonState.Pressing &&
             ImguizmoNative.ImGuizmo_IsOver_Nil())
         {
             // Gizmo Manipulation was started

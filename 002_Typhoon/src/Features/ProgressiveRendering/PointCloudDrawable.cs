@@ -151,9 +151,9 @@ public class PointCloudDrawable :
         {
             // On undo, generations after ToLabel shift right to reopen the slot of the restored
             // label.
-            for (int i = task.ToLabel; i < currentLabelGeneration.Count() - 1; i++)
+            for (int i = currentLabelGeneration.Count() - 1; i > task.ToLabel; i--)
             {
-                currentLabelGeneration[i + 1] = currentLabelGeneration[i];
+                currentLabelGeneration[i] = currentLabelGeneration[i - 1];
             }
             currentLabelGeneration[task.FromLabel] -= task.NumGenerations;
             currentLabelGeneration[task.ToLabel] = task.NumGenerations - 1;

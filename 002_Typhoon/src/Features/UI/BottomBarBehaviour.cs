@@ -942,7 +942,7 @@ namespace Typhoon.Features.UI
                 // The label range covers the whole selected cloud, from its buffer offset, and the
                 // selection system works out which of those points it applies to.
                 this.selectRange.StartIndex = pointCloudDrawable.BufferOffset;
-                this.selectRange.EndIndex = pointCloudDrawable.NumPoints;
+                this.selectRange.EndIndex = pointCloudDrawable.BufferOffset + pointCloudDrawable.NumPoints;
                 this.selectionSystem.LabelPoints(this.selectRange);
             }
 

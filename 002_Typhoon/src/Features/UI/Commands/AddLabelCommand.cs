@@ -48,13 +48,11 @@ namespace Typhoon.Features.UI.Commands
                 if (index >= 0)
                 {
                     drawable.MergeLabels(index, 0, false);
-                    
-                    if (index == 0)
-                    {
-                        newLabelsToUndo.RemoveAt(index);
-                    }
+                    newLabelsToUndo.RemoveAt(index);
                 }
             }
+
+            drawable.Labels = newLabelsToUndo.ToArray();
         }
     }
 }
