@@ -11,7 +11,7 @@ namespace Evergine.GaussianSplatting
     /// Members of newer runtimes that the splat code calls and netstandard2.0 lacks, written over
     /// what netstandard2.0 has.
     /// </summary>
-    internal static class NetStandardPolyfills
+    public static class NetStandardPolyfills
     {
         extension(Math)
         {
