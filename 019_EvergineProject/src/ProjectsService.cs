@@ -68,8 +68,8 @@ namespace Evergine.Project
 
                 await analyzer.LoadProjectAsync(weprojPath);
 
-                // Takes whatever version comes first, not the highest, so with mixed versions the
-                // caller should check HasMultipleVersions.
+                // Takes the highest version, so with mixed versions the caller should check
+                // HasMultipleVersions.
                 var results = analyzer.EvergineVersions.FirstOrDefault();
 
                 var evergineVersion = results == null
@@ -97,10 +97,8 @@ namespace Evergine.Project
 
             var results = await analyzer.AnalyzeAsync(new EngineVersionAlignmentIntent());
 
-            // Ordering is on the version strings, so it is ordinal text ordering rather than
-            // numeric: "3.10" sorts before "3.9". It is null when no versions were found.
+            // The analyzer lists the versions highest first. It is null when no versions were found.
             var biggerVersion = analyzer.EvergineVersions
-                .OrderByDescending(version => version)
                 .FirstOrDefault();
 
             // Feeds are updated before returning so that applying the suggestions afterwards can
@@ -150,7 +148,6 @@ namespace Evergine.Project
             var results = await analyzer.AnalyzeAsync(new EngineVersionUpdateIntent(version.Version));
 
             var biggerVersion = analyzer.EvergineVersions
-              .OrderByDescending(e => e)
               .FirstOrDefault();
 
             await this.SetAdditionalNuGetFeedIfNecessaryAsync(weprojPath, biggerVersion);

@@ -11,8 +11,9 @@ namespace Evergine.Project.Cli.UnitTests;
 /// </summary>
 internal sealed class LocalSource : IDisposable
 {
-    public const string Version = "2024.6.28.10";
-    public const string OldVersion = "2024.5.20.3";
+    // Builds 9 and 13: as text 9 would sort above 13.
+    public const string Version = "2024.1.0.13";
+    public const string OldVersion = "2024.1.0.9";
 
     private const string Sln = "Project(\"{9A19103F-16F7-4668-BE54-9A1E7A4F7556}\") = \"$safeprojectname$\", \"$safeprojectname$/$safeprojectname$.csproj\", \"{$random$}\"\nEndProject\n"
         + "Project(\"{9A19103F-16F7-4668-BE54-9A1E7A4F7556}\") = \"$safeprojectname$.$safeprofilename$\", \"$safeprojectname$.$safeprofilename$/$safeprojectname$.$safeprofilename$.csproj\", \"{$random$}\"\nEndProject\n";

@@ -85,15 +85,14 @@ namespace Evergine.Project.Updates
             // earlier callers see.
             this.Dependencies = new System.Collections.ObjectModel.ReadOnlyDictionary<SolutionProject, ProjectDependencies>(this.dependencies);
 
-            // The version strings are grouped and sorted as text, not as semantic versions, so
-            // "3.10.0" sorts below "3.9.0".
+            // The version strings are grouped as text and sorted as NuGet versions, highest first.
             var evergineCoreVersions = this.dependencies.Values
                                                         .SelectMany(projectDeps => projectDeps?.ExplicitLibraries ?? Enumerable.Empty<PackageReference>())
                                                         .Where(library => library.IsCorePackage)
                                                         .Select(library => library.Version)
                                                         .GroupBy(library => library.ToString())
                                                         .Select(g => g.Key.ToString())
-                                                        .OrderByDescending(version => version);
+                                                        .OrderByDescending(version => AsNuGetVersion(version));
 
             this.EvergineVersions = evergineCoreVersions.ToList().AsReadOnly();
             // The path is set only after every scan succeeds, so a failed load leaves IsLoaded
@@ -191,13 +190,13 @@ namespace Evergine.Project.Updates
             if (engineCoreNuGets.Any())
             {
                 // Check if we need an engine update
-                var requiredPackageWithLastVersion = engineCoreNuGets.Where(package => package.HasVersionExpr).OrderByDescending(nuget => nuget.VersionExpr).FirstOrDefault();
-                var lastSelectedEngineVersion = this.EvergineVersions.OrderByDescending(version => version).FirstOrDefault();
+                var requiredPackageWithLastVersion = engineCoreNuGets.Where(package => package.HasVersionExpr).OrderByDescending(nuget => AsNuGetVersion(nuget.VersionExpr)).FirstOrDefault();
+                var lastSelectedEngineVersion = this.EvergineVersions.FirstOrDefault();
                 
                 // If no engine versions were loaded, the comparison is against null and any
-                // non-empty expression counts as newer.
+                // parseable expression counts as newer.
                 if (!string.IsNullOrEmpty(requiredPackageWithLastVersion?.VersionExpr) && 
-                    requiredPackageWithLastVersion.VersionExpr.CompareTo(lastSelectedEngineVersion) > 0)
+                    AsNuGetVersion(requiredPackageWithLastVersion.VersionExpr)?.CompareTo(AsNuGetVersion(lastSelectedEngineVersion)) > 0)
                 {
                     var update = new EngineVersionUpdateIntent(requiredPackageWithLastVersion.VersionExpr);
                     this.HandleEngineVersionUpdate(update, results);
@@ -288,7 +287,7 @@ namespace Evergine.Project.Updates
             }
 
             // Select highest version
-            var highestEngineVersion = allEngineVersions.OrderByDescending(version => version).FirstOrDefault();
+            var highestEngineVersion = allEngineVersions.FirstOrDefault();
             if (highestEngineVersion == null)
             {
                 this.logger.LogWarning("No engine versions found");
@@ -299,6 +298,11 @@ namespace Evergine.Project.Updates
             this.HandleEngineVersionUpdate(update, results);
         }
         #endregion
+
+        /// <summary>
+        /// A version that NuGet cannot parse is null, which orders below every other version.
+        /// </summary>
+        private static NuGetVersion AsNuGetVersion(string version) => NuGetVersion.TryParse(version, out var parsed) ? parsed : null;
 
         private void CheckLoaded()
         {
