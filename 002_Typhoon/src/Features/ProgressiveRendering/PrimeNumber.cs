@@ -9,9 +9,9 @@ namespace Typhoon.Features.ProgressiveRendering
     {
         public static ulong PreviousPrimeCongruent3Mod4(ulong start)
         {
-            // Starts below start, so start itself is never returned. A start of 3 or less
-            // underflows n.
-            var n = start - 1;
+            // Starts below start, so start itself is never returned, except that a start of 4 or
+            // less gives 3, which maps 0..2 onto themselves.
+            var n = start > 4 ? start - 1 : 3;
             while (true)
             {
                 if(n % 4 == 3 && IsPrime(n))
