@@ -4,6 +4,7 @@ using Evergine.DirectX11;
 using Evergine.Framework;
 using Evergine.Framework.Graphics;
 using Evergine.Mathematics;
+using PointCloud.Data;
 using Typhoon.Effects.Selection;
 using Typhoon.Features.PointSelection;
 using Typhoon.Features.ProgressiveRendering;
@@ -71,12 +72,21 @@ internal static class CloudScene
 public class SelectionJobsTests
 {
     [Fact]
-    public void SelectAllThenDeleteIsUndoneWithCtrlZ()
+    public async Task SelectAllThenDeleteIsSavedIntoTheProjectAgainAndUndoneWithCtrlZ()
     {
-        using var host = CloudScene.Open(out _);
+        using var host = CloudScene.Open(out var cloud);
         var selection = CloudScene.Find<SelectionSystem>(host);
         var context = CloudScene.DrawContext(host);
         var undo = host.App.Container.Resolve<UndoService>();
+        var sceneManager = StartTests.SceneOf(host.App).Managers.FindManager<SceneEntitiesManager>()!;
+        sceneManager.CurrentProjectPath = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "typhoon-" + Guid.NewGuid())).FullName, "p.typh");
+        void Save()
+        {
+            using var stream = File.Create(sceneManager.CurrentProjectPath);
+            sceneManager.SerializeScene(stream);
+        }
+
+        Save();
         selection.IsEnabled = true; // a selection tool button of the bottom bar
         host.Frames(1);
         uint selectionId = context.CurrentSelectionId;
@@ -96,6 +106,18 @@ public class SelectionJobsTests
         Assert.Equal(context.CurrentSelectionId, context.CurrentDeletionId);
         Assert.False(selection.IsThereAnySelection);
         Assert.True(undo.CanUndo);
+
+        // The renderer stand-in runs no compute pass: the test flags one point deleted as the pass
+        // would, and saving the project again writes the cloud without it.
+        unsafe
+        {
+            ((CloudPoint*)((DX11Buffer)context.PointsBuffers[0]).Data)[cloud.BufferOffset].RGBLabel |= 0x80000000;
+        }
+
+        Save();
+        var importer = new PCD.PCDImporter();
+        importer.Initialize(Path.Combine(Path.GetDirectoryName(sceneManager.CurrentProjectPath)!, "PointClouds", Path.GetFileNameWithoutExtension(cloud.PointCloudFileInfo.FileName) + ".pcd"));
+        Assert.Equal(9, (await importer.ReadInfoAsync()).PointCount);
 
         commands = CloudScene.Press(host, Keys.LeftControl, Keys.Z);
         Assert.Contains("BeginDebugMarker(Deleting selected points)", commands);

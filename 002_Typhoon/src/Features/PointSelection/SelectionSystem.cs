@@ -163,6 +163,7 @@ public class SelectionSystem : Drawable3D
         uint start = range.StartIndex;
         uint end = range.EndIndex;
         uint label = (uint)range.LabelId;
+        this.MarkCloudsModified();
         this.Enqueue((context, commandBuffer) =>
         {
             context.BindPointBuffers(this.labelSelection);
@@ -188,6 +189,7 @@ public class SelectionSystem : Drawable3D
 
         this.undoService.Do(new DeletePointsCommand(this.drawContext, this.operationInPoints, this.operationInSplats, this.sceneEntitiesManager, this.logger));
         this.IsThereAnySelection = false;
+        this.MarkCloudsModified();
     }
 
     public override void Draw(DrawContext drawContext)
@@ -261,6 +263,17 @@ public class SelectionSystem : Drawable3D
                 this.selectPoints.ParamsBuffer_Offset = i;
                 this.selectPoints.Run1D(commandBuffer, Math.Min(to - i, MaxNumThreadsToLaunch), GroupSize);
             }
+        }
+    }
+
+    /// <summary>
+    /// Labels and deletions change the clouds' points, so a project save exports them again.
+    /// </summary>
+    private void MarkCloudsModified()
+    {
+        foreach (var entity in this.sceneEntitiesManager.GetPointCloudEntities())
+        {
+            entity.FindComponent<PointCloudDrawable>().ModifiedCloud = true;
         }
     }
 
