@@ -34,6 +34,7 @@ namespace Evergine.Framework.Tests
     struct VS_IN
     {
         float3 Position : POSITION;
+        float4 Color : COLOR;
     };
 
     struct PS_IN
@@ -151,7 +152,8 @@ namespace Evergine.Framework.Tests
         {
             var commands = DrawFrame(Vector3.Zero).Select(c => c.Name).ToList();
 
-            // The forward path opens the camera's pass, binds the mesh's pipeline and draws it.
+            // The forward path opens the camera's pass, binds the mesh's pipeline (the vertices' packed
+            // colour feeds the shader's float4 COLOR) and draws it.
             Assert.Equal(
                 new[] { "BeginRenderPass", "SetGraphicsPipelineState", "SetResourceSet", "SetVertexBuffers", "Draw", "EndRenderPass" },
                 commands.SkipWhile(c => c != "BeginRenderPass").TakeWhile(c => c != "EndDebugMarker"));

@@ -207,8 +207,8 @@ namespace Evergine.Common.Graphics
         }
 
         /// <summary>
-        /// Gets whether these layouts feed every input of the given shader layouts (same semantic,
-        /// index and format).
+        /// Gets whether these layouts feed every input of the given shader layouts (same semantic
+        /// and index; the input assembler converts the format, e.g. a packed colour to a float4).
         /// </summary>
         public bool IsAssignable(InputLayouts shaderInputs)
         {
@@ -226,7 +226,7 @@ namespace Evergine.Common.Graphics
                     {
                         foreach (var element in layout.Elements)
                         {
-                            if (element.Semantic == input.Semantic && element.SemanticIndex == input.SemanticIndex && element.Format.GetSizeInBytes() >= input.Format.GetSizeInBytes())
+                            if (element.Semantic == input.Semantic && element.SemanticIndex == input.SemanticIndex)
                             {
                                 found = true;
                                 break;
