@@ -193,6 +193,12 @@ public class ViewJobsTests
         UserInput.Key(host, Keys.V);
         host.Frames(30);
         Assert.Equal(0f, camera.Projection.M44, 4);
+
+        // Near and far planes (the panel's Camera View) still reach the projection afterwards.
+        camera.NearPlane = 1;
+        camera.FarPlane = 100;
+        host.Frames(1);
+        Assert.Equal(100f / (1 - 100), camera.Projection.M33, 4);
     }
 
     [Fact]

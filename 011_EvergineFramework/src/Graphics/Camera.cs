@@ -348,7 +348,16 @@ namespace Evergine.Framework.Graphics
         public virtual float NearPlane
         {
             get => this.nearPlane;
-            set => this.nearPlane = value;
+            set
+            {
+                // Only a new value drops a custom projection; writing the same value back keeps it.
+                if (this.nearPlane != value)
+                {
+                    this.MarkProjectionDirty();
+                }
+
+                this.nearPlane = value;
+            }
         }
 
         /// <summary>
@@ -357,7 +366,16 @@ namespace Evergine.Framework.Graphics
         public virtual float FarPlane
         {
             get => this.farPlane;
-            set => this.farPlane = value;
+            set
+            {
+                // Only a new value drops a custom projection; writing the same value back keeps it.
+                if (this.farPlane != value)
+                {
+                    this.MarkProjectionDirty();
+                }
+
+                this.farPlane = value;
+            }
         }
 
         /// <summary>
