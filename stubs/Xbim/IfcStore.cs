@@ -26,7 +26,13 @@ namespace Xbim.Ifc
         public static IfcStore Open(string path, ReportProgressDelegate progDelegate = null)
         {
             var store = new IfcStore { FileName = path };
-            var records = StepReader.Read(File.ReadAllText(path), p => progDelegate?.Invoke(p, null));
+            var text = File.ReadAllText(path);
+            if (!text.TrimStart().StartsWith("ISO-10303-21;", StringComparison.Ordinal))
+            {
+                throw new FormatException($"{path} is not a STEP file: it lacks the ISO-10303-21 header");
+            }
+
+            var records = StepReader.Read(text, p => progDelegate?.Invoke(p, null));
             var types = records.ToDictionary(r => r.Label, r => r.Type);
             foreach (var record in records)
             {

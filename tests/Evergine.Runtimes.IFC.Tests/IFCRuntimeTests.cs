@@ -154,6 +154,11 @@ END-ISO-10303-21;
 
             // Without a unit prefix the model stays in metres.
             Assert.Equal(Vector3.One, model.AllNodes[0].Scale);
+
+            // A file without the STEP header is refused, not read as an empty model.
+            var text = Path.GetTempFileName();
+            File.WriteAllText(text, "name;value\nslab;1\n");
+            await Assert.ThrowsAsync<FormatException>(() => IFCRuntime.Instance.Read(text));
         }
 
         private class Vector3Comparer : System.Collections.Generic.IEqualityComparer<Vector3>
