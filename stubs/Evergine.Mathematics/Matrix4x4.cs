@@ -283,8 +283,11 @@ namespace Evergine.Mathematics
             return r;
         }
 
-        public static Matrix4x4 CreateOrthographic(float width, float height, float zNearPlane, float zFarPlane, bool homogeneousDepthProjection = true, bool reverseZ = false)
-            => CreateOrthographicOffCenter(-width * 0.5f, width * 0.5f, -height * 0.5f, height * 0.5f, zNearPlane, zFarPlane, homogeneousDepthProjection, reverseZ);
+        // renderTargetFlipped: Y points down (bottom and top swap).
+        public static Matrix4x4 CreateOrthographic(float width, float height, float zNearPlane, float zFarPlane, bool homogeneousDepthProjection = true, bool reverseZ = false, bool renderTargetFlipped = false)
+            => renderTargetFlipped
+                ? CreateOrthographicOffCenter(-width * 0.5f, width * 0.5f, height * 0.5f, -height * 0.5f, zNearPlane, zFarPlane, homogeneousDepthProjection, reverseZ)
+                : CreateOrthographicOffCenter(-width * 0.5f, width * 0.5f, -height * 0.5f, height * 0.5f, zNearPlane, zFarPlane, homogeneousDepthProjection, reverseZ);
 
         public static void CreateOrthographic(float width, float height, float zNearPlane, float zFarPlane, bool homogeneousDepthProjection, out Matrix4x4 result)
             => result = CreateOrthographic(width, height, zNearPlane, zFarPlane, homogeneousDepthProjection);

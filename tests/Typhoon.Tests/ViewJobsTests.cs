@@ -185,11 +185,12 @@ public class ViewJobsTests
         Assert.NotEqual(grid, ui.IsGridEnabled);
         Assert.NotEqual(box, ui.IsBoundingBoxEnabled);
 
-        // V blends to an orthographic projection (w = 1) and back.
+        // V blends to an orthographic projection (w = 1, Y flipped for the render target) and back.
         UserInput.Key(host, Keys.V);
         host.Frames(30);
         Assert.True(ui.IsOrthogonalCameraEnabled);
         Assert.Equal(1f, camera.Projection.M44, 4);
+        Assert.True(camera.Projection.M22 < 0);
         UserInput.Key(host, Keys.V);
         host.Frames(30);
         Assert.Equal(0f, camera.Projection.M44, 4);

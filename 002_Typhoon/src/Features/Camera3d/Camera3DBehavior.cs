@@ -382,7 +382,7 @@ namespace Typhoon.Features.Camera3d
             var ratio = (float)width / (float)height;
 
             // Calculate orthogonal and perspective matrices to blend                      
-            this.orthogonalMatrix = Matrix4x4.CreateOrthographic(this.orthoZoom * ratio, this.orthoZoom, camera.NearPlane, camera.FarPlane);
+            this.orthogonalMatrix = Matrix4x4.CreateOrthographic(this.orthoZoom * ratio, this.orthoZoom, camera.NearPlane, camera.FarPlane, renderTargetFlipped: true);
             this.perpectiveMatrix = Matrix4x4.CreatePerspectiveFieldOfView(this.camera.FieldOfView, ratio, camera.NearPlane, camera.FarPlane, true, true);
 
             return update;
@@ -729,7 +729,7 @@ namespace Typhoon.Features.Camera3d
                         // Scrolling up shrinks the visible height. There is no lower bound in this
                         // code, so zero or negative values reach CreateOrthographic.
                         orthoZoom -= mouseDispatcher.ScrollDelta.Y;
-                        orthogonalMatrix = Matrix4x4.CreateOrthographic(this.orthoZoom * ratio, this.orthoZoom, camera.NearPlane, camera.FarPlane);
+                        orthogonalMatrix = Matrix4x4.CreateOrthographic(this.orthoZoom * ratio, this.orthoZoom, camera.NearPlane, camera.FarPlane, renderTargetFlipped: true);
                         this.camera.SetCustomProjection(orthogonalMatrix);
                     }
                     else
