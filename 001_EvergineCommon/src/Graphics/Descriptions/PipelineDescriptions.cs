@@ -313,7 +313,7 @@ namespace Evergine.Common.Graphics
     /// <summary>
     /// Options of a shader compilation.
     /// </summary>
-    public struct CompilerParameters
+    public class CompilerParameters
     {
         public GraphicsProfile Profile;
         public CompilationMode CompilationMode;

@@ -14,7 +14,7 @@ namespace Evergine.Framework.Graphics.Effects.Analyzer
         public const string CompilationProfileKeyword = "Profile";
 
         public List<DirectivesGroup> DirectivesGroups;
-        public CompilerParameters CompilerParameters;
+        public CompilerParameters CompilerParameters = new CompilerParameters();
         public List<CodeBlock> Blocks;
         public string[] UsedDirectives;
         public List<StructInfo> StructsInfo;

@@ -61,7 +61,7 @@ namespace Evergine.Framework.Graphics.Effects.Analyzer
         public string Name;
         public List<CodeBlock> Blocks;
         public EntryPoints EntryPoints;
-        public CompilerParameters CompilerParameters;
+        public CompilerParameters CompilerParameters = new CompilerParameters();
         /// <summary>
         /// Instance field initializer, so every pass gets its own array and flags set in one pass
         /// do not leak into another. Tuples are value types, so a flag must be set through the

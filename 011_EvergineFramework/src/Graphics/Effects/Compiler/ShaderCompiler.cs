@@ -97,7 +97,8 @@ namespace Evergine.Framework.Graphics.Effects.Compiler
 
             if (this.graphicsContext.EnableShaderDebugInfo)
             {
-                // The parameters are a copy, so the caller's own mode is left unchanged.
+                // This changes the parameters object the caller passed in, so the debug mode stays
+                // set after this call.
                 parameters.CompilationMode = CompilationMode.Debug;
             }
 
