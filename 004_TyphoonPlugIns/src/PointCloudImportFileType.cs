@@ -6,9 +6,9 @@ namespace Typhoon.PlugIns
     public enum PointCloudImportFileType
     {
         E57,
-        EPC,
         LAS,
         LAZ,
         PCD,
+        EPC,
     }
 }
