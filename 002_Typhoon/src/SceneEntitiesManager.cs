@@ -92,8 +92,6 @@ namespace Typhoon
                 this.entityManager.Remove(entity);
             }
 
-            // This tag is the literal "IFCModel", not FileType.IFCModel.ToString() as used elsewhere,
-            // so IFC entities are removed only if the two strings are equal.
             foreach (var entity in this.entityManager.FindAllByTag("IFCModel"))
             {
                 this.entityManager.Remove(entity);
