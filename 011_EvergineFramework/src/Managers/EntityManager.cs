@@ -442,7 +442,8 @@ namespace Evergine.Framework.Managers
                 throw new ArgumentNullException("name");
             }
 
-            return this.AllEntities.Where(e => e.Tag == tag);
+            // A snapshot, so callers may remove the entities they find while going through them.
+            return this.AllEntities.Where(e => e.Tag == tag).ToList();
         }
 
         /// <summary>

@@ -188,8 +188,6 @@ namespace Typhoon.Features.UI
                 ImguiNative.igSameLine(0, -1);
                 if (ImguiNative.igImageButton("##Delete", this.deleteTextureId, ImageButtonSize, Vector2.Zero, Vector2.One, Vector4.Zero, Vector4.One))
                 {
-                    // Removing while the caller's sequence is being enumerated only works if that
-                    // sequence is not a live view of the manager's collection.
                     this.entityManager.Remove(entity);
                     // Clears the selection even if another entity was selected, so the properties
                     // panel never points at a removed entity.

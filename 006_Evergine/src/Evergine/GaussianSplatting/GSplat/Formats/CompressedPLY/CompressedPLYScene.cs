@@ -53,7 +53,7 @@ public class CompressedPLYScene : GSplatScene
 
             stream.Seek(0, SeekOrigin.Begin);
 
-            using var reader = new StreamReader(stream, Encoding.ASCII, true, -1, leaveOpen: true);
+            using var reader = new StreamReader(stream, Encoding.ASCII, true, 1024, leaveOpen: true);
 
             string line;
             while ((line = reader.ReadLine()) is not null)
@@ -224,7 +224,7 @@ public class CompressedPLYScene : GSplatScene
     private static PLYHeader ParseHeader(Stream stream)
     {
         PLYHeader header = new PLYHeader();
-        using (var reader = new StreamReader(stream, Encoding.ASCII, true, -1, leaveOpen: true))
+        using (var reader = new StreamReader(stream, Encoding.ASCII, true, 1024, leaveOpen: true))
         {
             string line;
             bool isReadingHeader = true;
