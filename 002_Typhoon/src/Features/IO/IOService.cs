@@ -9,6 +9,7 @@ using Evergine.Framework.Prefabs;
 using Evergine.Framework.Graphics;
 using Evergine.Framework.Physics3D;
 using Evergine.Framework.Services;
+using Evergine.Framework.Threading;
 using Evergine.Framework.Runtimes;
 using Evergine.GaussianSplatting;
 using Evergine.Mathematics;
@@ -470,12 +471,12 @@ public class IOService : Service, IIOService
         var pointCloudDrawable = pointCloudEntity.FindComponent<PointCloudDrawable>();
         pointCloudDrawable.PointCloudFileInfo = info;
 
-        // The entity is added before any point is streamed, so it appears while chunks are still
-        // being added.
-        this.EntityManager.Add(pointCloudEntity);
-
-        // Allocates the resources for rendering
+        // Allocates the resources for rendering, before any frame draws the cloud
         this.PointDataManager.AllocateResources(pointCloudDrawable);
+
+        // The entity is added before any point is streamed, so it appears while chunks are still
+        // being added. The load runs on its own thread: the add waits for the frame thread.
+        await EvergineForegroundTask.Run(() => this.EntityManager.Add(pointCloudEntity));
 
         // Adds the points to the rendered image
         await foreach (var chunk in chunks)
@@ -510,7 +511,7 @@ public class IOService : Service, IIOService
                 this.alertService.Show(warning, "Warning");
             }
 
-            pointCloudDrawable.Labels = labels;
+            await EvergineForegroundTask.Run(() => pointCloudDrawable.Labels = labels);
         }
 
         // Forces collection of the chunk buffers released during loading.

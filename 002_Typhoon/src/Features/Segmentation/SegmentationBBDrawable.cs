@@ -22,7 +22,7 @@ public class SegmentationBBDrawable : Drawable3D
     /// <summary>
     /// The label of the segmented object.
     /// </summary>
-    public string Label { get; set; } = string.Empty;
+    public int Label { get; set; }
 
     public Color Color { get; set; } = Color.Yellow;
 

@@ -6,14 +6,16 @@ using Evergine.Framework.Graphics;
 using Evergine.Framework.Managers;
 using Evergine.Framework.Prefabs;
 using Evergine.Framework.Services;
+using Evergine.Framework.Threading;
 using Evergine.Mathematics;
 using Typhoon.PlugIns;
 
 namespace Typhoon.Features.Segmentation;
 
 /// <summary>
-/// Imports segmentations: a JSON array of objects, each with a "label", a "center" [x, y, z] and a
-/// "size" [x, y, z]. One entity per file (tagged Segmentation) holds a labelled box per object.
+/// Imports segmentations: a JSON array of objects, each with an integer "label", a "center"
+/// [x, y, z] and a "size" [x, y, z]. One entity per file (tagged Segmentation) holds a labelled
+/// box per object.
 /// </summary>
 public class SegmentationSceneManager : SceneManager
 {
@@ -36,7 +38,7 @@ public class SegmentationSceneManager : SceneManager
         foreach (var item in document.RootElement.EnumerateArray())
         {
             var box = prefab.Instantiate();
-            string label = item.GetProperty("label").GetString();
+            int label = item.GetProperty("label").GetInt32();
             box.Name = $"{index++}_{label}";
 
             var transform = box.FindComponent<Transform3D>();
@@ -47,7 +49,8 @@ public class SegmentationSceneManager : SceneManager
             root.AddChild(box);
         }
 
-        this.Managers.EntityManager.Add(root);
+        // Import runs on the load's own thread: the add waits for the frame thread.
+        EvergineForegroundTask.Run(() => this.Managers.EntityManager.Add(root)).Wait();
     }
 
     private static Vector3 ReadVector(JsonElement element)
