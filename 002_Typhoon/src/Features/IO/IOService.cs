@@ -471,12 +471,16 @@ public class IOService : Service, IIOService
         var pointCloudDrawable = pointCloudEntity.FindComponent<PointCloudDrawable>();
         pointCloudDrawable.PointCloudFileInfo = info;
 
-        // Allocates the resources for rendering, before any frame draws the cloud
-        this.PointDataManager.AllocateResources(pointCloudDrawable);
-
         // The entity is added before any point is streamed, so it appears while chunks are still
-        // being added. The load runs on its own thread: the add waits for the frame thread.
-        await EvergineForegroundTask.Run(() => this.EntityManager.Add(pointCloudEntity));
+        // being added. The load runs on its own thread: the entity and its buffer range are made
+        // on the frame thread, between two frames.
+        EvergineForegroundTask.Run(() =>
+        {
+            this.EntityManager.Add(pointCloudEntity);
+
+            // Allocates the resources for rendering
+            this.PointDataManager.AllocateResources(pointCloudDrawable);
+        }).Wait();
 
         // Adds the points to the rendered image
         await foreach (var chunk in chunks)
@@ -511,7 +515,7 @@ public class IOService : Service, IIOService
                 this.alertService.Show(warning, "Warning");
             }
 
-            await EvergineForegroundTask.Run(() => pointCloudDrawable.Labels = labels);
+            EvergineForegroundTask.Run(() => pointCloudDrawable.Labels = labels).Wait();
         }
 
         // Forces collection of the chunk buffers released during loading.

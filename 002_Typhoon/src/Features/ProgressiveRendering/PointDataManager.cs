@@ -571,8 +571,8 @@ namespace Typhoon.Features.ProgressiveRendering
             }
 
             // When the manager is empty, all counters reset, so the next cloud is assigned offset
-            // 0.
-            if (this.pointsBuffers.Length == 0 || this.uploadedPoints == 0)
+            // 0. A cloud given its range but not streamed yet (its load goes on) keeps it.
+            if ((this.pointsBuffers.Length == 0 || this.uploadedPoints == 0) && this.asignedPoints == this.uploadedPoints)
             {
                 allocatedPoints = 0;
                 asignedPoints = 0;
