@@ -78,6 +78,22 @@ END-ISO-10303-21;
         return path;
     }
 
+    /// <summary>The splats as a binary PLY of the usual Gaussian-splat properties.</summary>
+    private static string WritePly(string dir)
+    {
+        string[] properties = ["x", "y", "z", "f_dc_0", "f_dc_1", "f_dc_2", "opacity", "scale_0", "scale_1", "scale_2", "rot_0", "rot_1", "rot_2", "rot_3"];
+        var path = Path.Combine(dir, "room.ply");
+        using var writer = new BinaryWriter(File.Create(path));
+        writer.Write(System.Text.Encoding.ASCII.GetBytes($"ply\nformat binary_little_endian 1.0\nelement vertex 3\n{string.Concat(properties.Select(p => $"property float {p}\n"))}end_header\n"));
+        foreach (var splat in Splats())
+        {
+            float[] values = [splat.Position.X, splat.Position.Y, splat.Position.Z, 0.5f, 0, -0.5f, 2, MathF.Log(splat.Scale.X), MathF.Log(splat.Scale.Y), MathF.Log(splat.Scale.Z), 1, 0, 0, 0];
+            Array.ForEach(values, writer.Write);
+        }
+
+        return path;
+    }
+
     private static HttpListener Serve(string name, byte[] body, HttpStatusCode status = HttpStatusCode.OK)
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -128,7 +144,7 @@ END-ISO-10303-21;
 
         var downloaded = Path.Combine(Path.GetTempPath(), name);
         var ioService = host.App.Container.Resolve<IIOService>();
-        Assert.True(SpinWait.SpinUntil(() => ioService.GetLoadedItems().FirstOrDefault()?.FindComponent<PointCloudDrawable>()?.IsPointCloudLoaded == true, 10000));
+        Assert.True(OpenTests.CloudLoaded(host, c => c.IsPointCloudLoaded));
         Assert.Equal(10u, ioService.GetLoadedItems().Single().FindComponent<PointCloudDrawable>()!.LoadedPoints);
         Assert.Equal(downloaded, ioService.GetLoadedItems().Single().FindComponent<SceneItemFileInfo>()!.FilePath);
         Assert.Contains(downloaded, host.AppData.RecentFiles);
@@ -205,7 +221,7 @@ END-ISO-10303-21;
     }
 
     [Fact]
-    public async Task SplatIsImportedDrawnInDepthModeAndExportedAsSplatAndCompressedPly()
+    public async Task SplatAndPlyAreImportedDrawnInDepthModeAndExportedAsSplatAndCompressedPly()
     {
         var dir = TempDir();
         var path = WriteSplat(dir);
@@ -242,10 +258,17 @@ END-ISO-10303-21;
         await ioService.OpenAsync(plyPath);
         var reopened = ioService.GetLoadedItems().Single(e => e.Name == "out");
         Assert.Equal(3, reopened.FindComponent<GSplatMesh>()!.GSplatScene.NumSplats);
+
+        // File > Open of a binary PLY splat.
+        await ioService.OpenAsync(WritePly(dir));
+        var ply = ioService.GetLoadedItems().Single(e => e.Name == "room");
+        Assert.Same(ply, ioService.Selected);
+        Assert.Equal(3, ply.FindComponent<GSplatMesh>()!.GSplatScene.NumSplats);
+        host.Frames(2);
     }
 
     [Fact]
-    public async Task ProjectSavesItemsIntoItsFoldersAndReopensThemWithTheirTransforms()
+    public void ProjectOfTwoItemsIsSavedClearedAndReopenedWithTheirTransforms()
     {
         var dir = TempDir();
         var cloudPath = OpenTests.WritePcd(Enumerable.Range(0, 10).Select(i => new Vector3(i, 0, 1)).ToArray());
@@ -254,9 +277,9 @@ END-ISO-10303-21;
         var ioService = host.App.Container.Resolve<IIOService>();
         var sceneManager = SceneOf(host).Managers.FindManager<SceneEntitiesManager>()!;
 
-        await ioService.OpenAsync(cloudPath);
-        await ioService.OpenAsync(splatPath);
-        Assert.True(SpinWait.SpinUntil(() => sceneManager.GetPointCloudEntities().SingleOrDefault()?.FindComponent<PointCloudDrawable>()?.IsPointCloudLoaded == true, 10000));
+        OpenTests.Open(host, cloudPath);
+        OpenTests.Open(host, splatPath);
+        Assert.True(OpenTests.CloudLoaded(host, c => c.IsPointCloudLoaded));
         sceneManager.GetGaussianSplatsEntities().Single().FindComponent<Transform3D>()!.Position = new Vector3(7, 8, 9);
         sceneManager.GetPointCloudEntities().Single().IsEnabled = false;
 
@@ -277,11 +300,11 @@ END-ISO-10303-21;
         sceneManager.CurrentProjectPath = null;
         Assert.Empty(ioService.GetLoadedItems());
 
-        await ioService.OpenAsync(Path.Combine(dir, "site", "site.typh"));
-        Assert.True(SpinWait.SpinUntil(() => ioService.GetLoadedItems().Count == 2 && sceneManager.GetGaussianSplatsEntities().Single().FindComponent<Transform3D>()!.Position == new Vector3(7, 8, 9), 10000));
+        OpenTests.Open(host, Path.Combine(dir, "site", "site.typh"));
+        Assert.True(OpenTests.Until(host, () => ioService.GetLoadedItems().Count == 2 && sceneManager.GetGaussianSplatsEntities().Single().FindComponent<Transform3D>()!.Position == new Vector3(7, 8, 9)));
         var cloud = sceneManager.GetPointCloudEntities().Single();
         Assert.Equal(cloudCopy, cloud.FindComponent<SceneItemFileInfo>()!.FilePath);
-        Assert.True(SpinWait.SpinUntil(() => cloud.FindComponent<PointCloudDrawable>()!.IsPointCloudLoaded, 10000));
+        Assert.True(OpenTests.Until(host, () => cloud.FindComponent<PointCloudDrawable>()!.IsPointCloudLoaded));
         Assert.Equal(10u, cloud.FindComponent<PointCloudDrawable>()!.LoadedPoints);
         Assert.False(cloud.IsEnabled);
     }

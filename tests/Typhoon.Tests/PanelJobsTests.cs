@@ -22,7 +22,7 @@ public class PanelJobsTests
         var scene = StartTests.SceneOf(host.App);
         var sceneManager = scene.Managers.FindManager<SceneEntitiesManager>();
         var points = scene.Managers.FindManager<PointDataManager>();
-        Assert.True(SpinWait.SpinUntil(() => points.NumPoints == 15, 10000));
+        Assert.True(OpenTests.Until(host, () => points.NumPoints == 15));
         var second = ioService.GetLoadedItems()[1].FindComponent<PointCloudDrawable>()!;
         var context = CloudScene.DrawContext(host);
         Assert.Equal(10u, second.BufferOffset);

@@ -32,8 +32,8 @@ internal static class CloudScene
         var ioService = host.App.Container.Resolve<IIOService>();
         // The loader adds the item to the scene before its points, so the scene is read once they are all in.
         var manager = StartTests.SceneOf(host.App).Managers.FindManager<PointDataManager>();
-        Assert.True(SpinWait.SpinUntil(() => manager.NumPoints == points, 10000));
-        Assert.True(SpinWait.SpinUntil(() => ioService.GetLoadedItems().Single().FindComponent<PointCloudDrawable>()!.Labels.Length == labels.Length, 10000));
+        Assert.True(OpenTests.Until(host, () => manager.NumPoints == points));
+        Assert.True(OpenTests.CloudLoaded(host, c => c.Labels.Length == labels.Length));
         cloud = ioService.GetLoadedItems().Single().FindComponent<PointCloudDrawable>()!;
         host.Frames(1);
         return host;

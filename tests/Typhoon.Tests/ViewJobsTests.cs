@@ -85,19 +85,7 @@ internal static class UserInput
     public static Entity LoadedCloud(TestHost host)
     {
         var ioService = host.App.Container.Resolve<IIOService>();
-        bool Loaded()
-        {
-            try
-            {
-                return ioService.GetLoadedItems().FirstOrDefault()?.FindComponent<PointCloudDrawable>()?.IsPointCloudLoaded == true;
-            }
-            catch (InvalidOperationException)
-            {
-                return false; // the load adds the item meanwhile
-            }
-        }
-
-        Assert.True(SpinWait.SpinUntil(Loaded, 10000));
+        Assert.True(OpenTests.CloudLoaded(host, c => c.IsPointCloudLoaded));
         host.Frames(2);
         return ioService.Selected = ioService.GetLoadedItems().Single();
     }
