@@ -9,6 +9,7 @@ using Evergine.Framework.Prefabs;
 using Evergine.Framework.Graphics;
 using Evergine.Framework.Physics3D;
 using Evergine.Framework.Services;
+using Evergine.Framework.Threading;
 using Evergine.Framework.Runtimes;
 using Evergine.GaussianSplatting;
 using Evergine.Mathematics;
@@ -471,11 +472,15 @@ public class IOService : Service, IIOService
         pointCloudDrawable.PointCloudFileInfo = info;
 
         // The entity is added before any point is streamed, so it appears while chunks are still
-        // being added.
-        this.EntityManager.Add(pointCloudEntity);
+        // being added. The load runs on its own thread: the entity and its buffer range are made
+        // on the frame thread, between two frames.
+        EvergineForegroundTask.Run(() =>
+        {
+            this.EntityManager.Add(pointCloudEntity);
 
-        // Allocates the resources for rendering
-        this.PointDataManager.AllocateResources(pointCloudDrawable);
+            // Allocates the resources for rendering
+            this.PointDataManager.AllocateResources(pointCloudDrawable);
+        }).Wait();
 
         // Adds the points to the rendered image
         await foreach (var chunk in chunks)
@@ -510,7 +515,7 @@ public class IOService : Service, IIOService
                 this.alertService.Show(warning, "Warning");
             }
 
-            pointCloudDrawable.Labels = labels;
+            EvergineForegroundTask.Run(() => pointCloudDrawable.Labels = labels).Wait();
         }
 
         // Forces collection of the chunk buffers released during loading.
