@@ -153,3 +153,11 @@ internal sealed class TestClipBoardService : IClipBoardService
 
     public void CopyTextToClipBoard(string text) => this.Text = text;
 }
+
+#if NETFRAMEWORK
+/// <summary>The one-argument Stream.WriteAsync the tests' local servers call, missing on net48 (the Mono run).</summary>
+internal static class Net48StreamExtensions
+{
+    public static Task WriteAsync(this Stream stream, byte[] buffer) => stream.WriteAsync(buffer, 0, buffer.Length);
+}
+#endif
