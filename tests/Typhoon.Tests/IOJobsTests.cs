@@ -268,20 +268,24 @@ END-ISO-10303-21;
     }
 
     [Fact]
-    public void ProjectOfTwoItemsIsSavedClearedAndReopenedWithTheirTransforms()
+    public void ProjectOfFourItemsIsSavedClearedAndReopenedWithTheirTransformsAndRanges()
     {
         var dir = TempDir();
         var cloudPath = OpenTests.WritePcd(Enumerable.Range(0, 10).Select(i => new Vector3(i, 0, 1)).ToArray());
+        var otherClouds = new[] { 5, 7 }.Select(n => OpenTests.WritePcd(Enumerable.Range(0, n).Select(i => new Vector3(0, i, 2)).ToArray())).ToArray();
         var splatPath = WriteSplat(dir);
         using var host = new TestHost();
         var ioService = host.App.Container.Resolve<IIOService>();
         var sceneManager = SceneOf(host).Managers.FindManager<SceneEntitiesManager>()!;
 
-        OpenTests.Open(host, cloudPath);
-        OpenTests.Open(host, splatPath);
-        Assert.True(OpenTests.CloudLoaded(host, c => c.IsPointCloudLoaded));
+        foreach (var path in otherClouds.Prepend(cloudPath).Append(splatPath))
+        {
+            OpenTests.Open(host, path);
+        }
+
+        Assert.True(OpenTests.Until(host, () => sceneManager.GetPointCloudEntities().All(e => e.FindComponent<PointCloudDrawable>()!.IsPointCloudLoaded)));
         sceneManager.GetGaussianSplatsEntities().Single().FindComponent<Transform3D>()!.Position = new Vector3(7, 8, 9);
-        sceneManager.GetPointCloudEntities().Single().IsEnabled = false;
+        sceneManager.GetPointCloudEntities().First().IsEnabled = false;
 
         // Save Project as... <dir>/site.typh writes <dir>/site/site.typh.
         sceneManager.CurrentProjectPath = Path.Combine(dir, "site", "site.typh");
@@ -300,13 +304,41 @@ END-ISO-10303-21;
         sceneManager.CurrentProjectPath = null;
         Assert.Empty(ioService.GetLoadedItems());
 
-        OpenTests.Open(host, Path.Combine(dir, "site", "site.typh"));
-        Assert.True(OpenTests.Until(host, () => ioService.GetLoadedItems().Count == 2 && sceneManager.GetGaussianSplatsEntities().Single().FindComponent<Transform3D>()!.Position == new Vector3(7, 8, 9)));
-        var cloud = sceneManager.GetPointCloudEntities().Single();
-        Assert.Equal(cloudCopy, cloud.FindComponent<SceneItemFileInfo>()!.FilePath);
-        Assert.True(OpenTests.Until(host, () => cloud.FindComponent<PointCloudDrawable>()!.IsPointCloudLoaded));
-        Assert.Equal(10u, cloud.FindComponent<PointCloudDrawable>()!.LoadedPoints);
-        Assert.False(cloud.IsEnabled);
+        // Opened, then opened again over its loaded items: each cloud's range [BufferOffset,
+        // BufferOffset + NumPoints) follows the one before from 0, none overlaps another.
+        for (int open = 0; open < 2; open++)
+        {
+            OpenTests.Open(host, Path.Combine(dir, "site", "site.typh"));
+            Assert.True(OpenTests.Until(host, () => ioService.GetLoadedItems().Count == 4 && sceneManager.GetGaussianSplatsEntities().Single().FindComponent<Transform3D>()!.Position == new Vector3(7, 8, 9)));
+            var cloud = sceneManager.GetPointCloudEntities().Single(e => e.FindComponent<SceneItemFileInfo>()!.FilePath == cloudCopy);
+            Assert.True(OpenTests.Until(host, () => sceneManager.GetPointCloudEntities().All(e => e.FindComponent<PointCloudDrawable>()!.IsPointCloudLoaded)));
+            Assert.Equal(10u, cloud.FindComponent<PointCloudDrawable>()!.LoadedPoints);
+            // Which cloud takes the saved visibility is a known limit (README): matched by position.
+            Assert.Single(sceneManager.GetPointCloudEntities(), e => !e.IsEnabled);
+            Assert.True(OpenTests.Until(host, () => sceneManager.GetPointCloudEntities().Select(e => e.FindComponent<PointCloudDrawable>()!).OrderBy(c => c.BufferOffset)
+                .Aggregate(0u, (end, c) => c.BufferOffset == end ? end + c.NumPoints : uint.MaxValue) == 22u));
+        }
+    }
+
+    [Fact]
+    public void AfterFileNewALargerCloudIsDrawnFromTheStartOfItsRange()
+    {
+        using var host = new TestHost();
+        var sceneManager = SceneOf(host).Managers.FindManager<SceneEntitiesManager>()!;
+        foreach (var count in new[] { 10, 10, 50 })
+        {
+            if (count == 50)
+            {
+                sceneManager.ClearScene();
+                host.Frames(10);
+            }
+
+            OpenTests.Open(host, OpenTests.WritePcd(Enumerable.Range(0, count).Select(i => new Vector3(i, count, 1)).ToArray()));
+            Assert.True(OpenTests.Until(host, () => sceneManager.GetPointCloudEntities().All(e => e.FindComponent<PointCloudDrawable>()!.IsPointCloudLoaded)));
+            host.Frames(10);
+        }
+
+        Assert.Equal(0u, sceneManager.GetPointCloudEntities().Single().FindComponent<PointCloudDrawable>()!.BufferOffset);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Evergine.Common.Graphics;
 using Evergine.Framework.Services;
@@ -23,7 +24,7 @@ namespace Evergine.Framework.Graphics
             void ExecuteDeferred();
         }
 
-        private readonly Queue<IDeferredAction> deferredActions = new Queue<IDeferredAction>();
+        private readonly ConcurrentQueue<IDeferredAction> deferredActions = new ConcurrentQueue<IDeferredAction>();
 
         private CommandQueue graphicsCommandQueue;
 
@@ -91,7 +92,8 @@ namespace Evergine.Framework.Graphics
         }
 
         /// <summary>
-        /// Queues work to run after the next presentation.
+        /// Queues work to run after the next presentation, from any thread (a load's compute work
+        /// queues from the load's own thread).
         /// </summary>
         /// <param name="action">The deferred action.</param>
         public void EnqueueDeferredAction(IDeferredAction action)
@@ -131,9 +133,9 @@ namespace Evergine.Framework.Graphics
                 display.Present();
             }
 
-            while (this.deferredActions.Count > 0)
+            while (this.deferredActions.TryDequeue(out var action))
             {
-                this.deferredActions.Dequeue().ExecuteDeferred();
+                action.ExecuteDeferred();
             }
 
             this.OnPresented?.Invoke(this, EventArgs.Empty);

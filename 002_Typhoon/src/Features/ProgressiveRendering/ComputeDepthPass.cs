@@ -48,6 +48,9 @@ public class ComputeDepthPass :
                 currentIndex = 0;
                 pendingRender = false;
             }
+            // Clouds removed since the sweep stopped leave fewer batches: it goes on from past the
+            // last one.
+            currentBatchId = Math.Min(currentBatchId, progressiveDrawContext.CloudRenderBatcher.CurrentBatch.Count);
             // Past the last batch, step back one batch if points remain in it; otherwise
             // everything is projected and the pass returns.
             if (currentBatchId >= progressiveDrawContext.CloudRenderBatcher.CurrentBatch.Count)

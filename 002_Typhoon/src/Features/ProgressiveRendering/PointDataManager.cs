@@ -99,7 +99,11 @@ namespace Typhoon.Features.ProgressiveRendering
             if (pendingCompactions.Count > 0)
             {
                 var compact = pendingCompactions.Dequeue();
+                // Serialised with the loads' AddPoints, which run on their own threads and use the
+                // same buffers and counters.
+                importMutex.WaitOne();
                 CompactBuffers(compact.BufferOffset, compact.Count);
+                importMutex.ReleaseMutex();
             }
 
             DrawContext.PointsBuffers = pointsBuffers;
@@ -172,6 +176,7 @@ namespace Typhoon.Features.ProgressiveRendering
 
                 // Update the distribute shader to use the new buffers.
                 this.SetPointBuffers(this.distribute);
+                this.DrawContext.PointsBuffers = this.pointsBuffers;
 
                 logger.LogInformation($"New allocated points: {this.allocatedPoints}");
             }
@@ -546,6 +551,11 @@ namespace Typhoon.Features.ProgressiveRendering
                     pointCloud.Prime = PrimeNumber.PreviousPrimeCongruent3Mod4(pointCloud.NumPoints);
                 }
             }
+
+            // Compactions still queued for ranges after the removed one move down with them.
+            pendingCompactions = new Queue<CompactInfo>(pendingCompactions.Select(c => c.BufferOffset > removedOffset
+                ? new CompactInfo { BufferOffset = c.BufferOffset - removedCount, Count = c.Count }
+                : c));
 
             // Deallocate unused buffers to free memory.
             uint buffersNeeded = (uint)Math.Ceiling((double)this.uploadedPoints / MaxPointsPerBuffer);
