@@ -291,44 +291,7 @@ public class CompressedPLYScene : GSplatScene
     }
 
     protected override void FillTextureData(GSplatHelpers.ColorHalf[] colorData, GSplatHelpers.TransformA[] transformAData, GSplatHelpers.TransformB[] transformBData, out BoundingBox aabb)
-    {
-        Vector3 min = new Vector3(float.MaxValue);
-        Vector3 max = new Vector3(float.MinValue);
-
-        for (int i = 0; i < this.NumSplats; i++)
-        {
-            ref Splat.Splat splat = ref this.decompressedSplats[i];
-            ref GSplatHelpers.ColorHalf c = ref colorData[i];
-            ref GSplatHelpers.TransformA a = ref transformAData[i];
-            ref GSplatHelpers.TransformB b = ref transformBData[i];
-
-            c.R = GSplatHelpers.FloatToHalf(splat.PackedColor.R / 255f);
-            c.G = GSplatHelpers.FloatToHalf(splat.PackedColor.G / 255f);
-            c.B = GSplatHelpers.FloatToHalf(splat.PackedColor.B / 255f);
-            c.A = GSplatHelpers.FloatToHalf(splat.PackedColor.A / 255f);
-
-            a.P = splat.Position;
-            Vector3.Min(ref min, ref a.P, out min);
-            Vector3.Max(ref max, ref a.P, out max);
-
-            splat.UnpackRotation(out Quaternion rotation);
-            rotation.Normalize();
-            if (rotation.W < 0)
-            {
-                rotation *= -1;
-            }
-
-            a.A = GSplatHelpers.FloatToHalf(rotation.X);
-            a.B = GSplatHelpers.FloatToHalf(rotation.Y);
-
-            b.X = GSplatHelpers.FloatToHalf(splat.Scale.X);
-            b.Y = GSplatHelpers.FloatToHalf(splat.Scale.Y);
-            b.Z = GSplatHelpers.FloatToHalf(splat.Scale.Z);
-            b.W = GSplatHelpers.FloatToHalf(rotation.Z);
-        }
-
-        aabb = new BoundingBox(min, max);
-    }
+        => SplatScene.FillTextureData(this.decompressedSplats, colorData, transformAData, transformBData, out aabb);
 
     public override Span<Splat.Splat> GetSplats() => this.decompressedSplats;
 

@@ -93,15 +93,21 @@ public class SplatScene : GSplatScene
     }
 
     protected override void FillTextureData(GSplatHelpers.ColorHalf[] colorData, GSplatHelpers.TransformA[] transformAData, GSplatHelpers.TransformB[] transformBData, out BoundingBox aabb)
+        => FillTextureData(this.splats!, colorData, transformAData, transformBData, out aabb);
+
+    /// <summary>
+    /// Fills the colour and transform texture data of the given splats (also the compressed PLY
+    /// scene's, once unpacked).
+    /// </summary>
+    internal static void FillTextureData(Splat[] splats, GSplatHelpers.ColorHalf[] colorData, GSplatHelpers.TransformA[] transformAData, GSplatHelpers.TransformB[] transformBData, out BoundingBox aabb)
     {
-        var splats = this.splats!;
         Quaternion rotation;
         Vector3 scale;
 
         var min = new Vector3(float.MaxValue);
         var max = new Vector3(float.MinValue);
 
-        for (int i = 0; i < this.NumSplats; ++i)
+        for (int i = 0; i < splats.Length; ++i)
         {
             ref var splat = ref splats[i];
 
