@@ -166,6 +166,7 @@ public class SimpleCache<TKey, KValue>
             for (int i = 0; i < this.elementsToRemove.Count; i++)
             {
                 TKey elementKey = this.elementsToRemove[i];
+                this.entries.TryGetValue(elementKey, out var removedEntry);
                 this.entries.Remove(elementKey);
 
                 // A callback, when given, takes the place of the disposal step.
@@ -175,7 +176,7 @@ public class SimpleCache<TKey, KValue>
                 }
                 else
                 {
-                    if (elementKey is IDisposable disposable)
+                    if (removedEntry.Value is IDisposable disposable)
                     {
                         disposable.Dispose();
                     }
