@@ -44,7 +44,7 @@ public struct FastStack<T>
         // grows to 8 on the fifth push.
         if (this.Count == this.data.Length)
         {
-            Array.Resize(ref this.data, this.data.Length * 2);
+            Array.Resize(ref this.data, Math.Max(1, this.data.Length * 2));
         }
 
         // Post-increment writes at the old count, leaving count on the next free slot.
