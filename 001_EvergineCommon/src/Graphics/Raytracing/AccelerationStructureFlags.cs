@@ -3,17 +3,17 @@ using System;
 namespace Evergine.Common.Graphics.Raytracing
 {
     /// <summary>
-    /// Declared as flags, but the members take the default sequential values from 0 up.
+    /// Declared as flags; each member takes its own bit so values can be combined.
     /// </summary>
     [Flags]
     public enum AccelerationStructureFlags
     {
-        None,
-        AllowUpdate,
-        AllowCompactation,
-        PreferFastTrace,
-        PreferFastBuild,
-        MinimizeMemory,
-        PerformUpdate,
+        None = 0,
+        AllowUpdate = 1 << 0,
+        AllowCompactation = 1 << 1,
+        PreferFastTrace = 1 << 2,
+        PreferFastBuild = 1 << 3,
+        MinimizeMemory = 1 << 4,
+        PerformUpdate = 1 << 5,
     }
 }
