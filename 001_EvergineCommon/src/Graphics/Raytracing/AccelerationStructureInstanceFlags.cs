@@ -8,10 +8,10 @@ namespace Evergine.Common.Graphics.Raytracing
     [Flags]
     public enum AccelerationStructureInstanceFlags
     {
-        None,
-        TriangleCullDisable,
-        TriangleFrontCounterclockwise,
-        ForceOpaque,
-        ForceNonOpaque,
+        None = 0,
+        TriangleCullDisable = 1 << 0,
+        TriangleFrontCounterclockwise = 1 << 1,
+        ForceOpaque = 1 << 2,
+        ForceNonOpaque = 1 << 3,
     }
 }
