@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace Evergine.Common.Graphics.Raytracing
@@ -69,8 +70,27 @@ namespace Evergine.Common.Graphics.Raytracing
         {
             unchecked
             {
-                return (((((((this.Shaders.GetHashCode() * 397) ^ this.ResourceLayouts.GetHashCode()) * 397) ^ this.HitGroups.GetHashCode()) * 397) ^ (int)this.MaxTraceRecursionDepth) * 397 ^ (int)this.MaxPayloadSizeInBytes) * 397 ^ (int)this.MaxAttributeSizeInBytes;
+                return (((((((this.Shaders.GetHashCode() * 397) ^ GetArrayHashCode(this.ResourceLayouts)) * 397) ^ GetArrayHashCode(this.HitGroups)) * 397) ^ (int)this.MaxTraceRecursionDepth) * 397 ^ (int)this.MaxPayloadSizeInBytes) * 397 ^ (int)this.MaxAttributeSizeInBytes;
             }
+        }
+
+        private static int GetArrayHashCode<T>(T[] array)
+        {
+            if (array == null)
+            {
+                return 0;
+            }
+
+            int hash = 0;
+            unchecked
+            {
+                foreach (T item in array)
+                {
+                    hash = (hash * 397) ^ EqualityComparer<T>.Default.GetHashCode(item);
+                }
+            }
+
+            return hash;
         }
 
         /// <summary>
