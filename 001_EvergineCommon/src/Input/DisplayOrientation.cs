@@ -31,6 +31,6 @@ namespace Evergine.Common.Input
         /// <summary>
         /// Upside-down orientation.
         /// </summary>
-        PortraitFlipped = (1 << 2) | (1 << 0),
+        PortraitFlipped = 1 << 3,
     }
 }
