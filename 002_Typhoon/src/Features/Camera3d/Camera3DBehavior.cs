@@ -726,9 +726,13 @@ namespace Typhoon.Features.Camera3d
                     if (this.OrthoEnable == true)
                     {
                         var ratio = (float)display.Width / (float)display.Height;
-                        // Scrolling up shrinks the visible height. There is no lower bound in this
-                        // code, so zero or negative values reach CreateOrthographic.
-                        orthoZoom -= mouseDispatcher.ScrollDelta.Y;
+                        // Scrolling up shrinks the visible height. A step that would bring it to
+                        // zero or below is ignored.
+                        var newZoom = orthoZoom - mouseDispatcher.ScrollDelta.Y;
+                        if (newZoom > 0)
+                        {
+                            orthoZoom = newZoom;
+                        }
                         orthogonalMatrix = Matrix4x4.CreateOrthographic(this.orthoZoom * ratio, this.orthoZoom, camera.NearPlane, camera.FarPlane, renderTargetFlipped: true);
                         this.camera.SetCustomProjection(orthogonalMatrix);
                     }
@@ -769,8 +773,12 @@ namespace Typhoon.Features.Camera3d
                     var dist1 = ray1.Intersects(dragPlane);
                     var dist2 = ray2.Intersects(dragPlane);
 
-                    // Value is read without checking for a miss; this assumes both rays hit the
-                    // plane.
+                    // When either ray misses the plane, the previous sensitivity is kept.
+                    if (!dist1.HasValue || !dist2.HasValue)
+                    {
+                        return;
+                    }
+
                     var p1 = ray1.Position + ray1.Direction * dist1.Value;
                     var p2 = ray2.Position + ray2.Direction * dist2.Value;
 
