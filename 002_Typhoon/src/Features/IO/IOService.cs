@@ -343,12 +343,22 @@ public class IOService : Service, IIOService
     {
         this.loadTimer.Restart();
 
-        // LoadPointCloud is async void, so this task completes at its first await, not when
-        // loading ends; the timer stop below does not mark the end of the load.
-        this.loadingTask = new Task(() => this.LoadPointCloud(filePath), TaskCreationOptions.LongRunning);
-        this.loadingTask.Start();
+        // The unwrapped task completes when LoadPointCloud ends, so the timer stop below marks the
+        // end of the load.
+        var loadTask = new Task<Task>(() => this.LoadPointCloud(filePath), TaskCreationOptions.LongRunning);
+        loadTask.Start();
+        this.loadingTask = loadTask.Unwrap();
 
-        await this.loadingTask!;
+        try
+        {
+            await this.loadingTask!;
+        }
+        catch (Exception ex)
+        {
+            this.logger.LogError(ex, "Exception loading point cloud");
+            this.alertService.Show("Sorry, the point cloud could not be loaded.. See the logs for more detail");
+            return;
+        }
 
         if (this.loadingTask!.Status == TaskStatus.RanToCompletion)
         {
@@ -405,10 +415,9 @@ public class IOService : Service, IIOService
     }
 
     /// <summary>
-    /// async void: exceptions after the first await are not observed by the caller, and returns
-    /// here cannot be awaited.
+    /// Exceptions not handled here surface through the returned task to the caller.
     /// </summary>
-    private async void LoadPointCloud(string filePath)
+    private async Task LoadPointCloud(string filePath)
     {
         this.logger.LogInformation("LoadPointCloudAsync() start");
 
