@@ -182,9 +182,8 @@ namespace Typhoon.Features.Measurement
 
             Matrix4x4 cameraProjection = this.camera.Projection;
 
-            // Point 0 is tested from the picked position, while point 1 is tested from the ray
-            // origin.
-            bool hoverPointZero = this.measurePoints[0].CheckHover(cameraPosition, direction, isOrtho, cameraProjection, camPosition);
+            // Both points are tested from the ray origin.
+            bool hoverPointZero = this.measurePoints[0].CheckHover(origin, direction, isOrtho, cameraProjection, camPosition);
             bool hoverPointOne = this.measurePoints[1].CheckHover(origin, direction, isOrtho, cameraProjection, camPosition);
 
             return hoverPointZero | hoverPointOne;
