@@ -113,9 +113,17 @@ public class PlugInsManagementComponent : Component
 
             var expectedDllPath = Path.Combine(pluginFolder, pluginName + ".dll");
 
-            // Load failures here are not caught, so one broken plug-in stops the loop for the
-            // rest.
-            var assembly = this.LoadAssembly(expectedDllPath);
+            // Load failures here are logged and the plug-in is skipped, so the rest still load.
+            Assembly assembly;
+            try
+            {
+                assembly = this.LoadAssembly(expectedDllPath);
+            }
+            catch (Exception ex)
+            {
+                this.logger.LogError(ex, $"{pluginName} could not be loaded");
+                continue;
+            }
 
             var plugIn = this.InstantiatePlugIn(assembly);
 
@@ -195,7 +203,7 @@ public class PlugInsManagementComponent : Component
         {
             instance = (IPlugIn)ActivatorUtilities.CreateInstance(servicesProvider, pluginType);
         }
-        catch (TypeLoadException ex)
+        catch (Exception ex)
         {
             this.logger.LogError(ex, $"Assembly {assemblyName} could not be instantiated");
             return null;
