@@ -241,6 +241,18 @@ internal class RaycastSolver : Drawable3D
         // copy results from buffer to cpu buffer
         commandBuffer.CopyBufferDataTo(this.pointPosInPixel, this.mouse3DStaggingBuffer, (uint)(Unsafe.SizeOf<Typhoon.Effects.Selection.PixelInfo>() * (int)BrushDimensions * (int)BrushDimensions));
 
+        // run the recorded work and wait for it before reading the staging buffer
+        commandBuffer.EndDebugMarker();
+        commandBuffer.End();
+        commandBuffer.Commit();
+        this.commandQueue.Submit();
+        this.commandQueue.WaitIdle();
+
+        // continue recording on a fresh command buffer for the caller
+        commandBuffer = this.commandQueue.CommandBuffer();
+        commandBuffer.Begin();
+        commandBuffer.BeginDebugMarker("MouseRaycast");
+
         // get results in the CPU
         var buffer = (Typhoon.Effects.Selection.PixelInfo*)this.graphicsContext.MapMemory(this.mouse3DStaggingBuffer).Data;
 
