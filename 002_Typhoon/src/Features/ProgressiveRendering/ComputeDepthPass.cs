@@ -61,7 +61,6 @@ public class ComputeDepthPass :
                 }
                 else
                 {
-                    commandBuffer.EndDebugMarker();
                     return;
                 }
             }
