@@ -478,10 +478,14 @@ namespace Typhoon.Features.ProgressiveRendering
 
         private void DestroyResources()
         {
-            // WriteableDepthTexture and the label and cloud buffers are not released here, so each
+            // WriteableDepthTexture and the label and cloud buffers are released here too, since each
             // resize creates new ones.
             ColorTexture?.Dispose();
             DepthTexture?.Dispose();
+            this.WriteableDepthTexture?.Dispose();
+            this.LabelsVisibilityBuffer?.Dispose();
+            this.LabelsColorBuffer?.Dispose();
+            this.CloudDataBuffer?.Dispose();
             this.HighResolutionIntermediateFrameBuffer?.Dispose();
 
             this.DepthBuffer?.Dispose();
