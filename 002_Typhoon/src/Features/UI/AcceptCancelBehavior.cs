@@ -27,7 +27,7 @@ namespace Typhoon.Features.UI
         public void Show(string message, string title,string acceptString, string cancelString)
         {
             this.message = message;
-            this.title = title == null ? string.Empty : title;
+            this.title = string.IsNullOrEmpty(title) ? "##AcceptCancelPopUp" : title;
             this.acceptString = acceptString;
             this.cancelString = cancelString;
             this.IsEnabled = true;
