@@ -1,3 +1,5 @@
+using System;
+using System.Text;
 using Evergine.Bindings.Imgui;
 using Evergine.Mathematics;
 using Evergine.UI;
@@ -78,10 +80,19 @@ namespace Typhoon.Features.UI
 
         internal unsafe static void InputText(string label, ref string text, int maxStringLength)
         {
-            fixed (char* ptr = text)
+            byte[] buffer = new byte[maxStringLength];
+            byte[] source = Encoding.UTF8.GetBytes(text);
+            Array.Copy(source, buffer, Math.Min(source.Length, maxStringLength - 1));
+            fixed (byte* ptr = buffer)
             {
-                ImguiNative.igInputText(label, (byte*)ptr, (uint)maxStringLength, ImGuiInputTextFlags.None, null, null);
+                ImguiNative.igInputText(label, ptr, (uint)maxStringLength, ImGuiInputTextFlags.None, null, null);
             }
+            int length = Array.IndexOf(buffer, (byte)0);
+            if (length < 0)
+            {
+                length = buffer.Length;
+            }
+            text = Encoding.UTF8.GetString(buffer, 0, length);
         }
 
         internal static bool IsItemHovered()
