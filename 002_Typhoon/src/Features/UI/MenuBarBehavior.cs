@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Threading;
 using Evergine.Bindings.Imgui;
 using Evergine.Framework;
 using Evergine.Mathematics;
@@ -134,6 +135,7 @@ namespace Typhoon.Features.UI
 
         private void SaveFunctions()
         {
+            bool clear = Volatile.Read(ref this.clearScene);
             if (this.saveProject)
             {
                 // This branch relies on CurrentProjectPath being set; the menu item and the "New"
@@ -185,7 +187,7 @@ namespace Typhoon.Features.UI
 
             // This check stands outside the if/else chain, so it runs in the same call as a save
             // and always after it.
-            if (this.clearScene)
+            if (clear)
             {
                 this.sceneManager.ClearScene();
                 // With the path reset, "Save Project" is disabled until the next "Save Project
@@ -240,10 +242,10 @@ namespace Typhoon.Features.UI
                                                            }
 
                                                            // Clearing is requested whatever the answer.
-                                                           // SaveFunctions checks it after the save branches in
-                                                           // the same call, so a requested save is written
+                                                           // SaveFunctions reads it before the save branches and
+                                                           // acts on it after them, so a requested save is written
                                                            // before the scene is emptied.
-                                                           this.clearScene = true;
+                                                           Volatile.Write(ref this.clearScene, true);
                                                            return;
                                                        });
                 }
