@@ -120,6 +120,7 @@ namespace Typhoon.Features.Undo
         {
             var newStack = new IUndoCommand[Capacity];
             int j = 0;
+            int removedBelowCurrent = 0;
 
             for (int i = 0; i < this.size; ++i)
             {
@@ -130,12 +131,17 @@ namespace Typhoon.Features.Undo
                 {
                     newStack[j++] = command;
                 }
+                else if (i < this.current)
+                {
+                    removedBelowCurrent++;
+                }
             }
 
             System.Array.Copy(newStack, this.commands, j);
 
             this.start = 0;
             this.size = j;
+            this.current -= removedBelowCurrent;
             if (this.current > this.size)
             {
                 this.current = this.size;
