@@ -697,6 +697,7 @@ namespace Evergine.Components.Fonts
 
             this.CalculateAlignments();
 
+            numberOfGlyphs = this.lineRenderInfo.Sum(l => l.Glyphs.Count);
             if (numberOfGlyphs > this.currentDataLength)
             {
                 // Rounds the glyph count up to the next multiple of the block size, so 33 glyphs
