@@ -85,15 +85,21 @@ namespace Evergine.Components.Fonts
         protected override void OnActivated()
         {
             base.OnActivated();
-            // Assumes a render object exists; renderMeshInfo is only assigned when the mesh and
+            // A render object may be missing; renderMeshInfo is only assigned when the mesh and
             // material were both present.
-            this.renderMeshInfo.IsEnabled = true;
+            if (this.renderMeshInfo != null)
+            {
+                this.renderMeshInfo.IsEnabled = true;
+            }
         }
 
         protected override void OnDeactivated()
         {
             base.OnDeactivated();
-            this.renderMeshInfo.IsEnabled = false;
+            if (this.renderMeshInfo != null)
+            {
+                this.renderMeshInfo.IsEnabled = false;
+            }
         }
 
         protected override void OnDetached()
@@ -110,6 +116,7 @@ namespace Evergine.Components.Fonts
             {
                 this.RenderManager.RemoveRenderObject(this.renderMeshInfo);
                 this.renderMeshInfo.Dispose();
+                this.renderMeshInfo = null;
             }
         }
 
