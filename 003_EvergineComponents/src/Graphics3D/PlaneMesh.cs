@@ -290,10 +290,10 @@ namespace Evergine.Components.Graphics3D
             // Corners run v0 lower-left, v1 upper-left, v2 upper-right, v3 lower-right, shifted by
             // Origin. With width 2, height 1 and origin (0.5,0.5), v0 is (-1,-0.5) and v2 is
             // (1,0.5).
-            Vector3 v0 = new Vector3(-this.width * this.origin.X, -this.height * (1.0f - this.origin.Y), 0);
-            Vector3 v1 = new Vector3(-this.width * this.origin.X, this.height * this.origin.Y, 0);
-            Vector3 v2 = new Vector3(this.width * (1.0f - this.origin.X), this.height * this.origin.Y, 0);
-            Vector3 v3 = new Vector3(this.width * (1.0f - this.origin.X), -this.height * (1.0f - this.origin.Y), 0);
+            Vector3 v0 = new Vector3(-this.width * this.origin.X, -this.height * this.origin.Y, 0);
+            Vector3 v1 = new Vector3(-this.width * this.origin.X, this.height * (1.0f - this.origin.Y), 0);
+            Vector3 v2 = new Vector3(this.width * (1.0f - this.origin.X), this.height * (1.0f - this.origin.Y), 0);
+            Vector3 v3 = new Vector3(this.width * (1.0f - this.origin.X), -this.height * this.origin.Y, 0);
             Vector3.Transform(ref v0, ref rotation, out v0);
             Vector3.Transform(ref v1, ref rotation, out v1);
             Vector3.Transform(ref v2, ref rotation, out v2);
