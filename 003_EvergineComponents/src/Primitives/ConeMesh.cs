@@ -125,7 +125,7 @@ namespace Evergine.Components.Primitives
                 // Two cross products give a vector in the plane of axis and slant that is
                 // perpendicular to the slant edge, i.e. the smooth side normal.
                 normal = Vector3.Cross(taperedNormal, sideOffset);
-                normal = Vector3.Cross(sideOffset, normal);
+                normal = Vector3.Cross(sideOffset - taperedNormal, normal);
                 normal.Normalize();
 
                 // Every column repeats the apex vertex so each can carry its own normal and U; the
