@@ -166,11 +166,11 @@ namespace Evergine.Components.Primitives
         {
             // Mirroring swaps the min and max ends of the UV range; e.g. offset 0 and tile 2 give
             // U from 2 to 0 when mirrored.
-            float textureManX = this.UMirror ? this.uTile : this.uOffset;
-            float textureMinY = this.VMirror ? this.vTile : this.vOffset;
+            float textureManX = this.UMirror ? this.uOffset + this.uTile : this.uOffset;
+            float textureMinY = this.VMirror ? this.vOffset + this.vTile : this.vOffset;
 
-            float textureMaxX = this.UMirror ? this.uOffset : this.uTile;
-            float textureMaxY = this.VMirror ? this.vOffset : this.vTile;
+            float textureMaxX = this.UMirror ? this.uOffset : this.uOffset + this.uTile;
+            float textureMaxY = this.VMirror ? this.vOffset : this.vOffset + this.vTile;
 
             var directions = new[]
             {
