@@ -85,7 +85,7 @@ namespace Evergine.Bullet
             }
         }
 
-        public bool OnGround => this.characterController.OnGround;
+        public bool OnGround => this.characterController?.OnGround ?? false;
 
         public BulletCharacterController3D(BulletPhysicManager3D simulation3D, BulletGhostBody3D ghostBody, float stepHeigh)
             : base(simulation3D)
