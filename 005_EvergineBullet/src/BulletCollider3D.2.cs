@@ -32,11 +32,12 @@ namespace Evergine.Bullet
         public override object InternalCollider => this.Shape;
 
         /// <summary>
-        /// Does not call the base Dispose, so the body is dropped without removing this collider
-        /// from it and scaling subscribers stay attached.
+        /// Calls the base Dispose first, so this collider is removed from its body before the
+        /// native shape is disposed.
         /// </summary>
         public override void Dispose()
         {
+            base.Dispose();
             this.Body = null;
             if (this.Shape != null)
             {
