@@ -47,6 +47,8 @@ namespace Evergine.Bullet
             {
                 this.mesh = value;
                 this.CreateShape();
+                this.Shape.UserObject = this;
+                this.RefreshShapeDimension();
             }
         }
 
