@@ -40,6 +40,8 @@ namespace Evergine.Bullet
             {
                 this.mesh = value;
                 this.CreateShape();
+                this.Shape.LocalScaling = this.scaling;
+                this.FireOnShapeInstanceChanged();
             }
         }
 
