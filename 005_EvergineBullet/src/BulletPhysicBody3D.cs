@@ -730,6 +730,11 @@ namespace Evergine.Bullet
         /// </summary>
         internal void ResetBodyOffset()
         {
+            if (this.physicBody == null)
+            {
+                return;
+            }
+
             Matrix4x4 offsettedWorldTranform = this.hasOffset ?
                 this.ToEvergineWorld * this.physicBody.WorldTransform :
                 this.physicBody.WorldTransform;
@@ -899,7 +904,7 @@ namespace Evergine.Bullet
             // The body must leave the world and drop its collider handlers before the native
             // object is disposed.
             this.RemoveFromWorld();
-            this.physicBody.Dispose();
+            this.physicBody?.Dispose();
             this.physicBody = null;
         }
     }
