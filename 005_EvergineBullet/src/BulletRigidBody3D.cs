@@ -89,14 +89,14 @@ namespace Evergine.Bullet
                     if (this.type == RigidBodyType3D.Kinematic)
                     {
                         this.Body.CollisionFlags |= CollisionFlags.KinematicObject;
-                        this.Body.ActivationState |= BulletSharp.ActivationState.DisableDeactivation;
+                        this.Body.ActivationState = BulletSharp.ActivationState.DisableDeactivation;
                     }
                     else
                     {
                         this.Body.CollisionFlags &= ~CollisionFlags.KinematicObject;
-                        // Clears only the disable-deactivation bit, so other activation bits set
-                        // earlier survive the switch back from Kinematic.
-                        this.Body.ActivationState &= ~BulletSharp.ActivationState.DisableDeactivation;
+                        // Forces the body back to the active state, so it can deactivate normally
+                        // again after the switch back from Kinematic.
+                        this.Body.ForceActivationState(BulletSharp.ActivationState.ActiveTag);
                     }
                 }
 
@@ -539,9 +539,8 @@ namespace Evergine.Bullet
             if (this.Body != null)
             {
                 this.Body.Activate(false);
-                // The central force is passed unscaled, unlike the other force and impulse calls
-                // here.
-                this.Body.ApplyCentralForce(force);
+                // The central force is scaled like the other force and impulse calls here.
+                this.Body.ApplyCentralForce(force * this.Simulation3D.PhysicWorldResolution);
             }
         }
 

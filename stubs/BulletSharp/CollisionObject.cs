@@ -104,6 +104,8 @@ namespace BulletSharp
 
         public ActivationState ActivationState { get; set; } = ActivationState.ActiveTag;
 
+        public void ForceActivationState(ActivationState newState) => this.ActivationState = newState;
+
         public BroadphaseProxy BroadphaseHandle { get; internal set; }
 
         public float Friction { get; set; } = 0.5f;
