@@ -100,9 +100,9 @@ namespace Evergine.Bullet
             get
             {
                 var res = this.joint.CalculatedTransformA;
-                // The translation here is multiplied, not divided as in FrameOffsetA and
-                // FrameOffsetB, so the two groups of getters give results in different units.
-                res.Translation *= this.simulation.PhysicWorldResolution;
+                // The translation here is divided, as in FrameOffsetA and
+                // FrameOffsetB, so the two groups of getters give results in the same units.
+                res.Translation /= this.simulation.PhysicWorldResolution;
 
                 return res;
             }
@@ -113,7 +113,7 @@ namespace Evergine.Bullet
             get
             {
                 var res = this.joint.CalculatedTransformB;
-                res.Translation *= this.simulation.PhysicWorldResolution;
+                res.Translation /= this.simulation.PhysicWorldResolution;
 
                 return res;
             }
