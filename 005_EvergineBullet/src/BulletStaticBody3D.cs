@@ -31,7 +31,7 @@ namespace Evergine.Bullet
         protected override void InstantiateCollisionObject(PhysicBodyDef3D bodyDef)
         {
             // Position is converted to physics-world units; the centre-of-mass offset is applied
-            // after the TRS matrix, so it is expressed in the body's frame.
+            // before the TRS matrix, so it is expressed in the body's frame.
             this.physicBody = new CollisionObject()
             {
                 Friction = bodyDef.Friction,
@@ -39,10 +39,10 @@ namespace Evergine.Bullet
                 Restitution = bodyDef.Restitution,
                 UserObject = this,
                 CollisionShape = this.collider.InternalShape,
-                WorldTransform = Matrix4x4.CreateFromTRS(
+                WorldTransform = bodyDef.CenterOfMassOffset * Matrix4x4.CreateFromTRS(
                     bodyDef.Position * this.Simulation3D.PhysicWorldResolution,
                     bodyDef.Orientation,
-                    Vector3.One) * bodyDef.CenterOfMassOffset,
+                    Vector3.One),
             };
         }
     }
