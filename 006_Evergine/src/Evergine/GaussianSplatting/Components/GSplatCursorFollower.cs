@@ -46,7 +46,10 @@ public class GSplatCursorFollower : Component
         base.OnDeactivated();
 
         this.gSplat.OnSplatSceneLoaded -= this.GSplat_OnSplatSceneLoaded;
-        this.gSplat.GSplatScene.EncodeDepthInCursorPixel = false;
+        if (this.gSplat.IsGSplatSceneLoaded)
+        {
+            this.gSplat.GSplatScene.EncodeDepthInCursorPixel = false;
+        }
     }
 
     private void GSplat_OnSplatSceneLoaded(object sender, GSplatScene e)
