@@ -121,7 +121,7 @@ public class CompressedPLYScene : GSplatScene
                 ++shCount;
             }
 
-            sceneSHBands = (uint)(shCount < 15 ? 0 : (shCount < 30 ? 1 : (shCount < 45 ? 2 : 3)));
+            sceneSHBands = (uint)(shCount < 9 ? 0 : (shCount < 24 ? 1 : (shCount < 45 ? 2 : 3)));
         }
     }
 
@@ -148,15 +148,23 @@ public class CompressedPLYScene : GSplatScene
                 return false;
             }
 
-            int shDataSize = checked(NumSplats * shElement.NumProperties);
-            int shBufferSize = Math.Max(shDataSize, checked(NumSplats * 45)); // 15 SH * 3 properties
-            shDataPtr = Marshal.AllocHGlobal(shBufferSize);
-            CopyToPtr(stream, shDataSize, shDataPtr);
-            if (shBufferSize > shDataSize)
+            int shProperties = shElement.NumProperties;
+            int shCoeffs = shProperties / 3;
+            var shRows = new byte[checked(NumSplats * shProperties)];
+            stream.ReadExactly(shRows);
+            shDataPtr = Marshal.AllocHGlobal(checked(NumSplats * 45)); // 15 SH * 3 properties
+            unsafe
             {
-                unsafe
+                // The file holds shCoeffs R, then G, then B values per splat; each splat's slot
+                // keeps them at offsets 0, 15 and 30, and coefficients of missing bands stay zero.
+                var shSlots = new Span<byte>((byte*)shDataPtr, NumSplats * 45);
+                shSlots.Clear();
+                for (int i = 0; i < NumSplats; i++)
                 {
-                    new Span<byte>((byte*)shDataPtr + shDataSize, shBufferSize - shDataSize).Clear();
+                    for (int c = 0; c < 3; c++)
+                    {
+                        shRows.AsSpan((i * shProperties) + (c * shCoeffs), Math.Min(shCoeffs, 15)).CopyTo(shSlots.Slice((i * 45) + (c * 15)));
+                    }
                 }
             }
         }
