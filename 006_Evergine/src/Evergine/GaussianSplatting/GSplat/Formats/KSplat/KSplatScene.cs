@@ -252,6 +252,7 @@ namespace Evergine.GaussianSplatting.GSplat.Formats.KSplat
                 // The buffer always uses 45 bytes per splat, whatever the degree, so every splat
                 // has a fixed stride of three 15-slot blocks.
                 this.shData = new byte[numSplats * 45];
+                this.shData.AsSpan().Fill(QuantizeSH(0f));
             }
 
             // Section data is packed back to back after all section headers. This offset advances
@@ -437,8 +438,8 @@ namespace Evergine.GaussianSplatting.GSplat.Formats.KSplat
                     this.opacities[dstIndex] = opacity;
 
                     // Sections below the scene's highest degree write fewer values. Their
-                    // remaining slots stay zero, which is 0 in the quantized byte encoding only by
-                    // array initialisation, not by QuantizeSH(0).
+                    // remaining slots keep QuantizeSH(0), which the buffer was filled with when
+                    // allocated.
                     if (this.shData != null && sectionHarmonicsComponents > 0)
                     {
                         int harmonicsOffsetBase = entryOffset + cfg.HarmonicsStartByte;
