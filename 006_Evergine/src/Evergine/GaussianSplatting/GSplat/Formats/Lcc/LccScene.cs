@@ -498,9 +498,9 @@ namespace Evergine.GaussianSplatting.GSplat.Formats.Lcc
 
         public override unsafe bool GetCentersData(out nint centersDataPtr, out uint centersDataSize, out LayoutDescription layoutDescription)
         {
-            // The pinned handle stays held until Dispose. Calling this and SetupSorterInternal
-            // both overwrites the field, leaving only the last handle to be freed there.
-            centersGCHandle = GCHandle.Alloc(centers, GCHandleType.Pinned);
+            // The pinned handle stays held until Dispose. This and SetupSorterInternal share
+            // one handle for the current centers array, freed there.
+            PinCenters();
             centersDataPtr = centersGCHandle.AddrOfPinnedObject();
             // Only NumSplats entries are exposed, although the array may be longer if NaN splats
             // were skipped.
@@ -511,7 +511,7 @@ namespace Evergine.GaussianSplatting.GSplat.Formats.Lcc
 
         protected override unsafe void SetupSorterInternal()
         {
-            centersGCHandle = GCHandle.Alloc(centers, GCHandleType.Pinned);
+            PinCenters();
             splatSorter.Init(centersGCHandle.AddrOfPinnedObject(), (uint)Marshal.SizeOf<Vector3>(), (uint)NumSplats, (uint)(TextureSize.Width * TextureSize.Height));
         }
 
@@ -571,6 +571,21 @@ namespace Evergine.GaussianSplatting.GSplat.Formats.Lcc
             colors = null;
             opacities = null;
             shData = null;
+        }
+
+        private void PinCenters()
+        {
+            if (centersGCHandle.IsAllocated && ReferenceEquals(centersGCHandle.Target, centers))
+            {
+                return;
+            }
+
+            if (centersGCHandle.IsAllocated)
+            {
+                centersGCHandle.Free();
+            }
+
+            centersGCHandle = GCHandle.Alloc(centers, GCHandleType.Pinned);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
