@@ -503,7 +503,11 @@ public class SogScene() : GSplatScene
     {
         // The centers array stays pinned so the native pointer handed out remains valid until
         // Dispose frees the handle.
-        this.splatCentersGCHandle = GCHandle.Alloc(this.centers, GCHandleType.Pinned);
+        if (!this.splatCentersGCHandle.IsAllocated)
+        {
+            this.splatCentersGCHandle = GCHandle.Alloc(this.centers, GCHandleType.Pinned);
+        }
+
         centersDataPtr = this.splatCentersGCHandle.AddrOfPinnedObject();
         centersDataSize = (uint)(this.centers.Length * Marshal.SizeOf<Vector3>());
         layoutDescription = CentersLayout;
@@ -611,7 +615,11 @@ public class SogScene() : GSplatScene
 
     protected override void SetupSorterInternal()
     {
-        this.splatCentersGCHandle = GCHandle.Alloc(this.centers, GCHandleType.Pinned);
+        if (!this.splatCentersGCHandle.IsAllocated)
+        {
+            this.splatCentersGCHandle = GCHandle.Alloc(this.centers, GCHandleType.Pinned);
+        }
+
         this.splatSorter.Init(this.splatCentersGCHandle.AddrOfPinnedObject(), (uint)Marshal.SizeOf<Vector3>(), (uint)this.centers.Length, (uint)(TextureSize.Width * TextureSize.Height));
     }
 
