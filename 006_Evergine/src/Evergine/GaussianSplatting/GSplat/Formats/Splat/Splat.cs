@@ -47,8 +47,8 @@ public class SplatScene : GSplatScene
     private static readonly LayoutDescription SplatLayout = new LayoutDescription()
         .Add(new ElementDescription(ElementFormat.Float3, ElementSemanticType.Position))
         .Add(new ElementDescription(ElementFormat.Float3, ElementSemanticType.Normal))
-        .Add(new ElementDescription(ElementFormat.Float4, ElementSemanticType.Color))
-        .Add(new ElementDescription(ElementFormat.Float4, ElementSemanticType.Normal));
+        .Add(new ElementDescription(ElementFormat.UByte4Normalized, ElementSemanticType.Color))
+        .Add(new ElementDescription(ElementFormat.UByte4Normalized, ElementSemanticType.Normal));
 
     public Splat[]? splats;
     private GCHandle splatsGCHandle;
