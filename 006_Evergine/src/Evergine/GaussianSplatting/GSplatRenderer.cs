@@ -198,6 +198,9 @@ namespace Evergine.GaussianSplatting
         {
             base.OnDetached();
 
+            this.gsMeshComponent.OnSplatSceneLoading -= this.GsMeshComponent_OnSplatSceneLoading;
+            this.gsMeshComponent.OnSplatSceneLoaded -= this.GsMeshComponent_OnSplatSceneLoaded;
+
             this.DisposeSplateObjectInfo();
             this.splatSorter?.Destroy();
         }
