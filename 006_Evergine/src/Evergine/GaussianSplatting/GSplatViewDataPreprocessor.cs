@@ -194,7 +194,7 @@ namespace Evergine.GaussianSplatting
                 MipLevels = 1,
                 CpuAccess = ResourceCpuAccess.None,
                 SampleCount = TextureSampleCount.None,
-                Type = TextureType.Texture1D,
+                Type = TextureType.Texture2D,
                 Usage = ResourceUsage.Default,
                 Flags = TextureFlags.ShaderResource,
             };
