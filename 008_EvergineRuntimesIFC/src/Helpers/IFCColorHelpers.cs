@@ -243,6 +243,8 @@ public class IFCColorHelpers
     {
         var vertexList = new List<VertexPositionNormalColor>();
         int globalFaceIndex = 0;
+        int polygonIndex = 0;
+        int trianglesInPolygon = 0;
 
         // Indices are read in groups of three, one triangle per group.
         for (int t = 0; t < indexList.Count; t += 3)
@@ -257,9 +259,26 @@ public class IFCColorHelpers
 
             // The face normal comes from the winding order a→b→c, so reversed winding flips it.
             var normal = Vector3.Normalize(Vector3.Cross(v1 - v0, v2 - v0));
-            // Colours are taken one per triangle in index-buffer order; once triangles outnumber
-            // colours, every later triangle reuses the last colour.
-            var finalColor = faceColors[Math.Min(globalFaceIndex, faceColors.Count - 1)];
+            // Colours are taken one per triangle in index-buffer order, or one per polygonal face
+            // when faces are given (a face of n corners spans n - 2 triangles, and one of fewer
+            // than 3 corners none); once triangles outnumber colours, every later triangle reuses
+            // the last colour.
+            var colorIndex = globalFaceIndex;
+            if (faces != null && faces.Count > 0)
+            {
+                while (polygonIndex < faces.Count && faces[polygonIndex].CoordIndex.Count < 3)
+                {
+                    polygonIndex++;
+                }
+
+                colorIndex = polygonIndex;
+                if (polygonIndex < faces.Count && ++trianglesInPolygon >= faces[polygonIndex].CoordIndex.Count - 2)
+                {
+                    polygonIndex++;
+                    trianglesInPolygon = 0;
+                }
+            }
+            var finalColor = faceColors[Math.Min(colorIndex, faceColors.Count - 1)];
 
             // Each triangle gets its own three vertices, so shared corners are duplicated and keep
             // a sharp, flat normal and colour.
