@@ -273,7 +273,9 @@ public class IFCMeshHelpers
         var v2 = allVertices[i2];
 
         // Normals are summed here without weighting and normalized later by the colour helper.
-        var faceNormal = Vector3.Normalize(Vector3.Cross(v1 - v0, v2 - v0));
+        var faceNormal = Vector3.Cross(v1 - v0, v2 - v0);
+        if (faceNormal.LengthSquared() > 0)
+            faceNormal = Vector3.Normalize(faceNormal);
 
         if (useSmoothNormals)
         {
