@@ -57,7 +57,7 @@ namespace Evergine.Framework.Animation
         }
 
         /// <summary>
-        /// newCurve is null when there is no curve, and reading its Duration then throws.
+        /// newCurve is null when there is no curve, and the duration is then zero.
         /// </summary>
         public AnimationChannel SubChannel(float startTime, float endTime)
         {
@@ -69,7 +69,7 @@ namespace Evergine.Framework.Animation
                 PropertyName = this.PropertyName,
                 ComponentType = this.ComponentType,
                 Curve = newCurve,
-                Duration = newCurve.Duration,
+                Duration = newCurve?.Duration ?? 0,
                 Track = this.Track,
             };
         }
