@@ -349,17 +349,16 @@ namespace Evergine.Framework.Animation
                             .SkipWhile(dt => dt.Time < startTime)
                             .TakeWhile(dt => dt.Time < endTime));
                     }
-                    else
+                    else if (startTime > endTime)
                     {
-                        // The time wrapped around, so the window covers the tail from endTime to
-                        // Duration and then the head from 0 to startTime. Equal times also reach
-                        // this branch.
+                        // The time wrapped around, so the window covers the tail from startTime to
+                        // Duration and then the head from 0 to endTime. Equal times take no events.
                         sample.Events.AddRange(this.Events.Values
-                            .SkipWhile(dt => dt.Time < endTime)
+                            .SkipWhile(dt => dt.Time < startTime)
                             .TakeWhile(dt => dt.Time < this.Duration));
 
                         sample.Events.AddRange(this.Events.Values
-                            .TakeWhile(dt => dt.Time < startTime));
+                            .TakeWhile(dt => dt.Time < endTime));
                     }
                 }
 
