@@ -81,6 +81,11 @@ namespace Evergine.Framework.Animation
                 this.RootChannelPositionContext.Reset();
             }
 
+            // Sampling never creates the rotation context, so the rotation offset is reset
+            // without it.
+            this.RotationOffset = Quaternion.Identity;
+            this.RootChannelRotationContext?.Reset();
+
             // This throws if Initialize was never called, because ChannelsContext is still null.
             for (int i = 0; i < this.ChannelsContext.Length; i++)
             {
