@@ -84,7 +84,17 @@ namespace Evergine.Framework.Assets.AssetParts
             fileInfo.FileDataSize = reader.ReadInt32();
             fileInfo.FileData = ArrayPool<byte>.Shared.Rent(fileInfo.FileDataSize);
 
-            reader.Read(fileInfo.FileData, 0, fileInfo.FileDataSize);
+            int offset = 0;
+            while (offset < fileInfo.FileDataSize)
+            {
+                int read = reader.Read(fileInfo.FileData, offset, fileInfo.FileDataSize - offset);
+                if (read == 0)
+                {
+                    break;
+                }
+
+                offset += read;
+            }
 
             return fileInfo;
         }
