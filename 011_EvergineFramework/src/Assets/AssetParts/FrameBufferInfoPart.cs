@@ -1,6 +1,7 @@
 using Evergine.Common.Graphics;
 using System;
 using System.IO;
+using System.Linq;
 
 namespace Evergine.Framework.Assets.AssetParts
 {
@@ -10,7 +11,7 @@ namespace Evergine.Framework.Assets.AssetParts
     public class FrameBufferInfoPart : AssetPart
     {
         /// <summary>
-        /// Slots may be null; Write skips them while still counting them.
+        /// Slots may be null; Write skips them and leaves them out of the count.
         /// </summary>
         public TextureSlice[] ColorTextures;
 
@@ -41,9 +42,9 @@ namespace Evergine.Framework.Assets.AssetParts
         {
             writer.Write(this.Id.ToByteArray());
 
-            // A null slot writes nothing but stays in the count, so Read then consumes bytes
-            // belonging to later data; the same applies to a null DepthTexture.
-            writer.Write(this.ColorTextures.Length);
+            // A null slot writes nothing and is left out of the count. A null DepthTexture
+            // writes nothing, so Read then consumes bytes belonging to later data.
+            writer.Write(this.ColorTextures.Count(t => t != null));
             for (int i = 0; i < this.ColorTextures.Length; i++)
             {
                 this.ColorTextures[i]?.Write(writer);
