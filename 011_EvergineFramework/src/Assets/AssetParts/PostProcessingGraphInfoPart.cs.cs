@@ -39,14 +39,14 @@ public class PostProcessingGraphInfoPart : AssetPart
 
     /// <summary>
     /// Two 16-byte ids follow each other on disk, because Write emits the part id and then the
-    /// graph id. Both reads here assign Id, so the second value is the one kept.
+    /// graph id. The first read sets the part Id and the second sets the description's Id.
     /// </summary>
     public static PostProcessingGraphInfoPart Read(BinaryReader reader)
     {
         var part = new PostProcessingGraphInfoPart();
         part.Id = new Guid(reader.ReadBytes(16));
         part.graphDescription = new PostProcessingGraphDescription();
-        part.Id = new Guid(reader.ReadBytes(16));
+        part.graphDescription.Id = new Guid(reader.ReadBytes(16));
         part.graphDescription.StartNode = ReadNode(part.graphDescription, reader);
         part.graphDescription.EndNode = ReadNode(part.graphDescription, reader);
 
