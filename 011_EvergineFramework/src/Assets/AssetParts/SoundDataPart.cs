@@ -34,7 +34,17 @@ namespace Evergine.Framework.Assets.AssetParts
             // Pool buffers must be handed back through Free, otherwise they are simply left to the
             // garbage collector.
             soundDataPart.Data = ArrayPool<byte>.Shared.Rent(soundDataPart.DataLength);
-            reader.Read(soundDataPart.Data, 0, soundDataPart.DataLength);
+            int offset = 0;
+            while (offset < soundDataPart.DataLength)
+            {
+                int read = reader.Read(soundDataPart.Data, offset, soundDataPart.DataLength - offset);
+                if (read == 0)
+                {
+                    throw new EndOfStreamException();
+                }
+
+                offset += read;
+            }
 
             return soundDataPart;
         }
