@@ -34,7 +34,17 @@ namespace Evergine.Framework.Assets.AssetParts
                     pixelArrayLength[i, j] = pixelDataCount;
 
                     pixelArray[i, j] = ArrayPool<byte>.Shared.Rent(pixelDataCount);
-                    reader.Read(pixelArray[i, j], 0, pixelDataCount);
+                    int offset = 0;
+                    while (offset < pixelDataCount)
+                    {
+                        int read = reader.Read(pixelArray[i, j], offset, pixelDataCount - offset);
+                        if (read <= 0)
+                        {
+                            throw new EndOfStreamException();
+                        }
+
+                        offset += read;
+                    }
                 }
             }
 
