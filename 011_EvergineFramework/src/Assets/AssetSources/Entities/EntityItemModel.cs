@@ -167,6 +167,7 @@ namespace Evergine.Framework.Assets.AssetSources.Entities
             this.id = entity.Id;
             this.name = entity.Name;
             this.isEnabled = entity.IsEnabled;
+            this.isStatic = entity.IsStatic;
             this.tag = entity.Tag;
             // Null when the entity has no component list. RecreateEntity and Clean iterate this
             // list, so they expect it to be non-null.
