@@ -155,7 +155,7 @@ namespace Evergine.Framework.Assets.AssetSources.Entities
 
             if (differences.Count > 0)
             {
-                this.RemovedComponents.AddRange(differences.Select(c => c.Id));
+                root.RemovedComponents.AddRange(differences.Select(c => c.Id));
             }
 
             // Children
