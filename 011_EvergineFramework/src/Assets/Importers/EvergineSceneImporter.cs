@@ -36,10 +36,31 @@ namespace Evergine.Framework.Assets.Importers
                     resource.Header.Id = Guid.Parse(idArray[1].Trim());
                 }
 
-                // The YAML starts after the id line; 3 extra bytes are added, so a 40-byte line
-                // puts data at offset 43.
-                this.headerPosition = Encoding.UTF8.GetByteCount(idLine) + 3;
+                // The YAML starts after the id line and its line break, counted in raw bytes
+                // from the start of the stream.
+                this.headerPosition = FindDataStart(stream);
             }
+        }
+
+        private static long FindDataStart(Stream stream)
+        {
+            stream.Seek(0, SeekOrigin.Begin);
+            int b = stream.ReadByte();
+            while (b != -1 && b != '\n' && b != '\r')
+            {
+                b = stream.ReadByte();
+            }
+
+            if (b == '\r')
+            {
+                int next = stream.ReadByte();
+                if (next != -1 && next != '\n')
+                {
+                    return stream.Position - 1;
+                }
+            }
+
+            return stream.Position;
         }
 
         public override void ImportData(Stream stream, SceneSource resource, bool rawAsset = false)
