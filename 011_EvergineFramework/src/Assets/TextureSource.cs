@@ -612,6 +612,7 @@ namespace Evergine.Framework.Assets
                 VkFormat.VK_FORMAT_BC6H_SFLOAT_BLOCK => PixelFormat.BC6H_Sf16,
                 VkFormat.VK_FORMAT_BC7_UNORM_BLOCK => PixelFormat.BC7_UNorm,
                 VkFormat.VK_FORMAT_BC7_SRGB_BLOCK => PixelFormat.BC7_UNorm_SRgb,
+                VkFormat.VK_FORMAT_ETC2_R8G8B8_UNORM_BLOCK => PixelFormat.ETC2_R8G8B8_UNorm,
                 VkFormat.VK_FORMAT_ETC2_R8G8B8A8_UNORM_BLOCK => PixelFormat.ETC2_R8G8B8A8_UNorm,
                 VkFormat.VK_FORMAT_ETC2_R8G8B8A8_SRGB_BLOCK => PixelFormat.ETC2_R8G8B8A8_UNorm_SRgb,
                 VkFormat.VK_FORMAT_EAC_R11_UNORM_BLOCK => PixelFormat.EAC_R11_UNorm,
