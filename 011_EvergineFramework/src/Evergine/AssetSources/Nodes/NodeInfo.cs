@@ -87,7 +87,7 @@ namespace Evergine.AssetSources.Nodes
 
         /// <summary>
         /// Recomputed through every ancestor on each read, with no caching, so the cost grows with
-        /// depth. The parent's absolute matrix is the left operand; swapping the operands changes
+        /// depth. The parent's absolute matrix is the right operand; swapping the operands changes
         /// the result when the transforms do not commute.
         /// </summary>
         public Matrix4x4 AbsoluteTransform
@@ -96,7 +96,7 @@ namespace Evergine.AssetSources.Nodes
             {
                 if (this.Parent != null)
                 {
-                    return this.Parent.AbsoluteTransform * this.Transform;
+                    return this.Transform * this.Parent.AbsoluteTransform;
                 }
 
                 return this.Transform;
