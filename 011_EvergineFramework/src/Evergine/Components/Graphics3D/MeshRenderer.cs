@@ -187,6 +187,12 @@ namespace Evergine.Components.Graphics3D
             for (int i = 0; i < this.renderMeshes?.Length; i++)
             {
                 var mesh = this.MeshComponent.Meshes[i];
+                if (this.MeshComponent.Model.Materials == null ||
+                    this.MeshComponent.Model.Materials.Count <= mesh.MaterialIndex)
+                {
+                    continue;
+                }
+
                 var fileMaterialName = this.MeshComponent.Model.Materials[mesh.MaterialIndex].Item1;
 
                 // The new material can replace all materials, when fileMaterialName is not set
