@@ -1753,6 +1753,13 @@ namespace Evergine.Components.Graphics3D
             this.outputMorphNormalBuffer?.Dispose();
             this.outputMorphTangentBuffer?.Dispose();
 
+            this.outputPositionBufferPrev?.Dispose();
+            this.morphPositionsBuffer?.Dispose();
+            this.morphNormalsBuffer?.Dispose();
+            this.morphTangentsBuffer?.Dispose();
+            this.morphIndicesBuffer?.Dispose();
+            this.morphWeightsBuffer?.Dispose();
+
             if (this.skinnedMorphInfos != null)
             {
                 for (int i = 0; i < this.skinnedMorphInfos.Length; i++)
@@ -1779,6 +1786,12 @@ namespace Evergine.Components.Graphics3D
             this.outputMorphPositionBuffer = null;
             this.outputMorphNormalBuffer = null;
             this.outputMorphTangentBuffer = null;
+            this.outputPositionBufferPrev = null;
+            this.morphPositionsBuffer = null;
+            this.morphNormalsBuffer = null;
+            this.morphTangentsBuffer = null;
+            this.morphIndicesBuffer = null;
+            this.morphWeightsBuffer = null;
 
             Marshal.FreeHGlobal(this.outputPositionPtr);
             this.outputPositionPtr = IntPtr.Zero;
@@ -1822,7 +1835,7 @@ namespace Evergine.Components.Graphics3D
             if (this.isMorphMesh)
             {
                 int sparsedOffset = 0;
-                for (int i = 0; i < this.MorphTargetWeights.Length; i++)
+                for (int i = 0; i < this.MorphTargetWeights?.Length; i++)
                 {
                     var weight = this.MorphTargetWeights[i];
                     // Only strictly positive weights go into the sparse list. Negative and zero
@@ -2086,7 +2099,7 @@ namespace Evergine.Components.Graphics3D
                                 m42 = 0;
                                 m43 = 0;
 
-                                var inOffset = currentOffset;
+                                var inOffset = (int)info.BlendInfos[0].BlendWeightsOutputOffset + j;
                                 for (int blendIndex = 0; blendIndex < blends; blendIndex++)
                                 {
                                     var blendInfo = info.BlendInfos[blendIndex];
@@ -2196,10 +2209,9 @@ namespace Evergine.Components.Graphics3D
                                         }
                                     }
 
-                                    // The next set's weights for the same vertex sit one whole
-                                    // position count further on, so the step is the total vertex
-                                    // count of all meshes.
-                                    inOffset += this.sourcePositions.Length;
+                                    // The next set's weights for the same vertex sit one block of
+                                    // this mesh's vertex count further on.
+                                    inOffset += (int)info.NumVertices;
                                 }
                             }
 
@@ -2219,9 +2231,9 @@ namespace Evergine.Components.Graphics3D
                                 ptrOut->Y = (x * m12) + (y * m22) + (z * m32) + m42;
                                 ptrOut->Z = (x * m13) + (y * m23) + (z * m33) + m43;
 
-                                // The input offsets only advance for vertices that were skinned.
-                                // Unskinned vertices do not move these offsets, while the output
-                                // counters below advance for every vertex.
+                                // The input offsets advance for every vertex, as the output
+                                // counters below do. Unskinned vertices advance them in the else
+                                // branch below.
                                 inputPositionOffset += inputPositionStride;
                                 if (info.HasNormals)
                                 {
@@ -2261,6 +2273,18 @@ namespace Evergine.Components.Graphics3D
                                         // W is copied unchanged, and only XYZ is rotated.
                                         ptrOutTan->W = w;
 
+                                        inputTangentOffset += info.InputTangentStride;
+                                    }
+                                }
+                            }
+                            else
+                            {
+                                inputPositionOffset += inputPositionStride;
+                                if (info.HasNormals)
+                                {
+                                    inputNormalOffset += info.InputNormalStride;
+                                    if (info.HasTangents)
+                                    {
                                         inputTangentOffset += info.InputTangentStride;
                                     }
                                 }
@@ -2430,10 +2454,10 @@ namespace Evergine.Components.Graphics3D
 
                 if (info.IsSkinned)
                 {
-                    // The blend set array is sized to the largest set count seen so far, not only
-                    // this mesh's own.
+                    // The shared arrays are sized to the largest set count seen, while the blend
+                    // set array holds only this mesh's own sets.
                     weightsCount = (uint)Math.Max(weightsCount, blendIndicesBufferIndices.Length);
-                    info.BlendInfos = new BlendInfo[weightsCount];
+                    info.BlendInfos = new BlendInfo[blendIndicesBufferIndices.Length];
                     for (int j = 0; j < info.BlendInfos.Length; j++)
                     {
                         ref var blendInfo = ref info.BlendInfos[j];
