@@ -79,7 +79,7 @@ namespace Evergine.Framework.Graphics
                 if (shader.ActiveDirectivesNames != null &&
                     shader.ActiveDirectivesNames.Length > 0)
                 {
-                    var current = Directives;
+                    var current = Directives ?? Array.Empty<string>();
                     // The first directive of the group that is active on the shader is returned;
                     // if none is, the group's first directive.
                     for (int i = 0; i < current.Length; i++)
@@ -92,7 +92,7 @@ namespace Evergine.Framework.Graphics
                     }
                 }
 
-                return Directives[0];
+                return Directives?[0];
             }
 
             set
@@ -106,7 +106,7 @@ namespace Evergine.Framework.Graphics
 
                 // Values outside the group are ignored. Otherwise every directive of the group is
                 // removed before the new one is added, so one per group stays active.
-                if (Directives.Contains(value))
+                if (Directives?.Contains(value) == true)
                 {
                     if (shader.ActiveDirectivesNames != null)
                     {
