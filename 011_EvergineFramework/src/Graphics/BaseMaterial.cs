@@ -389,7 +389,7 @@ namespace Evergine.Framework.Graphics
         {
             for (int i = 0; i < this.TextureSlots.Length; i++)
             {
-                if (this.TextureSlots[i].TextureInfo.Name == textureName)
+                if (this.TextureSlots[i].TextureInfo != null && this.TextureSlots[i].TextureInfo.Name == textureName)
                 {
                     this.SetTextureView(textureView, i);
                     return;
@@ -441,7 +441,7 @@ namespace Evergine.Framework.Graphics
         {
             for (int i = 0; i < this.TextureSlots.Length; i++)
             {
-                if (this.TextureSlots[i].StructuredBufferInfo.Name == sbufferName)
+                if (this.TextureSlots[i].StructuredBufferInfo != null && this.TextureSlots[i].StructuredBufferInfo.Name == sbufferName)
                 {
                     this.SetSBuffer(sbufferValue, i);
                     return;
