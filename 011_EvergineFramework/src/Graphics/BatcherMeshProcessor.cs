@@ -59,7 +59,7 @@ namespace Evergine.Framework.Graphics
 
         /// <summary>
         /// Buffers replaced by EnsureBufferCapacity wait here and are released only at the next
-        /// Reset, not at the moment they are replaced.
+        /// Reset or at Destroy, not at the moment they are replaced.
         /// </summary>
         List<BufferInfo> BuffersToDelete = new List<BufferInfo>();
 
@@ -180,7 +180,7 @@ namespace Evergine.Framework.Graphics
                 {
                     if (meshInfoElement.BoundingBox.HasValue)
                     {
-                        if (!batchSetting.BoundingBox.HasValue)
+                        if (i == 0 || !batchSetting.BoundingBox.HasValue)
                         {
                             batchSetting.BoundingBox = meshInfoElement.BoundingBox.Value;
                         }
@@ -385,6 +385,17 @@ namespace Evergine.Framework.Graphics
         {
             base.Destroy();
             this.DestroyBuffers();
+
+            foreach (var bufferInfo in this.BuffersToDelete)
+            {
+                bufferInfo.Delete();
+            }
+
+            this.BuffersToDelete.Clear();
+            this.Buffer = null;
+            this.Buffers = null;
+            this.bufferData = IntPtr.Zero;
+            this.bufferCapacity = 0;
 
             Array.Clear(this.BatchSettings, 0, this.BatchSettings.Length);
             Array.Clear(this.batchElements, 0, this.batchElements.Length);
