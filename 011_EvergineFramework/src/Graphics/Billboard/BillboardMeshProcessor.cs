@@ -222,7 +222,7 @@ namespace Evergine.Framework.Graphics.Billboard
             batch.BillboardSampler = firstBillboardInfo.Sampler;
 
             // Keeps the texture's aspect on a unit quad. A 256x128 texture gives ratio 2 and scale
-            // (1, 0.5). A 128x256 texture gives ratio 0.5 and scale (2, 1).
+            // (1, 0.5). A 128x256 texture gives ratio 0.5 and scale (0.5, 1).
             var spriteRatio = (float)firstBillboardInfo.Texture.Description.Width / firstBillboardInfo.Texture.Description.Height;
             if (spriteRatio > 1)
             {
@@ -230,7 +230,7 @@ namespace Evergine.Framework.Graphics.Billboard
             }
             else
             {
-                baseScale.X = 1 / spriteRatio;
+                baseScale.X = spriteRatio;
             }
 
             BillboardInfo currentBillboardInfo = firstBillboardInfo;
@@ -435,6 +435,8 @@ namespace Evergine.Framework.Graphics.Billboard
         {
             if (this.BillboardCapacity < capacity)
             {
+                var previousData = this.data;
+                this.data = IntPtr.Zero;
                 this.DeleteInstancingBuffers();
 
                 this.BillboardCapacity = capacity;
@@ -460,7 +462,13 @@ namespace Evergine.Framework.Graphics.Billboard
                 // slots straight across.
                 this.data = System.Runtime.InteropServices.Marshal.AllocHGlobal((int)bufferDescription.SizeInBytes);
                 this.beginDataBtr = (BillboardInstancingData*)this.data;
-                this.currentDataPtr = this.beginDataBtr;
+                if (previousData != IntPtr.Zero)
+                {
+                    Unsafe.CopyBlock(this.data.ToPointer(), previousData.ToPointer(), (uint)(Unsafe.SizeOf<BillboardInstancingData>() * this.BillboardCount));
+                    System.Runtime.InteropServices.Marshal.FreeHGlobal(previousData);
+                }
+
+                this.currentDataPtr = this.beginDataBtr + this.BillboardCount;
             }
         }
 
