@@ -78,7 +78,7 @@ namespace Evergine.Framework.Graphics
         {
             // A unit quad in the XY plane from -1 to 1, with zero depth, is moved into world space
             // by the transform.
-            var bb = new BoundingBox(new Vector3(-1, -1, 0), new Vector3(2, 2, 0));
+            var bb = new BoundingBox(new Vector3(-1, -1, 0), new Vector3(1, 1, 0));
             bb.Transform(ref this.transform);
             this.boundingBox = bb;
         }
