@@ -465,13 +465,13 @@ namespace Evergine.Framework.Graphics
 
                 Matrix4x4.CreatePerspectiveOffCenter(min.X, max.X, max.Y, min.Y, xNear, xFar, true, out this.projection);
 
-                if (!this.IsClipDepthZeroToOne)
+                if (this.IsClipDepthZeroToOne)
                 {
                     this.renderProjection = this.projection;
                 }
                 else
                 {
-                    Matrix4x4.CreatePerspectiveOffCenter(min.X, max.X, min.Y, max.Y, xNear, xFar, false, out this.renderProjection);
+                    Matrix4x4.CreatePerspectiveOffCenter(min.X, max.X, max.Y, min.Y, xNear, xFar, false, out this.renderProjection);
                 }
             }
 
