@@ -287,9 +287,9 @@ namespace Evergine.Framework.Graphics
                 }
 
                 var ptrData = this.PtrData + this.StartOffset;
-                // The proxy's first CBufferInfo.Size bytes are copied only when its generation
-                // differs. Engine fields are then written over that copy.
-                if (this.proxyCBuffer != null && this.updateGeneration != this.proxyCBuffer.updateGeneration)
+                // The proxy's first CBufferInfo.Size bytes are copied when a new block is appended
+                // or when its generation differs. Engine fields are then written over that copy.
+                if (this.proxyCBuffer != null && (append || this.updateGeneration != this.proxyCBuffer.updateGeneration))
                 {
                     this.updateGeneration = this.proxyCBuffer.updateGeneration;
                     Unsafe.CopyBlock((void*)ptrData, (void*)this.proxyCBuffer.Data, this.CBufferInfo.Size);
