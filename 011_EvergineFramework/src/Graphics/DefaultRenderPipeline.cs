@@ -597,7 +597,7 @@ namespace Evergine.Framework.Graphics
             // has already reduced it.
             if (light.IsShadowEnabled)
             {
-                this.shadowMapProvider.ReduceShadowMapSlot(light.LightType);
+                this.shadowMapProvider?.ReduceShadowMapSlot(light.LightType);
             }
         }
 
