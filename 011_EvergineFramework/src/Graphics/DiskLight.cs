@@ -48,7 +48,7 @@ namespace Evergine.Framework.Graphics
         {
             Vector3 direction = this.Transform.Forward;
             Vector3 position = this.Transform.Position;
-            Vector3 furthestPoint = position - (direction * this.lightRange);
+            Vector3 furthestPoint = position + (direction * this.lightRange);
 
             Vector3 e = furthestPoint - position;
             float eDotE = Vector3.Dot(e, e);
