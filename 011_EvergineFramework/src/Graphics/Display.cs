@@ -51,7 +51,7 @@ namespace Evergine.Framework.Graphics
             {
                 // A hidden or zero-area surface counts as invisible. Width and Height then report
                 // 0, and InitFrame, Prepare and Present do nothing.
-                return this.isVisible && this.Surface.Width > 0 && this.Surface.Height > 0;
+                return this.isVisible && this.Surface?.Width > 0 && this.Surface?.Height > 0;
             }
 
             set
