@@ -740,6 +740,7 @@ namespace Evergine.Framework.Graphics
                                 batch.EndIndex = idxA - 1;
                                 batch.MeshProcessor = meshA.RenderFeature.ActiveMeshProcessors[lastMeshProcessorIdx];
                                 this.EmitBatch(ref batch);
+                                batchingInprogress = false;
                             }
                         }
 
