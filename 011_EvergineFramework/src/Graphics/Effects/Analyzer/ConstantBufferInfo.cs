@@ -63,7 +63,7 @@ public class ConstantBufferInfo : GraphicsResourceInfo
         hashCode = (hashCode * 397) ^ this.Slot;
         hashCode = (hashCode * 397) ^ this.Space;
         hashCode = (hashCode * 397) ^ (int)this.Size;
-        hashCode = (hashCode * 397) ^ this.Parameters.GetHashCode();
+        hashCode = (hashCode * 397) ^ this.Parameters.Length;
         return hashCode;
     }
 
