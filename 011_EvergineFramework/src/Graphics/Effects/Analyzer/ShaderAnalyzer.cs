@@ -1793,6 +1793,8 @@ namespace Evergine.Framework.Graphics.Effects.Analyzer
                 }
             }
 
+            visitedLibraries.Remove(include.Guid);
+
             // Preprocess include
             var blocks = this.ConcatCode(library.Item1.Blocks, activeDirectives);
             for (int j = 0; j < blocks.Count; j++)
@@ -2575,10 +2577,13 @@ namespace Evergine.Framework.Graphics.Effects.Analyzer
                     {
                         if (library.Item2.Count > 0)
                         {
-                            // Only the first include that is not matched directly is followed into
-                            // its dependencies; its result is returned, so later top-level
-                            // includes are not searched.
-                            return this.RecopileDirectivesInIncludes(library.Item2, expresionDirective, usedDirectives);
+                            // An include that is not matched directly is followed into its
+                            // dependencies; if they do not declare the directive, later top-level
+                            // includes are still searched.
+                            if (this.RecopileDirectivesInIncludes(library.Item2, expresionDirective, usedDirectives))
+                            {
+                                return true;
+                            }
                         }
                     }
                 }
