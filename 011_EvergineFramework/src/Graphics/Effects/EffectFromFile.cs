@@ -265,9 +265,12 @@ namespace Evergine.Framework.Graphics.Effects
         /// </returns>
         public override bool IsPassRequiredWithDirectives(string passName, string[] activeDirectives)
         {
-            // The result is not checked for null. An unknown pass name fails on the next line
-            // after the error has been traced.
+            // An unknown pass name is reported as not required after the error has been traced.
             var pass = this.FindPrecompiledPass(passName);
+            if (pass == null)
+            {
+                return false;
+            }
 
             string[] requiredWith = pass.RequiredWith;
             // A null RequiredWith means the pass always runs. Otherwise any one matching directive
