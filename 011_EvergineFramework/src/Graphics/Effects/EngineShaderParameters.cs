@@ -41,6 +41,7 @@ namespace Evergine.Framework.Graphics.Effects
         /// such call.
         /// </summary>
         private readonly Matrix4x4[] auxMatrices;
+        private Matrix4x4[] multiviewAuxMatrices;
         private readonly Vector4[] auxVector;
         public readonly DrawContext DrawContext;
 
@@ -283,8 +284,8 @@ namespace Evergine.Framework.Graphics.Effects
         }
 
         /// <summary>
-        /// The multiview branch returns MultiviewProjectionInverse while the single-view branch
-        /// returns a view-projection inverse.
+        /// Both branches return view-projection inverses; the multiview ones are computed from
+        /// MultiviewViewProjection into a reused array.
         /// </summary>
         public Matrix4x4[] MultiviewViewProjectionInverse
         {
@@ -292,7 +293,18 @@ namespace Evergine.Framework.Graphics.Effects
             {
                 if (this.DrawContext.IsMultiview)
                 {
-                    return this.DrawContext.MultiviewProjectionInverse;
+                    var viewProjection = this.DrawContext.MultiviewViewProjection;
+                    if (this.multiviewAuxMatrices == null || this.multiviewAuxMatrices.Length != viewProjection.Length)
+                    {
+                        this.multiviewAuxMatrices = new Matrix4x4[viewProjection.Length];
+                    }
+
+                    for (int i = 0; i < viewProjection.Length; i++)
+                    {
+                        this.multiviewAuxMatrices[i] = Matrix4x4.Invert(viewProjection[i]);
+                    }
+
+                    return this.multiviewAuxMatrices;
                 }
                 else
                 {
