@@ -74,9 +74,8 @@ namespace Evergine.Framework.Graphics.Effects
                         char after = m + i + 1 < haystack.Length ? haystack[m + i + 1] : ' ';
                         if (CheckBoundary(before, after))
                         {
-                            // A match found exactly at index needle.Length is reported as not
-                            // found.
-                            return m == needle.Length ? -1 : m;
+                            // A whole-word match is reported at its start index.
+                            return m;
                         }
                         else
                         {
