@@ -29,7 +29,7 @@ namespace Evergine.Framework.Graphics
                     this.RefreshData();
                 }
 
-                return this.data + this.Offset;
+                return this.ownData ? this.data : this.data + this.Offset;
             }
         }
 
