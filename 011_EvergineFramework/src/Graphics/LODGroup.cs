@@ -110,7 +110,7 @@ namespace Evergine.Framework.Graphics
             int newLOD = -1;
             // The first level whose threshold is below the coverage wins, so thresholds must be in
             // descending order. If none is below, -1 hides every level.
-            for (int i = 0; i < this.LOD.Count; ++i)
+            for (int i = 0; i < this.LOD.Count && i < this.levels.Length; ++i)
             {
                 if (this.LOD[i] < this.currentCoverage)
                 {
@@ -219,7 +219,7 @@ namespace Evergine.Framework.Graphics
 
                 if (childTransform3D != null)
                 {
-                    childMatrix *= childTransform3D.LocalTransform;
+                    childMatrix = childTransform3D.LocalTransform * childMatrix;
                 }
 
                 var childBounds = this.InitLODGroup(child, ref childMatrix, entries);
