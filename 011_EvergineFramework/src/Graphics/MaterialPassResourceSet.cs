@@ -83,6 +83,12 @@ namespace Evergine.Framework.Graphics
         {
             this.materialPassResources.ResourceSetChanged -= this.MaterialPassResources_ResourceSetChanged;
 
+            var effectResources = this.DrawContextMaterialResources?.EffectResources;
+            if (effectResources != null)
+            {
+                effectResources.TexturesChanged -= this.TextureUpdater_TexturesChanged;
+            }
+
             // Destroy frees both the sets waiting for disposal and the current one.
             this.DisposePendingResources();
 
@@ -175,8 +181,9 @@ namespace Evergine.Framework.Graphics
 
             if (resourceSetSource != null)
             {
-                // Subscribed again on every rebuild. The handler unsubscribes itself, so each
-                // subscription fires at most once.
+                // Subscribed again on every rebuild, removing any earlier subscription first so
+                // only one remains.
+                resourceSetSource.TexturesChanged -= this.TextureUpdater_TexturesChanged;
                 resourceSetSource.TexturesChanged += this.TextureUpdater_TexturesChanged;
             }
 
