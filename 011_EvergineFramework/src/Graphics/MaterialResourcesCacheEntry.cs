@@ -69,6 +69,18 @@ namespace Evergine.Framework.Graphics
             // if PipelineLayout was built, we need to refresh draw call cache entries
             if (this.isPipelineDirty)
             {
+                // Release the registrations made by the previous build before registering again.
+                for (int i = 0; this.PassResources is not null && i < this.PassResources.Length; i++)
+                {
+                    ref MaterialResourcesPerPass previousPass = ref this.PassResources[i];
+                    var previousMaterialInfo = previousPass.PassMaterialInfo;
+                    if (previousMaterialInfo != null)
+                    {
+                        previousPass.MaterialPassResourceSet = null;
+                        this.drawContext.DrawContextResources.UnregisterMaterialPass(previousMaterialInfo);
+                    }
+                }
+
                 RenderPass[] renderPasses = this.drawContext.RenderPath.Passes;
                 // Fills PassResources in place, possibly reallocating it, and replaces
                 // MaterialResourceSetters.
