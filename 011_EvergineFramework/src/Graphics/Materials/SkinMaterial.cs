@@ -511,12 +511,12 @@ namespace Evergine.Framework.Graphics.Materials
         {
             get
             {
-                return this.material.SamplerSlots[4].Sampler;
+                return this.material.SamplerSlots[3].Sampler;
             }
 
             set
             {
-                this.material.SetSampler(value, 4);
+                this.material.SetSampler(value, 3);
             }
         }
 
