@@ -86,7 +86,7 @@ namespace Evergine.Framework.Graphics
             this.viewProjectionInverse = Matrix4x4.Invert(this.viewProjection);
 
             this.renderViewProjection = Matrix4x4.Multiply(this.view, this.renderProjection);
-            this.renderProjectionInverse = Matrix4x4.Invert(this.renderProjection);
+            this.renderViewProjectionInverse = Matrix4x4.Invert(this.renderViewProjection);
 
             // The culling frustum comes from the unflipped view-projection, not the render one.
             this.boundingFrustum.SetMatrix(ref this.viewProjection);
