@@ -84,9 +84,9 @@ namespace Evergine.Framework.Graphics
         {
             var forward = this.Transform.Forward;
             var position = this.Transform.Position;
-            // The box is built around a segment that runs backwards along Forward by the effective
-            // range, not forwards.
-            var p0 = position - forward * this.internalRange;
+            // The box is built around a segment that runs forwards along Forward by the effective
+            // range.
+            var p0 = position + forward * this.internalRange;
             var delta = p0 - position;
             // For each axis this is sqrt(1 - d²/|d|²), the extent of a disc perpendicular to the
             // segment. With forward along Z it gives (1, 1, 0). A zero effective range makes the
@@ -137,12 +137,11 @@ namespace Evergine.Framework.Graphics
 
         public RectangleLight()
         {
-            // The setter refreshes falloff from the current width and height, which are still 0
-            // here. Assigning the fields directly afterwards skips a refresh, so internalRange
-            // stays equal to the range until width, height or range is set again.
-            this.LightRange = DefaultLightRange;
+            // The setter refreshes falloff from the current width and height, so they are
+            // assigned first.
             this.width = 3;
             this.height = 3;
+            this.LightRange = DefaultLightRange;
         }
 
         /// <inheritdoc />
