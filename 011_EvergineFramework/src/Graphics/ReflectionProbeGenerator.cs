@@ -142,6 +142,7 @@ namespace Evergine.Framework.Graphics
                 if (this.IsAttached)
                 {
                     this.RefreshProjection();
+                    this.RefreshViewProperties();
                 }
             }
         }
@@ -158,6 +159,7 @@ namespace Evergine.Framework.Graphics
                 if (this.IsAttached)
                 {
                     this.RefreshProjection();
+                    this.RefreshViewProperties();
                 }
             }
         }
