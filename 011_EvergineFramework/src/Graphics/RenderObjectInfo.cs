@@ -212,11 +212,12 @@ namespace Evergine.Framework.Graphics
             get => this.preTransform;
             set
             {
-                // Changing the pre-transform does not mark the bounding box dirty, so bounds
-                // follow Transform alone.
+                // Changing the pre-transform marks the bounding box dirty, so bounds follow
+                // both transforms.
                 if (!this.preTransform.Equals(ref value))
                 {
                     this.preTransform = value;
+                    this.isBoundingBoxDirty = true;
                 }
             }
         }
