@@ -87,7 +87,7 @@ namespace Evergine.Framework.Graphics.Sorting
             {
                 var renderMesh = renderObjects[i];
 
-                SortMode bias = SortMode.FrontToBack;
+                SortMode bias = renderMesh.SortMode;
                 ulong sortKey;
 
                 if (renderMesh.IsSortKeyDirty)
