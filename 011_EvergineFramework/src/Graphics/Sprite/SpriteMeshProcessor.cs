@@ -179,8 +179,8 @@ namespace Evergine.Framework.Graphics.Sprite
 
             // Update batch list with this batch
             ArrayHelpers.EnsureCapacityPo2(ref this.Batches, this.batchCount + 1);
-            // Must run before the batch pointer and writes, because growing the buffer frees the
-            // staging memory and rewinds currentDataPtr.
+            // Must run before the batch pointer and writes, because growing the buffer replaces
+            // the staging memory and moves currentDataPtr.
             this.CheckSpriteCapacity(this.spriteCount + batchElementCount);
 
             // Emit data to the instancing buffer of this batch
@@ -413,8 +413,16 @@ namespace Evergine.Framework.Graphics.Sprite
                 return;
             }
 
-            // Existing staged data is discarded, so growth during a frame drops sprites already
-            // written for earlier batches.
+            // Existing staged data is kept aside and copied into the new staging block, so
+            // growth during a frame keeps sprites already written for earlier batches.
+            IntPtr oldStaged = IntPtr.Zero;
+            int stagedBytes = this.spriteCount * Unsafe.SizeOf<SpriteInstancingData>();
+            if (stagedBytes > 0)
+            {
+                oldStaged = Marshal.AllocHGlobal(stagedBytes);
+                Unsafe.CopyBlock(oldStaged.ToPointer(), this.data, (uint)stagedBytes);
+            }
+
             this.DeleteInstancingBuffers();
 
             this.spriteCapacity = capacity;
@@ -434,6 +442,13 @@ namespace Evergine.Framework.Graphics.Sprite
             this.data = Marshal.AllocHGlobal((int)sizeInBytes).ToPointer();
             this.beginDataBtr = (SpriteInstancingData*)this.data;
             this.currentDataPtr = this.beginDataBtr;
+
+            if (stagedBytes > 0)
+            {
+                Unsafe.CopyBlock(this.data, oldStaged.ToPointer(), (uint)stagedBytes);
+                Marshal.FreeHGlobal(oldStaged);
+                this.currentDataPtr = this.beginDataBtr + this.spriteCount;
+            }
         }
 
         protected override void Destroy()
