@@ -10,9 +10,9 @@ namespace Evergine.Framework.Helpers.BoolEvaluation
 
         public ParserSettings(bool caseInsensitive)
         {
-            // Keys compare with invariant culture ignoring case, so "TRUE" and "True" both find
+            // Keys compare with invariant culture, ignoring case when caseInsensitive is set, so "TRUE" and "True" both find
             // the "true" literal.
-            this.KeyComparer = System.StringComparer.InvariantCultureIgnoreCase;
+            this.KeyComparer = caseInsensitive ? System.StringComparer.InvariantCultureIgnoreCase : System.StringComparer.InvariantCulture;
             this.identifiers = new Dictionary<string, Identifier>(this.KeyComparer);
             this.extensionMethods = new HashSet<MethodInfo>();
         }
