@@ -157,9 +157,8 @@ namespace Evergine.Framework.Managers
                 throw new ArgumentNullException(nameof(path));
             }
 
-            // Path loads always ask the service for a shared instance, even when forceNewInstance
-            // is true. The flag here only controls whether the reference is counted.
-            var loaded = this.assetService.Load<T>(path, false);
+            // A forced new instance is not counted here, so its lifetime stays with the caller.
+            var loaded = this.assetService.Load<T>(path, forceNewInstance);
 
             if (!forceNewInstance)
             {
