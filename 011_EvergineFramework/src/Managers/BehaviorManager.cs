@@ -151,9 +151,9 @@ namespace Evergine.Framework.Managers
                 throw new ArgumentNullException(nameof(behavior));
             }
 
-            // Removal requires all family bits to be supported. This is stricter than the add
-            // check, so a behavior added through a partial match is not removed here.
-            if ((behavior.Family & this.supportedBehavior) != behavior.Family)
+            // Removal requires any of the family bits to be supported, the same as the add
+            // check, so a behavior added through a partial match is removed here.
+            if ((behavior.Family & this.supportedBehavior) == 0)
             {
                 //// The behavior doesn't support the process it belongs.
                 return;
