@@ -190,7 +190,7 @@ namespace Evergine.Framework.Managers
             {
                 foreach (var entity in newEntities)
                 {
-                    this.InternalActivateEntity(entity);
+                    this.InternalActivateEntity(entity, false);
                 }
 
                 if (this.IsStarted)
@@ -590,7 +590,7 @@ namespace Evergine.Framework.Managers
             }
         }
 
-        private void InternalActivateEntity(Entity entity)
+        private void InternalActivateEntity(Entity entity, bool start = true)
         {
             // Handlers are subscribed only when attach succeeds, matching the unsubscription in
             // the destroy and detach paths.
@@ -605,7 +605,7 @@ namespace Evergine.Framework.Managers
 
                     // Started immediately only when the manager itself has already started;
                     // otherwise Start handles it later.
-                    if (entity.IsActivated && this.IsStarted)
+                    if (entity.IsActivated && this.IsStarted && start)
                     {
                         entity.BaseStart();
                     }
