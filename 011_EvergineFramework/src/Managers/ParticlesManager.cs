@@ -280,6 +280,16 @@ namespace Evergine.Framework.Managers
         /// </summary>
         private void RefreshIndexBuffer()
         {
+            // The replaced buffers are released unless a registered emitter's mesh still draws
+            // with them.
+            if (this.emitters.Count == 0)
+            {
+                this.SharedIndexBuffer?.Buffer?.Dispose();
+                this.SharedIndexBuffer?.Dispose();
+                this.SharedIndexShortBuffer?.Buffer?.Dispose();
+                this.SharedIndexShortBuffer?.Dispose();
+            }
+
             // Create index buffer
             var indices = new uint[this.particlesLimit * 6];
             var count = indices.Length;
