@@ -225,8 +225,8 @@ namespace Evergine.Framework.Managers
             // disabled, screen and virtual coordinates coincide.
             if (this.IsEnabled)
             {
-                var scaleTransform = Matrix4x4.CreateScale(new Vector3(this.ratioX, this.ratioY, 1));
-                var translation = Matrix4x4.CreateTranslation(new Vector3(-this.leftEdge, -this.topEdge, 0));
+                var scaleTransform = Matrix4x4.CreateScale(new Vector3(1 / this.ratioX, 1 / this.ratioY, 1));
+                var translation = Matrix4x4.CreateTranslation(new Vector3(this.leftEdge, this.topEdge, 0));
                 Matrix4x4.Multiply(ref scaleTransform, ref translation, out this.screenToVirtualTransform);
             }
             else
