@@ -340,7 +340,15 @@ namespace Evergine.Framework.Particles.Components
             this.ClearMeshData();
             if (this.sourceEntityId != Guid.Empty)
             {
-                this.SourceEntity = this.Managers.EntityManager.Find(this.sourceEntityId);
+                var entity = this.Managers.EntityManager.Find(this.sourceEntityId);
+                if (entity != null && entity == this.sourceEntity)
+                {
+                    this.RefreshMeshData();
+                }
+                else
+                {
+                    this.SourceEntity = entity;
+                }
             }
         }
 
@@ -413,9 +421,11 @@ namespace Evergine.Framework.Particles.Components
                     this.CreateMeshData();
                 }
             }
-            else
+            else if (this.IsAttached)
             {
-                this.ClearMeshData();
+                // The state handler stays hooked, so that mesh data is created again on reattach.
+                this.particlesManager.RemoveEntitySource(this.sourceEntity);
+                this.entityMeshData = null;
             }
         }
 
