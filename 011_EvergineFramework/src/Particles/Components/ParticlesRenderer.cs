@@ -111,13 +111,13 @@ namespace Evergine.Framework.Particles.Components
         /// </summary>
         private void RefreshMeshInfos()
         {
-            // The map is only cleared here, not unregistered. On activation, render objects added
-            // by an earlier update may still be registered.
-            this.meshInfos.Clear();
+            // Render objects added by an earlier update or activation are unregistered before the
+            // map is rebuilt.
+            this.ClearMeshInfos();
 
             foreach (var emitter in particleSystem.Emitters)
             {
-                var rli = new RenderMeshInfo(emitter.Mesh, emitter.Material.Material);
+                var rli = new RenderMeshInfo(emitter.Mesh, emitter.Material?.Material);
 
                 this.RenderManager.AddRenderObject(rli, this);
                 this.meshInfos.Add(emitter, rli);
