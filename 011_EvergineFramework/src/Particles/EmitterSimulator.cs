@@ -348,8 +348,10 @@ namespace Evergine.Framework.Particles
         public void BaseUnitialize()
         {
             this.IsInitialized = false;
-            // Only ForceChanged is unsubscribed here; ForceAdded and ForceRemoved stay attached.
+            // Force events are unsubscribed here.
+            this.particlesManager.ForceAdded -= this.OnForceAdded;
             this.particlesManager.ForceChanged -= this.OnForceChanged;
+            this.particlesManager.ForceRemoved -= this.OnForceRemoved;
             this.particlesManager.UnregisterParticleSystem(this);
             this.ClearMaterial();
             this.emitter.PropertyChanged -= this.OnPropertyChanged;
