@@ -305,6 +305,7 @@ namespace Evergine.Framework.Particles.Forces
             // force.
             if (this.sourceEntity == null)
             {
+                this.particlesManager.RefreshFoce(this);
                 return;
             }
 
@@ -321,6 +322,7 @@ namespace Evergine.Framework.Particles.Forces
             }
 
             this.entityData.RefreshEntity(this.sourceEntity);
+            this.particlesManager.RefreshFoce(this);
         }
 
         private void ClearEntity()
