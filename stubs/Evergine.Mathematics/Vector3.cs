@@ -80,6 +80,8 @@ namespace Evergine.Mathematics
 
         public static void DistanceSquared(ref Vector3 a, ref Vector3 b, out float result) => result = (a - b).LengthSquared();
 
+        public static void Distance(ref Vector3 a, ref Vector3 b, out float result) => result = (a - b).Length();
+
         public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(MathF.Min(a.X, b.X), MathF.Min(a.Y, b.Y), MathF.Min(a.Z, b.Z));
 
         public static void Min(ref Vector3 a, ref Vector3 b, out Vector3 result) => result = Min(a, b);

@@ -15,8 +15,8 @@ namespace Evergine.Framework.Particles.Spawn
         private float distanceAccumulated;
         private Vector3 lastEmitterPosition;
         /// <summary>
-        /// Square root of DistanceRate; it is multiplied by the squared distance moved, so both
-        /// setters must keep it in step with DistanceRate.
+        /// Square root of DistanceRate; the setter and the constructor keep it in step with
+        /// DistanceRate.
         /// </summary>
         private float distanceRateSqr;
         private float remainingTime;
@@ -82,11 +82,11 @@ namespace Evergine.Framework.Particles.Spawn
                 if (!this.firstEmit)
                 {
                     Vector3 currentPosition = emitter.Component.Transform.Position;
-                    Vector3.DistanceSquared(ref currentPosition, ref this.lastEmitterPosition, out float distance);
+                    Vector3.Distance(ref currentPosition, ref this.lastEmitterPosition, out float distance);
 
                     // The fractional part carries over between frames. For example, 2.7 plus a
                     // stored 0.4 gives 3.1, so 3 particles spawn and 0.1 is kept.
-                    float distanceSpawn = this.distanceRateSqr * distance + this.distanceAccumulated;
+                    float distanceSpawn = this.DistanceRate * distance + this.distanceAccumulated;
                     uint integerSpawnNumber = (uint)(distanceSpawn);
 
                     this.distanceAccumulated = distanceSpawn - integerSpawnNumber;
