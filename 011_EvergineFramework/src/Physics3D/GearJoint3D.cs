@@ -108,7 +108,7 @@ public class GearJoint3D : Joint3D<IGearJoint3D, GearJointDef3D>
             var connectedWorldOrientationInv = Quaternion.Inverse(this.connectedBody.Transform3D.Orientation);
             // Example: with identical orientations, worldToConnected is the identity and the
             // connected axis equals Axis.
-            Quaternion worldToConnected = worldOrientation * connectedWorldOrientationInv;
+            Quaternion worldToConnected = connectedWorldOrientationInv * worldOrientation;
             this.connectedAxis = Vector3.Transform(this.axis, worldToConnected);
         }
 
