@@ -88,8 +88,8 @@ public class HingeJoint3D : Joint3D<IHingeJoint3D, HingeJointDef3D>
     }
 
     /// <summary>
-    /// The setter clamps the value to at most the upper limit, so lower never exceeds upper. Set
-    /// the upper bound first when raising both.
+    /// The setter raises the upper limit to this value when it is lower, so lower never exceeds
+    /// upper.
     /// </summary>
     [RenderProperty(AttachToTag = 2, AttachToValue = true, ConverterType = typeof(FloatRadianToDegreeConverter))]
     public float LowerAngularLimit
@@ -97,9 +97,10 @@ public class HingeJoint3D : Joint3D<IHingeJoint3D, HingeJointDef3D>
         get => this.lowerAngularLimit;
         set
         {
-            // Example: with upper 0 and value 0.5, lower becomes 0. The upper default of 0 caps
-            // the first lower value that is set.
-            this.lowerAngularLimit = Math.Min(value, this.upperAngularLimit);
+            // Example: with upper 0 and value 0.5, lower becomes 0.5 and upper is raised to 0.5
+            // until the upper value is set.
+            this.lowerAngularLimit = value;
+            this.upperAngularLimit = Math.Max(this.upperAngularLimit, value);
             this.RefreshLimits();
         }
     }
