@@ -515,7 +515,7 @@ namespace Evergine.Framework.Physics3D
         }
 
         /// <summary>
-        /// Builds a frame whose first row is the normalized axis. The plane vectors are swapped so
+        /// Builds a frame whose first row is the normalized axis. The plane vectors follow in order so
         /// the rows keep one handedness; a = (1,0,0) gives rows (1,0,0), (0,1,0), (0,0,1).
         /// </summary>
         protected void GetFrameX(ref Vector3 a, ref Vector3 offset, out Matrix4x4 result)
@@ -527,7 +527,7 @@ namespace Evergine.Framework.Physics3D
             result.Translation = offset;
 
             Vector3 v1, v2;
-            this.GetPlaneVectors(ref xAxis, out v2, out v1);
+            this.GetPlaneVectors(ref xAxis, out v1, out v2);
 
             result.M11 = xAxis.X;
             result.M12 = xAxis.Y;
