@@ -244,7 +244,7 @@ namespace Evergine.Framework.Physics3D
                 if (this.rotationAxis != value)
                 {
                     this.rotationAxis = value;
-                    if (this.IsStarted)
+                    if (this.IsStarted && this.physicVehicle != null)
                     {
                         this.RefreshWheelConnectionPoints();
                     }
@@ -265,8 +265,9 @@ namespace Evergine.Framework.Physics3D
                     this.suspensionDirection = value;
 
                     // Before Start there may be no vehicle, and RefreshWheelConnectionPoints reads
-                    // physicVehicle without a null check, so it is only called after Start.
-                    if (this.IsStarted)
+                    // physicVehicle without a null check, so it is only called after Start and
+                    // with a vehicle.
+                    if (this.IsStarted && this.physicVehicle != null)
                     {
                         this.RefreshWheelConnectionPoints();
                     }
@@ -476,10 +477,10 @@ namespace Evergine.Framework.Physics3D
             // the final sign is decided only by that test.
             var rotationAxis = Vector3.TransformNormal(-this.RotationAxis, localToChassisMatrix);
 
-            var chassisForward = chassisTransform.WorldTransform.Forward;
+            var chassisForward = Vector3.Forward;
 
             // This side vector is taken from the chassis-space suspension direction and the
-            // chassis world forward vector.
+            // chassis forward vector in chassis space.
             var chassesSide = Vector3.Cross(suspensionDirectionLocal, chassisForward);
             float dotAxlewithSide = Vector3.Dot(chassesSide, rotationAxis);
             // The axle is made to point the same way as the side vector. Wheels on both sides of
