@@ -1077,7 +1077,10 @@ namespace Evergine.Framework.Physics3D
             {
                 for (int i = 0; i < this.colliders.Length; i++)
                 {
-                    this.physicBody.InternalBody.AddColliderShape(this.colliders[i]);
+                    if (this.colliders[i] != null)
+                    {
+                        this.physicBody.InternalBody.AddColliderShape(this.colliders[i]);
+                    }
                 }
             }
         }
@@ -1108,7 +1111,10 @@ namespace Evergine.Framework.Physics3D
                         this.Offset = this.offset;
                         for (int i = 0; i < this.colliders.Length; i++)
                         {
-                            this.colliders[i].LocalScaling = this.Transform3D.Scale;
+                            if (this.colliders[i] != null)
+                            {
+                                this.colliders[i].LocalScaling = this.Transform3D.Scale;
+                            }
                         }
 
                         this.RefreshShapeDimensions();
@@ -1136,7 +1142,10 @@ namespace Evergine.Framework.Physics3D
                                 this.Offset = this.offset;
                                 for (int i = 0; i < this.colliders.Length; i++)
                                 {
-                                    this.colliders[i].LocalScaling = this.Transform3D.Scale;
+                                    if (this.colliders[i] != null)
+                                    {
+                                        this.colliders[i].LocalScaling = this.Transform3D.Scale;
+                                    }
                                 }
 
                                 this.RefreshShapeDimensions();
@@ -1249,6 +1258,11 @@ namespace Evergine.Framework.Physics3D
         {
             // The bounding-box center is not added, since each mesh is placed by its own bone
             // transform.
+            if (this.colliders == null)
+            {
+                return;
+            }
+
             Matrix4x4 rotationoffsetTransform = this.RefreshOffsetTransform(this.Offset, this.orientationOffset, false);
 
             for (int i = 0; i < this.colliders.Length; i++)
