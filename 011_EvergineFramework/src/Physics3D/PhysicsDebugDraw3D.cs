@@ -70,7 +70,7 @@ namespace Evergine.Framework.Physics3D
         /// <inheritdoc/>
         protected override void Destroy()
         {
-            if (!this.renderManager.IsAttached)
+            if (this.renderManager.IsAttached)
             {
                 this.renderManager.RemoveRenderObject(this.lineBatch);
             }
