@@ -100,14 +100,14 @@ namespace Evergine.Framework.Physics3D
                     // Maps this body's local space into the connected body's local space, using
                     // position and orientation only, without scale.
                     Matrix4x4 localTransform = transformTransformer * connectedMapTransformer;
-                    // The unscaled anchor is mapped here, and the result goes to LocalAnchorB
-                    // without the connected body's scale.
-                    this.connectedAnchor = Vector3.Transform(this.anchor, localTransform);
+                    // The scaled anchor is mapped here, and the result is stored before the
+                    // connected body's scale, which is applied again for LocalAnchorB.
+                    this.connectedAnchor = Vector3.Transform(this.anchor * this.transform3D.Scale, localTransform) / this.connectedBody.Transform3D.Scale;
                 }
 
                 if (this.connectedBody != null)
                 {
-                    this.joint.LocalAnchorB = this.connectedAnchor;
+                    this.joint.LocalAnchorB = this.connectedAnchor * this.connectedBody.Transform3D.Scale;
                 }
             }
         }
