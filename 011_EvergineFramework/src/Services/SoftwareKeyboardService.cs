@@ -22,8 +22,10 @@ namespace Evergine.Framework.Services
             if (this.softwareKeyboardProvider != null)
             {
                 // Handlers are attached before Show so that a key press or close raised during
-                // showing is still forwarded. Each call adds one subscription, which RequestHide
+                // showing is still forwarded. At most one subscription is kept, which RequestHide
                 // removes.
+                this.softwareKeyboardProvider.OnKeyboardClosed -= this.ActiveSoftwareKeyboardProvider_OnKeyboardClosed;
+                this.softwareKeyboardProvider.OnKeyPressed -= this.ActiveSoftwareKeyboardProvider_OnKeyPressed;
                 this.softwareKeyboardProvider.OnKeyboardClosed += this.ActiveSoftwareKeyboardProvider_OnKeyboardClosed;
                 this.softwareKeyboardProvider.OnKeyPressed += this.ActiveSoftwareKeyboardProvider_OnKeyPressed;
                 this.softwareKeyboardProvider.Show();
