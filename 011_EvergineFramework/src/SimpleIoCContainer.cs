@@ -166,7 +166,14 @@ namespace Evergine.Framework
             // The first factory is read before the key is removed, so the same delegate can be
             // taken out of the base-type and interface lists.
             FactoryMethod factoryMethod = this.factoryMethodsRegistry[imp_type][0];
-            this.factoryMethodsRegistry.Remove(imp_type);
+            if (this.factoryMethodsRegistry[imp_type].Count == 1)
+            {
+                this.factoryMethodsRegistry.Remove(imp_type);
+            }
+            else
+            {
+                this.factoryMethodsRegistry[imp_type].Remove(factoryMethod);
+            }
             this.UnregisterSingletonOnImplementedTypes(imp_type, factoryMethod);
 
             this.CallInterceptorsWhenUnregistered(imp_type);
@@ -254,8 +261,14 @@ namespace Evergine.Framework
                     {
                         // Invoke constructor
                         resolving.Value = true;
-                        instance = this.InvokeBestConstructor(imp_type);
-                        resolving.Value = false;
+                        try
+                        {
+                            instance = this.InvokeBestConstructor(imp_type);
+                        }
+                        finally
+                        {
+                            resolving.Value = false;
+                        }
                         this.CallInterceptorsWhenInstanced(mapped_type, instance);
                     }
 
@@ -274,8 +287,15 @@ namespace Evergine.Framework
 
                     // Invoke constructor
                     resolving.Value = true;
-                    object instance = this.InvokeBestConstructor(imp_type);
-                    resolving.Value = false;
+                    object instance;
+                    try
+                    {
+                        instance = this.InvokeBestConstructor(imp_type);
+                    }
+                    finally
+                    {
+                        resolving.Value = false;
+                    }
                     this.CallInterceptorsWhenInstanced(mapped_type, instance);
                     return instance;
                 };
