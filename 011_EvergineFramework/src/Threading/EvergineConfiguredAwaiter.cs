@@ -88,7 +88,7 @@ namespace Evergine.Framework.Threading
                         },
                         CancellationToken.None,
                         TaskContinuationOptions.ExecuteSynchronously,
-                        TaskScheduler.Current);
+                        TaskScheduler.Default);
                     break;
             }
         }
