@@ -201,18 +201,21 @@ namespace Evergine.Framework.Threading
                 this.dependencies.Clear();
             }
 
-            this.scheduler.ReleaseWorkHandle(this);
-
-            if (this.parentWait)
+            if (this.parentWait && this.parent.countdownEvent.Signal())
             {
-                this.parent.countdownEvent.Signal();
+                this.scheduler.ReleaseWorkHandle(this.parent);
             }
 
             // Its own signal comes last, so a waiter wakes only after dependents are queued and
             // the parent has been signalled.
-            this.countdownEvent.Signal();
+            bool done = this.countdownEvent.Signal();
             this.work = null;
             this.workIndexed = null;
+
+            if (done)
+            {
+                this.scheduler.ReleaseWorkHandle(this);
+            }
         }
     }
 }
