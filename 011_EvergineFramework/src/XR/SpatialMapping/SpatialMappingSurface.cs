@@ -150,7 +150,7 @@ namespace Evergine.Framework.XR.SpatialMapping
             // destroyed.
             if (mesh != null)
             {
-                for (int i = 0; i < mesh.Buffers?.Length; i++)
+                for (int i = 0; i < mesh.VertexBuffers?.Length; i++)
                 {
                     var vertexBuffer = mesh.VertexBuffers[i];
 
@@ -196,7 +196,11 @@ namespace Evergine.Framework.XR.SpatialMapping
         protected virtual void Destroy()
         {
             this.DestroyMesh(this.mesh);
-            this.DestroyMesh(this.updatedMesh);
+            if (!object.ReferenceEquals(this.updatedMesh, this.mesh))
+            {
+                this.DestroyMesh(this.updatedMesh);
+            }
+
             // Nulled after freeing, so any later DestroyMesh call on these fields does nothing.
             this.mesh = null;
             this.updatedMesh = null;
