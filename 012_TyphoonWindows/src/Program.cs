@@ -113,16 +113,29 @@ namespace Typhoon.Windows
                 if (System.IO.File.Exists(appData))
                 {
                     string jsonData = System.IO.File.ReadAllText(appData);
-                    // A file holding the JSON literal null deserializes to null, and
-                    // CleanUpRecentFiles would then throw; malformed JSON throws into the catch
-                    // below.
-                    parserData = System.Text.Json.JsonSerializer
-                        .Deserialize<AppDataService>(jsonData,
-                                new System.Text.Json.JsonSerializerOptions()
-                                {
-                                    PropertyNameCaseInsensitive = true,
-                                });
-                    parserData.CleanUpRecentFiles();
+                    // A file holding the JSON literal null, or malformed JSON, falls back to
+                    // default app data.
+                    try
+                    {
+                        parserData = System.Text.Json.JsonSerializer
+                            .Deserialize<AppDataService>(jsonData,
+                                    new System.Text.Json.JsonSerializerOptions()
+                                    {
+                                        PropertyNameCaseInsensitive = true,
+                                    });
+                    }
+                    catch (System.Text.Json.JsonException)
+                    {
+                        parserData = null;
+                    }
+                    if (parserData != null)
+                    {
+                        parserData.CleanUpRecentFiles();
+                    }
+                    else
+                    {
+                        parserData = new AppDataService();
+                    }
 
                 }
                 else
