@@ -21,10 +21,9 @@ public class EPCExporter : IEPCExporter
         var name = Path.GetFileNameWithoutExtension(filePath);
         baseFile = Path.Combine(dir, name);
         this.pointCount = pointCount;
-        // Both scan arrays are required because the header writes one name and one position per
-        // scan.
-        this.scanNames = scanNames ?? throw new ArgumentNullException(nameof(scanNames));
-        this.scanPoints = scanPoints ?? throw new ArgumentNullException(nameof(scanPoints));
+        // The header writes one name and one position per scan; missing scan arrays mean no scans.
+        this.scanNames = scanNames ?? [];
+        this.scanPoints = scanPoints ?? [];
 
         // The header holds the total point count passed in here, not the count actually written
         // later.
