@@ -34,7 +34,7 @@ internal class EPCHeader : ICloudHeader
 
     internal static EPCHeader Read(string filePath)
     {
-        using var fs = new FileStream(filePath, FileMode.Open);
+        using var fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
         fs.Seek(0, SeekOrigin.Begin);
         return Read(fs);
     }
