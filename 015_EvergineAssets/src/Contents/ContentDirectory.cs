@@ -76,10 +76,17 @@ namespace Evergine.Assets.Contents
                 return parentDir;
             }
 
-            // CreateDirectory does not fail if the folder already exists. The new element is not
-            // added to SubDirectories here, so callers that need it listed must add it.
+            // CreateDirectory does not fail if the folder already exists. The new element is
+            // stored in SubDirectories, replacing any entry with the same name; an empty name
+            // stands for this folder itself and is not stored.
             _ = Directory.CreateDirectory(System.IO.Path.Combine(this.FullPath, name));
-            return new ContentDirectory(name, this);
+            var newDirectory = new ContentDirectory(name, this);
+            if (name.Length > 0)
+            {
+                this.SubDirectories[newDirectory.Name] = newDirectory;
+            }
+
+            return newDirectory;
         }
 
         /// <summary>
@@ -163,6 +170,7 @@ namespace Evergine.Assets.Contents
                 }
 
                 this.DirectoryInfo.MoveTo(newPath);
+                _ = this.ParentDirectory.SubDirectories.TryRemove(this.Name, out _);
                 _ = base.SetName(newName);
 
                 // InitValues replaces both child maps with empty ones, so CreateSubElements must
@@ -171,6 +179,8 @@ namespace Evergine.Assets.Contents
                 this.InitValues(newPath);
 
                 this.CreateSubElements();
+
+                _ = this.ParentDirectory.SubDirectories.TryAdd(this.Name, this);
             }
 
             return true;
