@@ -148,8 +148,10 @@ namespace Evergine.Assets.Contents
                 this.FileInfo.MoveTo(newPath);
                 this.FileInfo.Refresh();
 
-                // The parent's Files map stays keyed by the old name after this rename.
+                // The parent's Files map is rekeyed to the new name after this rename.
+                _ = this.ParentDirectory?.Files.TryRemove(this.Name, out _);
                 _ = base.SetName(newName);
+                _ = this.ParentDirectory?.Files.TryAdd(this.Name, this);
             }
 
             return true;
