@@ -164,10 +164,12 @@ namespace Evergine.Assets.Exporters
             // "&=" does not short-circuit, so the directory rename is still attempted after a
             // failed source file rename.
             var fileNameChanged = true;
+            var sourceFileRenamed = false;
 
             if (this.Asset is IAssetWithSource withSource)
             {
-                fileNameChanged &= withSource.SourceFile.SetName(name);
+                sourceFileRenamed = withSource.SourceFile.SetName(name);
+                fileNameChanged &= sourceFileRenamed;
             }
 
             if (this.Asset is IAssetWithDirectory withDirectory)
@@ -179,6 +181,13 @@ namespace Evergine.Assets.Exporters
 
             if (!fileNameChanged)
             {
+                this.Asset.Name = oldFileName;
+
+                if (sourceFileRenamed)
+                {
+                    ((IAssetWithSource)this.Asset).SourceFile.SetName(oldFileName);
+                }
+
                 // If the old meta file name cannot be restored, this throws instead of returning
                 // false.
                 if (!this.MetaFile.SetNameWithoutExtension(oldFileName))
