@@ -156,13 +156,17 @@ namespace Evergine.Editor.Launcher.Services
                 }
 
                 using var response = await httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead);
-                if (response.Content != null && response.Content.Headers.ContentLength > 0)
+                if (response.IsSuccessStatusCode && response.Content != null && response.Content.Headers.ContentLength > 0)
                 {
                     using var downloadStream = await response.Content.ReadAsStreamAsync();
-                    using (var fileStream = new FileStream(resourceFile, FileMode.Create))
+                    var tempFile = resourceFile + ".tmp";
+                    using (var fileStream = new FileStream(tempFile, FileMode.Create))
                     {
                         await downloadStream.CopyToAsync(fileStream);
                     }
+
+                    File.Copy(tempFile, resourceFile, true);
+                    File.Delete(tempFile);
 
                     if (response.Content.Headers.LastModified.HasValue)
                     {
