@@ -91,8 +91,13 @@ namespace Evergine.Editor.Launcher.Services
                     }
                     else
                     {
-                        // OutputDataReceived also fires with null Data when the stream closes; it
-                        // only gets traced here.
+                        // OutputDataReceived also fires with null Data when the stream closes,
+                        // meaning the editor ended its output without printing the token.
+                        if (ea.Data == null)
+                        {
+                            startTCS.TrySetResult(false);
+                        }
+
                         Trace.TraceInformation(ea.Data);
                     }
                 };
@@ -109,8 +114,7 @@ namespace Evergine.Editor.Launcher.Services
                 {
                     process.BeginOutputReadLine();
                     process.BeginErrorReadLine();
-                    // Waits only for the token; if the editor exits without printing it, this
-                    // await does not complete.
+                    // Waits for the token, or for the editor output to end without printing it.
                     await startTCS.Task.ConfigureAwait(false);
                 }
             }
