@@ -144,7 +144,10 @@ namespace Evergine.Editor.Launcher.Services
 
         private void AppService_OnCloseUpdate(object sender, EventArgs e)
         {
-            Process.Start(this.installerPath, "/silent -runAfterUpdate");
+            if (!string.IsNullOrEmpty(this.installerPath))
+            {
+                Process.Start(this.installerPath, "/silent -runAfterUpdate");
+            }
         }
 
         public Version GetCurrentVersion()
