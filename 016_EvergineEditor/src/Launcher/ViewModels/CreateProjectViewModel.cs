@@ -504,10 +504,7 @@ namespace Evergine.Editor.Launcher.ViewModels
 
                 // A version change discards the previous selection and starts again with the first
                 // required template.
-                this.currentSelectedTemplates = new List<ProjectTemplate>()
-                {
-                    this.AvailableTemplates.FirstOrDefault(x => x.IsRequired),
-                };
+                this.currentSelectedTemplates = this.AvailableTemplates.Where(x => x.IsRequired).Take(1).ToList();
 
                 this.SelectedTemplates = this.currentSelectedTemplates;
             }
