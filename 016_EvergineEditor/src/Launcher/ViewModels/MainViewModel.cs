@@ -202,9 +202,16 @@ namespace Evergine.Editor.Launcher.ViewModels
             }
             else
             {
-                var versions = await this.versionService.GetAvailableVersions();
-                this.LastVersion = versions.First();
-                this.CanUpdate = !this.LastVersion.Installed;
+                try
+                {
+                    var versions = await this.versionService.GetAvailableVersions();
+                    this.LastVersion = versions.First();
+                    this.CanUpdate = !this.LastVersion.Installed;
+                }
+                catch (Exception ex)
+                {
+                    this.logger.LogError(ex, "Exception trying to find the latest available version.");
+                }
             }
         }
 
