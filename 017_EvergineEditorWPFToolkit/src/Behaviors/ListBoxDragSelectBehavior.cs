@@ -134,6 +134,11 @@ namespace Evergine.Editor.WPF.Toolkit.Behaviors
                 var xType = x.VisualHit.GetType();
                 if (xType == typeof(ScrollViewer))
                 {
+                    if (this.adornerLayer == null)
+                    {
+                        this.CreateAdorner();
+                    }
+
                     Keyboard.Focus(this.AssociatedObject);
                     this.AssociatedObject.MouseLeftButtonUp += AssociatedObject_MouseLeftButtonUp;
                     this.AssociatedObject.MouseMove += AssociatedObject_MouseMove;
