@@ -80,6 +80,11 @@ namespace Evergine.Editor.WPF.Toolkit.Behaviors
         /// </summary>
         private async void PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
+            if (this.AssociatedObject.ContextMenu == null)
+            {
+                return;
+            }
+
             if (this.AssociatedObject.ContextMenu.DataContext == null)
             {
                 this.AssociatedObject.ContextMenu.DataContext = this.AssociatedObject.DataContext;
