@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
@@ -11,10 +12,10 @@ namespace Evergine.Editor.WPF.Toolkit.Controls
     public class ExtendedMenuItem : MenuItem
     {
         /// <summary>
-        /// The map is static and shared by every instance. An item stays listed under its group
-        /// until its Group changes.
+        /// The map is static and shared by every instance, and holds its items weakly. An item stays
+        /// listed under its group until its Group changes or it is collected.
         /// </summary>
-        private static Dictionary<string, List<ExtendedMenuItem>> itemsMap = null;
+        private static Dictionary<string, List<WeakReference<ExtendedMenuItem>>> itemsMap = null;
 
         public static readonly DependencyProperty GroupProperty = DependencyProperty.Register(
             "Group",
@@ -34,7 +35,7 @@ namespace Evergine.Editor.WPF.Toolkit.Controls
 
         static ExtendedMenuItem()
         {
-            itemsMap = new Dictionary<string, List<ExtendedMenuItem>>();
+            itemsMap = new Dictionary<string, List<WeakReference<ExtendedMenuItem>>>();
         }
 
         private void UpdateGroup(string oldValue, string newValue)
@@ -43,7 +44,7 @@ namespace Evergine.Editor.WPF.Toolkit.Controls
             {
                 if (itemsMap.ContainsKey(oldValue))
                 {
-                    itemsMap[oldValue].Remove(this);
+                    itemsMap[oldValue].RemoveAll(r => !r.TryGetTarget(out var item) || item == this);
                 }
             }
 
@@ -56,10 +57,11 @@ namespace Evergine.Editor.WPF.Toolkit.Controls
 
             if (!itemsMap.ContainsKey(newValue))
             {
-                itemsMap.Add(newValue, new List<ExtendedMenuItem>());
+                itemsMap.Add(newValue, new List<WeakReference<ExtendedMenuItem>>());
             }
 
-            itemsMap[newValue].Add(this);
+            itemsMap[newValue].RemoveAll(r => !r.TryGetTarget(out _));
+            itemsMap[newValue].Add(new WeakReference<ExtendedMenuItem>(this));
         }
 
         protected override void OnChecked(RoutedEventArgs e)
@@ -70,9 +72,9 @@ namespace Evergine.Editor.WPF.Toolkit.Controls
             // other item in the group.
             if (this.IsChecked && this.Group != null && itemsMap.TryGetValue(this.Group, out var groupItems))
             {
-                foreach (var item in groupItems)
+                foreach (var reference in groupItems)
                 {
-                    if (item != this)
+                    if (reference.TryGetTarget(out var item) && item != this)
                     {
                         item.IsChecked = false;
                     }
