@@ -35,9 +35,9 @@ namespace Evergine.Editor.WPF.Toolkit.Controls
         {
             if (e.Key == Key.Right || e.Key == Key.Left)
             {
-                // The caret index is read again when nothing is stored or a selection exists.
-                // Otherwise the stored index is kept.
-                if (!this.lastCaretIndex.HasValue || this.textBox.SelectionLength > 0)
+                // The caret index is read again when nothing is stored, a selection exists or the
+                // real caret has moved away from the stored index.
+                if (!this.lastCaretIndex.HasValue || this.textBox.SelectionLength > 0 || this.lastCaretIndex.Value != this.textBox.CaretIndex)
                 {
                     this.lastCaretIndex = this.textBox.CaretIndex;
                 }
