@@ -440,9 +440,9 @@ namespace Evergine.Project
                             }
                             else
                             {
-                                // OpenWrite does not truncate, so writing over a longer existing
-                                // file leaves its old trailing bytes in place.
-                                using (FileStream fs = File.OpenWrite(destFilePath))
+                                // Create truncates, so writing over a longer existing file
+                                // leaves none of its old bytes in place.
+                                using (FileStream fs = File.Create(destFilePath))
                                 {
                                     writerStream.CopyTo(fs);
                                 }
