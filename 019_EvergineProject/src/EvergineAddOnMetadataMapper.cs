@@ -75,8 +75,8 @@ namespace Evergine.Project
                 { OwnersKey, model.Owners },
                 { DescriptionKey, model.Description },
                 { IconKey, model.Icon },
-                { TagsKey, model.Tags?.Aggregate((t1, t2) => t1 + "," + t2) },
-                { NuGetsKey, model.Nugets?.Aggregate((n1, n2) => n1 + "," + n2) },
+                { TagsKey, model.Tags == null ? null : string.Join(",", model.Tags) },
+                { NuGetsKey, model.Nugets == null ? null : string.Join(",", model.Nugets) },
             };
         }
 
@@ -109,14 +109,14 @@ namespace Evergine.Project
                 model.Icon = icon;
             }
 
-            if (metadata.TryGetValue(TagsKey, out string tags))
+            if (metadata.TryGetValue(TagsKey, out string tags) && tags != null)
             {
                 // Empty items are dropped, so "a,,b" gives two tags; a null value for a present
-                // key throws.
+                // key is ignored.
                 model.Tags = tags.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
             }
 
-            if (metadata.TryGetValue(NuGetsKey, out string nugets))
+            if (metadata.TryGetValue(NuGetsKey, out string nugets) && nugets != null)
             {
                 model.Nugets = nugets.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
             }
