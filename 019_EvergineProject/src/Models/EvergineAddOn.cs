@@ -160,6 +160,7 @@ namespace Evergine.Project.Models
             bool installed = false;
             while (!installed)
             {
+                bool lockTaken = false;
                 try
                 {
                     var lockFile = Path.Combine(addOnInstallPath, ".install");
@@ -169,6 +170,7 @@ namespace Evergine.Project.Models
                     // when the holder closes it.
                     using (var mutex = new FileStream(lockFile, FileMode.Create, FileAccess.ReadWrite, FileShare.None, 8192, FileOptions.DeleteOnClose))
                     {
+                        lockTaken = true;
                         // This is checked again after the lock is taken. A concurrent installer
                         // may have finished while this one was waiting, and then the download and
                         // extraction are skipped.
@@ -201,7 +203,7 @@ namespace Evergine.Project.Models
 
                     installed = true;
                 }
-                catch (IOException)
+                catch (IOException) when (!lockTaken)
                 {   
                     await Task.Delay(1000);
                 }
