@@ -93,7 +93,7 @@ namespace Evergine.Project.Models
                 }
                 catch (IOException)
                 {
-                    if (downloaded)
+                    if (downloaded || pendingRetries <= 1)
                     {
                         throw;
                     }
