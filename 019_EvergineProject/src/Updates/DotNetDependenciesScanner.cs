@@ -72,8 +72,8 @@ namespace Evergine.Project.Updates
                 throw new InvalidOperationException("One project expected in dependency graph");
             }
 
-            // Only the first project in the graph is used; any others are ignored.
-            var project = graph.Projects[0];
+            // Only the root project of the graph is used; any others are ignored.
+            var project = graph.Restore.Any() ? graph.GetProjectSpec(graph.Restore.First()) : graph.Projects[0];
 
             // Run the nuget restore
             Process dotnet = Process.Start(new ProcessStartInfo("dotnet")
@@ -85,6 +85,10 @@ namespace Evergine.Project.Updates
             });
 
             dotnet.WaitForExit();
+            if (dotnet.ExitCode != 0)
+            {
+                throw new InvalidOperationException($"dotnet restore failed with exit code {dotnet.ExitCode}");
+            }
             
             // Load the result package lock file
             return LockFileUtilities.GetLockFile(Path.Combine(project.RestoreMetadata.OutputPath, LockFileName), NullLogger.Instance);
