@@ -843,6 +843,12 @@ namespace Evergine.Components.Graphics3D
             for (int i = 0; i < this.renderMeshes?.Length; i++)
             {
                 var mesh = this.MeshComponent.Meshes[i];
+                if (this.MeshComponent.Model.Materials == null ||
+                    this.MeshComponent.Model.Materials.Count <= mesh.MaterialIndex)
+                {
+                    continue;
+                }
+
                 var fileMaterialName = this.MeshComponent.Model.Materials[mesh.MaterialIndex].Item1;
                 if (materialComponent.AsignedTo == fileMaterialName ||
                     (string.IsNullOrEmpty(fileMaterialName) && isRoot))
