@@ -35,9 +35,9 @@ namespace Evergine.Framework.Assets.Importers
                     resource.Header.Id = Guid.Parse(idArray[1].Trim());
                 }
 
-                // Data starts after the id line; the extra 3 bytes assume a fixed line ending plus
-                // leading byte mark, so a line of 40 bytes puts data at offset 43.
-                this.headerPosition = Encoding.UTF8.GetByteCount(idLine) + 3;
+                // Data starts after the id line and its line break, counted in raw bytes from
+                // the start of the stream.
+                this.headerPosition = EvergineSceneImporter.FindDataStart(stream);
             }
         }
 

@@ -42,7 +42,7 @@ namespace Evergine.Framework.Assets.Importers
             }
         }
 
-        private static long FindDataStart(Stream stream)
+        internal static long FindDataStart(Stream stream)
         {
             stream.Seek(0, SeekOrigin.Begin);
             int b = stream.ReadByte();
