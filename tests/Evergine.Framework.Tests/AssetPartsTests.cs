@@ -125,5 +125,18 @@ Children: []
             Assert.Equal("Input", output.ReferencedInput);
             Assert.Equal(0.5f, output.ScaleFactor);
         }
+
+        [Fact]
+        public void SceneFileWithUnixLineBreaksImportsItsItems()
+        {
+            var id = Guid.NewGuid();
+            var text = $"Id: {id}\nItems:\n  - !Evergine.Framework.Assets.AssetSources.Entities.EntityItemModel,Evergine.Framework\n    Name: Camera\n    Components: []\n    Children: []\n";
+            var stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(text));
+
+            var source = Assert.IsType<SceneSource>(AssetImportManager.ImportAssetSource(new AssetStream("main" + EvergineAssetFileExtensions.SceneFileExtension, stream), importData: true));
+
+            Assert.Equal(id, source.Id);
+            Assert.Equal("Camera", Assert.IsType<EntityItemModel>(Assert.Single(source.SceneData.Items)).Name);
+        }
     }
 }
