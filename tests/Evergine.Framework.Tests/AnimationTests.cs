@@ -1,6 +1,7 @@
 using Evergine.Framework.Animation;
 using Evergine.Framework.Graphics;
 using Evergine.Mathematics;
+using System.Linq;
 using Xunit;
 
 namespace Evergine.Framework.Tests
@@ -72,6 +73,31 @@ namespace Evergine.Framework.Tests
             var expected = Quaternion.CreateFromAxisAngle(Vector3.UnitY, MathHelper.PiOver2 / 2);
             Assert.Equal(expected.Y, rotation.Y, 4);
             Assert.Equal(expected.W, rotation.W, 4);
+        }
+
+        private class TestApplication : Application
+        {
+        }
+
+        [Fact]
+        public void ClipEventsFireOnceWhenALoopWrapsAndNotWhileTimeStands()
+        {
+            _ = new TestApplication();
+            var clip = new AnimationClip { Duration = 1 };
+            foreach (var time in new[] { 0.05f, 0.5f, 0.95f })
+            {
+                clip.Events.Add(time, new AnimationKeyframeEvent { Time = time });
+            }
+
+            var context = new AnimationTrackContext();
+            var sample = new AnimationSample();
+            clip.GetSample(0.9f, sample, context);
+
+            clip.GetSample(0.1f, sample, context, loopCount: 1);
+            Assert.Equal(new[] { 0.95f, 0.05f }, sample.Events.Select(e => e.Time));
+
+            clip.GetSample(0.1f, sample, context, loopCount: 1);
+            Assert.Empty(sample.Events);
         }
     }
 }
