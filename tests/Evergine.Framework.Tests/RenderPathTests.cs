@@ -168,5 +168,51 @@ namespace Evergine.Framework.Tests
             var draw = Assert.Single(draws);
             Assert.Equal(6u, draw.Arguments[0]);
         }
+    
+
+        [Fact]
+        public void TextureIsSetByNameInASlotAfterAStructuredBuffer()
+        {
+            const string source = @"
+[Begin_ResourceLayout]
+    StructuredBuffer<float4> Points : register(t0);
+    Texture2D Diffuse : register(t1);
+    SamplerState Sampler : register(s0);
+[End_ResourceLayout]
+
+[Begin_Pass:Default]
+    [Profile 10_0]
+    [Entrypoints VS=VS PS=PS]
+
+    float4 VS(float3 position : POSITION) : SV_POSITION
+    {
+        return float4(position, 1) + Points[0];
+    }
+
+    float4 PS(float4 position : SV_POSITION) : SV_Target
+    {
+        return Diffuse.Sample(Sampler, position.xy);
+    }
+[End_Pass]";
+            var graphicsContext = new DX11GraphicsContext();
+            graphicsContext.CreateDevice();
+            var material = new Material(new EffectFromCode(graphicsContext, source));
+            var description = new TextureDescription
+            {
+                Type = TextureType.Texture2D,
+                Format = PixelFormat.R8G8B8A8_UNorm,
+                Width = 4,
+                Height = 4,
+                Depth = 1,
+                ArraySize = 1,
+                MipLevels = 1,
+                Flags = TextureFlags.ShaderResource,
+            };
+            var texture = graphicsContext.Factory.CreateTexture(ref description);
+
+            material.SetTextureValue(texture, "Diffuse");
+
+            Assert.Same(texture, material.TextureSlots[1].Texture);
+        }
     }
 }
