@@ -214,5 +214,17 @@ namespace Evergine.Framework.Tests
 
             Assert.Same(texture, material.TextureSlots[1].Texture);
         }
+    
+
+        [Fact]
+        public void DiskLightBoxCoversTheSpaceInFrontOfIt()
+        {
+            var light = new DiskLight { LightRange = 10, Transform = new Transform3D() };
+
+            light.ComputeBoundingBox(out var box);
+
+            Assert.Equal(ContainmentType.Contains, box.Contains(light.Transform.Forward * 5));
+            Assert.Equal(ContainmentType.Disjoint, box.Contains(light.Transform.Backward * 5));
+        }
     }
 }
