@@ -121,9 +121,9 @@ namespace Evergine.Framework.Physics3D
 
             set
             {
-                // Clamped to the current upper limit; setting a lower limit above it leaves both
-                // limits equal.
-                this.lowerLinearLimit = Math.Min(value, this.upperLinearLimit);
+                // Setting a lower limit above the upper one raises the upper limit to it.
+                this.lowerLinearLimit = value;
+                this.upperLinearLimit = Math.Max(this.upperLinearLimit, value);
                 this.RefreshLinearLimits();
             }
         }
@@ -138,8 +138,7 @@ namespace Evergine.Framework.Physics3D
 
             set
             {
-                // Clamped to the current lower limit. Because both default to zero, set the upper
-                // limit first when both are positive, or the lower one is pinned to zero.
+                // Clamped to the current lower limit.
                 this.upperLinearLimit = Math.Max(value, this.lowerLinearLimit);
                 this.RefreshLinearLimits();
             }
@@ -174,7 +173,8 @@ namespace Evergine.Framework.Physics3D
 
             set
             {
-                this.lowerAngularLimit = Math.Min(value, this.upperAngularLimit);
+                this.lowerAngularLimit = value;
+                this.upperAngularLimit = Math.Max(this.upperAngularLimit, value);
                 this.RefreshAngularLimits();
             }
         }
