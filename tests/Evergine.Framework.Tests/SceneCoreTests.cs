@@ -47,6 +47,17 @@ namespace Evergine.Framework.Tests
             public Transform3D Transform;
         }
 
+        private class Settings
+        {
+        }
+
+        private class SettingsUser
+        {
+            public SettingsUser(Settings settings)
+            {
+            }
+        }
+
         private class SceneFactory : IAssetSourceFactory
         {
             public Guid? AssetId => new Guid("d9b7de4a-30d1-4f16-8ba1-c4caba4ba85b");
@@ -213,6 +224,18 @@ namespace Evergine.Framework.Tests
             childTransform.Position = new Vector3(4, 4, 5);
             Assert.Equal(new Vector3(2, 2, 0), childTransform.LocalPosition);
             Assert.Same(scene.Managers.EntityManager.Find("parent.child"), childTransform.Owner);
+        }
+
+        [Fact]
+        public void ServiceResolvesOnceItsMissingDependencyIsRegistered()
+        {
+            var container = new Container();
+            container.Register<SettingsUser>();
+
+            // Without its dependency there is no suitable constructor; registered later, it resolves.
+            Assert.Throws<InvalidOperationException>(() => container.Resolve<SettingsUser>());
+            container.RegisterInstance(new Settings());
+            Assert.NotNull(container.Resolve<SettingsUser>());
         }
     }
 }
