@@ -149,5 +149,23 @@ float4 PS(float4 position : SV_Position) : SV_Target
             Assert.Equal(3f, emitter.SizeCurveArray[128], 4);
             Assert.Equal(2f, emitter.SizeCurveArray[224], 4);
         }
+
+        [Fact]
+        public void DistanceSpawnEmitsItsRateForEachUnitMoved()
+        {
+            var application = new TestApplication();
+            var graphicsContext = new DX11GraphicsContext();
+            graphicsContext.CreateDevice();
+            application.Container.RegisterInstance<GraphicsContext>(graphicsContext);
+            var transform = new Transform3D();
+            var emitter = new ParticlesEmitter(new ParticleEmitterDescription(), graphicsContext, new AssetsService());
+            var simulator = new CPUEmitterSimulator(new ParticlesComponent { Transform = transform }, emitter);
+            var spawn = new DistanceSpawn(new SpawnDistanceDescription { DistanceRate = 10 });
+
+            // The first frame only records the position; moving 2 units then spawns 10 per unit.
+            Assert.Equal(0u, spawn.SpawnParticles(TimeSpan.FromSeconds(0.1), simulator));
+            transform.Position = new Vector3(0, 0, 2);
+            Assert.Equal(20u, spawn.SpawnParticles(TimeSpan.FromSeconds(0.1), simulator));
+        }
     }
 }
