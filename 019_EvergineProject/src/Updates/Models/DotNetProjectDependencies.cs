@@ -25,11 +25,12 @@ namespace Evergine.Project.Updates.Models
         {
             foreach (var lockFileLibrary in this.LockFile.Libraries)
             {
-                // Only the first project's first target framework is checked. When graph, project
+                // Only the root project's first target framework is checked. When graph, project
                 // or framework is missing, the comparison yields null, so the library is treated
                 // as explicit.
+                var project = this.Graph.Restore.Any() ? this.Graph.GetProjectSpec(this.Graph.Restore.First()) : this.Graph.Projects.FirstOrDefault();
                 var isTransitive =
-                    this.Graph.Projects.FirstOrDefault()?.TargetFrameworks.FirstOrDefault()?.Dependencies?.Any(graph => graph.Name == lockFileLibrary.Name) == false;
+                    project?.TargetFrameworks.FirstOrDefault()?.Dependencies?.Any(graph => graph.Name == lockFileLibrary.Name) == false;
 
                 this.PackageReferences.Add(new PackageReference(lockFileLibrary.Name, lockFileLibrary.Version.ToString())
                 {
