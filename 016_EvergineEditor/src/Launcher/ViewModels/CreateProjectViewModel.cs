@@ -455,7 +455,14 @@ namespace Evergine.Editor.Launcher.ViewModels
         /// </summary>
         private async void VersionService_InstalledVersionsChanged(object sender, EventArgs e)
         {
-            await this.InitializeAsync();
+            try
+            {
+                await this.InitializeAsync();
+            }
+            catch (Exception ex)
+            {
+                this.logger.LogError(ex, "Exception reloading the available versions.");
+            }
         }
 
         private bool SupportPointInProjectName()
