@@ -63,6 +63,18 @@ namespace Evergine.Assets.Tests
         }
 
         [Fact]
+        public async Task RenamedAssetCanBeDeleted()
+        {
+            this.AddAsset(string.Empty, "notes.txt", new FileMetaFile(new FileSource()), "hello");
+            var item = this.ExtractContent().Assets.Single();
+
+            Assert.True(item.SetName("readme.txt"));
+            await item.Delete();
+
+            Assert.Empty(Directory.GetFiles(this.content.FullPath));
+        }
+
+        [Fact]
         public async Task FontExportReadsBackTheAtlasOfItsCharset()
         {
             var font = new FontMetaFile(new FontSource { FontInfo = new FontInfoPart { Charset = "\"ABC\"", MinGlyphSize = 16 } });
