@@ -1,3 +1,4 @@
+using System.IO.Compression;
 using Xunit;
 
 namespace Evergine.Project.Cli.UnitTests;
@@ -79,6 +80,24 @@ public class CommandTests
         env.Run("profiles", "remove", "Linux");
         Assert.Equal("[\"Windows\"]", env.Run("profiles", "list", "-s").Output);
         Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(env.Project), "MyGame.Linux.sln")));
+    }
+
+    [Fact]
+    public void ProfilesAddOverwritesAnExistingBinaryFileWhole()
+    {
+        using var env = new LocalSource();
+        env.InstallVersion();
+        var template = Path.Combine(env.Home, ".evergine", "Evergine.Editor", LocalSource.Version, "Templates", "Linux_Default.zip");
+        using (var zip = ZipFile.Open(template, ZipArchiveMode.Update))
+        using (var entry = new StreamWriter(zip.CreateEntry("icon.ico").Open()))
+        {
+            entry.Write("new");
+        }
+
+        var icon = Path.Combine(Path.GetDirectoryName(env.Project), "icon.ico");
+        File.WriteAllText(icon, "older and longer");
+        Assert.Equal(0, env.Run("profiles", "add", "Linux", "--name", "Linux").ExitCode);
+        Assert.Equal("new", File.ReadAllText(icon));
     }
 
     [Fact]
