@@ -67,6 +67,32 @@ namespace Evergine.GaussianSplatting.Tests
         }
 
         [Fact]
+        public void CompressedPLY_TwoBandSHIsReadPerSplat()
+        {
+            // Two splats with 24 SH bytes each: 8 R, then 8 G, then 8 B coefficients.
+            string header = "ply\nformat binary_little_endian 1.0\nelement chunk 1\n" +
+                string.Concat("min_x min_y min_z max_x max_y max_z min_scale_x min_scale_y min_scale_z max_scale_x max_scale_y max_scale_z".Split(' ').Select(p => $"property float {p}\n")) +
+                "element vertex 2\n" +
+                string.Concat("packed_position packed_rotation packed_scale packed_color".Split(' ').Select(p => $"property uint {p}\n")) +
+                "element sh 2\n" +
+                string.Concat(Enumerable.Range(0, 24).Select(i => $"property uchar f_rest_{i}\n")) +
+                "end_header\n";
+            byte[] sh = Enumerable.Range(1, 48).Select(i => (byte)i).ToArray();
+            var stream = new MemoryStream(Encoding.ASCII.GetBytes(header).Concat(new byte[48 + 32]).Concat(sh).ToArray());
+
+            var scene = Load(new CompressedPLYScene(), stream);
+
+            Assert.Equal(2u, scene.SceneSHBands);
+            var expected = new byte[45];
+            for (int c = 0; c < 3; c++)
+            {
+                Array.Copy(sh, 24 + (c * 8), expected, c * 15, 8);
+            }
+
+            Assert.Equal(expected, scene.GetSHData().Slice(45, 45).ToArray());
+        }
+
+        [Fact]
         public void PLY_AsciiVertexIsRead()
         {
             string text = "ply\nformat ascii 1.0\nelement vertex 1\n" +
