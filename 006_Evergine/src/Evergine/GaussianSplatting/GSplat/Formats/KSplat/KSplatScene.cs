@@ -617,7 +617,11 @@ namespace Evergine.GaussianSplatting.GSplat.Formats.KSplat
         {
             // The array is pinned so the returned address stays valid while native code reads it.
             // The handle is freed in Dispose.
-            this.centersGCHandle = GCHandle.Alloc(this.centers, GCHandleType.Pinned);
+            if (!this.centersGCHandle.IsAllocated)
+            {
+                this.centersGCHandle = GCHandle.Alloc(this.centers, GCHandleType.Pinned);
+            }
+
             centersDataPtr = this.centersGCHandle.AddrOfPinnedObject();
             centersDataSize = (uint)(this.centers.Length * Marshal.SizeOf<Vector3>());
             layoutDescription = CentersLayout;
@@ -631,7 +635,11 @@ namespace Evergine.GaussianSplatting.GSplat.Formats.KSplat
         {
             // This is pinned for the sorter, which keeps reading centres through the raw pointer,
             // with a stride of 12 bytes per Vector3.
-            this.centersGCHandle = GCHandle.Alloc(this.centers, GCHandleType.Pinned);
+            if (!this.centersGCHandle.IsAllocated)
+            {
+                this.centersGCHandle = GCHandle.Alloc(this.centers, GCHandleType.Pinned);
+            }
+
             this.splatSorter.Init(
                 this.centersGCHandle.AddrOfPinnedObject(),
                 (uint)Marshal.SizeOf<Vector3>(),
