@@ -395,7 +395,11 @@ public class Lcc2Scene : GSplatScene
     {
         // The pinned handle keeps the centres array from moving while native code reads it;
         // Dispose frees it.
-        this.centersGCHandle = GCHandle.Alloc(this.centers, GCHandleType.Pinned);
+        if (!this.centersGCHandle.IsAllocated)
+        {
+            this.centersGCHandle = GCHandle.Alloc(this.centers, GCHandleType.Pinned);
+        }
+
         centersDataPtr = this.centersGCHandle.AddrOfPinnedObject();
         centersDataSize = (uint)(this.NumSplats * Marshal.SizeOf<Vector3>());
         layoutDescription = CentersLayout;
@@ -405,9 +409,12 @@ public class Lcc2Scene : GSplatScene
 
     protected override void SetupSorterInternal()
     {
-        // Allocating again overwrites the handle field, so only the latest handle is freed in
-        // Dispose.
-        this.centersGCHandle = GCHandle.Alloc(this.centers, GCHandleType.Pinned);
+        // The handle is shared with GetCentersData and freed in Dispose.
+        if (!this.centersGCHandle.IsAllocated)
+        {
+            this.centersGCHandle = GCHandle.Alloc(this.centers, GCHandleType.Pinned);
+        }
+
         this.splatSorter.Init(
           this.centersGCHandle.AddrOfPinnedObject(),
           (uint)Marshal.SizeOf<Vector3>(),
