@@ -161,6 +161,20 @@ END-ISO-10303-21;
             await Assert.ThrowsAsync<FormatException>(() => IFCRuntime.Instance.Read(text));
         }
 
+        [Fact]
+        public async Task ColourMapColoursEachPolygonalFaceWithAllItsTriangles()
+        {
+            // A second slab of two four-corner faces, each triangulated into two triangles.
+            var model = await ReadAsync("$", "0.", "#60=IFCINDEXEDPOLYGONALFACE((1,2,3,4));\n#61=IFCINDEXEDPOLYGONALFACE((4,3,2,1));\n" +
+                "#62=IFCPOLYGONALFACESET(#20,.F.,(#60,#61),$);\n#63=IFCSHAPEREPRESENTATION($,'Body','Tessellation',(#62));\n#64=IFCPRODUCTDEFINITIONSHAPE($,$,(#63));\n" +
+                "#65=IFCSLAB('3O2Fr$t4X7Zf8NOew3FLOH',$,'Slab',$,$,#13,#64,$,.FLOOR.);\n" +
+                "#66=IFCCOLOURRGBLIST(((1.,0.,0.),(0.,0.,1.)));\n#67=IFCINDEXEDCOLOURMAP(#62,$,#66,(2,1));");
+
+            var mesh = model.MeshContainers.SelectMany(c => c.Meshes).Single(m => m.VertexBuffers[0].VertexCount == 12);
+            var colors = ReadVertices(mesh).Select(v => v.Color).ToArray();
+            Assert.Equal(Enumerable.Repeat(new Color(0, 0, 255, 255), 6).Concat(Enumerable.Repeat(new Color(255, 0, 0, 255), 6)), colors);
+        }
+
         private class Vector3Comparer : System.Collections.Generic.IEqualityComparer<Vector3>
         {
             public bool Equals(Vector3 a, Vector3 b) => Vector3.Distance(a, b) < 1e-4f;
