@@ -136,6 +136,30 @@ namespace Evergine.GaussianSplatting.Tests
         }
 
         [Fact]
+        public void KSplat_SplatOfASectionWithoutHarmonicsGetsZeroHarmonics()
+        {
+            // Two uncompressed sections of one splat: degree 0 (44 bytes), then degree 1 (44 + 9 floats).
+            byte[] file = new byte[4096 + 2048 + 44 + 80];
+            file[1] = 1;
+            BinaryPrimitives.WriteUInt32LittleEndian(file.AsSpan(4), 2);
+            BinaryPrimitives.WriteUInt32LittleEndian(file.AsSpan(16), 2);
+            for (int section = 0; section < 2; section++)
+            {
+                foreach (int offset in new[] { 0, 4, 8, 12, 32 })
+                {
+                    BinaryPrimitives.WriteUInt32LittleEndian(file.AsSpan(4096 + (section * 1024) + offset), 1);
+                }
+            }
+
+            BinaryPrimitives.WriteUInt16LittleEndian(file.AsSpan(4096 + 1024 + 40), 1);
+
+            Span<byte> sh = Load(new KSplatScene(), new MemoryStream(file)).GetSHData();
+
+            // Zero is quantized as 128 in [-4, 4]; the first splat has no coefficient of its own.
+            Assert.All(sh.Slice(0, 45).ToArray(), b => Assert.Equal(128, b));
+        }
+
+        [Fact]
         public void Spz_ZstdStreamsAreReadInSceneAxes()
         {
             // One splat at (1, 2, 3) in the file's axes, 12 fractional bits.
