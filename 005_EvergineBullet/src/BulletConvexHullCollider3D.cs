@@ -49,6 +49,7 @@ namespace Evergine.Bullet
                 this.CreateShape();
                 this.Shape.UserObject = this;
                 this.RefreshShapeDimension();
+                this.FireOnShapeInstanceChanged();
             }
         }
 
