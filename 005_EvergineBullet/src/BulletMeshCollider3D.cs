@@ -40,6 +40,7 @@ namespace Evergine.Bullet
             {
                 this.mesh = value;
                 this.CreateShape();
+                this.Shape.UserObject = this;
                 this.Shape.LocalScaling = this.scaling;
                 this.FireOnShapeInstanceChanged();
             }
