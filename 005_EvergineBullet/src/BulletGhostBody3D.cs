@@ -42,7 +42,7 @@ namespace Evergine.Bullet
                     Restitution = bodyDef.Restitution,
                     UserObject = this,
                     CollisionShape = this.collider.InternalShape,
-                    WorldTransform = Matrix4x4.CreateFromTRS(bodyDef.Position * this.Simulation3D.PhysicWorldResolution, bodyDef.Orientation, Vector3.One) * bodyDef.CenterOfMassOffset,
+                    WorldTransform = bodyDef.CenterOfMassOffset * Matrix4x4.CreateFromTRS(bodyDef.Position * this.Simulation3D.PhysicWorldResolution, bodyDef.Orientation, Vector3.One),
                 };
 
             // The base class works through physicBody, so it must point at the same object.
