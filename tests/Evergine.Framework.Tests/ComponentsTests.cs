@@ -1,8 +1,12 @@
 using Evergine.Common.Graphics;
+using Evergine.Components.Fonts;
 using Evergine.Components.Primitives;
 using Evergine.DirectX11;
+using Evergine.Framework.Assets.AssetParts.Fonts;
 using Evergine.Framework.Graphics;
+using Evergine.Framework.Graphics.Effects;
 using Evergine.Framework.Managers;
+using Evergine.Framework.Services;
 using Xunit;
 
 namespace Evergine.Framework.Tests
@@ -12,6 +16,43 @@ namespace Evergine.Framework.Tests
     /// </summary>
     public class ComponentsTests
     {
+        // The resource layout the SDFText decorator writes, with passes that do nothing.
+        private const string TextEffect = @"
+[Begin_ResourceLayout]
+    cbuffer PerDrawCall : register(b0)
+    {
+        float4x4 World : packoffset(c0);
+    };
+    cbuffer PerCamera : register(b1)
+    {
+        float4x4 ViewProj : packoffset(c0);
+    };
+    cbuffer Parameters : register(b2)
+    {
+        float4 ForegroundColor : packoffset(c0.x);
+        float2 TextureSize : packoffset(c1.x);
+        float PxRange : packoffset(c1.z);
+        float Thickness : packoffset(c1.w);
+    };
+    Texture2D GlyphTexture : register(t0);
+    SamplerState GlyphSampler : register(s0);
+[End_ResourceLayout]
+
+[Begin_Pass:Default]
+    [Profile 10_0]
+    [Entrypoints VS=VS PS=PS]
+
+    float4 VS(float4 position : POSITION) : SV_POSITION
+    {
+        return position;
+    }
+
+    float4 PS(float4 position : SV_POSITION) : SV_Target
+    {
+        return position;
+    }
+[End_Pass]";
+
         private class TestApplication : Application
         {
         }
@@ -49,6 +90,40 @@ namespace Evergine.Framework.Tests
             bigger.Size = 1;
             Assert.Same(first.Model, bigger.Model);
             Assert.True(biggerBuffer.Disposed);
+        }
+
+        [Fact]
+        public void TextCutWithAnEllipsisPastAFullBlockOfGlyphsIsBuilt()
+        {
+            var application = new TestApplication();
+            var graphicsContext = new DX11GraphicsContext();
+            application.Container.RegisterInstance<GraphicsContext>(graphicsContext);
+            var assets = new AssetsService();
+            application.Container.RegisterInstance(assets);
+            assets.RegisterInstance<Effect>(new EffectFromCode(graphicsContext, TextEffect) { Id = DefaultResourcesIDs.MSDFTextEffectID });
+            Glyph Glyph(char c) => new Glyph { Unicode = c, Advance = 0.1f, PlaneBounds = new Planebounds(), AtlasBounds = new Atlasbounds() };
+            var font = new Font
+            {
+                AtlasData = new MSDFSchema
+                {
+                    atlas = new Atlas { width = 1, height = 1 },
+                    metrics = new Metrics { emSize = 1, lineHeight = 1 },
+                    glyphs = new[] { Glyph('a'), Glyph('.') },
+                    kerning = new Kerning[0],
+                },
+            };
+
+            // Lines are 0.75 high, so the box holds two lines of 15 glyphs; the third line does
+            // not fit and "..." ends the second: 33 glyphs, one more than the first block of 32.
+            var text = new Text3DMesh { Font = font, Size = new Evergine.Mathematics.Vector2(8, 1.5f), Text = "aaaaaaaaaaaaaaa\naaaaaaaaaaaaaaa\naaa" };
+            var scene = new Scene();
+            var entityManager = new EntityManager();
+            scene.Managers.AddManager(entityManager);
+            entityManager.Add(new Entity("text").AddComponent(new Transform3D()).AddComponent(text));
+            scene.Initialize();
+
+            // Two triangles per glyph.
+            Assert.Equal(66, text.Model.MeshContainers[0].Meshes[0].PrimitiveCount);
         }
     }
 }
