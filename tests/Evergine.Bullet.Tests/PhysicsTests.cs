@@ -49,5 +49,28 @@ namespace Evergine.Bullet.Tests
             Assert.False(physics.RayCast(ref away, 100).Succeeded);
             Assert.False(physics.RayCast(ref ray, 3).Succeeded);
         }
+
+        [Fact]
+        public void CentralForceActsLikeTheSameForceAtTheCentreAtAnyWorldResolution()
+        {
+            _ = new TestApplication();
+            var central = new RigidBody3D();
+            var atCentre = new RigidBody3D();
+            var scene = new Scene();
+            var entityManager = new EntityManager();
+            scene.Managers.AddManager(entityManager);
+            scene.Managers.AddManager(new BulletPhysicManager3D { PhysicWorldResolution = 10 });
+            entityManager.Add(new Entity("a").AddComponent(new Transform3D()).AddComponent(new BoxCollider3D()).AddComponent(central));
+            entityManager.Add(new Entity("b").AddComponent(new Transform3D { LocalPosition = new Vector3(5, 0, 0) }).AddComponent(new BoxCollider3D()).AddComponent(atCentre));
+            scene.Initialize();
+            scene.Start();
+
+            central.ApplyForce(Vector3.UnitX);
+            atCentre.ApplyForceAtPosition(Vector3.UnitX, new Vector3(5, 0, 0));
+            ((IRigidBody3D)central.InternalBody).IntegrateVelocities(1);
+            ((IRigidBody3D)atCentre.InternalBody).IntegrateVelocities(1);
+            Assert.NotEqual(Vector3.Zero, central.LinearVelocity);
+            Assert.Equal(atCentre.LinearVelocity, central.LinearVelocity);
+        }
     }
 }
