@@ -1936,6 +1936,8 @@ namespace Evergine.Framework.Graphics.Effects.Analyzer
                 }
             }
 
+            visitedLibraries.Remove(include.Guid);
+
             return false;
         }
 
@@ -1994,6 +1996,8 @@ namespace Evergine.Framework.Graphics.Effects.Analyzer
                     }
                 }
             }
+
+            visitedLibraries.Remove(include.Guid);
 
             return false;
         }
