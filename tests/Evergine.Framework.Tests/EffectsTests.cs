@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using Evergine.Common.Graphics;
 using Evergine.Framework.Graphics.Effects.Analyzer;
@@ -96,6 +98,29 @@ float4 PixelFunction(VS_OUT input) : SV_Target
 
             Assert.Equal(Codes.Error, result.Code);
             Assert.Contains("consecutives slots", result.Message);
+        }
+
+        [Fact]
+        public void LibrariesThatShareADependencyArePreprocessed()
+        {
+            // The effect includes A, which includes B and D; B includes D as well.
+            var libraries = new Dictionary<Guid, ShaderAnalyzer>();
+            ShaderAnalyzer Read(string source)
+            {
+                var analyzer = new ShaderAnalyzer { ExternalLibraryResolver = l => (libraries[l.Guid].LibrarySection, libraries[l.Guid].Includes) };
+                Assert.True(analyzer.ReadSource(source).Code == Codes.Ok);
+                return analyzer;
+            }
+
+            const string A = "00000000-0000-0000-0000-00000000000a", B = "00000000-0000-0000-0000-00000000000b", D = "00000000-0000-0000-0000-00000000000d";
+            libraries[Guid.Parse(D)] = Read("[Begin_Library]\nfloat Shared() { return 1; }\n[End_Library]");
+            libraries[Guid.Parse(B)] = Read($"[Include_Library B_D {D}]\n[Begin_Library]\nfloat FromB() {{ return Shared(); }}\n[End_Library]");
+            libraries[Guid.Parse(A)] = Read($"[Include_Library A_B {B}]\n[Include_Library A_D {D}]\n[Begin_Library]\nfloat FromA() {{ return FromB(); }}\n[End_Library]");
+
+            var shader = Read($"[Include_Library A {A}]\n" + Source).Preprocess("Default", new[] { "LIT" });
+
+            Assert.Contains("float FromA()", shader.ShaderCode);
+            Assert.Contains("float Shared()", shader.ShaderCode);
         }
     }
 }
