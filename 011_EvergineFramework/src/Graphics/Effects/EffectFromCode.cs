@@ -237,9 +237,12 @@ namespace Evergine.Framework.Graphics.Effects
         /// </returns>
         public override bool IsPassRequiredWithDirectives(string passName, string[] activeDirectives)
         {
-            // FindPass is called without a null check. An unknown pass name therefore fails here
-            // rather than returning false.
+            // An unknown pass name is reported as not required.
             var pass = this.analyzer.FindPass(passName);
+            if (pass == null)
+            {
+                return false;
+            }
 
             // A pass with no RequiredWith list is always required. Otherwise one matching active
             // directive is enough, and a null directive list gives false.
