@@ -168,7 +168,6 @@ namespace Evergine.Framework.Tests
             var draw = Assert.Single(draws);
             Assert.Equal(6u, draw.Arguments[0]);
         }
-    
 
         [Fact]
         public void TextureIsSetByNameInASlotAfterAStructuredBuffer()
@@ -214,7 +213,7 @@ namespace Evergine.Framework.Tests
 
             Assert.Same(texture, material.TextureSlots[1].Texture);
         }
-    
+
 
         [Fact]
         public void DiskLightBoxCoversTheSpaceInFrontOfIt()
@@ -225,6 +224,67 @@ namespace Evergine.Framework.Tests
 
             Assert.Equal(ContainmentType.Contains, box.Contains(light.Transform.Forward * 5));
             Assert.Equal(ContainmentType.Disjoint, box.Contains(light.Transform.Backward * 5));
+        }
+
+        [Fact]
+        public void BackToFrontLayersStaySortedBackToFrontOnLaterFrames()
+        {
+            var application = new TestApplication();
+            var graphicsContext = new DX11GraphicsContext();
+            graphicsContext.CreateDevice();
+            application.Container.RegisterInstance<GraphicsContext>(graphicsContext);
+            var presenter = new GraphicsPresenter();
+            application.Container.RegisterInstance(presenter);
+            application.Container.RegisterInstance(new AssetsService());
+
+            var layer = new RenderLayerDescription
+            {
+                RenderState = new RenderStateDescription
+                {
+                    RasterizerState = RasterizerStates.CullBack,
+                    BlendState = BlendStates.Opaque,
+                    DepthStencilState = DepthStencilStates.ReadWrite,
+                },
+                SortMode = SortMode.BackToFront,
+            };
+
+            var scene = new Scene();
+            scene.Managers.AddManager(new EntityManager());
+            scene.Managers.EntityManager.Add(new Entity("camera")
+                .AddComponent(new Transform3D { LocalPosition = new Vector3(0, 0, 5) })
+                .AddComponent(new Camera3D { FrameBuffer = CreateFrameBuffer(graphicsContext) }));
+
+            // The near triangle is added first; both share a material and are not batched.
+            var material = new Material(new EffectFromCode(graphicsContext, ColorEffect)) { LayerDescription = layer };
+            var meshes = new List<Mesh>();
+            foreach (var z in new[] { 0f, -3f })
+            {
+                var mesh = CreateTriangle(graphicsContext);
+                mesh.AllowBatching = false;
+                meshes.Add(mesh);
+                scene.Managers.EntityManager.Add(new Entity()
+                    .AddComponent(new Transform3D { LocalPosition = new Vector3(0, 0, z) })
+                    .AddComponent(new MeshComponent { Model = new Model($"triangle{z}", mesh) })
+                    .AddComponent(new MaterialComponent { Material = material })
+                    .AddComponent(new MeshRenderer()));
+            }
+
+            scene.Initialize();
+            scene.Start();
+            var queue = (DX11CommandQueue)presenter.GraphicsCommandQueue;
+            for (int frame = 0; frame < 2; frame++)
+            {
+                scene.Update(TimeSpan.FromMilliseconds(16));
+                application.DrawFrame(TimeSpan.FromMilliseconds(16));
+                scene.Draw(TimeSpan.FromMilliseconds(16));
+                queue.Submit();
+            }
+
+            // On the second frame the far triangle is still drawn first.
+            var drawn = queue.Submitted.SelectMany(c => c.Commands)
+                .Where(c => c.Name == "SetVertexBuffers")
+                .Select(c => ((Common.Graphics.Buffer[])c.Arguments[0])[0]);
+            Assert.Equal(new[] { meshes[1].VertexBuffers[0].Buffer, meshes[0].VertexBuffers[0].Buffer }, drawn);
         }
     }
 }
