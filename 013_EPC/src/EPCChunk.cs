@@ -24,7 +24,7 @@ internal class EPCChunk
 
     internal static unsafe EPCChunk Read(string filePath)
     {
-        using var fs = new FileStream(filePath, FileMode.Open);
+        using var fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
         fs.Seek(0, SeekOrigin.Begin);
         return Read(fs);
     }
