@@ -191,6 +191,43 @@ public class ViewJobsTests
     }
 
     [Fact]
+    public void PanGoesOnWithTheWorldOriginBehindTheCamera()
+    {
+        using var host = new TestHost();
+        var transform = UserInput.Component<Camera3D>(host, "MainCamera").Transform;
+        void Pan()
+        {
+            UserInput.Move(host, new Vector2(400, 300));
+            UserInput.Down(host, MouseButtons.Middle);
+            UserInput.Move(host, new Vector2(450, 300));
+            UserInput.Up(host, MouseButtons.Middle);
+        }
+
+        Pan();
+        // Past the origin, looking away from it: the drag plane through the origin is behind.
+        transform.Position = transform.WorldTransform.Forward * 10;
+        var start = transform.Position;
+        Pan();
+        Assert.True(Math.Abs(Vector3.Dot(transform.Position - start, transform.WorldTransform.Right)) > 0.01f);
+    }
+
+    [Fact]
+    public void OrthographicZoomInStopsShortOfAnEmptyView()
+    {
+        using var host = new TestHost();
+        var camera = UserInput.Component<Camera3D>(host, "MainCamera");
+        UserInput.Key(host, Keys.V);
+        host.Frames(30);
+        UserInput.Move(host, new Vector2(400, 300));
+        for (int i = 0; i < 12; i++)
+        {
+            UserInput.Scroll(host, MouseScrollDirections.Up);
+        }
+
+        Assert.InRange(camera.Projection.M22, float.MinValue, -float.Epsilon);
+    }
+
+    [Fact]
     public void GizmoDragMovesTheSelectedItemAsOneUndoableStep()
     {
         using var host = new TestHost(OpenTests.WritePcd(Box));
