@@ -2,6 +2,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 using Evergine.Framework.Graphics;
 using Evergine.Mathematics;
 using Typhoon.Features.Manipulation;
+using Typhoon.Features.Measurement.Commands;
 using Typhoon.Features.Undo;
 using Typhoon.Features.Versioning;
 using Xunit;
@@ -31,6 +32,22 @@ public class JobsTests
         Assert.Equal(Vector3.One, transform.Scale);
         undo.Do(new ManipulationCommand(transform, Vector3.Zero, Quaternion.Identity, Vector3.One, new Vector3(0, 9, 0), Quaternion.Identity, Vector3.One));
         Assert.False(undo.CanRedo);
+    }
+
+    [Fact]
+    public void DroppingTheMeasureStepsKeepsAnUndoneMoveToRedo()
+    {
+        var undo = new UndoService(NullLoggerFactory.Instance);
+        var transform = new Transform3D();
+        undo.Do(new MeasureCommandBase());
+        undo.Do(new ManipulationCommand(transform, Vector3.Zero, Quaternion.Identity, Vector3.One, new Vector3(1, 2, 3), Quaternion.Identity, Vector3.One));
+        undo.Undo();
+
+        // Switching a measuring tool off drops its steps.
+        undo.Clear<MeasureCommandBase>();
+        Assert.False(undo.CanUndo);
+        undo.Redo();
+        Assert.Equal(new Vector3(1, 2, 3), transform.Position);
     }
 
     [Theory]
