@@ -27,7 +27,7 @@ namespace Evergine.Framework.Physics3D
         protected Transform3D usedTransform;
 
         [BindComponent(isExactType: false, source: BindComponentSource.Owner, isRequired: false)]
-        protected BaseModel ev;
+        protected BaseModel ownerModel;
 
         protected float margin;
 
@@ -88,9 +88,9 @@ namespace Evergine.Framework.Physics3D
             {
                 // The model's bounding-box center is added so the offset is measured from the
                 // visual center, not the model's local origin.
-                if (this.ev?.BoundingBox != null)
+                if (this.ownerModel?.BoundingBox != null)
                 {
-                    return this.offset + this.ev.BoundingBox.Value.Center;
+                    return this.offset + this.ownerModel.BoundingBox.Value.Center;
                 }
 
                 return this.offset;
@@ -128,9 +128,9 @@ namespace Evergine.Framework.Physics3D
 
         protected override bool OnAttached()
         {
-            if (this.ev != null)
+            if (this.ownerModel != null)
             {
-                this.ev.Refreshed += this.OnModelRefreshed;
+                this.ownerModel.Refreshed += this.OnModelRefreshed;
             }
 
             return base.OnAttached();
@@ -152,9 +152,9 @@ namespace Evergine.Framework.Physics3D
 
         private void DestroyCollider()
         {
-            if (this.ev != null)
+            if (this.ownerModel != null)
             {
-                this.ev.Refreshed -= this.OnModelRefreshed;
+                this.ownerModel.Refreshed -= this.OnModelRefreshed;
             }
 
             this.RemoveCollider();
@@ -417,9 +417,9 @@ namespace Evergine.Framework.Physics3D
         {
             Matrix4x4 result = Matrix4x4.Identity;
 
-            if (centerBBox && this.ev != null && this.ev.BoundingBox != null)
+            if (centerBBox && this.ownerModel != null && this.ownerModel.BoundingBox != null)
             {
-                initialOffset += this.ev.BoundingBox.Value.Center;
+                initialOffset += this.ownerModel.BoundingBox.Value.Center;
             }
             
             bool hasOffset = initialOffset != Vector3.Zero;
@@ -618,11 +618,11 @@ namespace Evergine.Framework.Physics3D
             {
                 Vector3 finalSize = this.size;
 
-                if (this.ev != null && this.ev.BoundingBox != null)
+                if (this.ownerModel != null && this.ownerModel.BoundingBox != null)
                 {
                     // Size works as a multiplier of the model's full extent; for example Size
                     // (1,1,1) on a 2x4x2 model gives a 2x4x2 box.
-                    finalSize *= this.ev.BoundingBox.Value.HalfExtent * 2;
+                    finalSize *= this.ownerModel.BoundingBox.Value.HalfExtent * 2;
                 }
 
                 this.physicColliderShape.Size = finalSize;
@@ -730,9 +730,9 @@ namespace Evergine.Framework.Physics3D
                 float finalRadius = this.radius;
                 float finalHeight = this.height;
 
-                if (this.ev != null && this.ev.BoundingBox != null)
+                if (this.ownerModel != null && this.ownerModel.BoundingBox != null)
                 {
-                    var bbox = this.ev.BoundingBox.Value.HalfExtent * 2;
+                    var bbox = this.ownerModel.BoundingBox.Value.HalfExtent * 2;
                     // The radius follows the wider horizontal extent and the height the vertical
                     // one; a 2x4x3 model with radius 0.5 gives radius 1.5 and height 4 times
                     // Height.
@@ -848,9 +848,9 @@ namespace Evergine.Framework.Physics3D
                 float finalRadius = this.radius;
                 float finalHeight = this.height;
 
-                if (this.ev != null && this.ev.BoundingBox != null)
+                if (this.ownerModel != null && this.ownerModel.BoundingBox != null)
                 {
-                    var bbox = this.ev.BoundingBox.Value.HalfExtent * 2;
+                    var bbox = this.ownerModel.BoundingBox.Value.HalfExtent * 2;
                     finalRadius *= Math.Max(bbox.X, bbox.Z);
                     finalHeight *= bbox.Y;
                 }
@@ -959,9 +959,9 @@ namespace Evergine.Framework.Physics3D
                 float finalRadius = this.radius;
                 float finalHeight = this.height;
 
-                if (this.ev != null && this.ev.BoundingBox != null)
+                if (this.ownerModel != null && this.ownerModel.BoundingBox != null)
                 {
-                    var bbox = this.ev.BoundingBox.Value.HalfExtent * 2;
+                    var bbox = this.ownerModel.BoundingBox.Value.HalfExtent * 2;
                     finalRadius *= Math.Max(bbox.X, bbox.Z);
                     finalHeight *= bbox.Y;
                 }
@@ -1325,9 +1325,9 @@ namespace Evergine.Framework.Physics3D
             {
                 Vector3 finalSize = this.Transform3D.Scale;
 
-                if (this.ev != null && this.ev.BoundingBox != null)
+                if (this.ownerModel != null && this.ownerModel.BoundingBox != null)
                 {
-                    finalSize *= this.ev.BoundingBox.Value.HalfExtent * 2;
+                    finalSize *= this.ownerModel.BoundingBox.Value.HalfExtent * 2;
                 }
 
                 // Uses the largest scaled axis; for example radius 0.5, scale (1,2,1) and a 1x1x1
@@ -1350,9 +1350,9 @@ namespace Evergine.Framework.Physics3D
             {
                 float finalRadius = this.radius;
 
-                if (this.ev != null && this.ev.BoundingBox != null)
+                if (this.ownerModel != null && this.ownerModel.BoundingBox != null)
                 {
-                    Vector3 finalSize = this.ev.BoundingBox.Value.HalfExtent * 2;
+                    Vector3 finalSize = this.ownerModel.BoundingBox.Value.HalfExtent * 2;
                     // The largest bounding-box extent is used so the sphere covers the model's
                     // longest side.
                     finalRadius *= Math.Max(finalSize.X, Math.Max(finalSize.Y, finalSize.Z));
