@@ -117,13 +117,13 @@ namespace Evergine.Framework.Particles.Components
 
             foreach (var emitter in particleSystem.Emitters)
             {
-                var rli = new RenderMeshInfo(emitter.Mesh, emitter.Material?.Material);
+                var meshInfo = new RenderMeshInfo(emitter.Mesh, emitter.Material?.Material);
 
-                this.RenderManager.AddRenderObject(rli, this);
-                this.meshInfos.Add(emitter, rli);
+                this.RenderManager.AddRenderObject(meshInfo, this);
+                this.meshInfos.Add(emitter, meshInfo);
 
                 // Enabled on creation, but Draw sets this again every frame.
-                rli.IsEnabled = true;
+                meshInfo.IsEnabled = true;
             }
         }
 
@@ -136,9 +136,9 @@ namespace Evergine.Framework.Particles.Components
 
             // The render objects are only disabled, not removed, so reactivating keeps them
             // registered.
-            foreach (var avm in this.meshInfos)
+            foreach (var meshInfoPair in this.meshInfos)
             {
-                avm.Value.IsEnabled = false;
+                meshInfoPair.Value.IsEnabled = false;
             }
         }
 
