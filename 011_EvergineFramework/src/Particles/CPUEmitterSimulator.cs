@@ -428,7 +428,7 @@ namespace Evergine.Framework.Particles
             this.deadParticles = this.maxParticles;
 
             // Create vertex buffer
-            var bufferDescriptionQuad1 = new BufferDescription()
+            var particleBufferDescription = new BufferDescription()
             {
                 Flags = BufferFlags.VertexBuffer | BufferFlags.ShaderResource,
                 Usage = ResourceUsage.Dynamic,
@@ -436,7 +436,7 @@ namespace Evergine.Framework.Particles
                 StructureByteStride = 0,
                 SizeInBytes = StructSizeVertex * 4 * this.emitter.MaxParticles,
             };
-            this.particleBufferA = this.graphicsContext.Factory.CreateBuffer(ref bufferDescriptionQuad1);
+            this.particleBufferA = this.graphicsContext.Factory.CreateBuffer(ref particleBufferDescription);
 
             // Create quad vertex buffer (UV Coords)
             var bufferDescriptionQuad = new BufferDescription()
@@ -473,7 +473,7 @@ namespace Evergine.Framework.Particles
         {
             // Offsets must match the ParticleVertex memory layout. Colour sits at 16 and the
             // scalar at 12 fills the padding after the 12-byte position, giving a 48-byte stride.
-            LayoutDescription layoutQuad1 = new LayoutDescription()
+            LayoutDescription particleLayout = new LayoutDescription()
             {
                 Elements =
                 {
@@ -490,7 +490,7 @@ namespace Evergine.Framework.Particles
                 Stride = 48,
             };
 
-            VertexBuffer vertexBufferQuad1 = new VertexBuffer(this.particleBufferA, layoutQuad1);
+            VertexBuffer particleVertexBuffer = new VertexBuffer(this.particleBufferA, particleLayout);
 
             LayoutDescription layoutQuad = new LayoutDescription()
             {
@@ -517,7 +517,7 @@ namespace Evergine.Framework.Particles
 
             this.Mesh = new Mesh(new VertexBuffer[]
             {
-                vertexBufferQuad1,
+                particleVertexBuffer,
                 vertexBufferQuad,
             },
             this.particlesManager.SharedIndexBuffer, PrimitiveTopology.TriangleList);
