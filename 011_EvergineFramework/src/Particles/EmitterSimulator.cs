@@ -361,8 +361,8 @@ namespace Evergine.Framework.Particles
 
         private void CreateMaterial()
         {
-            var matData = this.assets.Load<Graphics.Effects.Effect>(DefaultResourcesIDs.ParticleEffectID);
-            this.Material = new ParticlesEffect(matData);
+            var effect = this.assets.Load<Graphics.Effects.Effect>(DefaultResourcesIDs.ParticleEffectID);
+            this.Material = new ParticlesEffect(effect);
             this.RefreshMaterial();
         }
 
