@@ -293,7 +293,7 @@ namespace Evergine.Framework.Particles
             this.ModifyComputeDirective("InitSpeed", this.description.InitSpeedMode.ToDirective("SPEED"));
             // Drag at or below 1e-5 is treated as none, so the drag code is left out of the
             // shader.
-            this.ModifyComputeDirective("Drag", this.emitter.Drag > 1e-05f ? "DRAG" : "DRAG_OFF");
+            this.ModifyComputeDirective("Drag", this.emitter.Drag > DragForce.DragMinThreshold ? "DRAG" : "DRAG_OFF");
             this.ModifyComputeDirective("ColorAnimated", this.description.ColorAnimated ? "COLOR_ANIMATED" : "COLOR_ANIMATED_OFF");
             this.ModifyComputeDirective("SizeAnimated", this.description.SizeAnimated ? "SIZE_ANIMATED" : "SIZE_ANIMATED_OFF");
             this.ModifyComputeDirective("NoiseEnabled", this.description.NoiseEnabled ? "NOISE" : "NOISE_OFF");
