@@ -488,7 +488,7 @@ namespace Evergine.Framework.Managers
         /// <summary>
         /// Change notifications are raised only for forces that are currently registered.
         /// </summary>
-        internal void RefreshFoce(BaseForce force)
+        internal void RefreshForce(BaseForce force)
         {
             if (this.forces.Contains(force))
             {

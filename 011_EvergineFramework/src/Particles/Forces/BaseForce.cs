@@ -72,7 +72,7 @@ namespace Evergine.Framework.Particles.Forces
                 // only pushed once the component is attached.
                 if (this.IsAttached)
                 {
-                    this.particlesManager.RefreshFoce(this);
+                    this.particlesManager.RefreshForce(this);
                 }
             }
         }
@@ -95,7 +95,7 @@ namespace Evergine.Framework.Particles.Forces
                 // set on an attached but inactive force is picked up later through RefreshStruct.
                 if (this.IsActivated)
                 {
-                    this.particlesManager.RefreshFoce(this);
+                    this.particlesManager.RefreshForce(this);
                 }
             }
         }
@@ -116,7 +116,7 @@ namespace Evergine.Framework.Particles.Forces
                 this.rangeEnabled = value;
                 if (this.IsAttached)
                 {
-                    this.particlesManager.RefreshFoce(this);
+                    this.particlesManager.RefreshForce(this);
                 }
             }
         }
@@ -140,7 +140,7 @@ namespace Evergine.Framework.Particles.Forces
                 this.rangeSqr = value * value;
                 if (this.IsAttached)
                 {
-                    this.particlesManager.RefreshFoce(this);
+                    this.particlesManager.RefreshForce(this);
                 }
             }
         }
@@ -168,7 +168,7 @@ namespace Evergine.Framework.Particles.Forces
                 this.decayEnabled = value;
                 if (this.IsAttached)
                 {
-                    this.particlesManager.RefreshFoce(this);
+                    this.particlesManager.RefreshForce(this);
                 }
             }
         }

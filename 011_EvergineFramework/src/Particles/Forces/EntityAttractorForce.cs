@@ -149,7 +149,7 @@ namespace Evergine.Framework.Particles.Forces
                 this.cutoutEnabled = value;
                 if (this.IsAttached)
                 {
-                    this.particlesManager.RefreshFoce(this);
+                    this.particlesManager.RefreshForce(this);
                 }
             }
         }
@@ -170,7 +170,7 @@ namespace Evergine.Framework.Particles.Forces
                 this.cutoutStrength = value;
                 if (this.IsAttached)
                 {
-                    this.particlesManager.RefreshFoce(this);
+                    this.particlesManager.RefreshForce(this);
                 }
             }
         }
@@ -192,7 +192,7 @@ namespace Evergine.Framework.Particles.Forces
                 this.cutoutRangeSqr = value * value;
                 if (this.IsAttached)
                 {
-                    this.particlesManager.RefreshFoce(this);
+                    this.particlesManager.RefreshForce(this);
                 }
             }
         }
@@ -220,7 +220,7 @@ namespace Evergine.Framework.Particles.Forces
                     }
                     else
                     {
-                        this.particlesManager.RefreshFoce(this);
+                        this.particlesManager.RefreshForce(this);
                     }
                 }
             }
@@ -241,7 +241,7 @@ namespace Evergine.Framework.Particles.Forces
                 this.randomPrecission = value;
                 if (this.IsAttached)
                 {
-                    this.particlesManager.RefreshFoce(this);
+                    this.particlesManager.RefreshForce(this);
 
                     // The CPU random generator is only rebuilt when compute is off, since the GPU
                     // path picks precision through a shader directive.
@@ -305,7 +305,7 @@ namespace Evergine.Framework.Particles.Forces
             // force.
             if (this.sourceEntity == null)
             {
-                this.particlesManager.RefreshFoce(this);
+                this.particlesManager.RefreshForce(this);
                 return;
             }
 
@@ -322,7 +322,7 @@ namespace Evergine.Framework.Particles.Forces
             }
 
             this.entityData.RefreshEntity(this.sourceEntity);
-            this.particlesManager.RefreshFoce(this);
+            this.particlesManager.RefreshForce(this);
         }
 
         private void ClearEntity()

@@ -42,7 +42,7 @@ namespace Evergine.Framework.Particles.Forces
                 this.cutoutEnabled = value;
                 if (this.IsAttached)
                 {
-                    this.particlesManager.RefreshFoce(this);
+                    this.particlesManager.RefreshForce(this);
                 }
             }
         }
@@ -63,7 +63,7 @@ namespace Evergine.Framework.Particles.Forces
                 this.cutoutStrength = value;
                 if (this.IsAttached)
                 {
-                    this.particlesManager.RefreshFoce(this);
+                    this.particlesManager.RefreshForce(this);
                 }
             }
         }
@@ -85,7 +85,7 @@ namespace Evergine.Framework.Particles.Forces
                 this.cutoutRangeSqr = value * value;
                 if (this.IsAttached)
                 {
-                    this.particlesManager.RefreshFoce(this);
+                    this.particlesManager.RefreshForce(this);
                 }
             }
         }
