@@ -389,11 +389,9 @@ namespace Evergine.Framework.Particles.Forces
                     computeAttractor.ParamsBuffer_NumEntityIndices = this.entityData.NumIndices;
                     computeAttractor.ParamsBuffer_NumEntityVertices = this.entityData.NumVertices;
 
-                    EntityMeshComputeData computeEntity = this.entityData as EntityMeshComputeData;
-
-                    computeAttractor.EntityTransforms = computeEntity.TransformBuffer;
-                    computeAttractor.EntityVertices = computeEntity.VertexBuffer;
-                    computeAttractor.EntityIndices = computeEntity.IndicesBuffer;
+                    computeAttractor.EntityTransforms = entityGpu.TransformBuffer;
+                    computeAttractor.EntityVertices = entityGpu.VertexBuffer;
+                    computeAttractor.EntityIndices = entityGpu.IndicesBuffer;
 
                     computeAttractor.ParamsBuffer_CutoutRange = this.cutoutRange;
                     computeAttractor.ParamsBuffer_CutoutStrength = this.cutoutStrength;
