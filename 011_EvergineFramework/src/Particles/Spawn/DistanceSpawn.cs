@@ -18,7 +18,7 @@ namespace Evergine.Framework.Particles.Spawn
         /// Square root of DistanceRate; the setter and the constructor keep it in step with
         /// DistanceRate.
         /// </summary>
-        private float distanceRateSqr;
+        private float distanceRateSqrt;
         private float remainingTime;
 
         [RenderProperty(Tooltip = "The time in seconds that the particle will be emitting.")]
@@ -46,14 +46,14 @@ namespace Evergine.Framework.Particles.Spawn
             set
             {
                 this.Description.DistanceRate = value;
-                this.distanceRateSqr = (float)Math.Sqrt(value);
+                this.distanceRateSqrt = (float)Math.Sqrt(value);
             }
         }
 
         public DistanceSpawn(SpawnDistanceDescription distanceDescription)
             : base(distanceDescription)
         {
-            this.distanceRateSqr = (float)Math.Sqrt(distanceDescription.DistanceRate);
+            this.distanceRateSqrt = (float)Math.Sqrt(distanceDescription.DistanceRate);
         }
 
         public override uint SpawnParticles(TimeSpan ellapsedTime, EmitterSimulator emitter)
