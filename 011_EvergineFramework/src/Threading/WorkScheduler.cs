@@ -109,11 +109,8 @@ namespace Evergine.Framework.Threading
                 // The blockSizeRest is the tasks that cannot be assigned for all threads. This numbers are assigned judiciously at the first N iterations
                 toBlock += blockSize + (i < blockSizeRest ? 1 : 0); 
 
-                int fromInc = fromBlock;
-                int toExc = toBlock;
-
                 WorkHandle workItem = this.availableWorks.Dequeue();
-                workItem.SetInfo(action, fromInc, toExc, priority, agroupHandle, true);
+                workItem.SetInfo(action, fromBlock, toBlock, priority, agroupHandle, true);
                 this.EnqueueWorkToWorkers(workItem);
 
                 fromBlock = toBlock;
