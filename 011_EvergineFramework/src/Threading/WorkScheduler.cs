@@ -97,10 +97,10 @@ namespace Evergine.Framework.Threading
                 this.AddItemsToWorkPool(this.workPoolCount);
             }
 
-            WorkHandle agroupHandle = this.availableWorks.Dequeue();
+            WorkHandle groupHandle = this.availableWorks.Dequeue();
             // The group handle has no action. Each block names it as parent with parentWait true,
             // and it is enqueued only after every block.
-            agroupHandle.SetInfo(null, priority, parent, false);
+            groupHandle.SetInfo(null, priority, parent, false);
 
             int fromBlock = fromInclusive;
             int toBlock = fromInclusive;
@@ -110,20 +110,20 @@ namespace Evergine.Framework.Threading
                 toBlock += blockSize + (i < blockSizeRest ? 1 : 0); 
 
                 WorkHandle workItem = this.availableWorks.Dequeue();
-                workItem.SetInfo(action, fromBlock, toBlock, priority, agroupHandle, true);
+                workItem.SetInfo(action, fromBlock, toBlock, priority, groupHandle, true);
                 this.EnqueueWorkToWorkers(workItem);
 
                 fromBlock = toBlock;
             }
 
-            this.EnqueueWorkToWorkers(agroupHandle);
+            this.EnqueueWorkToWorkers(groupHandle);
 
             if (lockTaken)
             {
                 this.spinLock.Exit();
             }
 
-            return agroupHandle;
+            return groupHandle;
         }
 
         public WorkHandle ForEach<T>(IList<T> list, Action<T> action, WorkHandle parent = null, WorkPriority priority = WorkPriority.Normal)
