@@ -487,7 +487,7 @@ namespace Evergine.Framework.Particles
                     new ElementDescription(ElementFormat.Float, ElementSemanticType.Normal, 1, 44),
                 },
 
-                Stride = 48,
+                Stride = StructSizeVertex,
             };
 
             VertexBuffer particleVertexBuffer = new VertexBuffer(this.particleBufferA, particleLayout);
