@@ -91,15 +91,15 @@ namespace Evergine.Framework.Physics3D
                 this.joint.LocalAnchorA = this.anchor * this.transform3D.Scale;
                 if (this.AutoConfigureConnected)
                 {
-                    var transformTransformer = Matrix4x4.CreateFromTR(this.transform3D.Position, this.transform3D.Orientation);
+                    var worldMatrix = Matrix4x4.CreateFromTR(this.transform3D.Position, this.transform3D.Orientation);
                     // This line uses connectedBody without a null check, so auto-configure needs a
                     // connected body to be present.
-                    var connectedMapTransformer = Matrix4x4.CreateFromTR(this.connectedBody.Transform3D.Position, this.connectedBody.Transform3D.Orientation);
-                    connectedMapTransformer.Invert();
+                    var connectedWorldMatrixInv = Matrix4x4.CreateFromTR(this.connectedBody.Transform3D.Position, this.connectedBody.Transform3D.Orientation);
+                    connectedWorldMatrixInv.Invert();
 
                     // Maps this body's local space into the connected body's local space, using
                     // position and orientation only, without scale.
-                    Matrix4x4 localTransform = transformTransformer * connectedMapTransformer;
+                    Matrix4x4 localTransform = worldMatrix * connectedWorldMatrixInv;
                     // The scaled anchor is mapped here, and the result is stored before the
                     // connected body's scale, which is applied again for LocalAnchorB.
                     this.connectedAnchor = Vector3.Transform(this.anchor * this.transform3D.Scale, localTransform) / this.connectedBody.Transform3D.Scale;

@@ -376,11 +376,11 @@ namespace Evergine.Framework.Physics3D
             {
                 if (this.AutoConfigureConnected)
                 {
-                    var transformTransformer = Matrix4x4.CreateFromTR(this.transform3D.Position, this.transform3D.Orientation);
-                    var connectedMapTransformer = Matrix4x4.CreateFromTR(this.connectedBody.Transform3D.Position, this.connectedBody.Transform3D.Orientation);
-                    connectedMapTransformer.Invert();
+                    var worldMatrix = Matrix4x4.CreateFromTR(this.transform3D.Position, this.transform3D.Orientation);
+                    var connectedWorldMatrixInv = Matrix4x4.CreateFromTR(this.connectedBody.Transform3D.Position, this.connectedBody.Transform3D.Orientation);
+                    connectedWorldMatrixInv.Invert();
 
-                    Matrix4x4 localTransform = transformTransformer * connectedMapTransformer;
+                    Matrix4x4 localTransform = worldMatrix * connectedWorldMatrixInv;
                     this.connectedAnchor = Vector3.Transform(this.anchor, localTransform);
                     // TransformNormal ignores translation, so only the rotation between the bodies
                     // affects the axis.
