@@ -10,8 +10,8 @@ namespace Evergine.Framework.Animation
         protected override double EaseInCore(double normalizedTime)
         {
             // A negative amplitude is treated as zero, leaving a pure cubic curve.
-            double num = Math.Max(0d, Amplitude);
-            return Math.Pow(normalizedTime, 3d) - normalizedTime * num * Math.Sin((float)Math.PI * normalizedTime);
+            double amplitude = Math.Max(0d, Amplitude);
+            return Math.Pow(normalizedTime, 3d) - normalizedTime * amplitude * Math.Sin((float)Math.PI * normalizedTime);
         }
     }
 }
