@@ -201,10 +201,10 @@ namespace Evergine.Framework.Animation
                 var positionCurve = this.RootMotionPositionChannel.Curve as AnimationCurve<Vector3>;
                 var motionCurve = positionChannel.Curve as AnimationCurve<Vector3>;
 
-                var left = Vector3.Transform(positionCurve.Keyframes[0].Value, rootMotionNodeWorldTransform); // transform first pos to world
+                var firstWorldPosition = Vector3.Transform(positionCurve.Keyframes[0].Value, rootMotionNodeWorldTransform); // transform first pos to world
                 // The offset moves the first key to the horizontal origin. For example, a first
                 // world position of (2, 1, 3) gives an offset of (-2, 0, -3).
-                var offset = -(left * axis); // only horizontal movement
+                var offset = -(firstWorldPosition * axis); // only horizontal movement
 
                 // The loop writes to both curves with the same index, so it assumes they have the
                 // same key count; a clone has this.
