@@ -68,9 +68,9 @@ public static class EntityHierarchyExtensions
 
     private static void InnerMoveEntity(Entity sourceEntity, Entity targetEntity, List<Entity> childList, bool moveBefore)
     {
-        // A reference comparison of the source with itself (object cast) makes a move onto itself
+        // A reference comparison of the source with itself makes a move onto itself
         // return before anything changes.
-        if ((object)sourceEntity == targetEntity)
+        if (sourceEntity == targetEntity)
         {
             return;
         }
