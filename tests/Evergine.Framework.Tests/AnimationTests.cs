@@ -7,7 +7,7 @@ using Xunit;
 namespace Evergine.Framework.Tests
 {
     /// <summary>
-    /// E6, animation: curves evaluated by time and written to components through their channel.
+    /// Animation: curves evaluated by time and written to components through their channel.
     /// </summary>
     public class AnimationTests
     {

@@ -21,7 +21,7 @@ using Xunit;
 namespace Evergine.Framework.Tests
 {
     /// <summary>
-    /// E6, particles: a CPU emitter of a scene spawns and moves its particles each frame.
+    /// Particles: a CPU emitter of a scene spawns and moves its particles each frame.
     /// </summary>
     public class ParticlesTests
     {

@@ -14,7 +14,7 @@ using Xunit;
 namespace Evergine.Framework.Tests
 {
     /// <summary>
-    /// E1, scene core: entities, components, bindings, the frame loop and scene assets.
+    /// Scene core: entities, components, bindings, the frame loop and scene assets.
     /// </summary>
     public class SceneCoreTests
     {
