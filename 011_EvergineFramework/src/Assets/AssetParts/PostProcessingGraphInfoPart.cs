@@ -77,9 +77,9 @@ public class PostProcessingGraphInfoPart : AssetPart
         var node = new PostProcessingNode();
         node.Id = new Guid(reader.ReadBytes(16));
         node.Name = reader.ReadString();
-        var pText = reader.ReadSingle();
-        var pTextEnd = reader.ReadSingle();
-        node.Position = new Vector2(pText, pTextEnd);
+        var positionX = reader.ReadSingle();
+        var positionY = reader.ReadSingle();
+        node.Position = new Vector2(positionX, positionY);
         node.EffectID = new Guid(reader.ReadBytes(16));
         node.ThreadGroupDivisorX = reader.ReadInt32();
         node.ThreadGroupDivisorY = reader.ReadInt32();
