@@ -159,36 +159,36 @@ namespace Evergine.Framework.Graphics
                         break;
                     case GraphicsResourceInfo.ResourceTypes.Texture:
                         var texture = g as TextureInfo;
-                        var data2 = new PostProcessingNodePortLoadableType<Texture>();
-                        data2.ResourceType = texture.Type;
-                        data2.Slot = texture.Slot;
-                        var port2 = new PostProcessingInputNodePort(g.Name, data2);
-                        port2.Hidden = texture.Semantic != default;
-                        this.AddInputPort(port2);
+                        var textureData = new PostProcessingNodePortLoadableType<Texture>();
+                        textureData.ResourceType = texture.Type;
+                        textureData.Slot = texture.Slot;
+                        var texturePort = new PostProcessingInputNodePort(g.Name, textureData);
+                        texturePort.Hidden = texture.Semantic != default;
+                        this.AddInputPort(texturePort);
                         break;
                     case GraphicsResourceInfo.ResourceTypes.Sampler:
-                        var data3 = new PostProcessingNodePortLoadableType<SamplerState>();
-                        data3.ResourceType = g.Type;
-                        data3.Slot = g.Slot;
-                        var port3 = new PostProcessingInputNodePort(g.Name, data3);
-                        this.AddInputPort(port3);
+                        var samplerData = new PostProcessingNodePortLoadableType<SamplerState>();
+                        samplerData.ResourceType = g.Type;
+                        samplerData.Slot = g.Slot;
+                        var samplerPort = new PostProcessingInputNodePort(g.Name, samplerData);
+                        this.AddInputPort(samplerPort);
                         break;
                     // Only texture UAVs become output ports; buffer UAVs produce no port.
                     case GraphicsResourceInfo.ResourceTypes.UnorderedAccessBuffer:
                         var unordered = g as UnorderedAccessBufferInfo;
                         if (unordered.IsTexture())
                         {
-                            var data4 = new PostProcessingNodePortLoadableType<Texture>();
-                            data4.ResourceType = unordered.Type;
-                            data4.Slot = unordered.Slot;
-                            var port4 = new PostProcessingOutputNodePort(g.Name, data4);
-                            port4.FixedSize = unordered.FixedSize;
-                            port4.ReferencedInput = unordered.ReferencedInput;
-                            port4.ScaleFactor = unordered.ScaleFactor;
+                            var outputData = new PostProcessingNodePortLoadableType<Texture>();
+                            outputData.ResourceType = unordered.Type;
+                            outputData.Slot = unordered.Slot;
+                            var outputPort = new PostProcessingOutputNodePort(g.Name, outputData);
+                            outputPort.FixedSize = unordered.FixedSize;
+                            outputPort.ReferencedInput = unordered.ReferencedInput;
+                            outputPort.ScaleFactor = unordered.ScaleFactor;
                             // Output size comes from FixedSize, or ReferencedInput scaled by
                             // ScaleFactor, in the given pixel format.
-                            port4.pixelFormat = unordered.PixelFormat;
-                            this.AddOutputPort(port4);
+                            outputPort.pixelFormat = unordered.PixelFormat;
+                            this.AddOutputPort(outputPort);
                         }
 
                         break;
