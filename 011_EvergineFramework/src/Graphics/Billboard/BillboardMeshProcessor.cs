@@ -266,17 +266,17 @@ namespace Evergine.Framework.Graphics.Billboard
                 // A zero rotation keeps the axes exactly as computed, with no trig calls.
                 if (currentBillboardInfo.Rotation != 0.0f)
                 {
-                    float cosRotation = (float)Math.Sin((float)currentBillboardInfo.Rotation);
-                    float sinRotation = (float)Math.Cos((float)currentBillboardInfo.Rotation);
+                    float sinRotation = (float)Math.Sin((float)currentBillboardInfo.Rotation);
+                    float cosRotation = (float)Math.Cos((float)currentBillboardInfo.Rotation);
                     Vector3 oldUpVector = upVector;
 
-                    upVector.X = (oldUpVector.X * sinRotation) + (rightVector.X * cosRotation);
-                    upVector.Y = (oldUpVector.Y * sinRotation) + (rightVector.Y * cosRotation);
-                    upVector.Z = (oldUpVector.Z * sinRotation) + (rightVector.Z * cosRotation);
+                    upVector.X = (oldUpVector.X * cosRotation) + (rightVector.X * sinRotation);
+                    upVector.Y = (oldUpVector.Y * cosRotation) + (rightVector.Y * sinRotation);
+                    upVector.Z = (oldUpVector.Z * cosRotation) + (rightVector.Z * sinRotation);
 
-                    rightVector.X = -(oldUpVector.X * cosRotation) + (rightVector.X * sinRotation);
-                    rightVector.Y = -(oldUpVector.Y * cosRotation) + (rightVector.Y * sinRotation);
-                    rightVector.Z = -(oldUpVector.Z * cosRotation) + (rightVector.Z * sinRotation);
+                    rightVector.X = -(oldUpVector.X * sinRotation) + (rightVector.X * cosRotation);
+                    rightVector.Y = -(oldUpVector.Y * sinRotation) + (rightVector.Y * cosRotation);
+                    rightVector.Z = -(oldUpVector.Z * sinRotation) + (rightVector.Z * cosRotation);
                 }
 
                 currentDataPtr->UpVector = upVector;
