@@ -132,7 +132,7 @@ namespace Evergine.Framework.Assets
                 {
                     this.InitAccessor(source, model, inverseBindPoses);
 
-                    int inverseBindPosesCount = (int)inverseBindPoses.Count;
+                    int inverseBindPosesCount = inverseBindPoses.Count;
                     Matrix4x4[] matrices = new Matrix4x4[inverseBindPosesCount];
                     for (int j = 0; j < inverseBindPosesCount; j++)
                     {
@@ -288,7 +288,7 @@ namespace Evergine.Framework.Assets
                         // per-key width is the ratio of output count to input count. For example,
                         // 10 keys with 30 outputs give 3 weights per keyframe; integer division
                         // drops any remainder.
-                        int weightsPerKeyframe = (int)(animationSampler.Output.Count / animationSampler.Input.Count);
+                        int weightsPerKeyframe = animationSampler.Output.Count / animationSampler.Input.Count;
                         var curveArray = new AnimationCurveFloatArray(weightsPerKeyframe);
                         curveArray.KeyCount = animationSampler.Count;
                         curveArray.Keyframes = new AnimationKeyframe<float[]>[animationSampler.Count];
@@ -457,9 +457,9 @@ namespace Evergine.Framework.Assets
                         // Each morph element gets its own tightly packed GPU vertex buffer of
                         // element size times count. For example, 100 Float3 deltas take 12 × 100 =
                         // 1200 bytes.
-                        var pointerLength = (int)accessor.GetFormatByteSize();
+                        var pointerLength = accessor.GetFormatByteSize();
 
-                        var bufferSize = (int)(pointerLength * accessor.Count);
+                        var bufferSize = pointerLength * accessor.Count;
                         var bufferDescription = new BufferDescription()
                         {
                             CpuAccess = ResourceCpuAccess.None,

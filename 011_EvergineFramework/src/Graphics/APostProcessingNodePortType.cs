@@ -154,14 +154,14 @@ namespace Evergine.Framework.Graphics
             // stands for an empty value.
             if (string.IsNullOrEmpty(this.Value))
             {
-                writer.Write((int)0);
+                writer.Write(0);
             }
             else
             {
                 byte[] bytes = System.Text.Encoding.UTF8.GetBytes(this.Value);
                 int size = bytes.Length;
 
-                writer.Write((int)size);
+                writer.Write(size);
                 writer.Write(bytes);
             }
         }

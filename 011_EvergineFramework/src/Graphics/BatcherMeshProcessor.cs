@@ -369,7 +369,7 @@ namespace Evergine.Framework.Graphics
             var memory = this.GraphicsContext.MapMemory(this.Buffer, MapMode.Write);
             // The whole capacity is copied, not just BufferSize, so the GPU buffer matches the
             // staging memory byte for byte, including regions that were not rebuilt.
-            Unsafe.CopyBlock(memory.Data.ToPointer(), this.bufferData.ToPointer(), (uint)this.bufferCapacity);
+            Unsafe.CopyBlock(memory.Data.ToPointer(), this.bufferData.ToPointer(), this.bufferCapacity);
             this.GraphicsContext.UnmapMemory(this.Buffer);
 
             // After the upload, later frames rebuild only dirty elements, unless the layout grew.

@@ -231,7 +231,7 @@ namespace Evergine.Framework.Graphics
             ArrayHelpers.EnsureCapacity(ref dynamicCBufferOffsets, this.DynamicConstantBuffers.Length);
             for (int i = 0; i < this.DynamicConstantBuffers.Length; i++)
             {
-                dynamicCBufferOffsets[i] = (uint)this.DynamicConstantBuffers[i].StartOffset;
+                dynamicCBufferOffsets[i] = this.DynamicConstantBuffers[i].StartOffset;
             }
         }
 

@@ -209,7 +209,7 @@ namespace Evergine.Framework.Graphics
             // reversing the order would upload nothing.
             if (this.Dirty)
             {
-                this.CopyLength = this.vertexCount * (uint)VertexPositionColor.VertexFormat.Stride;
+                this.CopyLength = this.vertexCount * VertexPositionColor.VertexFormat.Stride;
                 this.mesh.ElementCount = (int)this.vertexCount;
 
                 if (this.ResetAfterRender)

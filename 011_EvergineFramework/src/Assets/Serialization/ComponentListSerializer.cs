@@ -60,11 +60,11 @@ namespace Evergine.Framework.Assets.Serialization
                     // With an inner exception the reader may already be inside the mapping, so it
                     // skips to the mapping end; otherwise the remaining data is read into the
                     // error component.
-                    errorComponent.ContinueDeserializingUntilNextMappingEnd(objectContext.Reader as EventReader);
+                    errorComponent.ContinueDeserializingUntilNextMappingEnd(objectContext.Reader);
                 }
                 else
                 {
-                    errorComponent.FillData(objectContext.Reader as EventReader);
+                    errorComponent.FillData(objectContext.Reader);
                 }
 
                 if (string.IsNullOrWhiteSpace(errorComponent.OldType))

@@ -266,8 +266,8 @@ namespace Evergine.Framework.Graphics.Billboard
                 // A zero rotation keeps the axes exactly as computed, with no trig calls.
                 if (currentBillboardInfo.Rotation != 0.0f)
                 {
-                    float sinRotation = (float)Math.Sin((float)currentBillboardInfo.Rotation);
-                    float cosRotation = (float)Math.Cos((float)currentBillboardInfo.Rotation);
+                    float sinRotation = (float)Math.Sin(currentBillboardInfo.Rotation);
+                    float cosRotation = (float)Math.Cos(currentBillboardInfo.Rotation);
                     Vector3 oldUpVector = upVector;
 
                     upVector.X = (oldUpVector.X * cosRotation) + (rightVector.X * sinRotation);

@@ -270,7 +270,7 @@ namespace Evergine.Framework.Graphics.Effects
                     bool isDynamic = (constantBufferInfo.UpdatePolicy == UpdatePolicy.PerDrawCall) || (constantBufferInfo.UpdatePolicy == UpdatePolicy.PerView);
                     // A Custom buffer reserves 0 bytes because its storage is not allocated by
                     // this effect. Every other buffer reserves its full declared size.
-                    uint allocatedBytes = constantBufferInfo.UpdatePolicy == UpdatePolicy.Custom ? 0 : (uint)constantBufferInfo.Size;
+                    uint allocatedBytes = constantBufferInfo.UpdatePolicy == UpdatePolicy.Custom ? 0 : constantBufferInfo.Size;
 
                     // A Stages value of Undefined means no stage of this pass reads the resource,
                     // so the resource is left out of the layout.

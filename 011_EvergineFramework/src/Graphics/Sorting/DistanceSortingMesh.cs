@@ -107,8 +107,8 @@ namespace Evergine.Framework.Graphics.Sorting
                     uint renderStateBias = (uint)(renderMesh.OrderBias + OrderBiasOffset);
                     // Only the low 10 bits of each id are kept, so ids that differ by a multiple
                     // of 1024 share a slot.
-                    uint materialKeyId = (uint)renderMesh.MaterialID;
-                    uint layoutKeyId = (uint)renderMesh.InputLayoutID;
+                    uint materialKeyId = renderMesh.MaterialID;
+                    uint layoutKeyId = renderMesh.InputLayoutID;
 
                     switch (bias)
                     {
