@@ -19,8 +19,7 @@ namespace Evergine.Framework.Assets.Serialization
         public override object ReadYaml(ref SharpYaml.Serialization.ObjectContext objectContext)
         {
             // Reads the component with the default object serialization and no changes of its own.
-            var result = base.ReadYaml(ref objectContext);
-            return result;
+            return base.ReadYaml(ref objectContext);
         }
 
         private bool ErrorDueToInternalException(Exception ex)

@@ -15,8 +15,7 @@ namespace Evergine.Framework.Assets.Serialization
         {
             // Both overrides only call the base, so prefab references are read and written as a
             // Guid like any other asset.
-            var value = base.ReadYaml(ref objectContext);
-            return value;
+            return base.ReadYaml(ref objectContext);
         }
 
         /// <inheritdoc />

@@ -493,8 +493,7 @@ namespace Evergine.Framework.Graphics.Billboard
 
                 resourceSetDesc.Resources[this.textureSlotIdx] = billboardTexture;
                 resourceSetDesc.Resources[this.samplerSlotIdx] = billboardSampler;
-                var resourceSet = GraphicsContext.Factory.CreateResourceSet(ref resourceSetDesc);
-                return resourceSet;
+                return GraphicsContext.Factory.CreateResourceSet(ref resourceSetDesc);
             }
 
             return null;

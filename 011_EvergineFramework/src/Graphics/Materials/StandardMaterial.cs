@@ -174,8 +174,7 @@ namespace Evergine.Framework.Graphics.Materials
             {
                 // Same field as BaseColor, with no conversion; setting either property overwrites
                 // the other.
-                var color = new LinearColor() { A = 1f, AsVector3 = this.material.CBuffers[2].GetBufferData<Vector3>(0) };
-                return color;
+                return new LinearColor() { A = 1f, AsVector3 = this.material.CBuffers[2].GetBufferData<Vector3>(0) };
             }
 
             set
