@@ -15,7 +15,7 @@ using Xunit;
 namespace Evergine.Framework.Tests
 {
     /// <summary>
-    /// E4, Framework side: binary asset parts written and read back.
+    /// Framework side: binary asset parts written and read back.
     /// </summary>
     public class AssetPartsTests
     {

@@ -12,7 +12,7 @@ using Xunit;
 namespace Evergine.Framework.Tests
 {
     /// <summary>
-    /// 003 primitives (T16 segmentation boxes, E2 meshes): the scene's primitive cache.
+    /// 003 primitives (segmentation boxes, meshes): the scene's primitive cache.
     /// </summary>
     public class ComponentsTests
     {

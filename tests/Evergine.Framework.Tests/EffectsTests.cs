@@ -9,7 +9,7 @@ using Xunit;
 namespace Evergine.Framework.Tests
 {
     /// <summary>
-    /// E3, effects: the shader analyzer reads an effect source.
+    /// Effects: the shader analyzer reads an effect source.
     /// </summary>
     public class EffectsTests
     {

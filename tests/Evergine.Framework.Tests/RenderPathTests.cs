@@ -15,7 +15,7 @@ using Xunit;
 namespace Evergine.Framework.Tests
 {
     /// <summary>
-    /// E2, render path: cameras, meshes and materials drawn by the forward path into command buffers.
+    /// Render path: cameras, meshes and materials drawn by the forward path into command buffers.
     /// </summary>
     public class RenderPathTests
     {
