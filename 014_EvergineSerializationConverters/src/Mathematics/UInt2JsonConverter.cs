@@ -24,18 +24,18 @@ namespace Evergine.Serialization.Converters.Mathematics
 
             while (reader.TokenType != JsonTokenType.EndObject)
             {
-                var flag = reader.GetString();
+                var propertyName = reader.GetString();
                 _ = reader.Read();
 
                 // Names are compared after the naming policy is applied, so a camelCase policy
                 // expects "x" and "y".
-                if (options.GetPropertyNameByPolicy(PropertyNameX) == flag)
+                if (options.GetPropertyNameByPolicy(PropertyNameX) == propertyName)
                 {
                     // GetUInt32 throws on negative, fractional or out-of-range numbers, so such
                     // input fails rather than wrapping.
                     value.X = reader.GetUInt32();
                 }
-                else if (options.GetPropertyNameByPolicy(PropertyNameY) == flag)
+                else if (options.GetPropertyNameByPolicy(PropertyNameY) == propertyName)
                 {
                     value.Y = reader.GetUInt32();
                 }

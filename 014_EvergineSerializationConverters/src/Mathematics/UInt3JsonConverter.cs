@@ -25,22 +25,22 @@ namespace Evergine.Serialization.Converters.Mathematics
 
             while (reader.TokenType != JsonTokenType.EndObject)
             {
-                var flag = reader.GetString();
+                var propertyName = reader.GetString();
                 _ = reader.Read();
 
                 // Names are compared after the naming policy is applied, matching what Write
                 // emits.
-                if (options.GetPropertyNameByPolicy(PropertyNameX) == flag)
+                if (options.GetPropertyNameByPolicy(PropertyNameX) == propertyName)
                 {
                     // GetUInt32 throws on negative, fractional or out-of-range numbers instead of
                     // clamping.
                     value.X = reader.GetUInt32();
                 }
-                else if (options.GetPropertyNameByPolicy(PropertyNameY) == flag)
+                else if (options.GetPropertyNameByPolicy(PropertyNameY) == propertyName)
                 {
                     value.Y = reader.GetUInt32();
                 }
-                else if (options.GetPropertyNameByPolicy(PropertyNameZ) == flag)
+                else if (options.GetPropertyNameByPolicy(PropertyNameZ) == propertyName)
                 {
                     value.Z = reader.GetUInt32();
                 }
