@@ -20,7 +20,7 @@ namespace Evergine.Serialization.Converters.Mathematics
             reader.Read();
 
             // A missing Radius leaves zero, which gives a sphere of no size.
-            BoundingSphere boudingBox = default;
+            BoundingSphere boundingSphere = default;
 
             while (reader.TokenType != JsonTokenType.EndObject)
             {
@@ -31,20 +31,20 @@ namespace Evergine.Serialization.Converters.Mathematics
                 if (options.GetPropertyNameByPolicy(PropertyNameCenter) == propertyName)
                 {
                     Vector3 center = JsonSerializer.Deserialize<Vector3>(ref reader, options);
-                    boudingBox.Center = center;
+                    boundingSphere.Center = center;
                 }
                 else if (options.GetPropertyNameByPolicy(PropertyNameRadius) == propertyName)
                 {
                     // Goes through the serializer so the number handling in the options applies to
                     // the radius.
                     float radius = JsonSerializer.Deserialize<float>(ref reader, options);
-                    boudingBox.Radius = radius;
+                    boundingSphere.Radius = radius;
                 }
 
                 reader.Read();
             }
 
-            return boudingBox;
+            return boundingSphere;
         }
 
         /// <summary>

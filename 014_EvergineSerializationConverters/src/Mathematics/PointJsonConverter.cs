@@ -20,7 +20,7 @@ namespace Evergine.Serialization.Converters.Mathematics
             reader.Read();
 
             // Missing coordinates stay zero.
-            Point color = default;
+            Point point = default;
 
             while (reader.TokenType != JsonTokenType.EndObject)
             {
@@ -33,17 +33,17 @@ namespace Evergine.Serialization.Converters.Mathematics
 
                 if (options.GetPropertyNameByPolicy(PropertyNameX) == propertyName)
                 {
-                    color.X = value;
+                    point.X = value;
                 }
                 else if (options.GetPropertyNameByPolicy(PropertyNameY) == propertyName)
                 {
-                    color.Y = value;
+                    point.Y = value;
                 }
 
                 reader.Read();
             }
 
-            return color;
+            return point;
         }
 
         /// <summary>
