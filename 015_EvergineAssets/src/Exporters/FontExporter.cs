@@ -67,9 +67,9 @@ namespace Evergine.Assets.Exporters
                     // launched.
                     MsdfCharsetExpressionValidator.ThrowIfNotValid(profileMSDFCharset);
 
-                    // An empty or null profile charset falls back to the space-to-tilde range, the
-                    // same value as FontProfile.DefaultCharset.
-                    File.WriteAllText(temporalCharset, string.IsNullOrEmpty(profileMSDFCharset) ? "[\' \', \'~\']" : profileMSDFCharset, Encoding.UTF8);
+                    // An empty or null profile charset falls back to FontProfile.DefaultCharset, the
+                    // space-to-tilde range.
+                    File.WriteAllText(temporalCharset, string.IsNullOrEmpty(profileMSDFCharset) ? FontProfile.DefaultCharset : profileMSDFCharset, Encoding.UTF8);
 
                     ////// Generate data    
                     this.GenerateMSDFAtlasAndData(sourceFullPath, fontDirectory, temporalTextureAtlas, temporalJson, temporalCharset, profileMinGlyphSize);
