@@ -42,8 +42,8 @@ namespace Evergine.Assets.Exporters
                 // The gap between the previous match and this one; for "'a', 'b'" the gap before
                 // the second token is ", ".
                 var substring = input.Substring(lastCharacterIndex + 1, matchIndex - 1 - lastCharacterIndex);
-                var notCommonCharacterFound = substring.All(character => character == ',' || character == ' ');
-                if (!notCommonCharacterFound)
+                var onlySeparatorsFound = substring.All(character => character == ',' || character == ' ');
+                if (!onlySeparatorsFound)
                 {
                     isClean = false;
                     break;
@@ -57,8 +57,8 @@ namespace Evergine.Assets.Exporters
             if (lastCharacterIndex < input.Length - 1)
             {
                 var substring = input.Substring(lastCharacterIndex + 1, input.Length - 1 - lastCharacterIndex);
-                var notCommonCharacterFound = substring.All(character => character == ',' || character == ' ');
-                if (!notCommonCharacterFound)
+                var onlySeparatorsFound = substring.All(character => character == ',' || character == ' ');
+                if (!onlySeparatorsFound)
                 {
                     isClean = false;
                 }
