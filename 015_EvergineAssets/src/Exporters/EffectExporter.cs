@@ -408,11 +408,11 @@ namespace Evergine.Assets.Exporters
 
                     ContentDirectory contentDirectory = new ContentDirectory(Path.GetDirectoryName(materialPath));
                     ContentFile materialMetafile = new ContentFile(materialPath, contentDirectory);
-                    var exportedFile = AssetExporterManager.ReadAsset(materialMetafile) as MaterialMetaFile;
+                    var material = AssetExporterManager.ReadAsset(materialMetafile) as MaterialMetaFile;
 
-                    if (exportedFile.MaterialInfo.EffectID == effectId)
+                    if (material.MaterialInfo.EffectID == effectId)
                     {
-                        string[] materialDirectives = exportedFile.MaterialInfo.ActiveDirectives;
+                        string[] materialDirectives = material.MaterialInfo.ActiveDirectives;
 
                         for (int i = 0; i < projectProfileCombinations.Length; i++)
                         {
