@@ -91,11 +91,11 @@ namespace Evergine.Editor.WPF.Toolkit.Behaviors
             if (this.adornerLayer == null)
             {
                 var descendants = this.AssociatedObject.GetVisualDescendants();
-                foreach (var v in descendants)
+                foreach (var descendant in descendants)
                 {
-                    if (v is ItemsPresenter)
+                    if (descendant is ItemsPresenter)
                     {
-                        visual = v as ItemsPresenter;
+                        visual = descendant as ItemsPresenter;
                         this.adornerLayer = AdornerLayer.GetAdornerLayer(visual);
                         if (this.adornerLayer != null)
                         {
@@ -130,9 +130,9 @@ namespace Evergine.Editor.WPF.Toolkit.Behaviors
             if (this.IsEnabled)
             {
                 this.downPoint = e.GetPosition(this.AssociatedObject);
-                var x = VisualTreeHelper.HitTest(this.AssociatedObject, this.downPoint);
-                var xType = x.VisualHit.GetType();
-                if (xType == typeof(ScrollViewer))
+                var hitResult = VisualTreeHelper.HitTest(this.AssociatedObject, this.downPoint);
+                var hitType = hitResult.VisualHit.GetType();
+                if (hitType == typeof(ScrollViewer))
                 {
                     if (this.adornerLayer == null)
                     {
@@ -182,15 +182,15 @@ namespace Evergine.Editor.WPF.Toolkit.Behaviors
 
         private void AssociatedObject_MouseMove(object sender, MouseEventArgs e)
         {
-            var p = e.GetPosition(this.adorner.AdornedElement);
+            var position = e.GetPosition(this.adorner.AdornedElement);
             // The first move starts the drag with a zero-size rectangle and clears the selection.
             // Capturing the mouse keeps moves and the release reaching this list when the pointer
             // leaves it.
             if (this.isDragging == false)
             {
                 this.isDragging = true;
-                this.adorner.StartPoint = p;
-                this.adorner.EndPoint = p;
+                this.adorner.StartPoint = position;
+                this.adorner.EndPoint = position;
                 // Removing before adding keeps a single instance of the adorner in the layer.
                 this.adornerLayer.Remove(this.adorner);
                 this.adornerLayer.Add(this.adorner);
@@ -200,7 +200,7 @@ namespace Evergine.Editor.WPF.Toolkit.Behaviors
             }
             else
             {
-                this.adorner.EndPoint = p;
+                this.adorner.EndPoint = position;
                 this.adorner.InvalidateVisual();
 
                 // This snapshot of the previous pass lets containers that have left the rectangle
@@ -210,8 +210,8 @@ namespace Evergine.Editor.WPF.Toolkit.Behaviors
 
                 // Rect normalises the two corners, so dragging up or left also works. For example,
                 // start (100,80) and end (40,20) give a 60x60 rect at (40,20).
-                HitTestParameters Params = new GeometryHitTestParameters(new RectangleGeometry(new Rect(this.adorner.StartPoint, this.adorner.EndPoint)));
-                VisualTreeHelper.HitTest(this.adorner.AdornedElement, SelectHitTestFilterFunc, new HitTestResultCallback(SelectResultCallback), Params);
+                HitTestParameters hitTestParameters = new GeometryHitTestParameters(new RectangleGeometry(new Rect(this.adorner.StartPoint, this.adorner.EndPoint)));
+                VisualTreeHelper.HitTest(this.adorner.AdornedElement, SelectHitTestFilterFunc, new HitTestResultCallback(SelectResultCallback), hitTestParameters);
 
                 foreach (var item in cache)
                 {
@@ -226,10 +226,10 @@ namespace Evergine.Editor.WPF.Toolkit.Behaviors
                 // their selection.
                 foreach (var item in this.AssociatedObject.SelectedItems.Cast<object>().ToArray())
                 {
-                    var listview = this.AssociatedObject.ItemContainerGenerator.ContainerFromItem(item) as ListViewItem;
-                    if (listview != null && !this.selected.Contains(listview))
+                    var listViewItem = this.AssociatedObject.ItemContainerGenerator.ContainerFromItem(item) as ListViewItem;
+                    if (listViewItem != null && !this.selected.Contains(listViewItem))
                     {
-                        listview.IsSelected = false;
+                        listViewItem.IsSelected = false;
                     }
                 }
             }
