@@ -28,9 +28,9 @@ public class OpenFolderDialog : IDisposable
             return;
         }
 
-        this.frm = (NativeMethods.IFileDialog)new NativeMethods.FileOpenDialogRCW();
+        this.fileDialog = (NativeMethods.IFileDialog)new NativeMethods.FileOpenDialogRCW();
 
-        this.frm.GetOptions(out uint options);
+        this.fileDialog.GetOptions(out uint options);
         // These flags are OR-ed onto the options the dialog already reports, so its own defaults
         // stay in place. They make it pick folders and return only file-system paths.
         options |= NativeMethods.FOS_PICKFOLDERS
@@ -39,21 +39,21 @@ public class OpenFolderDialog : IDisposable
                 | NativeMethods.FOS_NOTESTFILECREATE
                 | NativeMethods.FOS_DONTADDTORECENT;
 
-        this.frm.SetOptions(options);
+        this.fileDialog.SetOptions(options);
 
         if (this.dialogIdentifier.HasValue)
         {
             var clientGuid = this.dialogIdentifier.Value;
             // A client GUID makes the shell keep separate persisted state, such as the last
             // folder, for each identifier.
-            this.frm.SetClientGuid(ref clientGuid);
+            this.fileDialog.SetClientGuid(ref clientGuid);
         }
 
         try
         {
             // The dialog's current folder seeds InitialFolder. A failure here is only traced, and
             // MyDocuments becomes the fallback.
-            if (this.frm.GetFolder(out NativeMethods.IShellItem defaultFolder) == NativeMethods.S_OK)
+            if (this.fileDialog.GetFolder(out NativeMethods.IShellItem defaultFolder) == NativeMethods.S_OK)
             {
                 if (defaultFolder.GetDisplayName(NativeMethods.SIGDN_FILESYSPATH, out string defaultFolderAsString) == NativeMethods.S_OK)
                 {
@@ -100,7 +100,7 @@ public class OpenFolderDialog : IDisposable
             var riid = typeof(NativeMethods.IShellItem).GUID;
             if (NativeMethods.SHCreateItemFromParsingName(this.InitialFolder, IntPtr.Zero, ref riid, out NativeMethods.IShellItem directoryShellItem) == NativeMethods.S_OK)
             {
-                this.frm.SetFolder(directoryShellItem);
+                this.fileDialog.SetFolder(directoryShellItem);
             }
         }
 
@@ -109,15 +109,15 @@ public class OpenFolderDialog : IDisposable
             var riid = typeof(NativeMethods.IShellItem).GUID;
             if (NativeMethods.SHCreateItemFromParsingName(this.DefaultFolder, IntPtr.Zero, ref riid, out NativeMethods.IShellItem directoryShellItem) == NativeMethods.S_OK)
             {
-                this.frm.SetDefaultFolder(directoryShellItem);
+                this.fileDialog.SetDefaultFolder(directoryShellItem);
             }
         }
 
         // Folder changes only on success. Cancel, or a result with no file-system path, returns
         // false and keeps the previous Folder.
-        if (this.frm.Show(owner) == NativeMethods.S_OK)
+        if (this.fileDialog.Show(owner) == NativeMethods.S_OK)
         {
-            if (this.frm.GetResult(out NativeMethods.IShellItem shellItem) == NativeMethods.S_OK)
+            if (this.fileDialog.GetResult(out NativeMethods.IShellItem shellItem) == NativeMethods.S_OK)
             {
                 if (shellItem.GetDisplayName(NativeMethods.SIGDN_FILESYSPATH, out string path) == NativeMethods.S_OK)
                 {
@@ -139,12 +139,12 @@ public class OpenFolderDialog : IDisposable
         {
             return;
         }
-        this.frm.Close(NativeMethods.S_OK);
-        this.frm.Release();
+        this.fileDialog.Close(NativeMethods.S_OK);
+        this.fileDialog.Release();
 
-        Marshal.ReleaseComObject(this.frm);
+        Marshal.ReleaseComObject(this.fileDialog);
     }
 
-    private NativeMethods.IFileDialog frm = null;
+    private NativeMethods.IFileDialog fileDialog = null;
     private Guid? dialogIdentifier = null;
 }
