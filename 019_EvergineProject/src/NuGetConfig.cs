@@ -24,7 +24,7 @@ public static class NuGetConfig
 	public static bool AddFeed(string path, string name, string uri)
 	{
 		AddNugetFile(path);
-		string cmd = "dotnet nuget add source --configfile ./nuget.config -n " + Quote(name) + " " + Quote(uri);
+		string cmd = AddSourceCMD + " -n " + Quote(name) + " " + Quote(uri);
 		return Invoke(path, cmd);
 	}
 
@@ -33,7 +33,7 @@ public static class NuGetConfig
 	/// </summary>
 	private static bool AddNugetFile(string path)
 	{
-		if (Invoke(path, "dotnet new nugetconfig"))
+		if (Invoke(path, NugetFileCMD))
 		{
 			string nugetFile = Path.Combine(path, "nuget.config").Replace('\\', '/');
 			XmlDocument nugetDoc = new XmlDocument();
