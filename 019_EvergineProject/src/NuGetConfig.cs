@@ -59,7 +59,7 @@ public static class NuGetConfig
 	{
 		Process process = new Process();
 		string arguments = command.StartsWith(DotnetPrefix) ? command.Substring(DotnetPrefix.Length) : command;
-		ProcessStartInfo StartInfo = new ProcessStartInfo
+		ProcessStartInfo startInfo = new ProcessStartInfo
 		{
 			WindowStyle = ProcessWindowStyle.Hidden,
 			CreateNoWindow = true,
@@ -68,7 +68,7 @@ public static class NuGetConfig
 			WorkingDirectory = workingDir,
 			Arguments = arguments
 		};
-		process.StartInfo = StartInfo;
+		process.StartInfo = startInfo;
 		process.Start();
 		// Blocks until the command exits; exit code 0 is success.
 		process.WaitForExit();
