@@ -69,22 +69,22 @@ namespace Evergine.Project
         private async Task<IEnumerable<EvergineAddOn>> InnerGetAvailableAddOns()
         {
             // Feeds are queried concurrently, and one failing feed fails the whole listing.
-            var g = await Task.WhenAll((await this.sourcesService.GetSourcesAsync())
+            var addOnsPerSource = await Task.WhenAll((await this.sourcesService.GetSourcesAsync())
                 .Select(async source =>
                     (await source.GetAvailableAddOnsAsync().ConfigureAwait(false))
                     .Select(data => new EvergineAddOn(data.Name, source, data.Metadata, this)))).ConfigureAwait(false);
 
             // Materialised because the local filter below scans this list once per local entry. A
             // feed entry wins over a local copy with the same Id.
-            var availableEvergineAddOns = g.SelectMany(x => x).ToList();
+            var availableEvergineAddOns = addOnsPerSource.SelectMany(x => x).ToList();
 
             // Local instalations
-            var p = (await this.localInstallationsSource.GetAvailableAddOnsAsync()).Where(x => availableEvergineAddOns.All(y => y.Id != x.Name)).Select(x => new EvergineAddOn(x.Name, null, x.Metadata, this));
+            var localAddOns = (await this.localInstallationsSource.GetAvailableAddOnsAsync()).Where(x => availableEvergineAddOns.All(y => y.Id != x.Name)).Select(x => new EvergineAddOn(x.Name, null, x.Metadata, this));
 
             // The result is a deferred query, so versions are parsed, and NuGetVersion.Parse
             // throws on a bad one, only when the caller enumerates it, and again on each
             // enumeration.
-            return availableEvergineAddOns.Concat(p).OrderByDescending(x => NuGetVersion.Parse(x.Version)); // Order by version.
+            return availableEvergineAddOns.Concat(localAddOns).OrderByDescending(x => NuGetVersion.Parse(x.Version)); // Order by version.
         }
 
         /// <summary>
@@ -143,9 +143,9 @@ namespace Evergine.Project
             {
                 // The first feed to finish with a match wins, whatever the configured order. If
                 // any finished feed's task fails, the await below rethrows and the search stops.
-                var t = await Task.WhenAny(resultTasks);
-                resultTasks.Remove(t);
-                var result = await t;
+                var finishedTask = await Task.WhenAny(resultTasks);
+                resultTasks.Remove(finishedTask);
+                var result = await finishedTask;
                 if (result != null)
                 {
                     return result;
