@@ -90,13 +90,13 @@ public class EvergineVersionService
 			select x).Any() ? source : null).ToList();
 		while (resultTasks.Count > 0)
 		{
-			Task<EvergineSource> result = await Task.WhenAny(resultTasks).ConfigureAwait(continueOnCapturedContext: false);
-			resultTasks.Remove(result);
+			Task<EvergineSource> finishedTask = await Task.WhenAny(resultTasks).ConfigureAwait(continueOnCapturedContext: false);
+			resultTasks.Remove(finishedTask);
 			// A faulted source task rethrows here and ends the search.
-			EvergineSource r = await result;
-			if (r != null)
+			EvergineSource result = await finishedTask;
+			if (result != null)
 			{
-				return r;
+				return result;
 			}
 		}
 		return null;
