@@ -197,7 +197,7 @@ namespace Evergine.Project
                 return;
             }
 
-            string csProj = PathCombine(projectFolder, $"{projectName}.weproj");
+            string weproj = PathCombine(projectFolder, $"{projectName}.weproj");
 
             // If all platforms were selected, we have just one project (non android, non ios...)
             string destProfileName = desiredProfileName ?? template.Name;
@@ -222,7 +222,7 @@ namespace Evergine.Project
 
             // The profiles are written to the project file before the template files are copied,
             // so a copy failure leaves profiles listed whose files are missing.
-            this.AddProfilesToWeproj(csProj, profiles);
+            this.AddProfilesToWeproj(weproj, profiles);
             this.CopyTemplateFiles(projectFolder, projectName, version, template, destProfileName, baseTemplatePath);
         }
 
@@ -352,14 +352,14 @@ namespace Evergine.Project
                 Directory.Delete(csprojFolder, true);
             }
 
-            string csProj = this.PathCombine(folderPath, $"{projectName}.weproj");
-            if (File.Exists(csProj))
+            string weproj = this.PathCombine(folderPath, $"{projectName}.weproj");
+            if (File.Exists(weproj))
             {
                 bool hasTypeHeader = false;
                 ProjectModel projectModel;
                 SharpYaml.Serialization.Serializer serializer = new SharpYaml.Serialization.Serializer();
 
-                using (FileStream originalFile = File.OpenRead(csProj))
+                using (FileStream originalFile = File.OpenRead(weproj))
                 {
                     hasTypeHeader = this.SkipTypeHeader(originalFile);
                     projectModel = serializer.Deserialize(originalFile, typeof(ProjectModel), null) as ProjectModel;
@@ -382,7 +382,7 @@ namespace Evergine.Project
                     (targetProfileIsMultiProfile && existingProfile.GroupName == templateGroupName) || // Remove multiprofile project
                     existingProfile.Name == profileName); // Simple profile
 
-                using (FileStream outputFile = File.Create(csProj))
+                using (FileStream outputFile = File.Create(weproj))
                 {
                     if (hasTypeHeader)
                     {
