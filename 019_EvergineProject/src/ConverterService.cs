@@ -426,13 +426,13 @@ namespace Evergine.Project
                     if (!string.IsNullOrEmpty(entry.Name) && entry.Name != "delete_me")
                     {
                         string fileExtension = Path.GetExtension(destFilePath);
-                        using (Stream writerStream = entry.Open())
+                        using (Stream entryStream = entry.Open())
                         {
                             // The extension check ignores case, so ".CS" and ".cs" are handled the
                             // same way.
                             if (HandledExtensions.Contains(fileExtension.ToLowerInvariant()))
                             {
-                                using (StreamReader sr = new StreamReader(writerStream))
+                                using (StreamReader sr = new StreamReader(entryStream))
                                 {
                                     string entryContent = sr.ReadToEnd();
                                     this.HandleFile(destFilePath, entryContent, projectName, profileName, waveVersion);
@@ -444,7 +444,7 @@ namespace Evergine.Project
                                 // leaves none of its old bytes in place.
                                 using (FileStream fs = File.Create(destFilePath))
                                 {
-                                    writerStream.CopyTo(fs);
+                                    entryStream.CopyTo(fs);
                                 }
                             }
                         }
