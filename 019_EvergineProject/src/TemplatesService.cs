@@ -77,9 +77,9 @@ namespace Evergine.Project
         {
             if (File.Exists(filePath))
             {
-                var strReader = File.ReadAllText(filePath);
+                var json = File.ReadAllText(filePath);
                 // This can return null for a file containing "null", yet it still reports success.
-                templates = JsonConvert.DeserializeObject<List<ProjectTemplate>>(strReader, this.jsonSettings);
+                templates = JsonConvert.DeserializeObject<List<ProjectTemplate>>(json, this.jsonSettings);
 
                 return true;
             }
