@@ -70,11 +70,11 @@ namespace Evergine.Project
 
                 // Takes the highest version, so with mixed versions the caller should check
                 // HasMultipleVersions.
-                var results = analyzer.EvergineVersions.FirstOrDefault();
+                var highestVersion = analyzer.EvergineVersions.FirstOrDefault();
 
-                var evergineVersion = results == null
+                var evergineVersion = highestVersion == null
                         ? null
-                        : new Models.EvergineVersion(results, this.versionService);
+                        : new Models.EvergineVersion(highestVersion, this.versionService);
 
                 return (evergineVersion, analyzer.HasMultipleEvergineVersions);
             }
@@ -181,13 +181,13 @@ namespace Evergine.Project
         /// </summary>
         public string GetSolutionFilePath(string weprojPath, Models.ProjectProfile profile)
         {
-            var projectPath = Path.GetFileNameWithoutExtension(weprojPath);
+            var projectName = Path.GetFileNameWithoutExtension(weprojPath);
             var directory = Path.GetDirectoryName(weprojPath);
 
             var profileName = this.profileNameEncoder.IsMultiProfileName(profile.Name)
                             ? this.profileNameEncoder.Decode(profile.Name, false).Item1
                             : profile.Name;
-            return Path.Combine(directory, projectPath + "." + profileName + ".sln");
+            return Path.Combine(directory, projectName + "." + profileName + ".sln");
         }
 
         private async Task SetAdditionalNuGetFeedIfNecessaryAsync(string weprojPath, string version)
