@@ -63,8 +63,8 @@ namespace Evergine.Project.Models
                 //If AntiVirus detect the file as a virus maybe IOException is thrown
                 try
                 {
-                    var lastCheckFilePath = Path.Combine(versionInstallPath, ".install");
-                    using (var stream = new FileStream(lastCheckFilePath, FileMode.Create, FileAccess.ReadWrite, FileShare.None, 8192, FileOptions.DeleteOnClose))
+                    var lockFilePath = Path.Combine(versionInstallPath, ".install");
+                    using (var stream = new FileStream(lockFilePath, FileMode.Create, FileAccess.ReadWrite, FileShare.None, 8192, FileOptions.DeleteOnClose))
                     {
                         if (!this.Installed)
                         {
@@ -135,8 +135,8 @@ namespace Evergine.Project.Models
                 throw new InvalidOperationException("This Evergine Studio version is not installed.");
             }
 
-            var binFolder = Path.Combine(this.waveVersionService.GetVersionInstallPath(Version), "Editor", "Evergine.Editor.WPF.exe");
-            return binFolder;
+            var editorPath = Path.Combine(this.waveVersionService.GetVersionInstallPath(Version), "Editor", "Evergine.Editor.WPF.exe");
+            return editorPath;
         }
 
         public bool Equals(EvergineVersion other)
