@@ -191,8 +191,8 @@ namespace Evergine.Project.Models
 
                 foreach (var entry in zip.Entries)
                 {
-                    var entyExtension = Path.GetExtension(entry.Name);
-                    if (entyExtension == ".wespec")
+                    var entryExtension = Path.GetExtension(entry.Name);
+                    if (entryExtension == ".wespec")
                     {
                         using var stream = entry.Open();
                         var addOnSpecifications = EvergineAddOn.GetAddOnSpecification(stream, packageName);
