@@ -391,10 +391,10 @@ namespace Evergine.Project.Models
         public static AddOnSpecificationModel GetAddOnSpecification(string addOnPath, string addOnName)
         {
             // The specification is expected as "<Name>.wespec" at the root of the install folder.
-            var fileInfo = Path.Combine(addOnPath, addOnName + ".wespec");
-            if (File.Exists(fileInfo))
+            var specificationFile = Path.Combine(addOnPath, addOnName + ".wespec");
+            if (File.Exists(specificationFile))
             {
-                using (var fileStream = File.OpenRead(fileInfo))
+                using (var fileStream = File.OpenRead(specificationFile))
                 {
                     try
                     {
@@ -402,12 +402,12 @@ namespace Evergine.Project.Models
                     }
                     catch
                     {
-                        System.Diagnostics.Trace.TraceInformation($"The add-on specification file {fileInfo} can not be deserialized.");
+                        System.Diagnostics.Trace.TraceInformation($"The add-on specification file {specificationFile} can not be deserialized.");
                     }
                 }
             }
 
-            throw new InvalidOperationException($"This Evergine add-on specification file {fileInfo} can not be loaded.");
+            throw new InvalidOperationException($"This Evergine add-on specification file {specificationFile} can not be loaded.");
         }
 
         /// <summary>
