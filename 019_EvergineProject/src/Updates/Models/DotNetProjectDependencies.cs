@@ -30,7 +30,7 @@ namespace Evergine.Project.Updates.Models
                 // as explicit.
                 var project = this.Graph.Restore.Any() ? this.Graph.GetProjectSpec(this.Graph.Restore.First()) : this.Graph.Projects.FirstOrDefault();
                 var isTransitive =
-                    project?.TargetFrameworks.FirstOrDefault()?.Dependencies?.Any(graph => graph.Name == lockFileLibrary.Name) == false;
+                    project?.TargetFrameworks.FirstOrDefault()?.Dependencies?.Any(dependency => dependency.Name == lockFileLibrary.Name) == false;
 
                 this.PackageReferences.Add(new PackageReference(lockFileLibrary.Name, lockFileLibrary.Version.ToString())
                 {
