@@ -61,15 +61,15 @@ namespace Evergine.Project.Cli.AddOns
             var addOnsListed = await this.searchCommand.InternalHandleAsync();
             // Name and version must both match exactly as strings, so "1.0" and "1.0.0" count as
             // different versions.
-            var addon = addOnsListed.FirstOrDefault(p => p.Name == addOn && p.Version == nugetVersion);
+            var matchingAddOn = addOnsListed.FirstOrDefault(p => p.Name == addOn && p.Version == nugetVersion);
 
-            if (addon is null)
+            if (matchingAddOn is null)
             {
                 // An unknown name or version stops here, before any analysis or resolution runs.
                 throw new InvalidOperationException($"Add-on {addOn} with version {nugetVersion} not found");
             }
 
-            UpdateIntent updateIntent = new AddOrUpdateEvergineAddOnIntent(addon);
+            UpdateIntent updateIntent = new AddOrUpdateEvergineAddOnIntent(matchingAddOn);
             AnalysisResult results = await this.analyzer.AnalyzeAsync(updateIntent);
 
             var resolver = new SuggestionsResolver(this.projectsService, new CsprojService(), this.logger);
