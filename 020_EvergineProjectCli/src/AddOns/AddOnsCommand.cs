@@ -9,7 +9,7 @@ internal class AddOnsCommand : Command
     /// SearchCommand and UpdateCommand here are the add-on classes, not the profile classes of the
     /// same name.
     /// </summary>
-    public AddOnsCommand(SearchCommand searchCommand, ListCommand listCommand, AddCommand addCommand, RemoveCommand removeCommand, UpdateCommand updateCommand, ListCoreAddOnsCommand protectedCommand)
+    public AddOnsCommand(SearchCommand searchCommand, ListCommand listCommand, AddCommand addCommand, RemoveCommand removeCommand, UpdateCommand updateCommand, ListCoreAddOnsCommand listCoreAddOnsCommand)
         : base("addons", "Operations with project add-ons")
     {
         this.AddCommand(searchCommand);
@@ -17,7 +17,7 @@ internal class AddOnsCommand : Command
         this.AddCommand(addCommand);
         this.AddCommand(removeCommand);
         this.AddCommand(updateCommand);
-        this.AddCommand(protectedCommand);
+        this.AddCommand(listCoreAddOnsCommand);
     }
 
     /// <summary>
