@@ -55,10 +55,10 @@ namespace Evergine.Project.Cli.Updates
 
         protected override async Task<UpdateIntent> GetIntentAsync(string project)
         {
-            var matching = await this.searchCommand.InternalHandleAsync();
+            var availableAddOns = await this.searchCommand.InternalHandleAsync();
             // Name and version must both match exactly, with ordinal case-sensitive string
             // equality.
-            var match = matching.FirstOrDefault(p => p.Name == this.addOn && p.Version == this.addOnVersion);
+            var match = availableAddOns.FirstOrDefault(p => p.Name == this.addOn && p.Version == this.addOnVersion);
             if (match == null)
             {
                 // Thrown after the project has loaded. The root exception handler reports it and
