@@ -33,15 +33,15 @@ internal sealed class LocalSource : IDisposable
         Directory.CreateDirectory(Path.Combine(this.Source, "addons"));
         File.WriteAllText(Path.Combine(this.Source, "nugetFeed.json"), """{ "NugetFeed": "nuget", "NugetName": "Local feed" }""");
         File.WriteAllText(Path.Combine(this.Source, "wepkgsFeed.json"), """{ "WepkgsFeed": [ "addons" ] }""");
-        var profile = (string platform) => Zip(("XXsafeprojectnameXX.XXsafeprofilenameXX.sln", U(Sln)), ("XXsafeprojectnameXX.XXsafeprofilenameXX/XXsafeprojectnameXX.XXsafeprofilenameXX.csproj", U(Csproj("Evergine.Targets." + platform, "$version$"))));
+        var profile = (string platform) => Zip(("XXsafeprojectnameXX.XXsafeprofilenameXX.sln", Utf8(Sln)), ("XXsafeprojectnameXX.XXsafeprofilenameXX/XXsafeprojectnameXX.XXsafeprofilenameXX.csproj", Utf8(Csproj("Evergine.Targets." + platform, "$version$"))));
         File.WriteAllBytes(Path.Combine(this.Source, $"Evergine.Editor.{Version}.zip"), Zip(
-            ("Templates/templates.json", U(Templates)),
-            ("Templates/Base.zip", Zip(("XXsafeprojectnameXX/XXsafeprojectnameXX.csproj", U(Csproj("Evergine.Framework", "$version$"))))),
+            ("Templates/templates.json", Utf8(Templates)),
+            ("Templates/Base.zip", Zip(("XXsafeprojectnameXX/XXsafeprojectnameXX.csproj", Utf8(Csproj("Evergine.Framework", "$version$"))))),
             ("Templates/Content.zip", Zip(("delete_me", []))),
             ("Templates/Windows_Default.zip", profile("Windows")),
             ("Templates/Linux_Default.zip", profile("Linux"))));
         File.WriteAllBytes(Path.Combine(this.Source, "addons", "MyCompany.Networking.1.0.0.wepkg"), Zip(
-            ("MyCompany.Networking.wespec", U("Authors: MyCompany\nDescription: Networking\nNugets:\n  - MyCompany.Networking.Runtime 1.0.0\n"))));
+            ("MyCompany.Networking.wespec", Utf8("Authors: MyCompany\nDescription: Networking\nNugets:\n  - MyCompany.Networking.Runtime 1.0.0\n"))));
 
         // The project as the launcher leaves it, its shared project one engine build behind.
         var project = Path.GetDirectoryName(this.Project);
@@ -97,7 +97,7 @@ internal sealed class LocalSource : IDisposable
     private static string Csproj(string package, string version) =>
         $"<Project Sdk=\"Microsoft.NET.Sdk\">\n  <ItemGroup>\n    <PackageReference Include=\"{package}\" Version=\"{version}\" />\n  </ItemGroup>\n</Project>\n";
 
-    private static byte[] U(string text) => Encoding.UTF8.GetBytes(text);
+    private static byte[] Utf8(string text) => Encoding.UTF8.GetBytes(text);
 
     private static byte[] Zip(params (string Name, byte[] Data)[] entries)
     {
