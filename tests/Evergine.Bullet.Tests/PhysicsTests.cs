@@ -10,7 +10,7 @@ using Xunit;
 namespace Evergine.Bullet.Tests
 {
     /// <summary>
-    /// E5, physics: the Physics3D components of a scene on the Bullet backend.
+    /// Physics: the Physics3D components of a scene on the Bullet backend.
     /// </summary>
     public class PhysicsTests
     {

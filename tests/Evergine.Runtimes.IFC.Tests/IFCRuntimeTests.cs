@@ -20,7 +20,7 @@ using Xunit;
 namespace Evergine.Runtimes.IFC.Tests
 {
     /// <summary>
-    /// E9 and T4: an IFC file read by IFCRuntime into a model whose meshes get static colliders the
+    /// An IFC file read by IFCRuntime into a model whose meshes get static colliders the
     /// way the viewer's BIM import adds them.
     /// </summary>
     public class IFCRuntimeTests
