@@ -467,7 +467,7 @@ namespace Evergine.DirectX11
         {
             var dxBindInfo = new DXConstantBufferBindInfo
             {
-                StageIndex = (uint)stageIndex,
+                StageIndex = stageIndex,
                 StartSlot = startSlot,
                 SlotCount = slotCount,
                 Buffers = buffers.Select(s => s.NativeBuffer).ToArray(),
@@ -512,9 +512,9 @@ namespace Evergine.DirectX11
         {
             var dxBindInfo = new DXShaderResourceBindInfo
             {
-                StageIndex = (uint)stageIndex,
-                StartSlot = (uint)startSlot,
-                SlotCount = (uint)slotCount,
+                StageIndex = stageIndex,
+                StartSlot = startSlot,
+                SlotCount = slotCount,
                 ResourcesBlock = resourceBlock.Select(s => (s.StartSlot, s.Resource)).ToArray(),
                 ShaderResources = resourceBlock.Select(s => s.ResourceView).ToArray(),
             };
@@ -529,9 +529,9 @@ namespace Evergine.DirectX11
         {
             var dxBindInfo = new DXSamplerStateBindInfo
             {
-                StageIndex = (uint)stageIndex,
-                StartSlot = (uint)startSlot,
-                SlotCount = (uint)slotCount,
+                StageIndex = stageIndex,
+                StartSlot = startSlot,
+                SlotCount = slotCount,
                 SamplerStates = shaderResources.Select(s => s.NativeSampler).ToArray(),
             };
 
