@@ -189,9 +189,9 @@ namespace Evergine.DirectX11
 
                 // The last run is never closed inside the loop, so it is emitted here. A non-empty
                 // stage always yields at least one block.
-                var list2 = buffers.AsEnumerable().Skip(startIndex).Take(count);
-                var bindInfo2 = this.SetBufferBindingInfo(i, list2, (uint)startIndex, startSlot, (uint)count);
-                bindInfoList.Add(bindInfo2);
+                var lastRun = buffers.AsEnumerable().Skip(startIndex).Take(count);
+                var lastBindInfo = this.SetBufferBindingInfo(i, lastRun, (uint)startIndex, startSlot, (uint)count);
+                bindInfoList.Add(lastBindInfo);
 
                 // After the loop, index holds the slot of the stage's last buffer. The per-stage
                 // offset table on the context is grown to cover it, at a power-of-two capacity.
@@ -242,9 +242,9 @@ namespace Evergine.DirectX11
                     count++;
                 }
 
-                var list2 = shaderResources.AsEnumerable().Skip(startIndex).Take(count);
-                var bindInfo2 = this.SetShaderResourceInfo(i, list2, (uint)startIndex, startSlot, (uint)count);
-                bindInfoList.Add(bindInfo2);
+                var lastRun = shaderResources.AsEnumerable().Skip(startIndex).Take(count);
+                var lastBindInfo = this.SetShaderResourceInfo(i, lastRun, (uint)startIndex, startSlot, (uint)count);
+                bindInfoList.Add(lastBindInfo);
             }
 
             this.ShaderResourcesBindInfo = bindInfoList.ToArray();
@@ -291,9 +291,9 @@ namespace Evergine.DirectX11
                     count++;
                 }
 
-                var list2 = samplerStates.AsEnumerable().Skip(startIndex).Take(count);
-                var bindInfo2 = this.SetSamplerStateInfo(i, list2, (uint)startIndex, startSlot, (uint)count);
-                bindInfoList.Add(bindInfo2);
+                var lastRun = samplerStates.AsEnumerable().Skip(startIndex).Take(count);
+                var lastBindInfo = this.SetSamplerStateInfo(i, lastRun, (uint)startIndex, startSlot, (uint)count);
+                bindInfoList.Add(lastBindInfo);
             }
 
             this.SamplerStateBindInfo = bindInfoList.ToArray();
@@ -337,9 +337,9 @@ namespace Evergine.DirectX11
 
             // The final run of read-write views is emitted after the loop. The early return above
             // guarantees at least one view.
-            var list2 = unorderedAccessViews.AsEnumerable().Skip(startIndex).Take(count);
-            var bindInfo2 = this.SetUnorderedAccessViewInfo((uint)ShaderStageIndex.Compute, list2, (uint)startIndex, startSlot, (uint)count);
-            bindInfoList.Add(bindInfo2);
+            var lastRun = unorderedAccessViews.AsEnumerable().Skip(startIndex).Take(count);
+            var lastBindInfo = this.SetUnorderedAccessViewInfo((uint)ShaderStageIndex.Compute, lastRun, (uint)startIndex, startSlot, (uint)count);
+            bindInfoList.Add(lastBindInfo);
 
             this.UnorderedAccessViewsBindInfo = bindInfoList.ToArray();
         }
