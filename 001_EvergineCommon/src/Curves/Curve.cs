@@ -235,7 +235,7 @@ namespace Evergine.Common.Curves
 
             for (var i = 0; i < this.cacheSize; i++)
             {
-                float lerp = MathHelper.Lerp(this.minLerp, this.maxLerp, ((float)i) / (float)(this.cacheSize - 1));
+                float lerp = MathHelper.Lerp(this.minLerp, this.maxLerp, i / (float)(this.cacheSize - 1));
                 this.cachedValues[i] = this.GetCurveValue(lerp);
             }
         }

@@ -57,7 +57,7 @@ namespace Evergine.Common
         /// </summary>
         public void Unregister(IDependencyObject caller)
         {
-            if (caller != null && caller == (IDependencyObject)this.target && caller != this.source)
+            if (caller != null && caller == this.target && caller != this.source)
             {
                 this.Detach(this.target);
                 this.target = null;
