@@ -152,7 +152,7 @@ namespace Evergine.Components.Fonts
                 return;
             }
 
-            LineBatch3D lineBatch3D = (this.RenderManager as RenderManager).LineBatch3D;
+            LineBatch3D lineBatch3D = this.RenderManager.LineBatch3D;
             var worldTransform = this.Transform.WorldTransform;
 
             // 1.Text position origin point

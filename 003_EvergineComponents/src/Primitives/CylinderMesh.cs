@@ -165,7 +165,7 @@ namespace Evergine.Components.Primitives
 
             for (int i = 0; i < tessellation; ++i)
             {
-                var t = ((float)i * MathHelper.TwoPi) / tessellation;
+                var t = (i * MathHelper.TwoPi) / tessellation;
 
                 var dx = (float)Math.Cos(t);
                 var dz = (float)Math.Sin(t);
