@@ -251,14 +251,14 @@ namespace Evergine.GaussianSplatting
         {
             // Masking keeps the shift count in 0..63, as the C# shift operator does.
             n &= 63;
-            return (ulong)((x >> n) | (x << (64 - n)));
+            return (x >> n) | (x << (64 - n));
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private static ulong Rotl64(ulong x, int n)
         {
             n &= 63;
-            return (ulong)((x << n) | (x >> (64 - n)));
+            return (x << n) | (x >> (64 - n));
         }
 
         /// <summary>

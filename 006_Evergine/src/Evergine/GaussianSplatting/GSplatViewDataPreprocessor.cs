@@ -89,7 +89,7 @@ namespace Evergine.GaussianSplatting
             {
                 ModelView = modelView,
                 Projection = drawContext.RenderProjection,
-                Viewport = new Vector4(viewport.X, viewport.Y, (float)this.splatCount, (float)this.textureWidth),
+                Viewport = new Vector4(viewport.X, viewport.Y, this.splatCount, this.textureWidth),
                 Flags = new UInt4(shBands, renderSelection ? 1u : 0u, (this.selectionTexture != this.dummySelectionTexture) ? 1u : 0u, 0),
                 SelectionColorAndCurrent = new Vector4(selectionColor, currentSelectionID),
                 PreviewSelectionColorAndAlpha = new Vector4(previewSelectionColor, 0),
