@@ -707,7 +707,7 @@ namespace Evergine.Components.Fonts
                 this.RegenerateModel();
             }
 
-            int index2 = 0;
+            int vertexIndex = 0;
             float atlasWidth = currentAtlas.atlas.width;
             float atlasHeight = currentAtlas.atlas.height;
 
@@ -733,7 +733,7 @@ namespace Evergine.Components.Fonts
                 for (int j = 0; j < line.Glyphs.Count; j++)
                 {
                     GlyphRenderInfo glyphRenderInfo = line.Glyphs[j];
-                    // Spaces only advance the pen and emit no quad. That is why index2 can be
+                    // Spaces only advance the pen and emit no quad. That is why vertexIndex can be
                     // lower than numberOfGlyphs × 4.
                     if (glyphRenderInfo.Glyph.Unicode != SPACE_CHAR)
                     {
@@ -748,58 +748,58 @@ namespace Evergine.Components.Fonts
                         Atlasbounds atlasBounds = glyphRenderInfo.Glyph.AtlasBounds;
 
                         // TopLeft
-                        this.vertexBufferData[index2].Position = new Vector3(position.X + planeLeft, position.Y + planeTop, 0f);
+                        this.vertexBufferData[vertexIndex].Position = new Vector3(position.X + planeLeft, position.Y + planeTop, 0f);
                         // UVs are the atlas pixel bounds divided by the atlas size, which gives
                         // 0..1 texture coordinates.
-                        this.vertexBufferData[index2].TexCoord = new Vector2(atlasBounds.left / atlasWidth, atlasBounds.top / atlasHeight);              
+                        this.vertexBufferData[vertexIndex].TexCoord = new Vector2(atlasBounds.left / atlasWidth, atlasBounds.top / atlasHeight);              
 
                         // min - max
-                        min.X = Math.Min(min.X, this.vertexBufferData[index2].Position.X);
-                        max.X = Math.Max(max.X, this.vertexBufferData[index2].Position.X);
-                        min.Y = Math.Min(min.Y, this.vertexBufferData[index2].Position.Y);
-                        max.Y = Math.Max(max.Y, this.vertexBufferData[index2].Position.Y);
+                        min.X = Math.Min(min.X, this.vertexBufferData[vertexIndex].Position.X);
+                        max.X = Math.Max(max.X, this.vertexBufferData[vertexIndex].Position.X);
+                        min.Y = Math.Min(min.Y, this.vertexBufferData[vertexIndex].Position.Y);
+                        max.Y = Math.Max(max.Y, this.vertexBufferData[vertexIndex].Position.Y);
 
                         // TopRight
-                        this.vertexBufferData[index2 + 1].Position = new Vector3(position.X + planeRight, position.Y + planeTop, 0f);
-                        this.vertexBufferData[index2 + 1].TexCoord = new Vector2(atlasBounds.right / atlasWidth, atlasBounds.top / atlasHeight);
+                        this.vertexBufferData[vertexIndex + 1].Position = new Vector3(position.X + planeRight, position.Y + planeTop, 0f);
+                        this.vertexBufferData[vertexIndex + 1].TexCoord = new Vector2(atlasBounds.right / atlasWidth, atlasBounds.top / atlasHeight);
 
                         // min - max
-                        min.X = Math.Min(min.X, this.vertexBufferData[index2 + 1].Position.X);
-                        max.X = Math.Max(max.X, this.vertexBufferData[index2 + 1].Position.X);
-                        min.Y = Math.Min(min.Y, this.vertexBufferData[index2 + 1].Position.Y);
-                        max.Y = Math.Max(max.Y, this.vertexBufferData[index2 + 1].Position.Y);
+                        min.X = Math.Min(min.X, this.vertexBufferData[vertexIndex + 1].Position.X);
+                        max.X = Math.Max(max.X, this.vertexBufferData[vertexIndex + 1].Position.X);
+                        min.Y = Math.Min(min.Y, this.vertexBufferData[vertexIndex + 1].Position.Y);
+                        max.Y = Math.Max(max.Y, this.vertexBufferData[vertexIndex + 1].Position.Y);
 
                         // BottomLeft
-                        this.vertexBufferData[index2 + 2].Position = new Vector3(position.X + planeLeft, position.Y + planeBottom, 0f);
-                        this.vertexBufferData[index2 + 2].TexCoord = new Vector2(atlasBounds.left / atlasWidth, atlasBounds.bottom / atlasHeight);
+                        this.vertexBufferData[vertexIndex + 2].Position = new Vector3(position.X + planeLeft, position.Y + planeBottom, 0f);
+                        this.vertexBufferData[vertexIndex + 2].TexCoord = new Vector2(atlasBounds.left / atlasWidth, atlasBounds.bottom / atlasHeight);
 
                         // min - max
-                        min.X = Math.Min(min.X, this.vertexBufferData[index2 + 2].Position.X);
-                        max.X = Math.Max(max.X, this.vertexBufferData[index2 + 2].Position.X);
-                        min.Y = Math.Min(min.Y, this.vertexBufferData[index2 + 2].Position.Y);
-                        max.Y = Math.Max(max.Y, this.vertexBufferData[index2 + 2].Position.Y);
+                        min.X = Math.Min(min.X, this.vertexBufferData[vertexIndex + 2].Position.X);
+                        max.X = Math.Max(max.X, this.vertexBufferData[vertexIndex + 2].Position.X);
+                        min.Y = Math.Min(min.Y, this.vertexBufferData[vertexIndex + 2].Position.Y);
+                        max.Y = Math.Max(max.Y, this.vertexBufferData[vertexIndex + 2].Position.Y);
 
                         // BottomRight
-                        this.vertexBufferData[index2 + 3].Position = new Vector3(position.X + planeRight, position.Y + planeBottom, 0f);
-                        this.vertexBufferData[index2 + 3].TexCoord = new Vector2(atlasBounds.right / atlasWidth, atlasBounds.bottom / atlasHeight);
+                        this.vertexBufferData[vertexIndex + 3].Position = new Vector3(position.X + planeRight, position.Y + planeBottom, 0f);
+                        this.vertexBufferData[vertexIndex + 3].TexCoord = new Vector2(atlasBounds.right / atlasWidth, atlasBounds.bottom / atlasHeight);
 
                         // min - max
-                        min.X = Math.Min(min.X, this.vertexBufferData[index2 + 3].Position.X);
-                        max.X = Math.Max(max.X, this.vertexBufferData[index2 + 3].Position.X);
-                        min.Y = Math.Min(min.Y, this.vertexBufferData[index2 + 3].Position.Y);
-                        max.Y = Math.Max(max.Y, this.vertexBufferData[index2 + 3].Position.Y);
+                        min.X = Math.Min(min.X, this.vertexBufferData[vertexIndex + 3].Position.X);
+                        max.X = Math.Max(max.X, this.vertexBufferData[vertexIndex + 3].Position.X);
+                        min.Y = Math.Min(min.Y, this.vertexBufferData[vertexIndex + 3].Position.Y);
+                        max.Y = Math.Max(max.Y, this.vertexBufferData[vertexIndex + 3].Position.Y);
 
-                        index2 += VERTICES_PER_CHAR; // 4 vertices per letter
+                        vertexIndex += VERTICES_PER_CHAR; // 4 vertices per letter
                     }
                 }
             }
 
             this.graphicsContext.UpdateBufferData(this.vertexBuffer.Buffer, this.vertexBufferData);
 
-            // Only non-space glyphs write vertices, so index2 counts the filled vertices. Four
+            // Only non-space glyphs write vertices, so vertexIndex counts the filled vertices. Four
             // vertices make two triangles, so 8 vertices give 4 primitives. Slots past that count
             // keep stale data but are not drawn.
-            this.mesh.PrimitiveCount = index2 / TRIANGLES_PER_CHAR;
+            this.mesh.PrimitiveCount = vertexIndex / TRIANGLES_PER_CHAR;
             this.RefreshBoundingBox(min, max);
         }        
 
