@@ -927,7 +927,7 @@ namespace Evergine.Components.Fonts
             this.DisposeVertexBuffer();
 
             // 4 vertices per char (TL - TR - BL - BR)
-            var vertexCount = this.currentDataLength * 4;
+            var vertexCount = this.currentDataLength * VERTICES_PER_CHAR;
 
             // Vertex buffer
             this.vertexBufferData = new VertexPositionTexture[vertexCount];
@@ -944,7 +944,7 @@ namespace Evergine.Components.Fonts
 
             // Indices are 16-bit, so vertexBase wraps once more than 16384 characters are reserved
             // (65536 vertices / 4). Beyond that, quads would index the wrong vertices.
-            ushort[] indexData = new ushort[this.currentDataLength * 6]; // 6 indices per char (TriangleList)
+            ushort[] indexData = new ushort[this.currentDataLength * INDICES_PER_CHAR]; // 6 indices per char (TriangleList)
 
             // Fill index buffer (per character arrangement)
             int indexBase = 0;
@@ -962,8 +962,8 @@ namespace Evergine.Components.Fonts
                 indexData[indexBase + 4] = (ushort)(vertexBase + 3);
                 indexData[indexBase + 5] = (ushort)(vertexBase + 2);
 
-                indexBase += 6;
-                vertexBase += 4;
+                indexBase += INDICES_PER_CHAR;
+                vertexBase += VERTICES_PER_CHAR;
             }
 
             // Index buffer
