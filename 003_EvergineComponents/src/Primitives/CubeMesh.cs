@@ -166,7 +166,7 @@ namespace Evergine.Components.Primitives
         {
             // Mirroring swaps the min and max ends of the UV range; e.g. offset 0 and tile 2 give
             // U from 2 to 0 when mirrored.
-            float textureManX = this.UMirror ? this.uOffset + this.uTile : this.uOffset;
+            float textureMinX = this.UMirror ? this.uOffset + this.uTile : this.uOffset;
             float textureMinY = this.VMirror ? this.vOffset + this.vTile : this.vOffset;
 
             float textureMaxX = this.UMirror ? this.uOffset : this.uOffset + this.uTile;
@@ -187,29 +187,29 @@ namespace Evergine.Components.Primitives
             var textureCoordinates = new[]
             {
                 new Vector2(textureMaxX, textureMaxY),
-                new Vector2(textureManX, textureMaxY),
-                new Vector2(textureManX, textureMinY),
+                new Vector2(textureMinX, textureMaxY),
+                new Vector2(textureMinX, textureMinY),
                 new Vector2(textureMaxX, textureMinY),
-                new Vector2(textureManX, textureMinY),
-                new Vector2(textureMaxX, textureMinY),
-                new Vector2(textureMaxX, textureMaxY),
-                new Vector2(textureManX, textureMaxY),
+                new Vector2(textureMinX, textureMinY),
                 new Vector2(textureMaxX, textureMinY),
                 new Vector2(textureMaxX, textureMaxY),
-                new Vector2(textureManX, textureMaxY),
-                new Vector2(textureManX, textureMinY),
+                new Vector2(textureMinX, textureMaxY),
                 new Vector2(textureMaxX, textureMinY),
                 new Vector2(textureMaxX, textureMaxY),
-                new Vector2(textureManX, textureMaxY),
-                new Vector2(textureManX, textureMinY),
-                new Vector2(textureManX, textureMaxY),
-                new Vector2(textureManX, textureMinY),
+                new Vector2(textureMinX, textureMaxY),
+                new Vector2(textureMinX, textureMinY),
+                new Vector2(textureMaxX, textureMinY),
+                new Vector2(textureMaxX, textureMaxY),
+                new Vector2(textureMinX, textureMaxY),
+                new Vector2(textureMinX, textureMinY),
+                new Vector2(textureMinX, textureMaxY),
+                new Vector2(textureMinX, textureMinY),
                 new Vector2(textureMaxX, textureMinY),
                 new Vector2(textureMaxX, textureMaxY),
                 new Vector2(textureMaxX, textureMinY),
                 new Vector2(textureMaxX, textureMaxY),
-                new Vector2(textureManX, textureMaxY),
-                new Vector2(textureManX, textureMinY)
+                new Vector2(textureMinX, textureMaxY),
+                new Vector2(textureMinX, textureMinY)
             };
 
             // One tangent per face, indexed in step with directions.
