@@ -94,11 +94,11 @@ namespace Evergine.Bullet
 
             // Three circles at right angles approximate the sphere: the original plane, one
             // rotated a quarter turn about Y and one rotated a quarter turn about X.
-            Mathematics.Matrix4x4 transform2 = Mathematics.Matrix4x4.CreateFromAxisAngle(Mathematics.Vector3.UnitY, Mathematics.MathHelper.PiOver2) * transform;
-            this.ImplementationInstance?.DrawCircle(radius, ref transform2, ref this.auxColor);
+            Mathematics.Matrix4x4 rotatedTransform = Mathematics.Matrix4x4.CreateFromAxisAngle(Mathematics.Vector3.UnitY, Mathematics.MathHelper.PiOver2) * transform;
+            this.ImplementationInstance?.DrawCircle(radius, ref rotatedTransform, ref this.auxColor);
 
-            transform2 = Mathematics.Matrix4x4.CreateFromAxisAngle(Mathematics.Vector3.UnitX, Mathematics.MathHelper.PiOver2) * transform;
-            this.ImplementationInstance?.DrawCircle(radius, ref transform2, ref this.auxColor);
+            rotatedTransform = Mathematics.Matrix4x4.CreateFromAxisAngle(Mathematics.Vector3.UnitX, Mathematics.MathHelper.PiOver2) * transform;
+            this.ImplementationInstance?.DrawCircle(radius, ref rotatedTransform, ref this.auxColor);
         }
 
         private void RefreshColor(Evergine.Common.Graphics.Color value, ref Mathematics.Vector3 color)
