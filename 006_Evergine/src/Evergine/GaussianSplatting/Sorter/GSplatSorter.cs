@@ -64,9 +64,9 @@ public class GSplatSorter : IGSplatSorter
     /// <inheritdoc/>
     public void Init(nint centersPtr, uint stride, uint centersSize, uint bufferSize)
     {
-        int num = (int)centersSize;
-        this.centers = new Vector3[num];
-        for (int i = 0; i < num; i++)
+        int centerCount = (int)centersSize;
+        this.centers = new Vector3[centerCount];
+        for (int i = 0; i < centerCount; i++)
         {
             // Centers are copied once here; later changes at the pointer are not seen by this
             // sorter.
@@ -82,9 +82,9 @@ public class GSplatSorter : IGSplatSorter
         }
 
         this.ComputeBoundsAndChunks();
-        this.distances = new int[num];
+        this.distances = new int[centerCount];
         this.order = new uint[bufferSize];
-        this.UpdateCompareParams(num);
+        this.UpdateCompareParams(centerCount);
         this.countBuffer = new int[this.bucketCount];
         this.binCount = new int[NumBins];
         this.binBase = new int[NumBins];
@@ -153,8 +153,8 @@ public class GSplatSorter : IGSplatSorter
 
     private void ComputeBoundsAndChunks()
     {
-        int num = this.centers.Length;
-        if (num == 0)
+        int centerCount = this.centers.Length;
+        if (centerCount == 0)
         {
             this.boundMin = Vector3.Zero;
             this.boundMax = Vector3.Zero;
@@ -165,13 +165,13 @@ public class GSplatSorter : IGSplatSorter
         this.boundMin = new Vector3(float.MaxValue);
         this.boundMax = new Vector3(float.MinValue);
         // Rounds up so a final partial chunk is kept, e.g. 1000 centers give 4 chunks.
-        int numChunks = (num + ChunkSize - 1) / ChunkSize;
+        int numChunks = (centerCount + ChunkSize - 1) / ChunkSize;
         this.chunks = new Vector4[numChunks];
 
         for (int c = 0; c < numChunks; c++)
         {
             int start = c * ChunkSize;
-            int end = Math.Min(num, start + ChunkSize);
+            int end = Math.Min(centerCount, start + ChunkSize);
             Vector3 min = new Vector3(float.MaxValue);
             Vector3 max = new Vector3(float.MinValue);
 
@@ -202,11 +202,11 @@ public class GSplatSorter : IGSplatSorter
         }
     }
 
-    private void UpdateCompareParams(int num)
+    private void UpdateCompareParams(int centerCount)
     {
         // Aims for about one bucket per four splats, e.g. 4,000,000 centers give log2(1,000,000) ≈
         // 20 bits, clamped to 10..20.
-        int calc = (int)Math.Round(Math.Log(num / 4.0, 2));
+        int calc = (int)Math.Round(Math.Log(centerCount / 4.0, 2));
         int cmpBits = Math.Clamp(calc, MinCompareBits, MaxCompareBits);
         this.compareBits = cmpBits;
         // One extra bucket gives room for the largest index the bins can produce.
@@ -244,15 +244,15 @@ public class GSplatSorter : IGSplatSorter
         this.lastCameraDirection = this.cameraDirection;
         this.lastGSplatTransform = this.gsplatTransform;
 
-        int num = this.centers.Length;
+        int centerCount = this.centers.Length;
         if (this.bucketCount != (1 << this.compareBits) + 1)
         {
-            this.UpdateCompareParams(num);
+            this.UpdateCompareParams(centerCount);
         }
 
-        if (this.distances.Length != num)
+        if (this.distances.Length != centerCount)
         {
-            this.distances = new int[num];
+            this.distances = new int[centerCount];
         }
 
         if (this.countBuffer.Length != this.bucketCount)
@@ -283,8 +283,8 @@ public class GSplatSorter : IGSplatSorter
         // index order.
         if (range < 1e-6f)
         {
-            this.countBuffer[0] = num;
-            for (int i = 0; i < num; i++)
+            this.countBuffer[0] = centerCount;
+            for (int i = 0; i < centerCount; i++)
             {
                 this.distances[i] = 0;
             }
@@ -336,7 +336,7 @@ public class GSplatSorter : IGSplatSorter
             }
 
             double binSize = range / NumBins;
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < centerCount; i++)
             {
                 Vector3 v = this.centers[i];
                 double sdist = ((v.X * this.cameraDirection.X) + (v.Y * this.cameraDirection.Y) + (v.Z * this.cameraDirection.Z)) - dMin;
@@ -358,7 +358,7 @@ public class GSplatSorter : IGSplatSorter
 
         // Walking backwards while pre-decrementing keeps equal buckets in index order, and a
         // larger projected distance, farther along the view direction, gets a later slot.
-        for (int i = num - 1; i >= 0; i--)
+        for (int i = centerCount - 1; i >= 0; i--)
         {
             int dIdx = this.distances[i];
             this.order[--this.countBuffer[dIdx]] = (uint)i;
