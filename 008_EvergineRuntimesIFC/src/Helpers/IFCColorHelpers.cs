@@ -45,9 +45,8 @@ public class IFCColorHelpers
 
         if (rendering == null)
         {
-            // This is the same value as OPAQUE_INDEX, so styles without rendering data are drawn
-            // opaque.
-            return 1;
+            // Styles without rendering data are drawn opaque.
+            return OPAQUE_INDEX;
         }
 
         // Transparency above 0.5 picks the transparent material, so 0.3 stays opaque and 0.6 goes
