@@ -87,10 +87,10 @@ namespace Evergine.Bullet
 
         public bool OnGround => this.characterController?.OnGround ?? false;
 
-        public BulletCharacterController3D(BulletPhysicManager3D simulation3D, BulletGhostBody3D ghostBody, float stepHeigh)
+        public BulletCharacterController3D(BulletPhysicManager3D simulation3D, BulletGhostBody3D ghostBody, float stepHeight)
             : base(simulation3D)
         {
-            this.stepHeight = stepHeigh;
+            this.stepHeight = stepHeight;
             this.ghostBody = ghostBody;
             // Marks the ghost object as a character object for Bullet.
             this.ghostBody.Body.CollisionFlags |= BulletSharp.CollisionFlags.CharacterObject;
