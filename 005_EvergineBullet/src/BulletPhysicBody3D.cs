@@ -693,7 +693,7 @@ namespace Evergine.Bullet
         /// </summary>
         internal void SetBodyOffset(Matrix4x4 offset)
         {
-            Matrix4x4 offsettedWorldTranform = this.hasOffset ?
+            Matrix4x4 engineWorldTransform = this.hasOffset ?
                 this.ToEvergineWorld * this.physicBody.WorldTransform :
                 this.physicBody.WorldTransform;
 
@@ -714,12 +714,12 @@ namespace Evergine.Bullet
                 // getter can take the offset off again.
                 this.ToEvergineWorld.Invert();
 
-                this.physicBody.WorldTransform = this.ToBulletWorld * offsettedWorldTranform;
+                this.physicBody.WorldTransform = this.ToBulletWorld * engineWorldTransform;
             }
             else
             {
                 this.ToEvergineWorld = this.ToBulletWorld = Matrix4x4.Identity;
-                this.physicBody.WorldTransform = offsettedWorldTranform;
+                this.physicBody.WorldTransform = engineWorldTransform;
             }
         }
 
@@ -735,14 +735,14 @@ namespace Evergine.Bullet
                 return;
             }
 
-            Matrix4x4 offsettedWorldTranform = this.hasOffset ?
+            Matrix4x4 engineWorldTransform = this.hasOffset ?
                 this.ToEvergineWorld * this.physicBody.WorldTransform :
                 this.physicBody.WorldTransform;
 
             this.hasOffset = false;
             this.ToEvergineWorld = this.ToBulletWorld = Matrix4x4.Identity;
 
-            this.physicBody.WorldTransform = offsettedWorldTranform;
+            this.physicBody.WorldTransform = engineWorldTransform;
         }
 
         private void RefreshDebugDrawFlag()
