@@ -153,14 +153,14 @@ namespace Evergine.GaussianSplatting
             this.gsMeshComponent.OnSplatSceneLoading -= this.GsMeshComponent_OnSplatSceneLoading;
             this.gsMeshComponent.OnSplatSceneLoaded -= this.GsMeshComponent_OnSplatSceneLoaded;
 
-            this.DisposeSplateObjectInfo();
+            this.DisposeSplatObjectInfo();
         }
 
         private void GsMeshComponent_OnSplatSceneLoading(object sender, EventArgs e)
         {
             // Runs before GSplatMesh disposes the old scene, so the render object is dropped while
             // its mesh is still valid.
-            this.DisposeSplateObjectInfo();
+            this.DisposeSplatObjectInfo();
         }
 
         private void GsMeshComponent_OnSplatSceneLoaded(object sender, GSplatScene splatScene)
@@ -208,7 +208,7 @@ namespace Evergine.GaussianSplatting
             this.RenderManager.AddRenderObject(this.renderMeshInfo);
         }
 
-        private void DisposeSplateObjectInfo()
+        private void DisposeSplatObjectInfo()
         {
             this.renderMeshInfo?.Dispose();
             this.renderMeshInfo = null;

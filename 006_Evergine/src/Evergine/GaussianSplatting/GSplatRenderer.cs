@@ -201,7 +201,7 @@ namespace Evergine.GaussianSplatting
             this.gsMeshComponent.OnSplatSceneLoading -= this.GsMeshComponent_OnSplatSceneLoading;
             this.gsMeshComponent.OnSplatSceneLoaded -= this.GsMeshComponent_OnSplatSceneLoaded;
 
-            this.DisposeSplateObjectInfo();
+            this.DisposeSplatObjectInfo();
             this.splatSorter?.Destroy();
         }
 
@@ -214,7 +214,7 @@ namespace Evergine.GaussianSplatting
                 this.DeactivateSorting();
             }
 
-            this.DisposeSplateObjectInfo();
+            this.DisposeSplatObjectInfo();
         }
 
         private void GsMeshComponent_OnSplatSceneLoaded(object sender, GSplatScene splatScene)
@@ -242,7 +242,7 @@ namespace Evergine.GaussianSplatting
 
             this.renderMeshInfo = new GSRenderInfo(splat.Mesh, splat.GSplatMaterial);
             // The handler is bound to this scene's method and must be removed before the scene
-            // changes; DisposeSplateObjectInfo removes it.
+            // changes; DisposeSplatObjectInfo removes it.
             this.renderMeshInfo.OnPostRender += this.gsMeshComponent.GSplatScene.ExtractWorldPositionFromCursorPixel;
 
             this.RenderManager.AddRenderObject(this.renderMeshInfo);
@@ -324,7 +324,7 @@ namespace Evergine.GaussianSplatting
             this.renderMeshInfo.Transform = GSplatHelpers.FixTransform * this.Transform.WorldTransform;
         }
 
-        private void DisposeSplateObjectInfo()
+        private void DisposeSplatObjectInfo()
         {
             if (this.renderMeshInfo != null)
             {
