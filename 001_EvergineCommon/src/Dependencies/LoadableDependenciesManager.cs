@@ -68,8 +68,7 @@ namespace Evergine.Common.Dependencies
             // Private and static methods match too. The result is null when no overload fits the
             // types.
             var flags = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance;
-            MethodInfo method = source.GetType().GetMethod(updateMethodName, flags, Type.DefaultBinder, types, null);
-            return method;
+            return source.GetType().GetMethod(updateMethodName, flags, Type.DefaultBinder, types, null);
         }
 
         /// <summary>
