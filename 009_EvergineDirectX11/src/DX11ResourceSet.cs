@@ -510,7 +510,7 @@ namespace Evergine.DirectX11
         /// </summary>
         private DXShaderResourceBindInfo SetShaderResourceInfo(uint stageIndex, IEnumerable<(uint StartSlot, GraphicsResource Resource, ID3D11ShaderResourceView ResourceView)> resourceBlock, uint startIndex, uint startSlot, uint slotCount)
         {
-            var dxBindInfo = new DXShaderResourceBindInfo
+            return new DXShaderResourceBindInfo
             {
                 StageIndex = stageIndex,
                 StartSlot = startSlot,
@@ -518,8 +518,6 @@ namespace Evergine.DirectX11
                 ResourcesBlock = resourceBlock.Select(s => (s.StartSlot, s.Resource)).ToArray(),
                 ShaderResources = resourceBlock.Select(s => s.ResourceView).ToArray(),
             };
-
-            return dxBindInfo;
         }
 
         /// <summary>
@@ -527,15 +525,13 @@ namespace Evergine.DirectX11
         /// </summary>
         private DXSamplerStateBindInfo SetSamplerStateInfo(uint stageIndex, IEnumerable<(uint StartSlot, ID3D11SamplerState NativeSampler)> shaderResources, uint startIndex, uint startSlot, uint slotCount)
         {
-            var dxBindInfo = new DXSamplerStateBindInfo
+            return new DXSamplerStateBindInfo
             {
                 StageIndex = stageIndex,
                 StartSlot = startSlot,
                 SlotCount = slotCount,
                 SamplerStates = shaderResources.Select(s => s.NativeSampler).ToArray(),
             };
-
-            return dxBindInfo;
         }
 
         /// <summary>
@@ -544,7 +540,7 @@ namespace Evergine.DirectX11
         /// </summary>
         private DXUnorderedAccessViewBindInfo SetUnorderedAccessViewInfo(uint stageIndex, IEnumerable<(uint StartSlot, GraphicsResource Resource, ID3D11UnorderedAccessView ResourceView)> unorderedAccessViews, uint startIndex, uint startSlot, uint slotCount)
         {
-            var dxBindInfo = new DXUnorderedAccessViewBindInfo
+            return new DXUnorderedAccessViewBindInfo
             {
                 StageIndex = stageIndex,
                 StartSlot = startSlot,
@@ -552,8 +548,6 @@ namespace Evergine.DirectX11
                 ResourcesBlock = unorderedAccessViews.Select(s => (s.StartSlot, s.Resource)).ToArray(),
                 UnorderedAccessViews = unorderedAccessViews.Select(s => s.ResourceView).ToArray(),
             };
-
-            return dxBindInfo;
         }
     }
 }
