@@ -40,14 +40,14 @@ internal class EPCChunk
         var result = new EPCChunk(pointCount);
 
         // The buffer is pinned so its address stays fixed while the structs are copied out of it.
-        var ptr = GCHandle.Alloc(br.ReadBytes(bytesCount), GCHandleType.Pinned);
-        IntPtr ptr2 = ptr.AddrOfPinnedObject();
+        var handle = GCHandle.Alloc(br.ReadBytes(bytesCount), GCHandleType.Pinned);
+        IntPtr address = handle.AddrOfPinnedObject();
         for (var i = 0; i < result.PointCount; ++i)
         {
-            result.PointData[i] = Marshal.PtrToStructure<CloudPoint>(ptr2);
-            ptr2 += structSize;
+            result.PointData[i] = Marshal.PtrToStructure<CloudPoint>(address);
+            address += structSize;
         }
-        ptr.Free();
+        handle.Free();
 
         // Length counts only whole structs, so it can be smaller than the file length.
         result.Length = pointCount * structSize;
