@@ -55,7 +55,7 @@ internal class EPCChunk
         return result;
     }
 
-    internal unsafe void Write(string filePath, CloudPoint* pointColors, long start = 0)
+    internal unsafe void Write(string filePath, CloudPoint* points, long start = 0)
     {
         var byteLength = PointCount * Unsafe.SizeOf<CloudPoint>();
 
@@ -71,7 +71,7 @@ internal class EPCChunk
 
         using var pw = new BinaryWriter(ps);
         // The span length is cast to int, so one write covers fewer than 2 GiB of point data.
-        pw.Write(new ReadOnlySpan<byte>((void*)pointColors, (int)byteLength));
+        pw.Write(new ReadOnlySpan<byte>((void*)points, (int)byteLength));
 
         pw.Flush();
 

@@ -33,7 +33,7 @@ public class EPCExporter : IEPCExporter
         this.idx = 0;
     }
 
-    public unsafe void WritePoints(PointCloud.Data.CloudPoint* pointColors, long pointCount)
+    public unsafe void WritePoints(PointCloud.Data.CloudPoint* firstPoint, long pointCount)
     {
         if (!isOpen)
         {
@@ -42,7 +42,7 @@ public class EPCExporter : IEPCExporter
 
         // Fix the uint buffer address and write it to file
         long remainingPoints = pointCount;
-        var chunkPointer = pointColors;
+        var chunkPointer = firstPoint;
         // A do-while writes at least one chunk, so a call with zero points still creates an empty
         // chunk file.
         do
@@ -78,14 +78,14 @@ public class EPCExporter : IEPCExporter
         Close();
     }
 
-    private unsafe void WriteChunk(PointCloud.Data.CloudPoint* pointColors, long pointCount)
+    private unsafe void WriteChunk(PointCloud.Data.CloudPoint* points, long pointCount)
     {
         var chunk = new EPCChunk(pointCount);
 
         var filePath = $"{baseFile}-{GetUniqueChunkID()}.{EPCConstants.DataExtension}";
 
         //Save
-        chunk.Write(filePath, pointColors, 0);
+        chunk.Write(filePath, points, 0);
     }
 
     private string[] scanNames = [];
