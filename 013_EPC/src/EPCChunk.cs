@@ -71,7 +71,7 @@ internal class EPCChunk
 
         using var pw = new BinaryWriter(ps);
         // The span length is cast to int, so one write covers fewer than 2 GiB of point data.
-        pw.Write(new ReadOnlySpan<byte>((void*)points, (int)byteLength));
+        pw.Write(new ReadOnlySpan<byte>(points, (int)byteLength));
 
         pw.Flush();
 
