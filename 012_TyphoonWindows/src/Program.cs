@@ -167,8 +167,8 @@ namespace Typhoon.Windows
                     // The restore size of a maximized window is 75% of the working area, e.g.
                     // 1920x1040 becomes 1440x780.
                     var reduceFactor = 0.75f;
-                    screenWidth = (uint)((float)(screenWidth) * reduceFactor);
-                    screenHeight = (uint)((float)(screenHeight) * reduceFactor);
+                    screenWidth = (uint)(screenWidth * reduceFactor);
+                    screenHeight = (uint)(screenHeight * reduceFactor);
                 }
 
                 // Create the Evergine WindowsSystem, the Graphics Context (DX11 in this example) and the main Window         
