@@ -246,11 +246,11 @@ namespace Typhoon.Features.Camera3d
             Vector3 targetCenter = sphere.Center;
 
             // Cálculo del desplazamiento necesario
-            double raddian = System.Math.Tan(this.camera.FieldOfView * 0.5f);
+            double halfFovTangent = System.Math.Tan(this.camera.FieldOfView * 0.5f);
             // With a 60 degree field of view, tan(30°) is about 0.577, so a radius of 1 plus the
             // 0.3 margin gives a back offset of about 2.25. A non-positive tangent falls back to
             // the plain distance so the division is never by zero.
-            double backOffset = (raddian > 0) ? desiredDistance / raddian : desiredDistance;
+            double backOffset = (halfFovTangent > 0) ? desiredDistance / halfFovTangent : desiredDistance;
             // The result is the hypotenuse of the margin-padded radius and the back offset; for
             // the example above, sqrt(1.3² + 2.25²) is about 2.6.
             float distance = (float)System.Math.Sqrt(desiredDistance * desiredDistance + backOffset * backOffset);
