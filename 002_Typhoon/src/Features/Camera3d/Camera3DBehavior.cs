@@ -311,7 +311,7 @@ namespace Typhoon.Features.Camera3d
             // With a 60 degree field of view the offset is about 1.155, so a diameter of 10 gives
             // a distance of about 8.66, and adding the half diameter gives 13.66. Raising n pushes
             // the camera back further.
-            float distance = ((float)n * diameter) / offset;
+            float distance = (n * diameter) / offset;
             distance += 0.5f * diameter;
 
 
