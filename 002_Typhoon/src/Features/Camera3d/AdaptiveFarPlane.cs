@@ -81,8 +81,7 @@ public class AdaptiveFarPlane : Behavior
         // position.
         Vector3[] corners = new Vector3[8];
         boundingBox.GetCorners(corners);
-        var max = corners.Max(corner => Vector3.Distance(cameraPos, corner));
-        return max;
+        return corners.Max(corner => Vector3.Distance(cameraPos, corner));
     }
 
     private float CalculateOptimalFarPlane()
