@@ -307,7 +307,7 @@ namespace Typhoon.Features.Measurement
 
         private bool CheckHover()
         {
-            Vector3 cameraPosition = this.raycastOnCloud.GetBestRaycastWorldPosition();
+            Vector3 cursorPosition = this.raycastOnCloud.GetBestRaycastWorldPosition();
 
             Vector3 origin;
             Vector3 direction;
@@ -319,13 +319,13 @@ namespace Typhoon.Features.Measurement
             // point.
             if (isOrtho)
             {
-                origin = cameraPosition;
+                origin = cursorPosition;
                 direction = -this.camera.Transform.Forward;
             }
             else
             {
                 origin = this.camera.Transform.Position;
-                direction = Vector3.Normalize(cameraPosition - origin);
+                direction = Vector3.Normalize(cursorPosition - origin);
             }
 
             var placedPoints = this.measurePoints.Where(p => p.IsPlaced);
@@ -387,22 +387,22 @@ namespace Typhoon.Features.Measurement
                 point.ShowEntity(point.IsPlaced);
             }
 
-            Vector3 cameraPosition = this.raycastOnCloud.GetBestRaycastWorldPosition();
+            Vector3 cursorPosition = this.raycastOnCloud.GetBestRaycastWorldPosition();
             this.pointerPoint.ShowEntity(true);
-            this.pointerPoint.UpdateTransform(cameraPosition, this.camera.Projection, this.camera.Transform.Position, this.CameraBehavior.OrthoEnable);
+            this.pointerPoint.UpdateTransform(cursorPosition, this.camera.Projection, this.camera.Transform.Position, this.CameraBehavior.OrthoEnable);
 
             foreach (MeasurePoint point in this.measurePoints)
             {
                 if (point.IsPlaced)
                 {
-                    point.UpdateTransform(cameraPosition, this.camera.Projection, this.camera.Transform.Position, this.CameraBehavior.OrthoEnable);
+                    point.UpdateTransform(cursorPosition, this.camera.Projection, this.camera.Transform.Position, this.CameraBehavior.OrthoEnable);
                 }
             }
 
             this.measureArea.UpdateMesureLines(
                 this.measurePoints,
                 this.isClosed,
-                cameraPosition,
+                cursorPosition,
                 this.CameraBehavior.OrthoEnable,
                 this.camera.Projection,
                 this.camera.Position);

@@ -101,17 +101,17 @@ namespace Typhoon.Features.Measurement
 
         public void PlacePoint()
         {
-            Vector3 cameraPosition = this.raycastOnCloud.GetBestRaycastWorldPosition();
+            Vector3 cursorPosition = this.raycastOnCloud.GetBestRaycastWorldPosition();
 
             // The first click places point 0, the second places point 1, and later clicks try to
             // start a drag.
             if (!this.measurePoints[0].IsPlaced)
             {
-                this.undoService.Do(new MeasurePlacePointCommand(this.measurePoints[0], cameraPosition));
+                this.undoService.Do(new MeasurePlacePointCommand(this.measurePoints[0], cursorPosition));
             }
             else if (!this.measurePoints[1].IsPlaced)
             {
-                this.undoService.Do(new MeasurePlacePointCommand(this.measurePoints[1], cameraPosition));
+                this.undoService.Do(new MeasurePlacePointCommand(this.measurePoints[1], cursorPosition));
             }
             else
             {
@@ -162,7 +162,7 @@ namespace Typhoon.Features.Measurement
 
         private bool CheckHover()
         {
-            Vector3 cameraPosition = this.raycastOnCloud.GetBestRaycastWorldPosition();
+            Vector3 cursorPosition = this.raycastOnCloud.GetBestRaycastWorldPosition();
             Vector3 camPosition = this.camera.Transform.Position;
 
             Vector3 origin;
@@ -171,13 +171,13 @@ namespace Typhoon.Features.Measurement
 
             if (isOrtho)
             {
-                origin = cameraPosition;
+                origin = cursorPosition;
                 direction = -this.camera.Transform.Forward;
             }
             else
             {
                 origin = camPosition;
-                direction = Vector3.Normalize(cameraPosition - origin);
+                direction = Vector3.Normalize(cursorPosition - origin);
             }
 
             Matrix4x4 cameraProjection = this.camera.Projection;
@@ -191,7 +191,7 @@ namespace Typhoon.Features.Measurement
 
         private void CheckStartDragging()
         {
-            Vector3 cameraPosition = this.raycastOnCloud.GetBestRaycastWorldPosition();
+            Vector3 cursorPosition = this.raycastOnCloud.GetBestRaycastWorldPosition();
 
             Vector3 origin;
             Vector3 direction;
@@ -200,13 +200,13 @@ namespace Typhoon.Features.Measurement
 
             if (isOrtho)
             {
-                origin = cameraPosition;
+                origin = cursorPosition;
                 direction = -this.camera.Transform.Forward;
             }
             else
             {
                 origin = this.camera.Transform.Position;
-                direction = Vector3.Normalize(cameraPosition - origin);
+                direction = Vector3.Normalize(cursorPosition - origin);
             }
 
             this.measurePoints[0].CheckDragging(origin, direction, isOrtho, this.camera.Projection, this.camera.Position);
@@ -241,17 +241,17 @@ namespace Typhoon.Features.Measurement
                 this.measurePoints[1].ShowEntity(false);
             }
 
-            Vector3 cameraPosition = this.raycastOnCloud.GetBestRaycastWorldPosition();
+            Vector3 cursorPosition = this.raycastOnCloud.GetBestRaycastWorldPosition();
             Vector3 camPosition = this.camera.Transform.Position;
             Matrix4x4 cameraProjection = this.camera.Projection;
-            this.measurePoints[0].UpdateTransform(cameraPosition, cameraProjection, camPosition, this.CameraBehavior.OrthoEnable);
-            this.measurePoints[1].UpdateTransform(cameraPosition, cameraProjection, camPosition, this.CameraBehavior.OrthoEnable);
+            this.measurePoints[0].UpdateTransform(cursorPosition, cameraProjection, camPosition, this.CameraBehavior.OrthoEnable);
+            this.measurePoints[1].UpdateTransform(cursorPosition, cameraProjection, camPosition, this.CameraBehavior.OrthoEnable);
 
             this.measureLine.ShowEntity(this.measurePoints[0].IsPlaced || this.measurePoints[1].IsPlaced);
             // Until point 1 is placed, the line ends at the cursor position.
             this.measureLine.UpdateLine(
                 this.measurePoints[0].Position,
-                this.measurePoints[1].IsPlaced ? this.measurePoints[1].Position : cameraPosition,
+                this.measurePoints[1].IsPlaced ? this.measurePoints[1].Position : cursorPosition,
                 this.CameraBehavior.OrthoEnable,
                 cameraProjection,
                 camPosition);
