@@ -197,9 +197,9 @@ namespace Typhoon.Features.Measurement
             int triangleCount = tess.ElementCount;
             // Vertices are not shared. Each triangle gets three of its own vertices, and indices
             // map one to one, so the output holds 3 entries per triangle.
-            int num = triangleCount * 3;
-            vectors = new Vector3[num];
-            indices = new ushort[num];
+            int vertexCount = triangleCount * 3;
+            vectors = new Vector3[vertexCount];
+            indices = new ushort[vertexCount];
             float totalArea = 0f;
 
             for (int i = 0; i < triangleCount; i++)
