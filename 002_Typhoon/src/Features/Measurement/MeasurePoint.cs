@@ -173,10 +173,9 @@ public class MeasurePoint
         if (isOrtho)
         {
             // Scale so that the point has the same dimensions independently of the screen size
-            var projectionMatrix = cameraProjection;
             // Same rule as MeasureLine: ortho scale comes only from the projection, perspective
             // scale is distance / 5.
-            scaleInWorld = 0.5f / projectionMatrix.M22; //The 0.5 comes from the ortho definition
+            scaleInWorld = 0.5f / cameraProjection.M22; //The 0.5 comes from the ortho definition
         }
         else
         {
