@@ -50,8 +50,6 @@ public class MeasureVolume
             return;
         }
 
-        var numMeasurePoints = measurePoints.Count(p => p.IsPlaced);
-
         // Update text point
         var position = Vector3.Zero;
         // The loop sums the first numPointsComputed entries, not just the placed ones, so placed
