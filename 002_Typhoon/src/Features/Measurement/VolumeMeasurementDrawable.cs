@@ -263,10 +263,10 @@ public class VolumeMeasurementDrawable : Drawable3D
         // Draw outline
         HashSet<(int, int)> edgeSet = new HashSet<(int, int)>();
 
-        void AddEdgeAndDraw(int index, int a, int id, Vector3 pa, Vector3 pb)
+        void AddEdgeAndDraw(int index, int a, int b, Vector3 pa, Vector3 pb)
         {
             // The key is ordered as (min, max), so the edges a-b and b-a are the same entry.
-            var key = (Math.Min(a, id), Math.Max(a, id));
+            var key = (Math.Min(a, b), Math.Max(a, b));
             if (!edgeSet.Contains(key))
             {
                 edgeSet.Add(key);
