@@ -456,7 +456,7 @@ public class VolumeMeasurementDrawable : Drawable3D
         var indexBufferSize = (uint)(sizeof(ushort) * indices.Length);
         var indexBufferDescription = new BufferDescription()
         {
-            SizeInBytes = (uint)indexBufferSize,
+            SizeInBytes = indexBufferSize,
             Flags = BufferFlags.IndexBuffer,
             Usage = ResourceUsage.Default,
         };
