@@ -90,24 +90,24 @@ public class GpuProfilerDrawable :
             // Data rows
             for (int i = 0; i < intervals.Count; i++)
             {
-                var i0 = intervals[i];
+                var interval = intervals[i];
                 ImguiNative.igTableNextRow(0, 0);
 
                 // Label column
                 ImguiNative.igTableNextColumn();
-                ImguiNative.igText(i0.Label);
+                ImguiNative.igText(interval.Label);
 
                 // Duration column
                 ImguiNative.igTableNextColumn();
-                ImguiNative.igText($"{i0.DurationMs:0.0000}");
+                ImguiNative.igText($"{interval.DurationMs:0.0000}");
 
                 // Start column
                 ImguiNative.igTableNextColumn();
-                ImguiNative.igText($"{i0.StartMs:0.0000}");
+                ImguiNative.igText($"{interval.StartMs:0.0000}");
 
                 // End column
                 ImguiNative.igTableNextColumn();
-                ImguiNative.igText($"{i0.EndMs:0.0000}");
+                ImguiNative.igText($"{interval.EndMs:0.0000}");
             }
 
             // Auto-scroll to bottom when new items arrive
