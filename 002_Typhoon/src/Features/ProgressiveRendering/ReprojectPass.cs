@@ -120,8 +120,7 @@ internal class ReprojectPass : RenderPass
         this.reprojectDepth.ActiveDirectivesNames = new string[] { context.LimitBoxActiveDirective, context.SelectionColorDirective };
 
         // Must match the thread group size the compute shader was built with.
-        uint localSizeX = 1024u;
-        this.reprojectDepth.Run1D(commandBuffer, numPixels, localSizeX);
+        this.reprojectDepth.Run1D(commandBuffer, numPixels, context.GroupSize);
 
         context.Profiler?.Stamp(commandBuffer, "Reproject.End");
         commandBuffer.EndDebugMarker();
