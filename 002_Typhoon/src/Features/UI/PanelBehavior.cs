@@ -110,9 +110,9 @@ namespace Typhoon.Features.UI
             Vector2 displaySize = ImGuiUtils.GetIODisplaySize();
             // Pivot (1,0) anchors the window's top-right corner to the screen's right edge, 22
             // pixels down to leave room for the top bar.
-            ImguiNative.igSetNextWindowPos(new Vector2(displaySize.X, 22), ImGuiCond.Always, Vector2.UnitX);
+            ImguiNative.igSetNextWindowPos(new Vector2(displaySize.X, MenuBarBehavior.EmpiricHeight), ImGuiCond.Always, Vector2.UnitX);
             // Height subtracts the same 22-pixel offset so the panel ends at the screen bottom.
-            ImguiNative.igSetNextWindowSize(new Vector2(390, displaySize.Y - 22), ImGuiCond.Always);
+            ImguiNative.igSetNextWindowSize(new Vector2(390, displaySize.Y - MenuBarBehavior.EmpiricHeight), ImGuiCond.Always);
             ImguiNative.igBegin("Panel", null, ImGuiWindowFlags.NoResize | ImGuiWindowFlags.NoMove | ImGuiWindowFlags.NoScrollbar);
 
             this.ShowSceneManager();
