@@ -881,12 +881,12 @@ namespace Typhoon.Features.UI
         {
             // The key is taken only on the frame it goes down. It is ignored while ImGui is taking
             // text input, so typing U in a text field does not switch the mode.
-            bool guiHasFocus = pressButton == ButtonState.Pressing && ImguiNative.igGetIO_Nil()->WantTextInput == 0;
+            bool isShortcutPressed = pressButton == ButtonState.Pressing && ImguiNative.igGetIO_Nil()->WantTextInput == 0;
 
             var icon = this.selectionSystem.Selecting ? this.selectTextureId : this.unselectTextureId;
             // Short-circuit order matters: when the shortcut fires, the image button is not
             // submitted this frame.
-            if ((this.IsSelectionEnabled && guiHasFocus) ||
+            if ((this.IsSelectionEnabled && isShortcutPressed) ||
                 ImguiNative.igImageButton("##SelectUnselect", icon, Style.ImageButtonSize, Vector2.Zero, Vector2.One, this.iconBackgroundColor, Vector4.One))
             {
                 this.selectionSystem.SwitchSelection();
@@ -900,12 +900,12 @@ namespace Typhoon.Features.UI
 
         private unsafe void DeleteButton(ButtonState pressDeleteButton)
         {
-            bool guiHasFocus = pressDeleteButton == ButtonState.Pressing && ImguiNative.igGetIO_Nil()->WantTextInput == 0;
+            bool isShortcutPressed = pressDeleteButton == ButtonState.Pressing && ImguiNative.igGetIO_Nil()->WantTextInput == 0;
 
             // IsDeleteRequested lets other code ask for a delete. It is honoured, and cleared,
             // only while selection is enabled. A request made while selection is off stays
             // pending.
-            if ((this.IsSelectionEnabled && (this.IsDeleteRequested || guiHasFocus)) ||
+            if ((this.IsSelectionEnabled && (this.IsDeleteRequested || isShortcutPressed)) ||
                 ImguiNative.igImageButton("##Delete", this.deleteTextureId, Style.ImageButtonSize, Vector2.Zero, Vector2.One, this.iconBackgroundColor, Vector4.One))
             {
                 this.IsDeleteRequested = false;
