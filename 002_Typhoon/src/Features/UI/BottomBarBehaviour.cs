@@ -964,8 +964,7 @@ namespace Typhoon.Features.UI
                                          this.volumeMeasureDrawable.IsMeasuringEnabled;
             bool brushSelectionEnabled = this.selectionSystem.IsEnabled && this.selectionSystem.IsBrushEnabled;
 
-            bool precisionNeeded = measureDrawableEnabled || brushSelectionEnabled;
-            return precisionNeeded;
+            return measureDrawableEnabled || brushSelectionEnabled;
         }
     }
 }
