@@ -46,16 +46,16 @@ namespace Typhoon.Features.UI
 
         internal unsafe static void DragFloat(string label, ref float v, float v_speed, float v_min, float v_max)
         {
-            float v2 = v;
-            ImguiNative.igDragFloat(label, &v2, v_speed, v_min, v_max, null, ImGuiSliderFlags.None);
-            v = v2;
+            float value = v;
+            ImguiNative.igDragFloat(label, &value, v_speed, v_min, v_max, null, ImGuiSliderFlags.None);
+            v = value;
         }
 
         internal unsafe static void DragInt(string label, ref int v, float v_speed, int v_min, int v_max)
         {
-            int v2 = v;
-            ImguiNative.igDragInt(label, &v2, v_speed, v_min, v_max, null, ImGuiSliderFlags.None);
-            v = v2;
+            int value = v;
+            ImguiNative.igDragInt(label, &value, v_speed, v_min, v_max, null, ImGuiSliderFlags.None);
+            v = value;
         }
 
         internal unsafe static Vector2 GetIODisplaySize()
@@ -73,9 +73,9 @@ namespace Typhoon.Features.UI
 
         internal unsafe static void InputInt(string label, ref int v, int step, int step_fast)
         {
-            int v2 = v;
-            ImguiNative.igInputInt(label, &v2, step, step_fast, ImGuiInputTextFlags.None);
-            v = v2;
+            int value = v;
+            ImguiNative.igInputInt(label, &value, step, step_fast, ImGuiInputTextFlags.None);
+            v = value;
         }
 
         internal unsafe static void InputText(string label, ref string text, int maxStringLength)
@@ -119,17 +119,17 @@ namespace Typhoon.Features.UI
 
         internal unsafe static bool SliderFloat(string label, ref float v, float v_min, float v_max)
         {
-            float v2 = v;
-            bool result = ImguiNative.igSliderFloat(label, &v2, v_min, v_max, null, ImGuiSliderFlags.None);
-            v = v2;
+            float value = v;
+            bool result = ImguiNative.igSliderFloat(label, &value, v_min, v_max, null, ImGuiSliderFlags.None);
+            v = value;
             return result;
         }
 
         internal unsafe static bool SliderInt(string label, ref int v, int v_min, int v_max)
         {
-            int v2 = v;
-            bool result = ImguiNative.igSliderInt(label, &v2, v_min, v_max, null, ImGuiSliderFlags.None);
-            v = v2;
+            int value = v;
+            bool result = ImguiNative.igSliderInt(label, &value, v_min, v_max, null, ImGuiSliderFlags.None);
+            v = value;
             return result;
         }
 
