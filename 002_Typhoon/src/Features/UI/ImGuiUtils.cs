@@ -137,7 +137,7 @@ namespace Typhoon.Features.UI
         {
             // Advances one frame every 0.05 seconds and cycles through the four characters. For
             // example, a time of 0.12 s gives 2, which shows '-'.
-            ImguiNative.igText(string.Format("{0}{1}", text, "|/-\\"[(int)(ImguiNative.igGetTime() / 0.05000000074505806) & 3]));
+            ImguiNative.igText(string.Format("{0}{1}", text, "|/-\\"[(int)(ImguiNative.igGetTime() / 0.05f) & 3]));
         }
     }
 }
