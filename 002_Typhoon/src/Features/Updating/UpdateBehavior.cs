@@ -33,17 +33,17 @@ public class UpdateBehavior : Behavior
     private float downloadProgress;
 
     public UpdateBehavior(ILogger logger,
-                          ICloseApplicationService cApplicationService,
-                          IAlertService aService,
-                          VersioningService vService,
-                          DownloadService dService
+                          ICloseApplicationService closeApplicationService,
+                          IAlertService alertService,
+                          VersioningService versioningService,
+                          DownloadService downloadService
         )
     {
         this.logger = logger;
-        this.versioningService = vService;
-        this.closeApplicationService = cApplicationService;
-        this.alertService = aService;
-        this.downloadService = dService;
+        this.versioningService = versioningService;
+        this.closeApplicationService = closeApplicationService;
+        this.alertService = alertService;
+        this.downloadService = downloadService;
 
         this.logger.LogInformation("Online update service Initialized.");
     }
