@@ -22,8 +22,7 @@ namespace Typhoon.Features.Versioning
 
         public string GetEvergineVersion()
         {
-            var assemblyName = typeof(Evergine.Framework.Application).Assembly.GetName().Version.ToString();
-            return assemblyName;
+            return typeof(Evergine.Framework.Application).Assembly.GetName().Version.ToString();
         }
 
         public VersionComparison CompareVersions(string ownVersion, string checkVersion)
