@@ -453,12 +453,12 @@ namespace Typhoon
             foreach (var entity in segmentationEntities)
             {
                 Transform3D transform3D = entity.FindComponent<Transform3D>(true);
-                SceneItemFileInfo gaussianSplatFileInfo = entity.FindComponent<SceneItemFileInfo>(true);
+                SceneItemFileInfo segmentationFileInfo = entity.FindComponent<SceneItemFileInfo>(true);
 
                 scene.SegmentationObjects.Add(new BaseData
                 {
                     Transform = transform3D.WorldTransform,
-                    Path = System.IO.Path.Combine("SegmentationObjects", System.IO.Path.GetFileName(gaussianSplatFileInfo.FilePath)),
+                    Path = System.IO.Path.Combine("SegmentationObjects", System.IO.Path.GetFileName(segmentationFileInfo.FilePath)),
                     Visible = entity.IsEnabled
                 });
 
@@ -468,10 +468,10 @@ namespace Typhoon
                     _ = System.IO.Directory.CreateDirectory(dirPath);
                 }
 
-                string targetPath = System.IO.Path.Combine(dirPath, System.IO.Path.GetFileName(gaussianSplatFileInfo.FilePath));
+                string targetPath = System.IO.Path.Combine(dirPath, System.IO.Path.GetFileName(segmentationFileInfo.FilePath));
                 if (!System.IO.File.Exists(targetPath))
                 {
-                    System.IO.File.Copy(gaussianSplatFileInfo.FilePath, targetPath, true);
+                    System.IO.File.Copy(segmentationFileInfo.FilePath, targetPath, true);
                 }
             }
         }
