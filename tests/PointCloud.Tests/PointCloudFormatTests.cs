@@ -16,8 +16,9 @@ public sealed class PointCloudFormatTests : IDisposable
     public void Dispose() => Directory.Delete(this.dir, true);
 
     /// <summary>
-    /// E8 and the E57 writer/reader: a cloud written by each exporter comes back whole through its
-    /// importer, as IOService exports and opens it (E57 spans several data packets and a scan pose).
+    /// The PCD, EPC and E57 writers and readers: a cloud written by each exporter comes back whole
+    /// through its importer, as IOService exports and opens it (E57 spans several data packets
+    /// and a scan pose).
     /// </summary>
     [Theory]
     [InlineData("pcd")]
