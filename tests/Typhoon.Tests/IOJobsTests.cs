@@ -19,7 +19,7 @@ using Xunit;
 namespace Typhoon.Tests;
 
 /// <summary>
-/// T3 open from URL, T4 IFC import, T5 Gaussian splats, T7 projects.
+/// Open from URL, IFC import, Gaussian splats, projects.
 /// </summary>
 public class IOJobsTests
 {
