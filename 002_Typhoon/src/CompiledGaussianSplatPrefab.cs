@@ -120,55 +120,55 @@ namespace Typhoon
                 result.Components = new List<Component>();
             }
             
-            var Transform3D_0091b839 = new Transform3D();
-            Transform3D_0091b839.Id = new Guid("6f831267-0688-4151-8606-69e1bd9219a8");
-            Transform3D_0091b839.IsEnabled = true;
-            Transform3D_0091b839.LocalOrientation = new Quaternion(0, 0, 0, 1);
-            Transform3D_0091b839.LocalPosition = new Vector3(0, 0, 0);
-            Transform3D_0091b839.LocalScale = new Vector3(1, 1, 1);
-            result.Components.Add(Transform3D_0091b839);
+            var transform3D = new Transform3D();
+            transform3D.Id = new Guid("6f831267-0688-4151-8606-69e1bd9219a8");
+            transform3D.IsEnabled = true;
+            transform3D.LocalOrientation = new Quaternion(0, 0, 0, 1);
+            transform3D.LocalPosition = new Vector3(0, 0, 0);
+            transform3D.LocalScale = new Vector3(1, 1, 1);
+            result.Components.Add(transform3D);
             
-            var GSplatMesh_cc1539dc = new GSplatMesh();
-            GSplatMesh_cc1539dc.Id = new Guid("26fcf637-7f59-40af-baba-6790c376b39f");
-            GSplatMesh_cc1539dc.IsEnabled = true;
+            var gSplatMesh = new GSplatMesh();
+            gSplatMesh.Id = new Guid("26fcf637-7f59-40af-baba-6790c376b39f");
+            gSplatMesh.IsEnabled = true;
             // The splat file path starts as null and must be set before there is anything to draw.
-            GSplatMesh_cc1539dc.SHBands = 3;
-            GSplatMesh_cc1539dc.SplatPath = null;
-            result.Components.Add(GSplatMesh_cc1539dc);
+            gSplatMesh.SHBands = 3;
+            gSplatMesh.SplatPath = null;
+            result.Components.Add(gSplatMesh);
             
-            var GSplatRenderer_c36680c5 = new GSplatRenderer();
-            GSplatRenderer_c36680c5.Id = new Guid("b9415bae-7265-43e2-85df-564b036fbccd");
-            GSplatRenderer_c36680c5.DebugBoundingbox = true;
-            GSplatRenderer_c36680c5.IsCullingEnabled = true;
-            GSplatRenderer_c36680c5.IsEnabled = true;
+            var gSplatRenderer = new GSplatRenderer();
+            gSplatRenderer.Id = new Guid("b9415bae-7265-43e2-85df-564b036fbccd");
+            gSplatRenderer.DebugBoundingbox = true;
+            gSplatRenderer.IsCullingEnabled = true;
+            gSplatRenderer.IsEnabled = true;
             // The layer is assigned only when the load succeeds. An empty id leaves the renderer's
             // default layer in place.
             if (this.TryLoadAsset(ins0, new Guid("214c7a82-ad0d-45d4-91c7-8af6a206724b"), out RenderLayerDescription GSplatRenderer_layer))
             {
-                GSplatRenderer_c36680c5.Layer = GSplatRenderer_layer;
+                gSplatRenderer.Layer = GSplatRenderer_layer;
             }
         
-            GSplatRenderer_c36680c5.OrderBias = 0;
-            GSplatRenderer_c36680c5.RenderFlags = RenderFlags.None;
-            result.Components.Add(GSplatRenderer_c36680c5);
+            gSplatRenderer.OrderBias = 0;
+            gSplatRenderer.RenderFlags = RenderFlags.None;
+            result.Components.Add(gSplatRenderer);
             
-            var GSplatPointRenderer_421afa0a = new GSplatPointRenderer();
-            GSplatPointRenderer_421afa0a.Id = new Guid("fabe9ad6-f50a-4859-bd96-322df1981863");
-            GSplatPointRenderer_421afa0a.Color = new Color(((byte)(0)), ((byte)(0)), ((byte)(255)), ((byte)(255)));
-            GSplatPointRenderer_421afa0a.DebugBoundingbox = true;
-            GSplatPointRenderer_421afa0a.IsCullingEnabled = true;
+            var gSplatPointRenderer = new GSplatPointRenderer();
+            gSplatPointRenderer.Id = new Guid("fabe9ad6-f50a-4859-bd96-322df1981863");
+            gSplatPointRenderer.Color = new Color(((byte)(0)), ((byte)(0)), ((byte)(255)), ((byte)(255)));
+            gSplatPointRenderer.DebugBoundingbox = true;
+            gSplatPointRenderer.IsCullingEnabled = true;
             // The point preview ships disabled, so only the splat renderer draws at first. It uses
             // its own layer id and casts shadows, which the splat renderer does not.
-            GSplatPointRenderer_421afa0a.IsEnabled = false;
+            gSplatPointRenderer.IsEnabled = false;
             if (this.TryLoadAsset(ins0, new Guid("eed8b37c-e336-427d-b53b-4306ad1796f7"), out RenderLayerDescription GSplatPointRenderer_layer))
             {
-                GSplatPointRenderer_421afa0a.Layer = GSplatPointRenderer_layer;
+                gSplatPointRenderer.Layer = GSplatPointRenderer_layer;
             }
         
-            GSplatPointRenderer_421afa0a.OrderBias = 0;
-            GSplatPointRenderer_421afa0a.PointSize = 1f;
-            GSplatPointRenderer_421afa0a.RenderFlags = RenderFlags.CastShadows;
-            result.Components.Add(GSplatPointRenderer_421afa0a);
+            gSplatPointRenderer.OrderBias = 0;
+            gSplatPointRenderer.PointSize = 1f;
+            gSplatPointRenderer.RenderFlags = RenderFlags.CastShadows;
+            result.Components.Add(gSplatPointRenderer);
             if(result.Children == null)
             {
                 result.Children = new List<SceneItemModel>();

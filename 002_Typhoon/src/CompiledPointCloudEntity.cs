@@ -114,31 +114,31 @@ namespace Typhoon
                 result.Components = new List<Component>();
             }
             
-            var Transform3D_c7e08e1d = new Transform3D();
-            Transform3D_c7e08e1d.Id = new Guid("a9381556-a39f-4b7d-8c35-c4119fc92493");
-            Transform3D_c7e08e1d.IsEnabled = true;
-            Transform3D_c7e08e1d.LocalOrientation = new Quaternion(0, 0, 0, 1);
-            Transform3D_c7e08e1d.LocalPosition = new Vector3(0, 0, 0);
-            Transform3D_c7e08e1d.LocalScale = new Vector3(1, 1, 1);
-            result.Components.Add(Transform3D_c7e08e1d);
+            var transform3D = new Transform3D();
+            transform3D.Id = new Guid("a9381556-a39f-4b7d-8c35-c4119fc92493");
+            transform3D.IsEnabled = true;
+            transform3D.LocalOrientation = new Quaternion(0, 0, 0, 1);
+            transform3D.LocalPosition = new Vector3(0, 0, 0);
+            transform3D.LocalScale = new Vector3(1, 1, 1);
+            result.Components.Add(transform3D);
             
-            var PointCloudDrawable_48dcbfb3 = new PointCloudDrawable();
-            PointCloudDrawable_48dcbfb3.Id = new Guid("1ce8ddb3-6857-4bbf-8fb6-93037946849c");
+            var pointCloudDrawable = new PointCloudDrawable();
+            pointCloudDrawable.Id = new Guid("1ce8ddb3-6857-4bbf-8fb6-93037946849c");
             // BufferOffset starts at uint.MaxValue rather than 0, so that 0 can remain a valid
             // offset.
-            PointCloudDrawable_48dcbfb3.BufferOffset = uint.MaxValue;
-            PointCloudDrawable_48dcbfb3.DebugBoundingbox = true;
-            PointCloudDrawable_48dcbfb3.IsCullingEnabled = true;
-            PointCloudDrawable_48dcbfb3.IsEnabled = true;
-            PointCloudDrawable_48dcbfb3.ModifiedCloud = false;
+            pointCloudDrawable.BufferOffset = uint.MaxValue;
+            pointCloudDrawable.DebugBoundingbox = true;
+            pointCloudDrawable.IsCullingEnabled = true;
+            pointCloudDrawable.IsEnabled = true;
+            pointCloudDrawable.ModifiedCloud = false;
             // The point counters start at zero with an unmodified cloud and no file info. The
             // drawable starts empty until a file is assigned.
-            PointCloudDrawable_48dcbfb3.DeletedPoints = 0;
-            PointCloudDrawable_48dcbfb3.LoadedPoints = 0;
-            PointCloudDrawable_48dcbfb3.OrderBias = 0;
-            PointCloudDrawable_48dcbfb3.PointCloudFileInfo = null;
-            PointCloudDrawable_48dcbfb3.RenderFlags = RenderFlags.CastShadows;
-            result.Components.Add(PointCloudDrawable_48dcbfb3);
+            pointCloudDrawable.DeletedPoints = 0;
+            pointCloudDrawable.LoadedPoints = 0;
+            pointCloudDrawable.OrderBias = 0;
+            pointCloudDrawable.PointCloudFileInfo = null;
+            pointCloudDrawable.RenderFlags = RenderFlags.CastShadows;
+            result.Components.Add(pointCloudDrawable);
             if(result.Children == null)
             {
                 result.Children = new List<SceneItemModel>();

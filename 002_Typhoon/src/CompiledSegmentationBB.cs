@@ -117,61 +117,61 @@ namespace Typhoon
                 result.Components = new List<Component>();
             }
             
-            var Transform3D_72c68295 = new Transform3D();
-            Transform3D_72c68295.Id = new Guid("176c3295-18cf-4feb-a3b1-afd62505dc47");
-            Transform3D_72c68295.IsEnabled = true;
-            Transform3D_72c68295.LocalOrientation = new Quaternion(0, 0, 0, 1);
-            Transform3D_72c68295.LocalPosition = new Vector3(0, 0, 0);
-            Transform3D_72c68295.LocalScale = new Vector3(1, 1, 1);
-            result.Components.Add(Transform3D_72c68295);
+            var transform3D = new Transform3D();
+            transform3D.Id = new Guid("176c3295-18cf-4feb-a3b1-afd62505dc47");
+            transform3D.IsEnabled = true;
+            transform3D.LocalOrientation = new Quaternion(0, 0, 0, 1);
+            transform3D.LocalPosition = new Vector3(0, 0, 0);
+            transform3D.LocalScale = new Vector3(1, 1, 1);
+            result.Components.Add(transform3D);
             
-            var MaterialComponent_9f2c95f4 = new MaterialComponent();
-            MaterialComponent_9f2c95f4.Id = new Guid("696e5b71-729e-4b7e-bc81-cb4ac049a977");
+            var materialComponent = new MaterialComponent();
+            materialComponent.Id = new Guid("696e5b71-729e-4b7e-bc81-cb4ac049a977");
             // The material binds to the mesh's "Default" material slot.
-            MaterialComponent_9f2c95f4.AsignedTo = @"Default";
-            MaterialComponent_9f2c95f4.IsEnabled = true;
+            materialComponent.AsignedTo = @"Default";
+            materialComponent.IsEnabled = true;
             // The material is assigned only when its id is non-empty. Otherwise the component has
             // no material set.
             if (this.TryLoadAsset(ins0, new Guid("06c0c75d-fef7-4c27-abaa-47fb972f3525"), out Material MaterialComponent_material))
             {
-                MaterialComponent_9f2c95f4.Material = MaterialComponent_material;
+                materialComponent.Material = MaterialComponent_material;
             }
         
             // UseCopy is set, so each box can be given its own material settings.
-            MaterialComponent_9f2c95f4.UseCopy = true;
-            result.Components.Add(MaterialComponent_9f2c95f4);
+            materialComponent.UseCopy = true;
+            result.Components.Add(materialComponent);
             
-            var CubeMesh_bdd560e1 = new CubeMesh();
-            CubeMesh_bdd560e1.Id = new Guid("983ec988-391a-4b33-99cf-d869ae83d546");
-            CubeMesh_bdd560e1.IsEnabled = true;
+            var cubeMesh = new CubeMesh();
+            cubeMesh.Id = new Guid("983ec988-391a-4b33-99cf-d869ae83d546");
+            cubeMesh.IsEnabled = true;
             // A cube of size 1 with untiled, unmirrored UVs. The box's extent therefore comes
             // entirely from the transform scale, starting at 1,1,1.
-            CubeMesh_bdd560e1.Size = 1;
-            CubeMesh_bdd560e1.UMirror = false;
-            CubeMesh_bdd560e1.UOffset = 0;
-            CubeMesh_bdd560e1.UTile = 1;
-            CubeMesh_bdd560e1.VMirror = false;
-            CubeMesh_bdd560e1.VOffset = 0;
-            CubeMesh_bdd560e1.VTile = 1;
-            result.Components.Add(CubeMesh_bdd560e1);
+            cubeMesh.Size = 1;
+            cubeMesh.UMirror = false;
+            cubeMesh.UOffset = 0;
+            cubeMesh.UTile = 1;
+            cubeMesh.VMirror = false;
+            cubeMesh.VOffset = 0;
+            cubeMesh.VTile = 1;
+            result.Components.Add(cubeMesh);
             
-            var MeshRenderer_49eb5506 = new MeshRenderer();
-            MeshRenderer_49eb5506.Id = new Guid("6a025494-c4b7-46f9-a4ff-26705d971264");
-            MeshRenderer_49eb5506.DebugBoundingbox = true;
-            MeshRenderer_49eb5506.IsCullingEnabled = true;
-            MeshRenderer_49eb5506.IsEnabled = true;
-            MeshRenderer_49eb5506.OrderBias = 0;
-            MeshRenderer_49eb5506.RenderFlags = RenderFlags.None;
-            result.Components.Add(MeshRenderer_49eb5506);
+            var meshRenderer = new MeshRenderer();
+            meshRenderer.Id = new Guid("6a025494-c4b7-46f9-a4ff-26705d971264");
+            meshRenderer.DebugBoundingbox = true;
+            meshRenderer.IsCullingEnabled = true;
+            meshRenderer.IsEnabled = true;
+            meshRenderer.OrderBias = 0;
+            meshRenderer.RenderFlags = RenderFlags.None;
+            result.Components.Add(meshRenderer);
             
-            var SegmentationBBDrawable_d5da712a = new SegmentationBBDrawable();
-            SegmentationBBDrawable_d5da712a.Id = new Guid("a5c687b4-45bf-4623-b9f5-1d724ed83fc8");
-            SegmentationBBDrawable_d5da712a.DebugBoundingbox = true;
-            SegmentationBBDrawable_d5da712a.IsCullingEnabled = true;
-            SegmentationBBDrawable_d5da712a.IsEnabled = true;
-            SegmentationBBDrawable_d5da712a.OrderBias = 0;
-            SegmentationBBDrawable_d5da712a.RenderFlags = RenderFlags.None;
-            result.Components.Add(SegmentationBBDrawable_d5da712a);
+            var segmentationBBDrawable = new SegmentationBBDrawable();
+            segmentationBBDrawable.Id = new Guid("a5c687b4-45bf-4623-b9f5-1d724ed83fc8");
+            segmentationBBDrawable.DebugBoundingbox = true;
+            segmentationBBDrawable.IsCullingEnabled = true;
+            segmentationBBDrawable.IsEnabled = true;
+            segmentationBBDrawable.OrderBias = 0;
+            segmentationBBDrawable.RenderFlags = RenderFlags.None;
+            result.Components.Add(segmentationBBDrawable);
             if(result.Children == null)
             {
                 result.Children = new List<SceneItemModel>();
