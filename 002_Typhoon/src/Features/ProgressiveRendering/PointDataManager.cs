@@ -247,9 +247,6 @@ namespace Typhoon.Features.ProgressiveRendering
             uint numPointsToRead = Math.Min(pointCloud.NumPoints, MaxChunkSize);
             this.CreateExportResources(numPointsToRead * (uint)sizeof(CloudPoint));
 
-            Stopwatch sw = new Stopwatch();
-            sw.Start();
-
             // The read cursor is a global index, so it starts at the cloud's offset rather than at
             // zero.
             uint readedPoints = pointCloud.BufferOffset;
@@ -260,9 +257,6 @@ namespace Typhoon.Features.ProgressiveRendering
 
             do
             {
-                Stopwatch oswatch = new Stopwatch();
-                oswatch.Start();
-
                 // A chunk is capped by the points left in the cloud, by the staging size, and then
                 // by the end of the current buffer, because one copy cannot span two buffers. For
                 // example, reading from 95M takes min(remaining, 10M, 5M) = 5M points.
@@ -325,8 +319,6 @@ namespace Typhoon.Features.ProgressiveRendering
 
             copyQueue.Dispose();
             this.DisposeExportResources();
-
-            sw.Stop();
 
             return pointCloudList.ToArray();
         }
