@@ -791,8 +791,8 @@ namespace Typhoon.Features.Camera3d
                     this.moveStruct.MiddleMouseButtonPressed = true;
 
                     var posDelta = mouseDispatcher.PositionDelta;
-                    this.moveStruct.MoveUp = (float)posDelta.Y * this.panSensitivity;
-                    this.moveStruct.MoveLeft = (float)posDelta.X * this.panSensitivity;
+                    this.moveStruct.MoveUp = posDelta.Y * this.panSensitivity;
+                    this.moveStruct.MoveLeft = posDelta.X * this.panSensitivity;
                 }
             }
         }
