@@ -104,7 +104,7 @@ namespace Typhoon.Features.Measurement
                     centerPoint += measurePoints[index].Position;
                 }
 
-                centerPoint /= (float)total;
+                centerPoint /= total;
                 // textTransform is set only by CreateTextMesh, so it must run before a closed
                 // polygon is drawn.
                 this.textTransform.Position = centerPoint;
