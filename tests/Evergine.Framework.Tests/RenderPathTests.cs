@@ -98,10 +98,10 @@ namespace Evergine.Framework.Tests
         }
 
         /// <summary>
-        /// Draws one frame of a scene with a camera at z = 5 and triangles at the given positions, all
-        /// with the same material, and returns the commands committed to the graphics queue.
+        /// A scene with a camera at z = 5 and triangles at the given positions, all with the same
+        /// material on a layer of the given sort mode, started and ready for its first frame.
         /// </summary>
-        private static List<DX11Command> DrawFrame(params Vector3[] meshPositions)
+        private static (TestApplication Application, GraphicsPresenter Presenter, Scene Scene, List<Mesh> Meshes) CreateScene(SortMode sortMode, bool allowBatching, params Vector3[] meshPositions)
         {
             var application = new TestApplication();
             var graphicsContext = new DX11GraphicsContext();
@@ -119,6 +119,7 @@ namespace Evergine.Framework.Tests
                     BlendState = BlendStates.Opaque,
                     DepthStencilState = DepthStencilStates.ReadWrite,
                 },
+                SortMode = sortMode,
             };
             var material = new Material(new EffectFromCode(graphicsContext, ColorEffect)) { LayerDescription = layer };
 
@@ -127,25 +128,45 @@ namespace Evergine.Framework.Tests
             scene.Managers.EntityManager.Add(new Entity("camera")
                 .AddComponent(new Transform3D { LocalPosition = new Vector3(0, 0, 5) })
                 .AddComponent(new Camera3D { FrameBuffer = CreateFrameBuffer(graphicsContext) }));
+            var meshes = new List<Mesh>();
             for (int i = 0; i < meshPositions.Length; i++)
             {
+                var mesh = CreateTriangle(graphicsContext);
+                mesh.AllowBatching = allowBatching;
+                meshes.Add(mesh);
                 scene.Managers.EntityManager.Add(new Entity($"triangle{i}")
                     .AddComponent(new Transform3D { LocalPosition = meshPositions[i] })
-                    .AddComponent(new MeshComponent { Model = new Model($"triangle{i}", CreateTriangle(graphicsContext)) })
+                    .AddComponent(new MeshComponent { Model = new Model($"triangle{i}", mesh) })
                     .AddComponent(new MaterialComponent { Material = material })
                     .AddComponent(new MeshRenderer()));
             }
 
             scene.Initialize();
             scene.Start();
-            scene.Update(TimeSpan.FromMilliseconds(16));
-            application.DrawFrame(TimeSpan.FromMilliseconds(16));
-            scene.Draw(TimeSpan.FromMilliseconds(16));
+            return (application, presenter, scene, meshes);
+        }
 
-            var queue = (DX11CommandQueue)presenter.GraphicsCommandQueue;
+        /// <summary>
+        /// Draws the next frame of a scene made by CreateScene and returns the commands committed
+        /// to the graphics queue.
+        /// </summary>
+        private static List<DX11Command> NextFrame((TestApplication Application, GraphicsPresenter Presenter, Scene Scene, List<Mesh> Meshes) scene)
+        {
+            scene.Scene.Update(TimeSpan.FromMilliseconds(16));
+            scene.Application.DrawFrame(TimeSpan.FromMilliseconds(16));
+            scene.Scene.Draw(TimeSpan.FromMilliseconds(16));
+
+            var queue = (DX11CommandQueue)scene.Presenter.GraphicsCommandQueue;
             queue.Submit();
             return queue.Submitted.SelectMany(c => c.Commands).ToList();
         }
+
+        /// <summary>
+        /// Draws one frame of a scene with a camera at z = 5 and triangles at the given positions, all
+        /// with the same material, and returns the commands committed to the graphics queue.
+        /// </summary>
+        private static List<DX11Command> DrawFrame(params Vector3[] meshPositions) =>
+            NextFrame(CreateScene(SortMode.None, true, meshPositions));
 
         [Fact]
         public void CameraAndMeshReachTheCommandBuffer()
@@ -229,62 +250,15 @@ namespace Evergine.Framework.Tests
         [Fact]
         public void BackToFrontLayersStaySortedBackToFrontOnLaterFrames()
         {
-            var application = new TestApplication();
-            var graphicsContext = new DX11GraphicsContext();
-            graphicsContext.CreateDevice();
-            application.Container.RegisterInstance<GraphicsContext>(graphicsContext);
-            var presenter = new GraphicsPresenter();
-            application.Container.RegisterInstance(presenter);
-            application.Container.RegisterInstance(new AssetsService());
-
-            var layer = new RenderLayerDescription
-            {
-                RenderState = new RenderStateDescription
-                {
-                    RasterizerState = RasterizerStates.CullBack,
-                    BlendState = BlendStates.Opaque,
-                    DepthStencilState = DepthStencilStates.ReadWrite,
-                },
-                SortMode = SortMode.BackToFront,
-            };
-
-            var scene = new Scene();
-            scene.Managers.AddManager(new EntityManager());
-            scene.Managers.EntityManager.Add(new Entity("camera")
-                .AddComponent(new Transform3D { LocalPosition = new Vector3(0, 0, 5) })
-                .AddComponent(new Camera3D { FrameBuffer = CreateFrameBuffer(graphicsContext) }));
-
             // The near triangle is added first; both share a material and are not batched.
-            var material = new Material(new EffectFromCode(graphicsContext, ColorEffect)) { LayerDescription = layer };
-            var meshes = new List<Mesh>();
-            foreach (var z in new[] { 0f, -3f })
-            {
-                var mesh = CreateTriangle(graphicsContext);
-                mesh.AllowBatching = false;
-                meshes.Add(mesh);
-                scene.Managers.EntityManager.Add(new Entity()
-                    .AddComponent(new Transform3D { LocalPosition = new Vector3(0, 0, z) })
-                    .AddComponent(new MeshComponent { Model = new Model($"triangle{z}", mesh) })
-                    .AddComponent(new MaterialComponent { Material = material })
-                    .AddComponent(new MeshRenderer()));
-            }
-
-            scene.Initialize();
-            scene.Start();
-            var queue = (DX11CommandQueue)presenter.GraphicsCommandQueue;
-            for (int frame = 0; frame < 2; frame++)
-            {
-                scene.Update(TimeSpan.FromMilliseconds(16));
-                application.DrawFrame(TimeSpan.FromMilliseconds(16));
-                scene.Draw(TimeSpan.FromMilliseconds(16));
-                queue.Submit();
-            }
+            var scene = CreateScene(SortMode.BackToFront, false, Vector3.Zero, new Vector3(0, 0, -3));
+            NextFrame(scene);
 
             // On the second frame the far triangle is still drawn first.
-            var drawn = queue.Submitted.SelectMany(c => c.Commands)
+            var drawn = NextFrame(scene)
                 .Where(c => c.Name == "SetVertexBuffers")
                 .Select(c => ((Common.Graphics.Buffer[])c.Arguments[0])[0]);
-            Assert.Equal(new[] { meshes[1].VertexBuffers[0].Buffer, meshes[0].VertexBuffers[0].Buffer }, drawn);
+            Assert.Equal(new[] { scene.Meshes[1].VertexBuffers[0].Buffer, scene.Meshes[0].VertexBuffers[0].Buffer }, drawn);
         }
     }
 }
