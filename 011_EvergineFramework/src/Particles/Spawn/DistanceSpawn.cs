@@ -14,11 +14,6 @@ namespace Evergine.Framework.Particles.Spawn
     {
         private float distanceAccumulated;
         private Vector3 lastEmitterPosition;
-        /// <summary>
-        /// Square root of DistanceRate; the setter and the constructor keep it in step with
-        /// DistanceRate.
-        /// </summary>
-        private float distanceRateSqrt;
         private float remainingTime;
 
         [RenderProperty(Tooltip = "The time in seconds that the particle will be emitting.")]
@@ -46,14 +41,12 @@ namespace Evergine.Framework.Particles.Spawn
             set
             {
                 this.Description.DistanceRate = value;
-                this.distanceRateSqrt = (float)Math.Sqrt(value);
             }
         }
 
         public DistanceSpawn(SpawnDistanceDescription distanceDescription)
             : base(distanceDescription)
         {
-            this.distanceRateSqrt = (float)Math.Sqrt(distanceDescription.DistanceRate);
         }
 
         public override uint SpawnParticles(TimeSpan ellapsedTime, EmitterSimulator emitter)
