@@ -415,14 +415,8 @@ namespace Evergine.Framework.Graphics.Sprite
 
             // Existing staged data is kept aside and copied into the new staging block, so
             // growth during a frame keeps sprites already written for earlier batches.
-            IntPtr oldStaged = IntPtr.Zero;
-            int stagedBytes = this.spriteCount * Unsafe.SizeOf<SpriteInstancingData>();
-            if (stagedBytes > 0)
-            {
-                oldStaged = Marshal.AllocHGlobal(stagedBytes);
-                Unsafe.CopyBlock(oldStaged.ToPointer(), this.data, (uint)stagedBytes);
-            }
-
+            var previousData = this.data;
+            this.data = null;
             this.DeleteInstancingBuffers();
 
             this.spriteCapacity = capacity;
@@ -443,10 +437,10 @@ namespace Evergine.Framework.Graphics.Sprite
             this.beginDataBtr = (SpriteInstancingData*)this.data;
             this.currentDataPtr = this.beginDataBtr;
 
-            if (stagedBytes > 0)
+            if (previousData != null)
             {
-                Unsafe.CopyBlock(this.data, oldStaged.ToPointer(), (uint)stagedBytes);
-                Marshal.FreeHGlobal(oldStaged);
+                Unsafe.CopyBlock(this.data, previousData, (uint)(Unsafe.SizeOf<SpriteInstancingData>() * this.spriteCount));
+                Marshal.FreeHGlobal(new IntPtr(previousData));
                 this.currentDataPtr = this.beginDataBtr + this.spriteCount;
             }
         }
