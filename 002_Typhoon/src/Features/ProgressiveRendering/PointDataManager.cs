@@ -188,10 +188,9 @@ namespace Typhoon.Features.ProgressiveRendering
             }
             else
             {
-                // Without the indexer, indices run sequentially from the global uploaded count
-                // rather than from the cloud's own loaded count. This only matches the cloud's
-                // range when its offset equals the points uploaded so far.
-                distributeIndices = Enumerable.Range((int)this.uploadedPoints, (int)numPoints).Select(i => (uint)i).ToArray();
+                // Without the indexer, indices run sequentially from the cloud's own loaded count,
+                // so the chunks fill the cloud's range front to back.
+                distributeIndices = Enumerable.Range((int)pointCloud.LoadedPoints, (int)numPoints).Select(i => (uint)i).ToArray();
             }
 
             // The box is built from every element of the array, not just the numPoints that get
