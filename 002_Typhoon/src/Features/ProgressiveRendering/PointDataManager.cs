@@ -484,9 +484,11 @@ namespace Typhoon.Features.ProgressiveRendering
             {
                 uint pointsToShift = this.uploadedPoints - removedOffset - removedCount;
                 uint chunkSize = Math.Min(pointsToShift, MaxChunkSize);
-                // The copy runs from front to back with dst below src. Each chunk reads points
-                // that no earlier chunk has written over, as long as one chunk's source and
-                // destination do not overlap within a single buffer.
+                // The copy runs from front to back with dst below src, so each chunk reads points
+                // that no earlier chunk has written over. A chunk goes through a scratch buffer,
+                // because its source and destination overlap when fewer points were removed than
+                // it holds.
+                Buffer scratchBuffer = this.CreatePointBuffer(chunkSize);
                 uint srcPos = removedOffset + removedCount;
                 uint dstPos = removedOffset;
 
@@ -507,9 +509,14 @@ namespace Typhoon.Features.ProgressiveRendering
                     cmd.Begin();
                     cmd.CopyBufferDataTo(
                         this.pointsBuffers[srcBufferIdx],
+                        scratchBuffer,
+                        toCopy * (uint)Unsafe.SizeOf<CloudPoint>(),
+                        srcOffset * (uint)Unsafe.SizeOf<CloudPoint>());
+                    cmd.CopyBufferDataTo(
+                        scratchBuffer,
                         this.pointsBuffers[dstBufferIdx],
                         toCopy * (uint)Unsafe.SizeOf<CloudPoint>(),
-                        srcOffset * (uint)Unsafe.SizeOf<CloudPoint>(),
+                        0,
                         dstOffset * (uint)Unsafe.SizeOf<CloudPoint>());
                     cmd.End();
                     cmd.Commit();
@@ -521,6 +528,8 @@ namespace Typhoon.Features.ProgressiveRendering
                     dstPos += toCopy;
                     copyQueue.Dispose();
                 }
+
+                scratchBuffer.Dispose();
             }
 
             // Update counters.
