@@ -494,14 +494,15 @@ namespace Typhoon.Features.ProgressiveRendering
 
                 while (pointsToShift > 0)
                 {
-                    // A chunk here is capped only by MaxChunkSize. It is not split at buffer
-                    // boundaries, unlike the chunks in GetCloudPoints.
+                    // A chunk is capped by MaxChunkSize and then, as in GetCloudPoints, by the end of
+                    // the source and the destination buffer, because one copy cannot span two buffers.
                     uint toCopy = Math.Min(chunkSize, pointsToShift);
 
                     uint srcBufferIdx = srcPos / MaxPointsPerBuffer;
                     uint srcOffset = srcPos % MaxPointsPerBuffer;
                     uint dstBufferIdx = dstPos / MaxPointsPerBuffer;
                     uint dstOffset = dstPos % MaxPointsPerBuffer;
+                    toCopy = Math.Min(toCopy, MaxPointsPerBuffer - Math.Max(srcOffset, dstOffset));
 
                     // Create a separate queue for each copy operation.
                     var copyQueue = this.graphicsContext.Factory.CreateCommandQueue(CommandQueueType.Copy);
