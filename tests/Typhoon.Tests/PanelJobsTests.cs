@@ -1,6 +1,8 @@
 using Evergine.Common.Input.Keyboard;
+using Evergine.DirectX11;
 using Evergine.Framework.Graphics;
 using Evergine.Mathematics;
+using PointCloud.Data;
 using Typhoon.Features.Manipulation;
 using Typhoon.Features.ProgressiveRendering;
 using Typhoon.Features.UI;
@@ -55,6 +57,29 @@ public class PanelJobsTests
         host.Frames(1);
         Assert.Equal(3u, context.PixelSize);
         Assert.Equal(2_000_000u, context.PointsToProjectPerFrame);
+    }
+
+    [Fact]
+    public unsafe void DeletingACloudWhileTheNextOneStreamsInMovesTheNextOnesWholeRange()
+    {
+        using var host = CloudScene.Open(out var first);
+        var scene = StartTests.SceneOf(host.App);
+        var points = scene.Managers.FindManager<PointDataManager>();
+        // A second cloud of 4 points, 2 streamed in so far: the indexer spreads them over its range.
+        var second = new PointCloudDrawable { PointCloudFileInfo = new PointCloudFileInfo("second.pcd", 0, 4, default, Matrix4x4.Identity, null!) };
+        points.AllocateResources(second);
+        var chunk = new CloudPoint[2];
+        points.AddPoints(ref chunk, second);
+        // The renderer stand-in runs no distribute pass: the test marks the second cloud's slots.
+        var data = (CloudPoint*)((DX11Buffer)CloudScene.DrawContext(host).PointsBuffers[0]).Data;
+        for (uint i = 0; i < 4; i++)
+        {
+            data[second.BufferOffset + i].Label = 100 + i;
+        }
+
+        scene.Managers.EntityManager.Remove(first.Owner);
+        host.Frames(2);
+        Assert.Equal(new uint[] { 100, 101, 102, 103 }, new[] { data[0].Label, data[1].Label, data[2].Label, data[3].Label });
     }
 
     [Fact]

@@ -479,10 +479,13 @@ namespace Typhoon.Features.ProgressiveRendering
 
             logger.LogInformation($"Compacting buffers after removing {removedCount} points at offset {removedOffset}");
 
-            // Shift all points after removed region to fill the gap.
-            if (removedOffset < this.uploadedPoints - removedCount)
+            // Shift all points after removed region to fill the gap. A cloud still streaming in has
+            // its points spread over its whole range, so the shift runs to the end of the assigned
+            // ranges that have memory, not just over the uploaded count.
+            uint shiftEnd = Math.Min(this.asignedPoints, this.allocatedPoints);
+            if (removedOffset < shiftEnd - removedCount)
             {
-                uint pointsToShift = this.uploadedPoints - removedOffset - removedCount;
+                uint pointsToShift = shiftEnd - removedOffset - removedCount;
                 uint chunkSize = Math.Min(pointsToShift, MaxChunkSize);
                 // The copy runs from front to back with dst below src, so each chunk reads points
                 // that no earlier chunk has written over. A chunk goes through a scratch buffer,
@@ -558,8 +561,9 @@ namespace Typhoon.Features.ProgressiveRendering
                 ? new CompactInfo { BufferOffset = c.BufferOffset - removedCount, Count = c.Count }
                 : c));
 
-            // Deallocate unused buffers to free memory.
-            uint buffersNeeded = (uint)Math.Ceiling((double)this.uploadedPoints / MaxPointsPerBuffer);
+            // Deallocate unused buffers to free memory. A buffer that holds part of an assigned range
+            // is still in use.
+            uint buffersNeeded = (uint)Math.Ceiling((double)this.asignedPoints / MaxPointsPerBuffer);
             if (buffersNeeded < this.pointsBuffers.Length)
             {
                 logger.LogInformation($"Deallocating unused point buffer. Used buffers: {buffersNeeded}, Allocated: {this.pointsBuffers.Length}");
