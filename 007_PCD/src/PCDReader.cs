@@ -157,7 +157,7 @@ internal class PCDReader
 
   private unsafe void ReadDataChunkFast(ref Span<CloudPoint> bufferToWrite)
   {
-    int pointsInThisChunk = (int)Math.Min((ulong)pointsPerChunk, this.pointCount - this.processedPoints);
+    int pointsInThisChunk = (int)Math.Min((ulong)Math.Min(pointsPerChunk, bufferToWrite.Length), this.pointCount - this.processedPoints);
     int bytes_read = pointsInThisChunk * pointByteSize;
 
     var bufferSpan = this.ioRingBuffer is null
@@ -190,7 +190,7 @@ internal class PCDReader
 
   private void ReadDataChunkGeneric(ref Span<CloudPoint> bufferToWrite)
   {
-    int pointsInThisChunk = (int)Math.Min((ulong)pointsPerChunk, this.pointCount - this.processedPoints);
+    int pointsInThisChunk = (int)Math.Min((ulong)Math.Min(pointsPerChunk, bufferToWrite.Length), this.pointCount - this.processedPoints);
     int bytes_read = pointsInThisChunk * pointByteSize;
 
     var bufferSpan = this.ioRingBuffer is null

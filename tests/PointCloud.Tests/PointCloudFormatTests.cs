@@ -79,6 +79,38 @@ public sealed class PointCloudFormatTests : IDisposable
     }
 
     /// <summary>
+    /// After the info is read, the PCD points come in chunks of the size ReadChunks is given.
+    /// </summary>
+    [Fact]
+    public async Task PcdChunksKeepTheirSizeAfterTheInfo()
+    {
+        var cloud = Enumerable.Range(0, 5).Select(i => new CloudPoint { Position = new Vector3(i, 0, 1) }).ToArray();
+        string path = Path.Combine(this.dir, "cloud.pcd");
+        var exporter = new PCDExporter();
+        unsafe
+        {
+            fixed (CloudPoint* first = &cloud[0])
+            {
+                exporter.Initialize(path, cloud.Length, false, [], []);
+                exporter.WritePoints(first, cloud.Length);
+                exporter.Close();
+            }
+        }
+
+        var importer = new PCDImporter();
+        importer.Initialize(path);
+        await importer.ReadInfoAsync();
+        var chunks = new List<CloudPoint[]>();
+        await foreach (var chunk in importer.ReadChunks(new ParsingConfiguration(2)))
+        {
+            chunks.Add(chunk.ValueBufferSet.Consume(chunk.Count).ToArray());
+        }
+
+        Assert.Equal([2, 2, 1], chunks.Select(c => c.Length));
+        Assert.Equal(cloud.Select(p => p.Position), chunks.SelectMany(c => c).Select(p => p.Position));
+    }
+
+    /// <summary>
     /// The LAS reader: a file made byte by byte, in a legacy record format (RGB after the
     /// 20 base bytes, classification in 5 bits) and a LAS 1.4 one (64-bit count, RGB after 30).
     /// </summary>
