@@ -135,7 +135,7 @@ namespace Typhoon
         public async void DeserializeScene(System.IO.Stream stream)
         {
             // The scene is cleared first so the positional matching below sees only entities
-            // loaded from this project. Segmentation objects are saved but not reopened here.
+            // loaded from this project.
             this.ClearScene();
 
             var serializer = SerializerYaml.GetSerializer(typeof(TyphoonScene));
@@ -176,6 +176,17 @@ namespace Typhoon
                 await this.ioService.OpenAsync(itemPath);
             }
 
+            foreach (var segmentationData in (scene as TyphoonScene).SegmentationObjects)
+            {
+                string itemPath = this.ResolveProjectItemPath(segmentationData.Path);
+                if (itemPath == null)
+                {
+                    continue;
+                }
+
+                await this.ioService.OpenAsync(itemPath);
+            }
+
             // Saved state is matched to loaded entities by position only, so this relies on the
             // tag lookup returning entities in the same order as the saved list. If an entry was
             // skipped because its path was rejected, later entities take the wrong transform, and
@@ -201,6 +212,14 @@ namespace Typhoon
             {
                 ifcEntity.FindComponent<Transform3D>(true).WorldTransform = (scene as TyphoonScene).IFCModels[i].Transform;
                 ifcEntity.IsEnabled = (scene as TyphoonScene).IFCModels[i].Visible;
+                i++;
+            }
+
+            i = 0;
+            foreach (var segmentationEntity in this.GetSegmentationEntities())
+            {
+                segmentationEntity.FindComponent<Transform3D>(true).WorldTransform = (scene as TyphoonScene).SegmentationObjects[i].Transform;
+                segmentationEntity.IsEnabled = (scene as TyphoonScene).SegmentationObjects[i].Visible;
                 i++;
             }
         }

@@ -321,6 +321,31 @@ END-ISO-10303-21;
     }
 
     [Fact]
+    public void ProjectWithASegmentationIsReopenedWithIt()
+    {
+        var dir = TempDir();
+        var segmentationPath = Path.Combine(dir, "boxes.json");
+        File.WriteAllText(segmentationPath, """[ { "label": 3, "center": [1, 2, 3], "size": [1, 1, 1] } ]""");
+        using var host = new TestHost();
+        var ioService = host.App.Container.Resolve<IIOService>();
+        var sceneManager = SceneOf(host).Managers.FindManager<SceneEntitiesManager>()!;
+        OpenTests.Open(host, segmentationPath);
+        sceneManager.GetSegmentationEntities().Single().FindComponent<Transform3D>()!.Position = new Vector3(4, 5, 6);
+
+        sceneManager.CurrentProjectPath = Path.Combine(dir, "site", "site.typh");
+        Directory.CreateDirectory(Path.Combine(dir, "site"));
+        using (var stream = File.Create(sceneManager.CurrentProjectPath))
+        {
+            sceneManager.SerializeScene(stream);
+        }
+
+        sceneManager.ClearScene();
+        OpenTests.Open(host, sceneManager.CurrentProjectPath);
+        Assert.True(OpenTests.Until(host, () => sceneManager.GetSegmentationEntities().SingleOrDefault()?.FindComponent<Transform3D>()!.Position == new Vector3(4, 5, 6)));
+        Assert.Single(ioService.GetLoadedItems().Single().ChildEntities);
+    }
+
+    [Fact]
     public void AfterFileNewALargerCloudIsDrawnFromTheStartOfItsRange()
     {
         using var host = new TestHost();
