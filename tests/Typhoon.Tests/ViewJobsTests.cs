@@ -227,11 +227,22 @@ public class ViewJobsTests
         Assert.InRange(camera.Projection.M22, float.MinValue, -float.Epsilon);
     }
 
-    [Fact]
-    public void GizmoDragMovesTheSelectedItemAsOneUndoableStep()
+    /// <summary>Also for an item under a moved parent (a plug-in's entity selected through IIOService.Selected).</summary>
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void GizmoDragMovesTheSelectedItemAsOneUndoableStep(bool parented)
     {
         using var host = new TestHost(OpenTests.WritePcd(Box));
         var item = UserInput.LoadedCloud(host);
+        if (parented)
+        {
+            var child = new Entity { Tag = "PlugIn" }.AddComponent(new Transform3D());
+            item.AddChild(child);
+            item.FindComponent<Transform3D>()!.Position = new Vector3(1, 2, 3);
+            item = host.App.Container.Resolve<IIOService>().Selected = child;
+        }
+
         var transform = item.FindComponent<Transform3D>()!;
         var undo = host.App.Container.Resolve<UndoService>();
         var camera = UserInput.Component<Camera3D>(host, "MainCamera");

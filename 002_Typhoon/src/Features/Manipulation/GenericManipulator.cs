@@ -131,9 +131,9 @@ public class GenericManipulator : Behavior
         float* pView = view.Pointer();
         Matrix4x4 projection = camera.Projection;
         float* pProjection = projection.Pointer();
-        // The gizmo edits the local transform in place. The result is written back every frame,
+        // The gizmo edits the world transform in place. The result is written back every frame,
         // changed or not.
-        Matrix4x4 matrix = this.targetTransform!.LocalTransform;
+        Matrix4x4 matrix = this.targetTransform!.WorldTransform;
         float* pMatrix = matrix.Pointer();
         var displaySize = GetIODisplaySize();
         ImguizmoNative.ImGuizmo_SetRect(0, 0, displaySize.X, displaySize.Y);
@@ -144,6 +144,6 @@ public class GenericManipulator : Behavior
             this.targetTransform.Scale = matrix.Scale;
         }
 
-        this.targetTransform.LocalTransform = matrix;
+        this.targetTransform.WorldTransform = matrix;
     }
 }
