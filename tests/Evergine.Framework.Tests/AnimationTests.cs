@@ -75,6 +75,21 @@ namespace Evergine.Framework.Tests
             Assert.Equal(expected.W, rotation.W, 4);
         }
 
+        [Fact]
+        public void BlendedRootMotionLiesBetweenTheTwoSamples()
+        {
+            var turn = Quaternion.CreateFromAxisAngle(Vector3.UnitY, MathHelper.PiOver2);
+            var a = new AnimationSample { Poses = new AnimationSample.AnimationChannelPose[0], PositionOffset = new Vector3(2, 0, 0), RotationOffset = turn };
+            var b = new AnimationSample { Poses = new AnimationSample.AnimationChannelPose[0], PositionOffset = new Vector3(4, 0, 0), RotationOffset = turn };
+
+            var blend = new BinaryAnimationSample();
+            blend.Lerp(a, b, 0.5f);
+
+            Assert.Equal(new Vector3(3, 0, 0), blend.PositionOffset);
+            Assert.Equal(turn.Y, blend.RotationOffset.Y, 4);
+            Assert.Equal(turn.W, blend.RotationOffset.W, 4);
+        }
+
         private class TestApplication : Application
         {
         }

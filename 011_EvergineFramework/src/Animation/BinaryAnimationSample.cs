@@ -182,10 +182,8 @@ namespace Evergine.Framework.Animation
             this.Events.AddRange(this.sampleB.Events);
 
             // Root motion + blend
-            vector3Evaluator.Add(ref sampleA.PositionOffset, ref sampleB.PositionOffset, amount, ref this.PositionOffset);
-            // Root motion is added as A plus B scaled by the amount, not interpolated between A
-            // and B.
-            quaternionEvaluator.Add(ref sampleA.RotationOffset, ref sampleB.RotationOffset, amount, ref this.RotationOffset);
+            vector3Evaluator.Lerp(ref sampleA.PositionOffset, ref sampleB.PositionOffset, amount, ref this.PositionOffset);
+            quaternionEvaluator.Lerp(ref sampleA.RotationOffset, ref sampleB.RotationOffset, amount, ref this.RotationOffset);
         }
 
         /// <summary>
