@@ -1,9 +1,11 @@
 using Evergine.Common.Graphics;
+using Evergine.Common.Graphics.VertexFormats;
 using Evergine.Components.Fonts;
 using Evergine.Components.Primitives;
 using Evergine.DirectX11;
 using Evergine.Framework.Assets.AssetParts.Fonts;
 using Evergine.Framework.Graphics;
+using Evergine.Framework.Graphics.Batchers;
 using Evergine.Framework.Graphics.Effects;
 using Evergine.Framework.Managers;
 using Evergine.Framework.Services;
@@ -90,6 +92,24 @@ namespace Evergine.Framework.Tests
             bigger.Size = 1;
             Assert.Same(first.Model, bigger.Model);
             Assert.True(biggerBuffer.Disposed);
+        }
+
+        [Fact]
+        public void MeshAboveTheBatchVertexBudgetIsNotBatched()
+        {
+            var graphicsContext = new DX11GraphicsContext();
+            graphicsContext.CreateDevice();
+            RenderMeshInfo Triangles(int vertexCount)
+            {
+                var description = new BufferDescription((uint)(vertexCount * VertexPositionTexture.VertexFormat.Stride), BufferFlags.VertexBuffer, ResourceUsage.Default);
+                var vertexBuffer = new VertexBuffer(graphicsContext.Factory.CreateBuffer(ref description), VertexPositionTexture.VertexFormat);
+                return new RenderMeshInfo(new Mesh(new[] { vertexBuffer }, PrimitiveTopology.TriangleList, vertexCount / 3, 0), null);
+            }
+
+            // The default budget is 320 vertices: 300 are batched, 600 (200 triangles) are not.
+            var processor = new DynamicBatchMeshProcessor();
+            Assert.True(processor.CouldBatch(Triangles(300), Triangles(300)));
+            Assert.False(processor.CouldBatch(Triangles(600), Triangles(300)));
         }
 
         [Fact]

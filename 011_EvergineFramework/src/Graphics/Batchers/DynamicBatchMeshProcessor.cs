@@ -43,7 +43,7 @@ namespace Evergine.Framework.Graphics.Batchers
             // Meshes must opt in through AllowBatching. The limit is exclusive, so a mesh whose
             // product equals MeshSizeLimit is not batched.
             return meshInfo.Mesh.AllowBatching &&
-                   meshInfo.Mesh.PrimitiveCount * meshInfo.Mesh.VertexSize < this.MeshSizeLimit;
+                   meshInfo.Mesh.VertexBuffers[0].VertexCount * meshInfo.Mesh.VertexSize < this.MeshSizeLimit;
         }
     }
 }
