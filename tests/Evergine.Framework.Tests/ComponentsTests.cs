@@ -113,6 +113,31 @@ namespace Evergine.Framework.Tests
         }
 
         [Fact]
+        public void Camera2DFollowsAVirtualScreenRefresh()
+        {
+            var application = new TestApplication();
+            var graphicsContext = new DX11GraphicsContext();
+            graphicsContext.CreateDevice();
+            application.Container.RegisterInstance<GraphicsContext>(graphicsContext);
+            application.Container.RegisterInstance(new GraphicsPresenter());
+            application.Container.RegisterInstance(new AssetsService());
+            var description = new TextureDescription { Type = TextureType.Texture2D, Format = PixelFormat.R8G8B8A8_UNorm, Width = 64, Height = 64, Depth = 1, ArraySize = 1, MipLevels = 1, Flags = TextureFlags.RenderTarget };
+            var frameBuffer = graphicsContext.Factory.CreateFrameBuffer(null, new[] { new FrameBufferAttachment(graphicsContext.Factory.CreateTexture(ref description)) });
+            var virtualScreen = new VirtualScreenManager { IsEnabled = true, Stretch = StretchMode.Fill };
+            var camera = new Camera2D { FrameBuffer = frameBuffer };
+            var scene = new Scene();
+            scene.Managers.AddManager(new EntityManager());
+            scene.Managers.AddManager(virtualScreen);
+            scene.Managers.EntityManager.Add(new Entity("camera").AddComponent(new Transform2D()).AddComponent(camera));
+            scene.Initialize();
+            Assert.Equal(2f / 1280, camera.Projection.M11, 6);
+
+            // The camera shows the new virtual width.
+            virtualScreen.VirtualWidth = 640;
+            Assert.Equal(2f / 640, camera.Projection.M11, 6);
+        }
+
+        [Fact]
         public void TextCutWithAnEllipsisPastAFullBlockOfGlyphsIsBuilt()
         {
             var application = new TestApplication();

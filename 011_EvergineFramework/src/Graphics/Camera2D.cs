@@ -174,6 +174,11 @@ namespace Evergine.Framework.Graphics
             // camera alive and calling back.
             this.Transform.OrientationChanged += this.OnOrientationChanged;
             this.Transform.ScaleChanged += this.OnScaleChanged;
+            if (this.virtualScreen != null)
+            {
+                this.virtualScreen.OnRefresh += this.OnVirtualScreenRefresh;
+            }
+
             return true;
         }
 
@@ -185,6 +190,10 @@ namespace Evergine.Framework.Graphics
             base.OnDetach();
             this.Transform.OrientationChanged -= this.OnOrientationChanged;
             this.Transform.ScaleChanged -= this.OnScaleChanged;
+            if (this.virtualScreen != null)
+            {
+                this.virtualScreen.OnRefresh -= this.OnVirtualScreenRefresh;
+            }
         }
 
         private void OnVirtualScreenRefresh(object sender, VirtualScreenManager e)
