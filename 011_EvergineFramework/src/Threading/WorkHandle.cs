@@ -186,6 +186,11 @@ namespace Evergine.Framework.Threading
 
         private void Complete()
         {
+            // Under the scheduler's lock, so a child scheduled meanwhile either sees Completed or
+            // is in the list queued here.
+            bool lockTaken = false;
+            this.scheduler.spinLock.Enter(ref lockTaken);
+
             this.state = WorkState.Completed;
             this.work = null;
 
@@ -199,6 +204,11 @@ namespace Evergine.Framework.Threading
 
                 // The list is cleared so a reused handle does not queue the same dependents again.
                 this.dependencies.Clear();
+            }
+
+            if (lockTaken)
+            {
+                this.scheduler.spinLock.Exit(useMemoryBarrier: true);
             }
 
             if (this.parentWait && this.parent.countdownEvent.Signal())

@@ -17,7 +17,7 @@ namespace Evergine.Framework.Threading
 
         private bool disposed;
         private int nextThread;
-        private SpinLock spinLock;
+        internal SpinLock spinLock;
         private readonly Queue<WorkHandle> availableWorks;
         private int workPoolCount;
         private bool stealingEnabled = true;
@@ -189,8 +189,8 @@ namespace Evergine.Framework.Threading
                 return;
             }
 
-            // For and Schedule call this under spinLock, which keeps the round-robin index
-            // consistent.
+            // For, Schedule and WorkHandle.Complete call this under spinLock, which keeps the
+            // parent check above and the round-robin index consistent.
             selectedThread = this.Workers[this.nextThread];
             this.nextThread = (this.nextThread + 1) % this.MaxThreadCount;
 
