@@ -260,5 +260,20 @@ namespace Evergine.Framework.Tests
                 .Select(c => ((Common.Graphics.Buffer[])c.Arguments[0])[0]);
             Assert.Equal(new[] { scene.Meshes[1].VertexBuffers[0].Buffer, scene.Meshes[0].VertexBuffers[0].Buffer }, drawn);
         }
+
+        [Fact]
+        public void BackToFrontLayersDrawFarToNearAcrossMaterials()
+        {
+            // The middle triangle gets a second material on the same layer.
+            var scene = CreateScene(SortMode.BackToFront, false, Vector3.Zero, new Vector3(0, 0, -1), new Vector3(0, 0, -2));
+            var materialComponent = scene.Scene.Managers.EntityManager.Find("triangle1").FindComponent<MaterialComponent>();
+            materialComponent.Material = new Material(materialComponent.Material.Effect) { LayerDescription = materialComponent.Material.LayerDescription };
+
+            // Distance alone orders them: far, middle, near.
+            var drawn = NextFrame(scene)
+                .Where(c => c.Name == "SetVertexBuffers")
+                .Select(c => ((Common.Graphics.Buffer[])c.Arguments[0])[0]);
+            Assert.Equal(scene.Meshes.Select(m => m.VertexBuffers[0].Buffer).Reverse(), drawn);
+        }
     }
 }

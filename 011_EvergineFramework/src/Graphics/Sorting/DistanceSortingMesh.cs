@@ -13,9 +13,10 @@ namespace Evergine.Framework.Graphics.Sorting
     /// [63..54][53..44][43..34][33..24][23..14]
     /// [63..54] render state orderdered by layer and then renderlayer
     /// [53..44] bias minus sign in bit 9 and value from 0 to 511.
-    /// [43..34] Material hash id. Only when distance is used
-    /// [33..24] Input layout hash id. Only when distance is used
+    /// [43..34] Material hash id. Front to back only
+    /// [33..24] Input layout hash id. Front to back only
     /// [23..0]  Distance to camera stored as the upper 24 bits of a sortable float.
+    /// Back to front puts the distance at [43..20], above material [19..10] and layout [9..0].
     /// </remarks>
     public class DistanceSortingMesh : SortingMesh
     {
@@ -33,15 +34,15 @@ namespace Evergine.Framework.Graphics.Sorting
 
         /// <summary>
         /// Fields are packed from the top bit down: render state at bit 54, bias at 44, then 34 and
-        /// 24 for the material and layout in the back-to-front layout.
+        /// 24 for the material and layout in the front-to-back layout.
         /// </summary>
         private const int RenderStateOrderShift = 64 - RenderStateOrderSize;
         private const int OrderBiasShift = RenderStateOrderShift - OrderBiasSize;
         private const int OpaqueMaterialHashShift = OrderBiasShift - MaterialHashSize;
         private const int OpaqueInputLayoutHashShift = OpaqueMaterialHashShift - InputLayoutHashSize;
         /// <summary>
-        /// In the front-to-back layout, distance sits at bits 20..43, above material (10..19) and
-        /// layout (0..9). Nearer objects therefore win over material grouping.
+        /// In the back-to-front layout, distance sits at bits 20..43, above material (10..19) and
+        /// layout (0..9). Farther objects therefore win over material grouping.
         /// </summary>
         private const int AlphaDistanceShift = 20;
         private const int AlphaMaterialHashShift = AlphaDistanceShift - MaterialHashSize;
@@ -112,13 +113,13 @@ namespace Evergine.Framework.Graphics.Sorting
 
                     switch (bias)
                     {
-                        case SortMode.BackToFront:
+                        case SortMode.FrontToBack:
                             sortKey = ((ulong)renderStateOrderId << RenderStateOrderShift) |
                                       ((renderStateBias & OrderBiasMask) << OrderBiasShift) |
                                       ((materialKeyId & MaterialHashMask) << OpaqueMaterialHashShift) |
                                       ((layoutKeyId & InputLayoutHashMask) << OpaqueInputLayoutHashShift);
                             break;
-                        case SortMode.FrontToBack:
+                        case SortMode.BackToFront:
                             sortKey = ((ulong)renderStateOrderId << RenderStateOrderShift) |
                                       ((renderStateBias & OrderBiasMask) << OrderBiasShift) |
                                       ((materialKeyId & MaterialHashMask) << AlphaMaterialHashShift) |
@@ -156,10 +157,10 @@ namespace Evergine.Framework.Graphics.Sorting
                             // Inverting makes farther objects produce smaller keys, so they come
                             // first.
                             distanceKey = ~distanceKey;
-                            sortKey |= distanceKey >> DistanceShift;
+                            sortKey |= ((ulong)distanceKey >> DistanceShift) << AlphaDistanceShift;
                             break;
                         case SortMode.FrontToBack:
-                            sortKey |= ((ulong)distanceKey >> DistanceShift) << AlphaDistanceShift;
+                            sortKey |= distanceKey >> DistanceShift;
                             break;
                     }
                 }
