@@ -6,6 +6,7 @@ using Evergine.Framework.Assets.AssetParts;
 using Evergine.Framework.Assets.AssetSources.Entities;
 using Evergine.Framework.Assets.Importers;
 using Evergine.Framework.Graphics;
+using Evergine.Framework.Helpers.Collections;
 using Evergine.Framework.Managers;
 using Evergine.Framework.Services;
 using Evergine.Mathematics;
@@ -56,6 +57,13 @@ namespace Evergine.Framework.Tests
             public SettingsUser(Settings settings)
             {
             }
+        }
+
+        private class CountedDisposable : IDisposable
+        {
+            public int Disposals;
+
+            public void Dispose() => this.Disposals++;
         }
 
         private class SceneFactory : IAssetSourceFactory
@@ -236,6 +244,18 @@ namespace Evergine.Framework.Tests
             Assert.Throws<InvalidOperationException>(() => container.Resolve<SettingsUser>());
             container.RegisterInstance(new Settings());
             Assert.NotNull(container.Resolve<SettingsUser>());
+        }
+
+        [Fact]
+        public void PoolDisposesAReusedItemOnce()
+        {
+            var pool = new SimplePool<CountedDisposable>(() => new CountedDisposable());
+            var item = pool.RetrieveItem();
+            pool.ReleaseItem(item);
+            Assert.Same(item, pool.RetrieveItem());
+
+            pool.Dispose();
+            Assert.Equal(1, item.Disposals);
         }
     }
 }

@@ -5,7 +5,7 @@ namespace Evergine.Framework.Helpers.Collections
 {
     /// <summary>
     /// Hands out items made by the allocator and reuses released ones in FIFO order. Disposing the
-    /// pool disposes every handed-out item that implements IDisposable.
+    /// pool disposes, once, every item the allocator made that implements IDisposable.
     /// </summary>
     public class SimplePool<T> : DisposableObject
     {
@@ -29,15 +29,16 @@ namespace Evergine.Framework.Helpers.Collections
             if (this.freeItems.Count == 0)
             {
                 item = this.allocator();
+
+                // Recorded once, when made, whether or not the item is released later, so Destroy
+                // can reach items callers still hold.
+                this.allItems.Enqueue(item);
             }
             else
             {
                 item = this.freeItems.Dequeue();
             }
 
-            // Recorded on every retrieval, whether or not the item is released later, so Destroy
-            // can reach items callers still hold.
-            this.allItems.Enqueue(item);
             return item;
         }
 
