@@ -10,6 +10,7 @@ using Evergine.Framework.Particles;
 using Evergine.Framework.Particles.Asset;
 using Evergine.Framework.Particles.Components;
 using Evergine.Framework.Particles.Helpers;
+using Evergine.Framework.Particles.Shape;
 using Evergine.Framework.Particles.Spawn;
 using Evergine.Framework.Services;
 using Evergine.Mathematics;
@@ -62,8 +63,11 @@ float4 PS(float4 position : SV_Position) : SV_Target
         {
         }
 
-        [Fact]
-        public void CpuEmitterSpawnsUpToItsMaximumAndMovesParticles()
+        /// <summary>
+        /// Runs a CPU emitter of the given description in a scene for two frames of 0.1 s and
+        /// returns its simulator and the uploaded vertex buffer, four corners per particle.
+        /// </summary>
+        private static (CPUEmitterSimulator Simulator, ParticleVertex[] Vertices) RunCpuEmitter(ParticleEmitterDescription description)
         {
             var application = new TestApplication();
             var graphicsContext = new DX11GraphicsContext();
@@ -74,15 +78,6 @@ float4 PS(float4 position : SV_Position) : SV_Target
             application.Container.RegisterInstance(assets);
             assets.RegisterInstance<Effect>(new EffectFromCode(graphicsContext, ParticleEffectSource) { Id = DefaultResourcesIDs.ParticleEffectID });
 
-            // A point emitter shoots along +Y; the rate asks for more particles than fit.
-            var description = new ParticleEmitterDescription
-            {
-                MaxParticles = 8,
-                InitLife = 10,
-                InitSpeed = 2,
-                InitSize = 0.5f,
-                Spawn = new SpawnRateDescription { Rate = 1000 },
-            };
             var system = new ParticleSystem();
             system.AddEmitter(new ParticlesEmitter(description, graphicsContext, assets));
             var particles = new ParticlesComponent { ForceCPUParticles = true, ParticleSystem = system };
@@ -101,12 +96,8 @@ float4 PS(float4 position : SV_Position) : SV_Target
             scene.Update(TimeSpan.FromSeconds(0.1));
 
             var simulator = Assert.IsType<CPUEmitterSimulator>(particles.Emitters.Single());
-            Assert.True(simulator.IsSimulating);
-
-            // The uploaded vertex buffer holds four corners per particle; every slot is alive,
-            // born within the first frame and moved for about 0.2 s at 2 units per second.
             var vertexBuffer = simulator.Mesh.VertexBuffers[0];
-            var vertices = new ParticleVertex[8 * 4];
+            var vertices = new ParticleVertex[description.MaxParticles * 4];
             unsafe
             {
                 fixed (ParticleVertex* destination = vertices)
@@ -115,12 +106,48 @@ float4 PS(float4 position : SV_Position) : SV_Target
                 }
             }
 
+            return (simulator, vertices);
+        }
+
+        [Fact]
+        public void CpuEmitterSpawnsUpToItsMaximumAndMovesParticles()
+        {
+            // A point emitter shoots along +Y; the rate asks for more particles than fit.
+            var (simulator, vertices) = RunCpuEmitter(new ParticleEmitterDescription
+            {
+                MaxParticles = 8,
+                InitLife = 10,
+                InitSpeed = 2,
+                InitSize = 0.5f,
+                Spawn = new SpawnRateDescription { Rate = 1000 },
+            });
+
+            Assert.True(simulator.IsSimulating);
+
+            // Every slot is alive, born within the first frame and moved for about 0.2 s at 2
+            // units per second.
             Assert.All(vertices, v =>
             {
                 Assert.Equal(0.5f, v.Size);
                 Assert.Equal(new Vector3(0, 2, 0), v.Velocity);
                 Assert.InRange(v.Position.Y, 0.2f, 0.4f);
             });
+        }
+
+        [Fact]
+        public void CircleEmitterFromCircumferenceEmitsOnTheRim()
+        {
+            // FromSurface false is From Circumference; still particles stay where they were emitted.
+            var (_, vertices) = RunCpuEmitter(new ParticleEmitterDescription
+            {
+                MaxParticles = 8,
+                InitLife = 10,
+                InitSpeed = 0,
+                Spawn = new SpawnRateDescription { Rate = 1000 },
+                Shape = new ShapeCircleDescription { Radius = 2, FromSurface = false },
+            });
+
+            Assert.All(vertices, v => Assert.Equal(2f, v.Position.Length(), 4));
         }
 
         [Fact]

@@ -343,15 +343,14 @@ namespace Evergine.Framework.Particles.Shape
         {
             var random = cpuEmitter.Random;
 
-            // The sampler names are swapped here on purpose. Points on the rim come from
-            // OnUnitCircle, reached when FromCircumference is false.
+            // Points on the rim come from OnUnitCircle, reached when FromCircumference is true.
             if (this.FromCircumference)
             {
-                position = random.InUnitCircle();
+                position = random.OnUnitCircle();
             }
             else
             {
-                position = random.OnUnitCircle();
+                position = random.InUnitCircle();
             }
 
             if (this.randomizeDirectionMode == EmitRandomized.EmitFullRandomized)
