@@ -107,6 +107,10 @@ namespace Evergine.GaussianSplatting.Tests
             Assert.Equal(new Vector3(1, 2, 3), splat.Position);
             Assert.Equal(Vector3.One, splat.Scale);
             Assert.Equal(new Evergine.Common.Graphics.Color(199, 128, 128, 128), splat.PackedColor);
+
+            // The identity rotation's W of 1 packs to the top byte, not past it to 0 (-1).
+            splat.UnpackRotation(out Quaternion rotation);
+            Assert.Equal(new Quaternion(0, 0, 0, 127 / 128f), rotation);
         }
 
         [Fact]

@@ -35,10 +35,10 @@ public struct Splat
             rotation = rotation * -1f;
         }
 
-        this.PackedRotation.Y = (byte)((rotation.X * 128) + 128);
-        this.PackedRotation.Z = (byte)((rotation.Y * 128) + 128);
-        this.PackedRotation.W = (byte)((rotation.Z * 128) + 128);
-        this.PackedRotation.X = (byte)((rotation.W * 128) + 128);
+        this.PackedRotation.Y = (byte)Math.Clamp((rotation.X * 128) + 128, 0f, 255f);
+        this.PackedRotation.Z = (byte)Math.Clamp((rotation.Y * 128) + 128, 0f, 255f);
+        this.PackedRotation.W = (byte)Math.Clamp((rotation.Z * 128) + 128, 0f, 255f);
+        this.PackedRotation.X = (byte)Math.Clamp((rotation.W * 128) + 128, 0f, 255f);
     }
 }
 
