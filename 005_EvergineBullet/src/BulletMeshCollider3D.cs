@@ -79,7 +79,10 @@ namespace Evergine.Bullet
             this.mesh = mesh;
             this.scaling = Vector3.One;
             this.CreateShape();
-            this.Shape.UserObject = this;
+            if (this.Shape != null)
+            {
+                this.Shape.UserObject = this;
+            }
         }
 
         public override void Dispose()
@@ -89,8 +92,8 @@ namespace Evergine.Bullet
 
         private void CreateShape()
         {
-            // A mesh without an index buffer builds no shape, leaving Shape null and making the
-            // constructor's UserObject line throw.
+            // A mesh without an index buffer builds no shape, leaving Shape null; the physic
+            // manager then gives no collider for it.
             if (this.mesh.IndexBuffer == null)
             {
                 return;

@@ -170,6 +170,13 @@ namespace Evergine.Bullet
         public override T CreateColliderShape<T>(Mesh mesh, bool isConvex)
         {
             BulletCollider3D collider = isConvex ? new BulletConvexHullCollider3D(mesh) : new BulletMeshCollider3D(mesh);
+            if (collider.InternalCollider == null)
+            {
+                // No shape could be built from the mesh (no index buffer or another position
+                // format), so it gets no collider, like a mesh without primitives.
+                return default;
+            }
+
             collider.Simulation3D = this;
             ((IMeshColliderShape3D)collider).Convex = isConvex;
             return (T)(object)collider;

@@ -1,5 +1,9 @@
 using System;
+using System.Runtime.InteropServices;
 using Evergine.Bullet;
+using Evergine.Common.Graphics;
+using Evergine.Common.Graphics.VertexFormats;
+using Evergine.Components.Graphics3D;
 using Evergine.Framework;
 using Evergine.Framework.Graphics;
 using Evergine.Framework.Managers;
@@ -16,6 +20,23 @@ namespace Evergine.Bullet.Tests
     {
         private class TestApplication : Application
         {
+        }
+
+        /// <summary>
+        /// A buffer whose bytes the meshes are given as CPU data.
+        /// </summary>
+        private class CpuBuffer : Evergine.Common.Graphics.Buffer
+        {
+            public CpuBuffer(BufferDescription description)
+                : base(null, ref description)
+            {
+            }
+
+            public override IntPtr NativePointer => IntPtr.Zero;
+
+            public override void Dispose()
+            {
+            }
         }
 
         [Fact]
@@ -48,6 +69,55 @@ namespace Evergine.Bullet.Tests
             var away = new Ray(Vector3.Zero, -Vector3.UnitZ);
             Assert.False(physics.RayCast(ref away, 100).Succeeded);
             Assert.False(physics.RayCast(ref ray, 3).Succeeded);
+        }
+
+        [Fact]
+        public void MeshColliderSkipsANonIndexedMeshAndKeepsTheIndexedOne()
+        {
+            _ = new TestApplication();
+            var vertices = new[]
+            {
+                new VertexPositionColor(new Vector3(-1, -1, 5), Color.White),
+                new VertexPositionColor(new Vector3(1, -1, 5), Color.White),
+                new VertexPositionColor(new Vector3(0, 1, 5), Color.White),
+            };
+            var indices = new ushort[] { 0, 1, 2 };
+            var vertexData = GCHandle.Alloc(vertices, GCHandleType.Pinned);
+            var indexData = GCHandle.Alloc(indices, GCHandleType.Pinned);
+            try
+            {
+                var vertexBuffer = new VertexBuffer(new CpuBuffer(new BufferDescription(48, BufferFlags.VertexBuffer, ResourceUsage.Default)), VertexPositionColor.VertexFormat, data: vertexData.AddrOfPinnedObject());
+                var indexBuffer = new IndexBuffer(new CpuBuffer(new BufferDescription(6, BufferFlags.IndexBuffer, ResourceUsage.Default)), data: indexData.AddrOfPinnedObject());
+                var bounds = new BoundingBox(new Vector3(-1, -1, 5), new Vector3(1, 1, 5));
+
+                // The indexed triangle first, then the same triangle as a non-indexed mesh.
+                var model = new Model("triangles", new Mesh(new[] { vertexBuffer }, indexBuffer, PrimitiveTopology.TriangleList, 1) { BoundingBox = bounds });
+                model.MeshContainers[0].Meshes.Add(new Mesh(new[] { vertexBuffer }, PrimitiveTopology.TriangleList, 1, 0) { BoundingBox = bounds });
+                var body = new StaticBody3D();
+                var scene = new Scene();
+                var entityManager = new EntityManager();
+                scene.Managers.AddManager(entityManager);
+                scene.Managers.AddManager(new BulletPhysicManager3D());
+                entityManager.Add(new Entity("triangles")
+                    .AddComponent(new Transform3D())
+                    .AddComponent(new MeshComponent { Model = model })
+                    .AddComponent(new MeshCollider3D())
+                    .AddComponent(body));
+                scene.Initialize();
+                scene.Start();
+                scene.Update(TimeSpan.FromMilliseconds(16));
+
+                var ray = new Ray(Vector3.Zero, Vector3.UnitZ);
+                var hit = scene.Managers.PhysicManager3D.RayCast(ref ray, 100);
+                Assert.True(hit.Succeeded);
+                Assert.Equal(5, hit.Point.Z, 3);
+                Assert.Same(body, hit.PhysicBody.BodyComponent);
+            }
+            finally
+            {
+                vertexData.Free();
+                indexData.Free();
+            }
         }
 
         [Fact]

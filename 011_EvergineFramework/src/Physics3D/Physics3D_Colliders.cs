@@ -1169,15 +1169,15 @@ namespace Evergine.Framework.Physics3D
             {
                 Mesh mesh = this.model.Meshes.ElementAt(i);
 
-                // Meshes with no primitives leave a null slot, so every loop over colliders must
-                // check for null.
+                // Meshes with no primitives, or that no shape is built from, leave a null slot, so
+                // every loop over colliders must check for null.
                 if (mesh.PrimitiveCount == 0)
                 {
                     continue;
                 }
 
-                result = this.Managers.PhysicManager3D.CreateColliderShape<IMeshColliderShape3D>(mesh, this.isConvex);
-                cols[i] = result;
+                cols[i] = this.Managers.PhysicManager3D.CreateColliderShape<IMeshColliderShape3D>(mesh, this.isConvex);
+                result = cols[i] ?? result;
             }
 
             this.colliders = cols;
