@@ -333,8 +333,9 @@ namespace Typhoon
 
         /// <summary>
         /// Only loaded clouds are written. Each one is exported as binary PCD under PointClouds,
-        /// named after its source file with the extension changed. It is exported again when the
-        /// cloud was modified or the target file is missing.
+        /// named after its source file with the extension changed, and numbered when an earlier
+        /// cloud took that name. It is exported again when the cloud was modified or the target
+        /// file is missing.
         /// </summary>
         private void AddPointCloudsToScene(ref TyphoonScene scene)
         {
@@ -354,10 +355,19 @@ namespace Typhoon
                     continue;
                 }
 
+                // Clouds from different folders can share a base name: a later one takes a numbered
+                // name, so each cloud is exported to and reopened from its own file.
+                string name = System.IO.Path.GetFileNameWithoutExtension(pointCloudDrawable.PointCloudFileInfo.FileName);
+                string relativePath = System.IO.Path.Combine("PointClouds", name + ".pcd");
+                for (int n = 1; scene.PointClouds.Exists(p => string.Equals(p.Path, relativePath, StringComparison.OrdinalIgnoreCase)); n++)
+                {
+                    relativePath = System.IO.Path.Combine("PointClouds", $"{name}_{n}.pcd");
+                }
+
                 scene.PointClouds.Add(new BaseData
                 {
                     Transform = transform3D.WorldTransform,
-                    Path = System.IO.Path.Combine("PointClouds", System.IO.Path.GetFileNameWithoutExtension(pointCloudDrawable.PointCloudFileInfo.FileName) + ".pcd"),
+                    Path = relativePath,
                     Visible = entity.IsEnabled
                 });
 

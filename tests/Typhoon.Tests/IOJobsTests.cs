@@ -272,7 +272,14 @@ END-ISO-10303-21;
     {
         var dir = TempDir();
         var cloudPath = OpenTests.WritePcd(Enumerable.Range(0, 10).Select(i => new Vector3(i, 0, 1)).ToArray());
-        var otherClouds = new[] { 5, 7 }.Select(n => OpenTests.WritePcd(Enumerable.Range(0, n).Select(i => new Vector3(0, i, 2)).ToArray())).ToArray();
+        // The other two come from different folders under one file name.
+        var otherClouds = new[] { 5, 7 }.Select(n =>
+        {
+            var path = Path.Combine(dir, $"from{n}", "scan.pcd");
+            Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+            File.Move(OpenTests.WritePcd(Enumerable.Range(0, n).Select(i => new Vector3(0, i, 2)).ToArray()), path);
+            return path;
+        }).ToArray();
         var splatPath = WriteSplat(dir);
         using var host = new TestHost();
         var ioService = host.App.Container.Resolve<IIOService>();
