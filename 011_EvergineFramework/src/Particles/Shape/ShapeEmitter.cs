@@ -196,7 +196,7 @@ namespace Evergine.Framework.Particles.Shape
             compute.ParticleSystemInfo_EmitRandomize = 0;
             compute.ParticleSystemInfo_EmitVelocityOffset = Vector3.Zero;
 
-            computeEmitter.ModifyComputeDirective("EmitShape", EmitterShapes.Point.ToString());
+            computeEmitter.ModifyComputeDirective("EmitShape", EmitterShapes.Point.ToString().ToUpper());
             computeEmitter.ModifyComputeDirective("EmitSurface", "FROM_SURFACE_OFF");
             computeEmitter.ModifyComputeDirective("EmitNormal", "FROM_NORMAL_OFF");
             computeEmitter.ModifyComputeDirective("EmitRandomized", "EMIT_RANDOMIZED_OFF");
