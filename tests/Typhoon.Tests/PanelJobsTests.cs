@@ -28,6 +28,8 @@ public class PanelJobsTests
         var second = ioService.GetLoadedItems()[1].FindComponent<PointCloudDrawable>()!;
         var context = CloudScene.DrawContext(host);
         Assert.Equal(10u, second.BufferOffset);
+        // Its box holds its own points only, not the origin they lie away from.
+        Assert.Equal(ContainmentType.Disjoint, second.BoundingBox!.Value.Contains(Vector3.Zero));
 
         // A click selects the row; a double click centres the camera on it.
         sceneManager.SelectedEntity = first.Owner;

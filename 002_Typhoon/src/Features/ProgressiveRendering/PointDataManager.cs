@@ -199,8 +199,8 @@ namespace Typhoon.Features.ProgressiveRendering
             var calculatedBB = Mathematics.CreateBoundingBoxFromPoints(cloudPoints);
             calculatedBB.Transform(pointCloud.PointCloudFileInfo.CoordinateSystemFix);
 
-            // When the cloud has no box yet, the merge starts from a default BoundingBox.
-            pointCloud.BoundingBox = BoundingBox.CreateMerged(pointCloud.BoundingBox.GetValueOrDefault(), calculatedBB);
+            // The first chunk's box is the cloud's box; later chunks are merged into it.
+            pointCloud.BoundingBox = pointCloud.BoundingBox.HasValue ? BoundingBox.CreateMerged(pointCloud.BoundingBox.Value, calculatedBB) : calculatedBB;
 
             // Only the first numPoints elements are uploaded, so an array longer than MaxChunkSize
             // needs further calls.
