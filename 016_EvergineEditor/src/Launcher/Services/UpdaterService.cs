@@ -200,14 +200,13 @@ namespace Evergine.Editor.Launcher.Services
                 {
                     // It is still possible that the CDN is uploading the files because multiple builds were done one right now.
                     // In case MD5 doesn't match something was wrong, so we delete the file and we wait 5 seconds and we try the download again, once; a second mismatch fails like any other download error.
+                    File.Delete(downloadPath);
                     if (!retry)
                     {
-                        File.Delete(downloadPath);
                         throw new InvalidDataException("MD5 mismatch after downloading the installer again.");
                     }
 
                     Trace.TraceWarning("MD5 mismatch! Removing existing file and trying to download again in 5 seconds.");
-                    File.Delete(downloadPath);
                     await Task.Delay(5000).ConfigureAwait(false);
                     return await this.GetAndCheckReleaseAsync(release, false).ConfigureAwait(false);
                 }
